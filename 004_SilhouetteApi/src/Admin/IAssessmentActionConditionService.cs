@@ -1,0 +1,9 @@
+using Silhouette.Common.OperationHandling;
+
+namespace Silhouette.Api.Admin;
+
+public interface IAssessmentActionConditionService
+{
+    IOperationResult ValidateCondition(AssessmentActionCondition dto);
+    IOperationResult ValidateReportNameTemplate(AssessmentTypeReportNameTemplateDto dto);
+}

@@ -1,0 +1,9 @@
+using System;
+using Silhouette.Email.Template.Models;
+
+namespace Silhouette.Api.Admin;
+
+public interface IAssessmentEmailModelFactory
+{
+    Assessment Create(Guid assessmentTypeVersionId, Guid? assessmentId = null, Guid? patientId = null);
+}

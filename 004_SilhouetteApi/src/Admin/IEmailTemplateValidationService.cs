@@ -1,0 +1,20 @@
+using System;
+using Silhouette.Api.Admin.EmailTemplate;
+using Silhouette.Api.Email.Templates;
+using Silhouette.Common.OperationHandling;
+using Silhouette.DataAccess;
+using Silhouette.DataAccess.Repositories;
+using Silhouette.Email.Template.Validation;
+
+namespace Silhouette.Api.Admin
+{
+    public interface IEmailTemplateValidationService
+    {
+        OperationResult<EmailTemplateUpdateParameters> VerifyTemplate(
+            Guid templateId,
+            string recipient,
+            string cc,
+            string bcc,
+            byte[] template);
+    }
+}

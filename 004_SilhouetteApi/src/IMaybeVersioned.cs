@@ -1,0 +1,6 @@
+namespace Silhouette.Api;
+
+public interface IMaybeVersioned
+{
+    long? Version { get; }
+}

@@ -1,0 +1,11 @@
+using Silhouette.Api.Integration;
+
+namespace Silhouette.Api.Integration
+{
+    /// <summary>
+    /// Holds the patient details note first, then the other active patient notes.
+    /// </summary>
+    public class IntegrationPatient : IntegrationModelBase {
+        public IntegrationPatientNote[] PatientNotes { get; set; }  
+    }
+}

@@ -1,0 +1,7 @@
+namespace Silhouette.Common
+{
+    public static class CommonConstants
+    {
+        public const char MultiSelectDelimiter = ';';
+    }
+}

@@ -1,0 +1,10 @@
+namespace Silhouette.Common
+{
+    /// <summary> The frequency to use for flicker elimination </summary>
+    public enum FlickerFrequency
+    {
+        Auto = 0,
+        FiftyHertz = 100,
+        SixtyHertz = 120
+    }
+}

@@ -1,0 +1,14 @@
+namespace Silhouette.Common
+{
+    /// <summary> The internal measurement unit that Silhouette uses. </summary>
+    public enum MeasurementUnit
+    {
+        cm,
+        mm,
+        mmwith1dp,
+        cmSqr,
+        mmSqr,
+        cmCubed,
+        mmCubed
+    }
+}

@@ -1,0 +1,3 @@
+namespace Silhouette.DataAccess.Audit
+{
+}

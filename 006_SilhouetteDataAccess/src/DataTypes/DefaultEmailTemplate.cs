@@ -1,0 +1,15 @@
+namespace Silhouette.DataAccess.DataTypes
+{
+    /// <summary>
+    /// Built-in email templates; the numeric values may be stored.
+    /// </summary>
+    public enum DefaultEmailTemplate
+    {
+        Assessment = 0,
+        HomeUser = 1,
+        ClinicalUser = 2,
+        PasswordReset = 3,
+        SurfaceModelingServiceCertificateExpiring = 4,
+        SurfaceModelingServiceCertificateExpired = 5
+    }
+}

@@ -1,0 +1,11 @@
+namespace Silhouette.DataAccess.DataTypes
+{
+    public enum OrderStatus
+    {
+        /// <summary>
+        /// Completed is zero, so an unset status reads as Completed, not Active.
+        /// </summary>
+        Active = 1,
+        Completed = 0
+    }
+}

@@ -1,0 +1,12 @@
+namespace Silhouette.DataAccess.Domain
+{
+    /// <summary>
+    /// Numbering starts at 1, so zero is not a defined version type.
+    /// </summary>
+    public enum AssessmentTypeVersionType
+    {
+        Previous = 1,
+        Active = 2,
+        Draft = 3
+    }
+}

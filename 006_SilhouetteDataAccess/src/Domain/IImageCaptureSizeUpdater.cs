@@ -1,0 +1,23 @@
+using log4net;
+using Silhouette.Common.Interface;
+using Silhouette.Common.UtilityClasses;
+using Silhouette.DataAccess.Domain.RowClasses;
+using Silhouette.DataAccess.Exceptions;
+using Silhouette.DataAccess.Framework;
+using Silhouette.DataAccess.Utilities;
+using Silhouette.Licensing.Files;
+using Silhouette.Processing.ImageUtilities;
+
+namespace Silhouette.DataAccess.Domain
+{
+    /// <summary>
+    /// Fills in an image capture's size when it has not been set yet.
+    /// </summary>
+    public interface IImageCaptureSizeUpdater
+    {
+        /// <summary>
+        /// Makes sure the capture's size is recorded before it is used.
+        /// </summary>
+        void EnsureSizeIsSet(ImageCapture imageCapture);
+    }
+}

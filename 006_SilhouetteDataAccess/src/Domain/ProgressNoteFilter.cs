@@ -1,0 +1,14 @@
+namespace Silhouette.DataAccess.Domain
+{
+    /// <summary>
+    /// Which progress note revisions to include.
+    /// </summary>
+    public enum ProgressNoteFilter
+    {
+        /// <summary>
+        /// The default value 0 selects all revisions.
+        /// </summary>
+        AllRevisions = 0,
+        CurrentOnly = 1,
+    }
+}

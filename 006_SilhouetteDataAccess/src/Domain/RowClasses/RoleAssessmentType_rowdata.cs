@@ -1,0 +1,97 @@
+using System;
+using System.Text;
+using Silhouette.DataAccess.Framework;
+using NodaTime;
+
+namespace Silhouette.DataAccess.Domain.RowClasses
+{
+    /// <summary>
+    /// Link row granting a role access to one assessment type. The row has its own id, separate
+    /// from the two keys it links.
+    /// </summary>
+    public class RoleAssessmentType_rowdata : RowDataBase
+    {
+        public Guid id { get; set; }
+        public Guid roleFk { get; set; }
+        public Guid assessmentTypeFk { get; set; }
+        public int modSyncState { get; set; }
+        public Instant serverChangeDate { get; set; }
+        public bool isDeleted { get; set; }
+
+        /// <summary>
+        /// A new row gets a fresh id, sync state 2 and Instant.MinValue as its server change time.
+        /// isDeleted starts false.
+        /// </summary>
+        public RoleAssessmentType_rowdata()
+            : this(Guid.NewGuid(), 2, Instant.MinValue)
+        { }
+
+        public RoleAssessmentType_rowdata(Guid id, int modSyncState, Instant serverChangeDate)
+        {
+            this.id = id;
+            this.modSyncState = modSyncState;
+            this.serverChangeDate = serverChangeDate;
+
+            this.isDeleted = false;
+        }
+
+        public override string ToString()
+        {
+            StringBuilder sb = new StringBuilder();
+            sb.Append(" id:").Append(this.id.ToString());
+            sb.Append(" roleFk:").Append(this.roleFk.ToString());
+            sb.Append(" assessmentTypeFk:").Append(this.assessmentTypeFk.ToString());
+            sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
+            sb.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
+            sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// A non-shallow clone starts from the default constructor and then overwrites the id and
+        /// both keys.
+        /// </summary>
+        public RoleAssessmentType_rowdata Clone(bool shallow)
+        {
+            if (shallow) return (RoleAssessmentType_rowdata)this.MemberwiseClone();
+
+            var c = new RoleAssessmentType_rowdata();
+            c.id = this.id;
+            c.roleFk = this.roleFk;
+            c.assessmentTypeFk = this.assessmentTypeFk;
+            c.modSyncState = this.modSyncState;
+            c.serverChangeDate = this.serverChangeDate;
+            c.isDeleted = this.isDeleted;
+            return c;
+        }
+
+        /// <summary>
+        /// Two links with the same role and assessment type but different ids are unequal. Sync
+        /// state and server change time are ignored.
+        /// </summary>
+        public override bool Equals(Object obj)
+        {
+            var that = obj as RoleAssessmentType_rowdata;
+            if (that == null) return base.Equals(obj);
+
+            if (!this.id.Equals(that.id)) return false;
+            if (!this.roleFk.Equals(that.roleFk)) return false;
+            if (!this.assessmentTypeFk.Equals(that.assessmentTypeFk)) return false;
+            if (!this.isDeleted.Equals(that.isDeleted)) return false;
+            return true;
+        }
+
+        /// <summary>
+        /// Hashes the fields that Equals compares, so rows that are equal also hash equally.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            int hashCode = (int)0;
+            hashCode ^= id.GetHashCode();
+            hashCode ^= roleFk.GetHashCode();
+            hashCode ^= assessmentTypeFk.GetHashCode();
+            hashCode ^= isDeleted.GetHashCode();
+            return hashCode;
+        }
+    }
+}

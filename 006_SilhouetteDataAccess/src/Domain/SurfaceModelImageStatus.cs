@@ -1,0 +1,18 @@
+namespace Silhouette.DataAccess.Domain
+{
+    /// <summary>
+    /// The processing status of a surface model image.
+    /// </summary>
+    public enum SurfaceModelImageStatus
+    {
+        /// <summary>
+        /// The first state is Captured, not Capturing as in the image set status.
+        /// </summary>
+        Captured = 0,
+        Processing = 1,
+        Completed = 2,
+        Cancelled = 3,
+        Error = 4,
+        Retrying = 5,
+    }
+}

@@ -1,0 +1,21 @@
+using Silhouette.DataAccess.Domain;
+using Silhouette.DataAccess.Domain.Interfaces;
+using Silhouette.DataAccess.Domain.RowClasses;
+using Silhouette.DataAccess.Framework;
+using Silhouette.DataAccess.Framework.Cache;
+using NodaTime;
+namespace Silhouette.DataAccess.Server.Domain
+{
+    /// <summary>
+    /// A processor class to manipulate data held in the 'ProgressNoteRevisionAssessmentType' table.
+    /// </summary>
+    internal class ProgressNoteRevisionAssessmentType_server_dataAccess : ProgressNoteRevisionAssessmentType_dataAccess, IProgressNoteRevisionAssessmentType_dataAccess
+    {
+        /// <summary>
+        /// A constructor that takes only a processor as a parameter.
+        /// </summary>
+        /// <param name="connection">The database connection for this processor to use.</param>
+        /// <param name="clock">A clock used to determining system timings.</param>
+        public ProgressNoteRevisionAssessmentType_server_dataAccess(IDataAccess connection, IClock clock = null) : base(connection, clock) { }
+    }
+}

@@ -1,0 +1,12 @@
+namespace Silhouette.Shared.Security
+{
+    /// <summary>
+    /// Reasons given in InvalidAuthenticatedUserException.
+    /// </summary>
+    public enum AuthenticatedUserClaimsError
+    {
+        MissingUserId,
+        NoRolesInformation,
+        IdentityInvalid
+    }
+}

@@ -1,0 +1,13 @@
+namespace Silhouette.Connect.UI;
+
+/// <summary>
+/// None means the event carries no type.
+/// </summary>
+public enum ShellEventType
+{
+    None,
+    ScannerPresent,
+    ScannerTriggered,
+    SettingsChanged,
+    AssessmentDataChanged
+}
