@@ -1,5 +1,4 @@
 using System;
-using Silhouette.Security.Cryptography;
 
 namespace Silhouette.DataAccess
 {

@@ -9,7 +9,6 @@ using Silhouette.Licensing.DataTypes;
 using Silhouette.License;
 using Silhouette.Shared;
 using Silhouette.Shared.UDI;
-using Silhouette.Shared.Util;
 using log4net;
 using NodaTime;
 

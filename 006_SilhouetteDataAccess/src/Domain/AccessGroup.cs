@@ -6,14 +6,9 @@ using System.Security.Cryptography;
 using System.Security.Principal;
 using Silhouette.AuditLog;
 using Silhouette.DataAccess.Audit;
-using Silhouette.DataAccess.Common;
 using Silhouette.DataAccess.Domain.RowClasses;
-using Silhouette.DataAccess.Exceptions;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Framework.Extensions;
-using Silhouette.Security.Cryptography;
 using Silhouette.Shared.Security;
-using Dormelio.Core.ObjectExtensions;
 using NodaTime;
 
 namespace Silhouette.DataAccess.Domain

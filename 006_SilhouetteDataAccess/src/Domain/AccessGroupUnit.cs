@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Silhouette.AuditLog;
 using Silhouette.DataAccess.Audit;
-using Silhouette.DataAccess.Common;
 using Silhouette.DataAccess.Domain.RowClasses;
-using Silhouette.DataAccess.Exceptions;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Framework.Extensions;
 using Silhouette.Shared.Security;
-using Dormelio.Core.ObjectExtensions;
 using NodaTime;
 using Newtonsoft.Json;
 

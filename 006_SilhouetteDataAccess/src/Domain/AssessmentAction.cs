@@ -1,4 +1,3 @@
-using AuditLog;
 using Silhouette.AuditLog;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
@@ -23,7 +22,7 @@ namespace Silhouette.DataAccess.Domain
 
 		AssessmentAction_rowdata row;
 		AssessmentAction_rowdata originalRow;
-		readonly List<AuditLog.AuditLog.LogItems> auditItems = new List<AuditLog.AuditLog.LogItems>();
+		readonly List<AuditLog.LogItems> auditItems = new List<AuditLog.LogItems>();
 
 		AssessmentAction() { }
 
@@ -223,7 +222,7 @@ namespace Silhouette.DataAccess.Domain
 
 				if (auditItems.Count > 0)
 				{
-					AuditLog.AuditLog.LogChanges(auditItems);
+					AuditLog.LogChanges(auditItems);
 				}
 			}
 
@@ -271,7 +270,7 @@ namespace Silhouette.DataAccess.Domain
 
 				if (auditItems.Count > 0)
 				{
-					AuditLog.AuditLog.LogChanges(auditItems);
+					AuditLog.LogChanges(auditItems);
 				}
 			}
 
@@ -295,7 +294,7 @@ namespace Silhouette.DataAccess.Domain
 				return;
 
 			var auditLogActionId = AuditContext.Current?.AuditAction?.AuditLogActionId;
-			var objectType = AuditLog.AuditLog.GetLoggingType(LoggingType);
+			var objectType = AuditLog.GetLoggingType(LoggingType);
 			// Falls back to the baseline id when Row is null, which the delete branch also allows
 			// for.
 			var objectId = Row != null ? Row.id : originalRow.id;
@@ -407,7 +406,7 @@ namespace Silhouette.DataAccess.Domain
 			// With logAll set, the item is recorded even when the old and new strings are equal.
 			if (logAll || oldValueString != newValueString)
 			{
-				AuditLog.AuditLog.LogItems item = new AuditLog.AuditLog.LogItems(objectId, identity, auditLogControlId, objectProperty.ToString(), oldValueString,
+				AuditLog.LogItems item = new AuditLog.LogItems(objectId, identity, auditLogControlId, objectProperty.ToString(), oldValueString,
 					newValueString, NodaTime.SystemClock.Instance.GetCurrentInstant(), null, auditLogActionId);
 				auditItems.Add(item);
 			}
@@ -422,7 +421,7 @@ namespace Silhouette.DataAccess.Domain
 
 			if (logAll || oldValueString != newValueString)
 			{
-				AuditLog.AuditLog.LogItems item = new AuditLog.AuditLog.LogItems(objectId, identity, auditLogControlId,
+				AuditLog.LogItems item = new AuditLog.LogItems(objectId, identity, auditLogControlId,
 					objectProperty.ToString(), oldValueString,
 					newValueString, NodaTime.SystemClock.Instance.GetCurrentInstant(), newValue, auditLogActionId);
 				auditItems.Add(item);

@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Security.Claims;
 
-using Silhouette.Audit.AuditLogEntries;
 using Silhouette.AuditLog;
 using Silhouette.DataAccess.Audit;
 using Silhouette.DataAccess.Domain.RowClasses;

@@ -6,7 +6,6 @@ using System.Security.Claims;
 
 using NodaTime;
 
-using Silhouette.Audit.AuditLogEntries;
 using Silhouette.AuditLog;
 using Silhouette.Common.Util;
 using Silhouette.DataAccess.Audit;

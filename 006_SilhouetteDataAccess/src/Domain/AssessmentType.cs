@@ -5,7 +5,6 @@ using System.Linq;
 using NodaTime;
 using Silhouette.DataAccess.Audit;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Utility;
 using Silhouette.Shared.Security;
 
 namespace Silhouette.DataAccess.Domain

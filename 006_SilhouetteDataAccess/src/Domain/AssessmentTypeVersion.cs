@@ -577,7 +577,7 @@ namespace Silhouette.DataAccess.Domain
         }
 
         /// <summary>
-        /// Adds an AuditLog.LogItems instance to the local auditItems collection for each changed database value.
+        /// Adds an LogItems instance to the local auditItems collection for each changed database value.
         /// See overloads for different data types.
         /// </summary>
         private void AddAuditItemIfRequired(AuditLogUser identity, Guid objectId, string objectType, string objectProperty, Guid auditLogControlId, object oldValue, object newValue, bool logAll, Guid? auditLogActionId = null)
@@ -608,7 +608,7 @@ namespace Silhouette.DataAccess.Domain
         }
 
         /// <summary>
-        /// Adds an AuditLog.LogItems instance to the local auditItems collection for any changed database values.
+        /// Adds an LogItems instance to the local auditItems collection for any changed database values.
         /// Overload that handles audit control property lookups (Guid? values).
         /// </summary>
         private void AddAuditItemIfRequired(AuditLogUser identity, Guid objectId, string objectType, string objectProperty, Guid auditLogControlId, Guid? oldValue, Guid? newValue, bool logAll, Guid? auditLogActionId = null)

@@ -1,7 +1,6 @@
 using NodaTime;
 using Silhouette.DataAccess.Audit;
 using Silhouette.DataAccess.DataTypes;
-using Silhouette.DataAccess.Domain.DataAccessClasses;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
 using Silhouette.Shared.Security;

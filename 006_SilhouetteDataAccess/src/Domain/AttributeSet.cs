@@ -4,7 +4,6 @@ using System.Linq;
 using Silhouette.Common.Expression;
 using Silhouette.DataAccess.Audit;
 using Silhouette.DataAccess.Domain.RowClasses;
-using Silhouette.DataAccess.Domain.Visualizer;
 using Silhouette.DataAccess.Framework;
 using Silhouette.Shared;
 using Silhouette.Shared.Security;

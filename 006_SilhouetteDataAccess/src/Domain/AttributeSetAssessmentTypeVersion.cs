@@ -6,7 +6,6 @@ using Silhouette.AuditLog;
 using Silhouette.DataAccess.Audit;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
-using Silhouette.Shared.ExtensionMethods;
 using Silhouette.Shared.Security;
 using NodaTime;
 using System.Security.Claims;

@@ -1,8 +1,6 @@
 namespace Silhouette.DataAccess.Domain {
   using System;
   using System.Collections.Generic;
-  using MetaBuilder.Meta.Enums;
-  using MetaBuilder.Meta.DataAccess;
   using Silhouette.DataAccess;
   using Silhouette.DataAccess.Extensions;
   using Silhouette.DataAccess.Framework;

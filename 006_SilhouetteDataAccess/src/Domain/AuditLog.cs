@@ -12,7 +12,6 @@ namespace Silhouette.DataAccess.Domain
     using Silhouette.AuditLog;
     using Silhouette.DataAccess.Audit;
     using Silhouette.DataAccess.Domain.RowClasses;
-    using Silhouette.DataAccess.Exceptions;
     using Silhouette.DataAccess.Framework;
     using Silhouette.Shared.Security;
 

@@ -5,13 +5,9 @@ using System.Data.SqlServerCe;
 using System.Collections.Generic;
 using log4net;
 using NodaTime;
-using CommonUtilities;
-using CommonUtilities.Data;
-using CommonUtilities.Data.Providers;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Domain.RowFactories;
 using Silhouette.DataAccess.Domain;
 
 namespace Silhouette.DataAccess.Domain

@@ -1,13 +1,11 @@
 using System;
 using System.Data;
 using System.Collections.Generic;
-using CommonUtilities;
 using NodaTime;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.DbScripting.Lib;
 
 namespace Silhouette.DataAccess.Domain
 {

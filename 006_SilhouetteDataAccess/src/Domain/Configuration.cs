@@ -1,6 +1,5 @@
 using NodaTime;
 using Silhouette.AuditLog;
-using Silhouette.AuditLog.Tables;
 using Silhouette.DataAccess.Audit;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
@@ -25,7 +24,7 @@ namespace Silhouette.DataAccess.Domain
         /// Refilled by PopulateAuditItems on each Save or Delete. It is cleared first, so entries
         /// from an earlier call are never logged twice.
         /// </summary>
-        private List<LogItems> auditItems = new List<LogItems>();
+        private List<AuditLog.LogItems> auditItems = new List<AuditLog.LogItems>();
 
         /// <summary>
         /// Instances come only from CreateNew or Load, so IsNew and the row snapshot are always set

@@ -7,12 +7,9 @@ using System.Security.Claims;
 using NodaTime;
 
 using Silhouette.AuditLog;
-using Silhouette.AuditLog.Tables;
 using Silhouette.DataAccess.Audit;
 using Silhouette.DataAccess.Domain.RowClasses;
-using Silhouette.DataAccess.Exceptions;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Helpers;
 using Silhouette.Shared.Security;
 
 namespace Silhouette.DataAccess.Domain
@@ -29,7 +26,7 @@ namespace Silhouette.DataAccess.Domain
         /// <summary>
         /// Rebuilt on each Save or Delete by PopulateAuditItems, which clears it first.
         /// </summary>
-        private readonly List<LogItems> auditItems = new List<LogItems>();
+        private readonly List<AuditLog.LogItems> auditItems = new List<AuditLog.LogItems>();
 
         public CustomFile()
         {

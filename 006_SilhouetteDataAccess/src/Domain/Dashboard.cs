@@ -4,7 +4,6 @@ using Silhouette.DataAccess.Audit;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
 using Silhouette.Shared.Security;
-using Silhouette.Tools;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,4 +1,3 @@
-using Silhouette.DataAccess.Domain.QueryClasses;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;

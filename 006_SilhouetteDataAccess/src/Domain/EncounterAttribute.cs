@@ -197,7 +197,7 @@ namespace Silhouette.DataAccess.Domain
                 this.PopulateAuditItems(false);
                 if (this.auditItems.Count > 0)
                 {
-                    DataAccess.AuditLog.LogChanges(this.auditItems);
+                    AuditLog.LogChanges(this.auditItems);
                 }
             }
             if (this.IsNew)
@@ -248,7 +248,7 @@ namespace Silhouette.DataAccess.Domain
                 this.PopulateAuditItems(hardDelete);
                 if (this.auditItems.Count > 0)
                 {
-                    DataAccess.AuditLog.LogChanges(this.auditItems);
+                    AuditLog.LogChanges(this.auditItems);
                 }
             }
 

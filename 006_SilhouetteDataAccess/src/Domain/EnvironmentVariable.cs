@@ -2,7 +2,6 @@ using System;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Microsoft.Win32;
 using Silhouette.Common.Crypto;
-using Silhouette.DataAccess.Interfaces;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Globalization;
@@ -426,7 +425,7 @@ namespace Silhouette.DataAccess.Domain
                 this.PopulateAuditItems(false);
                 if (this.auditItems.Count > 0)
                 {
-                    DataAccess.AuditLog.LogChanges(this.auditItems);
+                    AuditLog.LogChanges(this.auditItems);
                 }
             }
             // Audit entries are written before the insert or update, so a failed write still
@@ -466,7 +465,7 @@ namespace Silhouette.DataAccess.Domain
                 this.PopulateAuditItems(true);
                 if (this.auditItems.Count > 0)
                 {
-                    DataAccess.AuditLog.LogChanges(this.auditItems);
+                    AuditLog.LogChanges(this.auditItems);
                 }
             }
 

@@ -1,10 +1,8 @@
 namespace Silhouette.DataAccess.Domain
 {
     using Audit;
-    using AuditLog;
     using Silhouette.Common;
     using Silhouette.Shared;
-    using Silhouette.Shared.DataAccess;
     using System;
     using System.Collections.Generic;
     using System.Security.Claims;
@@ -25,7 +23,7 @@ namespace Silhouette.DataAccess.Domain
         /// Filled by PopulateAuditItems and cleared at the start of each call, so it only holds the
         /// entries for the most recent save or delete.
         /// </summary>
-        private readonly List<LogItems> auditItems = new List<LogItems>();
+        private readonly List<AuditLog.LogItems> auditItems = new List<AuditLog.LogItems>();
 
         private Domain.RowClasses.ExternalAuthenticationProvider_rowdata row = null;
 
@@ -219,7 +217,7 @@ namespace Silhouette.DataAccess.Domain
                 this.PopulateAuditItems(false);
                 if (this.auditItems.Count > 0)
                 {
-                    AuditLog.AuditLog.LogChanges(auditItems);
+                    AuditLog.LogChanges(auditItems);
                 }
             }
 
@@ -271,7 +269,7 @@ namespace Silhouette.DataAccess.Domain
 
                 if (this.auditItems.Count > 0)
                 {
-                    AuditLog.AuditLog.LogChanges(auditItems);
+                    AuditLog.LogChanges(auditItems);
                 }
             }
 
@@ -298,7 +296,7 @@ namespace Silhouette.DataAccess.Domain
             Guid? auditLogActionId = Audit.AuditContext.Current?.AuditAction?.AuditLogActionId;
 
 
-            string objectType = AuditLog.AuditLog.GetLoggingType(this.LoggingType);
+            string objectType = AuditLog.GetLoggingType(this.LoggingType);
             // Fallback to originalRow for when Row is null. That case is reached only if Row was
             // set to null after loading.
             Guid objectId = this.Row != null ? this.Row.id : this.originalRow.id;

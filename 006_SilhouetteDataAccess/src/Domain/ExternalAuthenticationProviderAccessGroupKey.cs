@@ -1,10 +1,8 @@
 namespace Silhouette.DataAccess.Domain
 {
     using Audit;
-    using AuditLog;
     using Silhouette.Common;
     using Silhouette.Shared;
-    using Silhouette.Shared.DataAccess;
     using System;
     using System.Collections.Generic;
     using System.Security.Claims;
@@ -26,7 +24,7 @@ namespace Silhouette.DataAccess.Domain
         /// Filled by PopulateAuditItems and cleared at the start of each call, so it only holds the
         /// entries for the most recent save or delete.
         /// </summary>
-        private readonly List<LogItems> auditItems = new List<LogItems>();
+        private readonly List<AuditLog.LogItems> auditItems = new List<AuditLog.LogItems>();
 
         private Domain.RowClasses.ExternalAuthenticationProviderAccessGroupKey_rowdata row = null;
 
@@ -270,7 +268,7 @@ namespace Silhouette.DataAccess.Domain
                 this.PopulateAuditItems(false);
                 if (this.auditItems.Count > 0)
                 {
-                    AuditLog.AuditLog.LogChanges(auditItems);
+                    AuditLog.LogChanges(auditItems);
                 }
             }
 
@@ -320,7 +318,7 @@ namespace Silhouette.DataAccess.Domain
 
                 if (this.auditItems.Count > 0)
                 {
-                    AuditLog.AuditLog.LogChanges(auditItems);
+                    AuditLog.LogChanges(auditItems);
                 }
             }
 
@@ -347,7 +345,7 @@ namespace Silhouette.DataAccess.Domain
             Guid? auditLogActionId = Audit.AuditContext.Current?.AuditAction?.AuditLogActionId;
 
 
-            string objectType = AuditLog.AuditLog.GetLoggingType(this.LoggingType);
+            string objectType = AuditLog.GetLoggingType(this.LoggingType);
             Guid objectId = this.Row != null ? this.Row.id : this.originalRow.id;
 
             // Insert case: every field is logged with an empty old value. The two foreign keys are

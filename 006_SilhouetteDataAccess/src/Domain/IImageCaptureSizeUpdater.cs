@@ -1,12 +1,6 @@
 using log4net;
-using Silhouette.Common.Interface;
-using Silhouette.Common.UtilityClasses;
 using Silhouette.DataAccess.Domain.RowClasses;
-using Silhouette.DataAccess.Exceptions;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Utilities;
-using Silhouette.Licensing.Files;
-using Silhouette.Processing.ImageUtilities;
 
 namespace Silhouette.DataAccess.Domain
 {

@@ -1,5 +1,4 @@
 using System;
-using Silhouette.Common.Interface;
 using Silhouette.DataAccess.Domain.RowClasses;
 
 namespace Silhouette.DataAccess.Domain

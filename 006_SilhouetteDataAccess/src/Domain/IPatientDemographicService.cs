@@ -1,6 +1,4 @@
 using System;
-using Silhouette.Common.LogsFoundation;
-using Silhouette.Common.Utilities;
 using Silhouette.DataAccess.Framework;
 
 namespace Silhouette.DataAccess.Domain

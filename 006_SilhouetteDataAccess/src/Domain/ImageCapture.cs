@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Linq;
 using Silhouette.DataAccess.Audit;
 using Silhouette.Shared.Security;
-using Silhouette.DataAccess.Context;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
 using NodaTime;

@@ -81,8 +81,8 @@ namespace Silhouette.DataAccess.Domain
         /// The list is reused across Save and Delete calls and cleared at the start of each audit
         /// pass, so it only ever holds the entries of the latest pass.
         /// </summary>
-        private readonly System.Collections.Generic.List<Silhouette.AuditLog.AuditLog.LogItems> auditItems 
-            = new System.Collections.Generic.List<Silhouette.AuditLog.AuditLog.LogItems>();
+        private readonly System.Collections.Generic.List<AuditLog.LogItems> auditItems 
+            = new System.Collections.Generic.List<AuditLog.LogItems>();
 
         private MessageAttributeAttributeFile_rowdata originalRow = null;
         
@@ -131,7 +131,7 @@ namespace Silhouette.DataAccess.Domain
                 // insert or update can still leave audit entries behind.
                 PopulateAuditItems(false);
                 if (auditItems.Count > 0) {
-                    Silhouette.AuditLog.AuditLog.LogChanges(auditItems);
+                    AuditLog.LogChanges(auditItems);
                 }
             }
             if (IsNew) {
@@ -167,7 +167,7 @@ namespace Silhouette.DataAccess.Domain
                 // goes through the update branch and logs only fields that changed.
                 PopulateAuditItems(hardDelete);
                 if (auditItems.Count > 0) {
-                    Silhouette.AuditLog.AuditLog.LogChanges(auditItems);
+                    AuditLog.LogChanges(auditItems);
                 }
             }
             // The delete is keyed only on the id; the other row values are not sent, including the
@@ -187,7 +187,7 @@ namespace Silhouette.DataAccess.Domain
             if (Row == null && originalRow == null) { return; }
 
             Guid? auditLogActionId = AuditContext.Current?.AuditAction?.AuditLogActionId;
-            string objectType = Silhouette.AuditLog.AuditLog.GetLoggingType(this.LoggingType);
+            string objectType = AuditLog.GetLoggingType(this.LoggingType);
             // On a hard delete the current row may already be gone, so the id falls back to the
             // snapshot.
             Guid objectId = (Row != null) ? Row.id : originalRow.id;
@@ -287,7 +287,7 @@ namespace Silhouette.DataAccess.Domain
             // On update, a field is logged only if its text form changed. Values that differ but
             // convert to the same text are treated as unchanged.
             if (logAll || oldValueStr != newValueStr) {
-                var logItem = new Silhouette.AuditLog.AuditLog.LogItems(
+                var logItem = new AuditLog.LogItems(
                     objectId, 
                     identity,
                     auditLogControlId, 
@@ -309,7 +309,7 @@ namespace Silhouette.DataAccess.Domain
             string oldValueStr = (oldValue.HasValue) ? oldValue.Value.ToString() : String.Empty;
             string newValueStr = (newValue.HasValue) ? newValue.Value.ToString() : String.Empty;
             if (logAll || oldValueStr != newValueStr) {
-                var logItem = new Silhouette.AuditLog.AuditLog.LogItems(
+                var logItem = new AuditLog.LogItems(
                     objectId,
                     identity,
                 auditLogControlId, 

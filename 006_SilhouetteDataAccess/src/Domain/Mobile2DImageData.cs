@@ -17,8 +17,8 @@ namespace Silhouette.DataAccess.Domain
     /// <summary>Domain object (wrapper) class for "Mobile2DImageData".</summary>
     public class Mobile2DImageData : IDomainObject, ISoftDeletableDomainObject, IVersioned
     {
-        private readonly List<Silhouette.AuditLog.AuditLog.LogItems> auditItems
-            = new List<Silhouette.AuditLog.AuditLog.LogItems>();
+        private readonly List<AuditLog.LogItems> auditItems
+            = new List<AuditLog.LogItems>();
 
         private Mobile2DImageData_rowdata originalRow;
 
@@ -212,7 +212,7 @@ namespace Silhouette.DataAccess.Domain
                 PopulateAuditItems(false);
                 if (auditItems.Count > 0)
                 {
-                    AuditLog.AuditLog.LogChanges(auditItems);
+                    AuditLog.LogChanges(auditItems);
                 }
             }
 
@@ -262,7 +262,7 @@ namespace Silhouette.DataAccess.Domain
                 PopulateAuditItems(hardDelete);
                 if (auditItems.Count > 0)
                 {
-                    AuditLog.AuditLog.LogChanges(auditItems);
+                    AuditLog.LogChanges(auditItems);
                 }
             }
 
@@ -284,7 +284,7 @@ namespace Silhouette.DataAccess.Domain
             }
 
             var auditLogActionId = AuditContext.Current?.AuditAction?.AuditLogActionId;
-            var objectType = AuditLog.AuditLog.GetLoggingType(LoggingType);
+            var objectType = AuditLog.GetLoggingType(LoggingType);
             // After a hard delete the current row may be missing, so the snapshot id is used.
             var objectId = Row != null ? Row.id : originalRow.id;
 
@@ -585,7 +585,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || (oldValueStr != newValueStr))
             {
-                var logItem = new AuditLog.AuditLog.LogItems(
+                var logItem = new AuditLog.LogItems(
                     objectId,
                     identity,
                     auditLogControlId,
@@ -618,7 +618,7 @@ namespace Silhouette.DataAccess.Domain
             var newValueStr = newValue.HasValue ? newValue.Value.ToString() : string.Empty;
             if (logAll || (oldValueStr != newValueStr))
             {
-                var logItem = new AuditLog.AuditLog.LogItems(
+                var logItem = new AuditLog.LogItems(
                     objectId,
                     identity,
                     auditLogControlId,

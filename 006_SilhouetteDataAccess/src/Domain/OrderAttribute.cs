@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using AuditLog;
 using Silhouette.AuditLog;
 using NodaTime;
 
@@ -33,7 +32,7 @@ namespace Silhouette.DataAccess.Domain
         /// <summary>
         /// list of audit items for logging
         /// </summary>
-        private readonly List<LogItems> auditItems = new List<LogItems>();
+        private readonly List<AuditLog.LogItems> auditItems = new List<AuditLog.LogItems>();
 
         private OrderAttribute()
         {
@@ -230,7 +229,7 @@ namespace Silhouette.DataAccess.Domain
 
             Guid? auditActionId = AuditContext.Current?.AuditAction?.AuditLogActionId;
 
-            var type = Silhouette.AuditLog.AuditLog.GetLoggingType(LoggingType);
+            var type = AuditLog.GetLoggingType(LoggingType);
             // The row id is used when a row is present, otherwise the snapshot id, so every entry
             // refers to the same object.
             var id = Row != null ? Row.id : originalRow.id;
@@ -291,7 +290,7 @@ namespace Silhouette.DataAccess.Domain
             if (logAll || oldValueString != newValueString)
             {
                 // In this overload the typed-value slot is null, while the Guid overload fills it.
-                var logItem = new LogItems
+                var logItem = new AuditLog.LogItems
                 (
                     objectId,
                     identity,
@@ -329,7 +328,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldValueString != newValueString)
             {
-                var logItem = new LogItems
+                var logItem = new AuditLog.LogItems
                 (
                     objectId,
                     identity,

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using AuditLog;
 using Silhouette.AuditLog;
 using NodaTime;
 
@@ -30,7 +29,7 @@ namespace Silhouette.DataAccess.Domain
         /// yet saved, and the audit code treats that as creation.
         /// </summary>
         private OrderSeries_rowdata originalRow;
-        private readonly List<LogItems> auditItems = new List<LogItems>();
+        private readonly List<AuditLog.LogItems> auditItems = new List<AuditLog.LogItems>();
         #endregion
         #region Properties
 
@@ -215,7 +214,7 @@ namespace Silhouette.DataAccess.Domain
 
             Guid? auditActionId = AuditContext.Current?.AuditAction?.AuditLogActionId;
 
-            var type = Silhouette.AuditLog.AuditLog.GetLoggingType(LoggingType);
+            var type = AuditLog.GetLoggingType(LoggingType);
             // The id falls back to the snapshot when there is no row, so removal entries still
             // carry the object id.
             var id = Row != null ? Row.id : originalRow.id;
@@ -270,7 +269,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldValueString != newValueString)
             {
-                var logItem = new LogItems
+                var logItem = new AuditLog.LogItems
                 (
                     objectId,
                     identity,
@@ -308,7 +307,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldValueString != newValueString)
             {
-                var logItem = new LogItems
+                var logItem = new AuditLog.LogItems
                 (
                     objectId,
                     identity,

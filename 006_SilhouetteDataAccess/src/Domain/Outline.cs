@@ -4,7 +4,6 @@ using log4net;
 using NodaTime;
 using Silhouette.AuditLog;
 using Silhouette.DataAccess.Domain.RowClasses;
-using Silhouette.DataAccess.Extension;
 using Silhouette.DataAccess.Framework;
 using Silhouette.Shared.Security;
 using Silhouette.Shared.Settings;

@@ -15,7 +15,7 @@ namespace Silhouette.DataAccess.Domain
 		private RowClasses.OutlineDetectionLog_rowdata row;
 		private RowClasses.OutlineDetectionLog_rowdata originalRow;
 
-		private readonly List<Silhouette.AuditLog.LogItems> auditItems = new List<Silhouette.AuditLog.LogItems>();
+		private readonly List<AuditLog.LogItems> auditItems = new List<AuditLog.LogItems>();
 
 		private OutlineDetectionLog()
 		{}
@@ -231,7 +231,7 @@ namespace Silhouette.DataAccess.Domain
             string newStringValue = newValue != null ? System.Convert.ToString(newValue, System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
             if (logAll || oldStringValue != newStringValue)
             {
-                Silhouette.AuditLog.LogItems itemChange = new Silhouette.AuditLog.LogItems(
+                AuditLog.LogItems itemChange = new AuditLog.LogItems(
                     objectId, identity, auditLogControlId, objectProperty, oldStringValue, newStringValue, NodaTime.SystemClock.Instance.GetCurrentInstant(), auditLogActionId: auditLogActionId);
                 auditItems.Add(itemChange);
             }
@@ -246,7 +246,7 @@ namespace Silhouette.DataAccess.Domain
             string newStringValue = newValue.HasValue ? newValue.Value.ToString() : string.Empty;
             if (logAll || oldStringValue != newStringValue)
             {
-                Silhouette.AuditLog.LogItems itemChange = new Silhouette.AuditLog.LogItems(
+                AuditLog.LogItems itemChange = new AuditLog.LogItems(
                     objectId, identity, auditLogControlId, objectProperty, oldStringValue, newStringValue, NodaTime.SystemClock.Instance.GetCurrentInstant(), newValue, auditLogActionId);
                 auditItems.Add(itemChange);
             }

@@ -5,8 +5,6 @@ using System.Globalization;
 using System.Linq;
 using System.Security.Claims;
 using Silhouette.AuditLog;
-using Silhouette.Capture;
-using Silhouette.Common.Client;
 using Silhouette.Common.Util;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Audit;
@@ -14,9 +12,7 @@ using Silhouette.DataAccess.DataTypes;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
 using Silhouette.Shared;
-using Silhouette.Shared.Content.Locality;
 using Silhouette.Shared.Security;
-using Silhouette.Shared.Units;
 using NodaTime;
 
 namespace Silhouette.DataAccess.Domain

@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using log4net;
 using NodaTime;
-using Silhouette.CommonModels.Enums;
-using Silhouette.Common.Enums;
-using Silhouette.Shared.Enums;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Properties;
-using Silhouette.Shared.Exceptions;
-using Silhouette.Shared.Patient.Models;
 
 namespace Silhouette.DataAccess.Domain
 {

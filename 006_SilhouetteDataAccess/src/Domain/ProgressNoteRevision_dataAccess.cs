@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Silhouette.Support;
 using Silhouette.Shared.Security;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Domain.RowClasses;

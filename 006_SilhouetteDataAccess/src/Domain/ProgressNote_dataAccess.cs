@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Silhouette.Support;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;

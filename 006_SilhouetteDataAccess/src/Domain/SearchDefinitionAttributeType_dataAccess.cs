@@ -4,19 +4,12 @@ using System.Collections.Generic;
 using System.Data;
 using Dapper;
 
-using Silhouette.Shared.Entities.Orders;
-using Silhouette.Shared.Entities.Tenants;
 using Silhouette.Processing;
 using Silhouette.DataAccess.DataTypes;
-using Silhouette.DataAccess.Domain.Faking;
-using Silhouette.DataAccess.Domain.ICDClassification;
 using Silhouette.DataAccess.Domain.Interfaces;
-using Silhouette.DataAccess.Domain.ProductConnector;
-using Silhouette.DataAccess.Domain.Sectors;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Domain.RowClasses;
-using Silhouette.DataAccess.Framework.Interfaces;
 
 //suppress warning when there is no `partial` modifier
 #pragma warning disable 109

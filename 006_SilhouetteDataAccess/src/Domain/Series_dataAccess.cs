@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
-using Silhouette.Common.Domain;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;
-using Silhouette.Shared.Util;
 using NodaTime;
 using System.Linq;
 

@@ -1,4 +1,3 @@
-using Silhouette.Shared.Framework;
 
 namespace Silhouette.DataAccess.Domain
 {

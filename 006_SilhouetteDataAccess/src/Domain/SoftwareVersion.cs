@@ -12,8 +12,6 @@ using System.Globalization;
 using System.Linq;
 using System.Security.Claims;
 using Silhouette.Shared.Security;
-using Silhouette.AuditLog.ControlIds;
-using Silhouette.DataAccess.Domain.RowClasses.CachedObjects;
 
 namespace Silhouette.DataAccess.Domain
 {
@@ -24,7 +22,7 @@ namespace Silhouette.DataAccess.Domain
 
         #region private variables
 
-        private readonly List<LogItems> auditItems = new List<LogItems>();
+        private readonly List<AuditLog.LogItems> auditItems = new List<AuditLog.LogItems>();
 
         #endregion
 
@@ -212,7 +210,7 @@ namespace Silhouette.DataAccess.Domain
 
                 if (this.auditItems.Count > 0)
                 {
-                    AuditLog.AuditLog.LogChanges(this.auditItems);
+                    AuditLog.LogChanges(this.auditItems);
                 }
             }
 
@@ -257,7 +255,7 @@ namespace Silhouette.DataAccess.Domain
 
                 if (this.auditItems.Count > 0)
                 {
-                    AuditLog.AuditLog.LogChanges(this.auditItems);
+                    AuditLog.LogChanges(this.auditItems);
                 }
             }
 
@@ -278,7 +276,7 @@ namespace Silhouette.DataAccess.Domain
 
             var auditLogActionId = AuditContext.Current?.AuditAction?.AuditLogActionId;
 
-            var loggingType = AuditLog.AuditLog.GetLoggingType(this.LoggingType);
+            var loggingType = AuditLog.GetLoggingType(this.LoggingType);
             // Row may be null here, so the id falls back to the snapshot.
             var objectId = Row != null ? Row.id : originalRow.id;
 

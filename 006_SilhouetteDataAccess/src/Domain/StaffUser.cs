@@ -1,13 +1,10 @@
 namespace Silhouette.DataAccess.Domain
 {
-    using AuditLog;
     using Framework;
     using Interfaces;
     using Loyc;
-    using Logging;
     using NodaTime;
     using RowClasses;
-    using Security;
     using Security.Cryptography;
     using Shared;
     using Shared.Security;
@@ -18,7 +15,6 @@ namespace Silhouette.DataAccess.Domain
     using System.Security.Claims;
     using System.Text;
     using Audit;
-    using Configuration;
 
     /// <summary>
     /// Class for manipulating StaffUser domain objects
@@ -27,7 +23,7 @@ namespace Silhouette.DataAccess.Domain
     {
         #region Properties
 
-        private readonly List<LogItems> auditItems = new List<LogItems>();
+        private readonly List<AuditLog.LogItems> auditItems = new List<AuditLog.LogItems>();
         private StaffUserPassword currentStaffUserPassword;
 
         /// <summary>

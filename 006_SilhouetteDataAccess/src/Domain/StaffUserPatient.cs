@@ -81,7 +81,7 @@ namespace Silhouette.DataAccess.Domain
            return Load(Database.Instance.StaffUserPatient.SelectByUserAndPatient(userId, patientId));
        }
 
-        private readonly List<LogItems> auditItems = new List<LogItems>();
+        private readonly List<AuditLog.LogItems> auditItems = new List<AuditLog.LogItems>();
 
 
         public Guid Id => Row.id;
@@ -237,7 +237,7 @@ namespace Silhouette.DataAccess.Domain
                 return;
 
             var auditLogActionId = AuditContext.Current?.AuditAction?.AuditLogActionId;
-            var objectType = AuditLog.AuditLog.GetLoggingType(LoggingType);
+            var objectType = AuditLog.GetLoggingType(LoggingType);
             var objectId = Row != null ? Row.id : originalRow.id;
             // No snapshot means the row was never loaded or saved, so it is audited as a creation
             // with an empty old value for every field.

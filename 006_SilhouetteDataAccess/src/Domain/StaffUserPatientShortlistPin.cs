@@ -100,7 +100,7 @@ namespace Silhouette.DataAccess.Domain
 
         private StaffUserPatientShortlistPin_rowdata row;
         private StaffUserPatientShortlistPin_rowdata originalRow;
-        private readonly List<LogItems> auditItems = new List<LogItems>();
+        private readonly List<AuditLog.LogItems> auditItems = new List<AuditLog.LogItems>();
 
         public static bool IsUndefinedId(Guid id) => id.Equals(Guid.Empty);
 
@@ -200,7 +200,7 @@ namespace Silhouette.DataAccess.Domain
                 return;
 
             var auditLogActionId = AuditContext.Current?.AuditAction?.AuditLogActionId;
-            var objectType = AuditLog.AuditLog.GetLoggingType(LoggingType);
+            var objectType = AuditLog.GetLoggingType(LoggingType);
             // Falls back to the snapshot id when Row is null, as on a removal.
             var objectId = Row != null ? Row.id : originalRow.id;
             if (originalRow == null)

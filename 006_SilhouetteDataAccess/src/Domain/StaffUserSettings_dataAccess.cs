@@ -11,8 +11,6 @@ namespace Silhouette.DataAccess.Domain
 	using Silhouette.DataAccess;
 	using Silhouette.DataAccess.Framework;
 	using Silhouette.DataAccess.Domain.RowClasses;
-	using Silhouette.DataAccess.Domain.ReadOnlyClasses;
-	using Silhouette.DataAccess.Framework.Exceptions;
 
 	using Silhouette.DataAccess.Extensions;
 

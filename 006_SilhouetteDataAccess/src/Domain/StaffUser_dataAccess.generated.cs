@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using Silhouette.Shared;
-using Silhouette.Shared.Extensibility;
 using Silhouette.Shared.Security;
 using Silhouette.DataAccess.Domain.Interfaces;
 using Silhouette.DataAccess.Framework;

@@ -245,7 +245,7 @@ namespace Silhouette.DataAccess.Domain
 
 				if (auditItems.Count > 0)
 				{
-					Silhouette.AuditLog.AuditLog.LogChanges(auditItems);
+					AuditLog.LogChanges(auditItems);
 				}
 			}
 
@@ -295,7 +295,7 @@ namespace Silhouette.DataAccess.Domain
 
 				if (auditItems.Count > 0)
 				{
-					Silhouette.AuditLog.AuditLog.LogChanges(auditItems);
+					AuditLog.LogChanges(auditItems);
 				}
 			}
 			// DB write 
@@ -317,7 +317,7 @@ namespace Silhouette.DataAccess.Domain
 			}
 
 			Guid? auditLogActionId = AuditContext.Current?.AuditAction?.AuditLogActionId;
-			string objectType = Silhouette.AuditLog.AuditLog.GetLoggingType(LoggingType);
+			string objectType = AuditLog.GetLoggingType(LoggingType);
 			// When Row is null, the id is taken from the snapshot, so a removed row is still
 			// logged under its own id.
 			Guid objectId = Row != null ? Row.id : originalRow.id;

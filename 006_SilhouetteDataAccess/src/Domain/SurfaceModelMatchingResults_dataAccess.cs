@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using NodaTime;
-using Silhouette.Common.Utils;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;

@@ -1,4 +1,3 @@
-using AuditLog;
 using Silhouette.AuditLog;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;

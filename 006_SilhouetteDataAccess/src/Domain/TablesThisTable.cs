@@ -2,8 +2,6 @@ using JetBrains.Annotations;
 using NodaTime;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Framework.QueryBuilding;
-using Silhouette.DataAccess.Framework.QueryBuilding.WhereConditions;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Claims;
 using System.Globalization;
 
-using Silhouette.Shared.ModSync;
 using NodaTime;
 using Loyc.Collections;
 using Silhouette.Shared.Security;

@@ -5,7 +5,6 @@ using System.Security.Claims;
 using Silhouette.Shared.Security;
 using Silhouette.DataAccess.Domain.RowClasses;
 using System.Globalization;
-using Silhouette.Shared.ModSync;
 using NodaTime;
 using Silhouette.Shared;
 using Silhouette.AuditLog;

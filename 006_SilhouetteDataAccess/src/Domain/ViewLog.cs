@@ -30,7 +30,7 @@ namespace Silhouette.DataAccess.Domain
         /// <summary>
         /// The auditable element rows.
         /// </summary>
-        private readonly System.Collections.Generic.List<Silhouette.DataAccess.Audit.AuditLog.LogItems> auditItems = new System.Collections.Generic.List<Silhouette.DataAccess.Audit.AuditLog.LogItems>();
+        private readonly System.Collections.Generic.List<AuditLog.LogItems> auditItems = new System.Collections.Generic.List<AuditLog.LogItems>();
 
         /// <summary>
         /// The auditable element row.
@@ -333,7 +333,7 @@ namespace Silhouette.DataAccess.Domain
                 // yields an empty list.
                 if (this.auditItems.Count > 0)
                 {
-                    Silhouette.DataAccess.Audit.AuditLog.LogChanges(this.auditItems);
+                    AuditLog.LogChanges(this.auditItems);
                 }
             }
 
@@ -385,7 +385,7 @@ namespace Silhouette.DataAccess.Domain
                 this.PopulateAuditItems(true);
                 if (this.auditItems.Count > 0)
                 {
-                    Silhouette.DataAccess.Audit.AuditLog.LogChanges(this.auditItems);
+                    AuditLog.LogChanges(this.auditItems);
                 }
             }
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Domain.RowClasses;
-using Silhouette.DataAccess.Domain.Meta;
 using Silhouette.DataAccess.Extensions;
 using Dapper;
 using NodaTime;

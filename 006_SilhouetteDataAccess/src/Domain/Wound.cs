@@ -6,18 +6,14 @@ using System.Globalization;
 using System.Security.Claims;
 using NodaTime;
 using Silhouette.AuditLog;
-using Silhouette.Common.Interfaces;
 using Silhouette.Common.Util;
 using Silhouette.DataAccess.Audit;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Framework.Security;
 using Silhouette.DataAccess.Repositories;
 using Silhouette.Shared;
-using Silhouette.Shared.Logging;
 using Silhouette.Shared.Security;
 using Silhouette.Shared.Settings;
-using Silhouette.Shared.Sync.SyncStrategyContracts;
 
 namespace Silhouette.DataAccess.Domain
 {

@@ -14,7 +14,6 @@ using Silhouette.DataAccess.Framework;
 using Silhouette.Shared.Security;
 using Silhouette.DataAccess.Audit;
 using WoundStateEnumerableExtensions = Silhouette.DataAccess.Domain.RowClasses.WoundStateEnumerableExtensions;
-using Silhouette.DataAccess.Queries;
 using ConflictData = Silhouette.DataAccess.Sync.Model.ConflictData;
 
 namespace Silhouette.DataAccess.Domain

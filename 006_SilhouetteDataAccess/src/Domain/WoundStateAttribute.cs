@@ -11,7 +11,6 @@ using Silhouette.DataAccess.Domain.RowClasses;
 using System.Security.Claims;
 using System.Globalization;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Sync.Model;
 using Silhouette.Shared.Security;
 using Silhouette.DataAccess.Audit;
 using WoundStateAttributeEnumerableExtensions = Silhouette.DataAccess.Domain.RowClasses.WoundStateAttributeEnumerableExtensions;

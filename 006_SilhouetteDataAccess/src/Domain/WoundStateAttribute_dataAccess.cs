@@ -8,7 +8,6 @@ using NodaTime;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Row = Silhouette.DataAccess.Domain.RowClasses.WoundStateAttribute_rowdata;
-using Silhouette.DataAccess.Domain.QueryClasses;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Framework;
 

@@ -7,7 +7,6 @@ using NodaTime;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Row = Silhouette.DataAccess.Domain.RowClasses.WoundStateDisplay_rowdata;
-using Silhouette.DataAccess.Domain.QueryClasses;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Framework;
 

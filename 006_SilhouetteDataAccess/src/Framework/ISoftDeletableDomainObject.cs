@@ -1,4 +1,3 @@
-using Silhouette.DataAccess.Framework.Factories;
 
 namespace Silhouette.DataAccess.Framework
 {

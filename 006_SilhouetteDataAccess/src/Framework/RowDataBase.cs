@@ -1,4 +1,3 @@
-using Silhouette.Processing.Domain;
 
 namespace Silhouette.DataAccess.Framework
 {

@@ -1,7 +1,6 @@
 using Dapper;
 using log4net;
 using Silhouette.DataAccess.Framework;
-using Silhouette.Shared.Enums;
 
 namespace Silhouette.DataAccess.Implementation
 {

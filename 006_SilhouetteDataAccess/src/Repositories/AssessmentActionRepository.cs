@@ -5,7 +5,6 @@ using System.Linq;
 
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Framework;
-using Silhouette.Shared.Util;
 
 namespace Silhouette.DataAccess.Repositories
 {

@@ -10,7 +10,6 @@ using NodaTime;
 using Silhouette.DataAccess.DapperTypeHandlers;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Domain.RowClasses;
-using Silhouette.Shared.Util;
 
 namespace Silhouette.DataAccess.Repositories
 {

@@ -7,7 +7,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
-using Silhouette.DataAccess.Repositories.Interfaces;
 
 namespace Silhouette.DataAccess.Repositories
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.Repositories.Interfaces;
 
 namespace Silhouette.DataAccess.Repositories
 {

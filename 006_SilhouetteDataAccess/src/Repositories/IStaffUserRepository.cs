@@ -1,10 +1,8 @@
 using Dapper;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Domain.Interfaces;
-using Silhouette.DataAccess.ExtensionMethods;
 using Silhouette.Shared;
 using Silhouette.Shared.Security;
-using Spark.Base;
 using System;
 using System.Collections.Generic;
 #pragma warning disable 1591

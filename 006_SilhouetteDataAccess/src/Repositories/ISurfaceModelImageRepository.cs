@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Dapper;
 using Silhouette.DataAccess.Domain;
-using Spark.Base;
 
 #pragma warning disable 1591
 namespace Silhouette.DataAccess.Repositories

@@ -1,12 +1,8 @@
 using Dapper;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.Domain.Camera;
-using Silhouette.DataAccess.Domain.Mappers;
-using Silhouette.DataAccess.ExtensionMethods;
 using Silhouette.Processing.Camera;
 using Silhouette.Processing.Camera.FishEyeCorrection;
 using Silhouette.Utilities;
-using Spark.Base;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;

@@ -1,6 +1,5 @@
 using System;
 using Silhouette.DataAccess.Domain;
-using Spark.Base;
 #pragma warning disable 1591
 
 namespace Silhouette.DataAccess.Repositories

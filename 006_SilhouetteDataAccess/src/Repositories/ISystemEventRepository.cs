@@ -2,7 +2,6 @@ using Dapper;
 using Silhouette.DataAccess.Domain;
 using System;
 using System.Collections.Generic;
-using Silhouette.DataAccess.ExtensionMethods;
 #pragma warning disable 1591
 
 namespace Silhouette.DataAccess.Repositories

@@ -2,9 +2,7 @@ using Dapper;
 using System;
 using System.Collections.Generic;
 using Silhouette.Utilities;
-using Silhouette.DataAccess.ExtensionMethods;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.Domain.Mapper;
 #pragma warning disable 1591
 
 namespace Silhouette.DataAccess.Repositories

@@ -1,7 +1,5 @@
 using Dapper;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.Domain.AuditLog;
-using Silhouette.DataAccess.ExtensionMethods;
 using Silhouette.Shared;
 using Silhouette.Shared.Security;
 using System;

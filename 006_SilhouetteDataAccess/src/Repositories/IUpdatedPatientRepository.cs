@@ -2,7 +2,6 @@ using Dapper;
 using System;
 using System.Collections.Generic;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.ExtensionMethods;
 #pragma warning disable 1581
 
 namespace Silhouette.DataAccess.Repositories

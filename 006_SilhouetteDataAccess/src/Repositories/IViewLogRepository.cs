@@ -1,6 +1,5 @@
 using Dapper;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.ExtensionMethods;
 using System;
 using System.Collections.Generic;
 #pragma warning disable 1591

@@ -6,16 +6,9 @@ using Dapper;
 using NodaTime;
 using Silhouette.DataAccess.DataTypes;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.Domain.AuditLog;
-using Silhouette.DataAccess.Domain.AuditLog.Mapper;
-using Silhouette.DataAccess.ExtensionMethods;
-using Silhouette.DataAccess.StaticDataCache;
 using System.Threading.Tasks;
-using Silhouette.DataAccess.Logs;
-using Silhouette.DataAccess.Logs.Enums;
 using Silhouette.Shared;
 using Silhouette.Utilities;
-using Spark.Base;
 
 namespace Silhouette.DataAccess.Repositories
 {

@@ -1,7 +1,6 @@
 using NodaTime;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Repositories.Query;
 using System;
 
 namespace Silhouette.DataAccess.Repositories

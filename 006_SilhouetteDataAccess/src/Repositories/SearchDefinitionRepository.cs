@@ -1,7 +1,6 @@
 using Silhouette.DataAccess.DataTypes;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Framework.Security;
 using System;
 using System.Collections.Generic;
 

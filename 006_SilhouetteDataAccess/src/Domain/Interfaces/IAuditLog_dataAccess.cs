@@ -5,7 +5,7 @@ using Silhouette.DataAccess.Framework;
 namespace Silhouette.DataAccess.Domain.Interfaces
 {
     /// <summary>
-    /// Data-access contract for audit log rows. LogChanges takes items of the global
+    /// Data-access contract for audit log rows. LogChanges takes items of the
     /// AuditLog.LogItems type rather than row classes.
     /// </summary>
     public interface IAuditLog_dataAccess : IDataAccessBase<AuditLog_rowdata>
@@ -14,7 +14,7 @@ namespace Silhouette.DataAccess.Domain.Interfaces
 	    /// Logs the changes for a list of AuditLog items.
 	    /// </summary>
 	    /// <param name="items">The items.</param>
-        void LogChanges(List<global::AuditLog.LogItems> items);
+        void LogChanges(List<AuditLog.LogItems> items);
 
         /// <summary>
         /// Select all AuditLog records for a particular object.

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Queries.Parameters;
 
 namespace Silhouette.DataAccess.Domain.Interfaces
 {

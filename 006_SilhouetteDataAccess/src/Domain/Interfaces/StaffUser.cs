@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using NodaTime;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Queries.Parameters;
-using Silhouette.DataAccess.Services;
 
 namespace Silhouette.DataAccess.Domain.Interfaces
 {

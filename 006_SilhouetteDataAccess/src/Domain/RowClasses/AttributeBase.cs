@@ -1,9 +1,6 @@
 using System;
 using NodaTime;
 using Silhouette.Common;
-using Silhouette.Common.Domain;
-using Silhouette.Common.Log;
-using Silhouette.DataAccess.Domain.AttributeHelpers;
 
 namespace Silhouette.DataAccess.Domain.RowClasses
 {

@@ -7,7 +7,6 @@ using System.Text;
 using Silhouette.DataAccess.DataTypes;
 using Silhouette.DataAccess.Framework;
 using Silhouette.Processing;
-using Silhouette.Security.Cryptography;
 using NodaTime;
 
 namespace Silhouette.DataAccess.Domain.RowClasses {

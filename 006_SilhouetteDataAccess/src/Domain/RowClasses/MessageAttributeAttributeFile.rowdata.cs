@@ -4,7 +4,6 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 	using System.Text;
 
 	using Silhouette.DataAccess.Framework;
-	using Silhouette.DataAccess.Domain.TableClasses;
 
 	/// <summary>
 	/// Table Wrapper Class For MessageAttributeAttributeFile

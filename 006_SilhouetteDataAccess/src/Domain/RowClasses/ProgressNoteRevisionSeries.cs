@@ -1,11 +1,8 @@
 using Silhouette.Common;
 using Silhouette.DataAccess.Framework;
-using Silhouette.Shared.Cryptography;
-using Silhouette.Shared.Objects;
 using System;
 using System.Data.SqlClient;
 using NodaTime;
-using Silhouette.DataAccess.Framework.Cache;
 
 namespace Silhouette.DataAccess.Domain.RowClasses
 {

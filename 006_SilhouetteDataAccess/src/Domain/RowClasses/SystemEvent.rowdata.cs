@@ -4,7 +4,6 @@ namespace Silhouette.DataAccess.Domain.RowClasses
     using System.Text;
     using Framework;
     using NodaTime;
-    using NodaTime.Serialization.SqlServer;
     using Silhouette.DataAccess.Domain.Common;
 
     /// <summary>

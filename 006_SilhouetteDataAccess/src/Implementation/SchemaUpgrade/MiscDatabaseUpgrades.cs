@@ -6,7 +6,6 @@ using Galtetec.Compression.SdrZip;
 using Galtetec.Compression.Zip;
 using Silhouette.Common;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Implementation.Security;
 
 namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
 {

@@ -2,7 +2,6 @@ using Dapper;
 using Silhouette.AuditLog;
 using Silhouette.Common;
 using Silhouette.DataAccess.Framework;
-using Silhouette.Security.Cryptography;
 using log4net;
 using System;
 using System.Collections.Generic;

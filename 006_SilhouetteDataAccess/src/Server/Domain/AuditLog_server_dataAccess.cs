@@ -6,6 +6,8 @@ using Silhouette.DataAccess.Framework;
 
 namespace Silhouette.DataAccess.Server.Domain
 {
+using AuditLog = Silhouette.DataAccess.Domain.AuditLog;
+
 class AuditLog_server_dataAccess : AuditLog_dataAccess, IAuditLog_dataAccess
 {
     public AuditLog_server_dataAccess(IDataAccess dataAccess) : base(dataAccess)

@@ -1,7 +1,6 @@
 namespace Silhouette.DataAccess.Server.Domain
 {
     using NodaTime;
-    using Silhouette.DataAccess.Containers;
     using Silhouette.DataAccess.Domain;
     using Silhouette.DataAccess.Domain.Interfaces;
     using Silhouette.DataAccess.Domain.RowClasses;

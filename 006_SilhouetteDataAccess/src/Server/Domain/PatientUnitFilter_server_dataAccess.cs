@@ -5,7 +5,6 @@ using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Domain.Interfaces;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Framework.Cache;
 using NodaTime;
 
 namespace Silhouette.DataAccess.Server.Domain

@@ -10,7 +10,6 @@ using Silhouette.DataAccess.Domain.Interfaces;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Framework.Cache;
 using Silhouette.Shared.Security;
 using SilhouetteUserInfo = Silhouette.Shared.Security.SilhouetteUserInfo;
 

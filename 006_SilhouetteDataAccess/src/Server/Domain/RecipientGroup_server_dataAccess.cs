@@ -6,7 +6,6 @@ using Silhouette.DataAccess.Domain.Interfaces;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Framework.Cache;
 
 namespace Silhouette.DataAccess.Server.Domain
 {

@@ -3,7 +3,6 @@ using Silhouette.DataAccess.Domain.Interfaces;
 using Silhouette.DataAccess.Server.Domain;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Framework.Cache;
 
 
 namespace Silhouette.DataAccess.Server.Domain

@@ -7,7 +7,6 @@ using Silhouette.DataAccess.Domain.Interfaces;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Server.Domain;
-using Silhouette.License.Interfaces;
 
 namespace Silhouette.DataAccess.Server.Domain
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Domain.RowClasses;
-using Silhouette.DataAccess.Domain.Services;
 
 namespace Silhouette.DataAccess.Export.ViewModels.AnamicalSites
 {

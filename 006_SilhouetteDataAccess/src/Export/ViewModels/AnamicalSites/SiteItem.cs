@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Silhouette.DataAccess.Domain.RowClasses;
-using Silhouette.DataAccess.Domain.Services;
 
 namespace Silhouette.DataAccess.Export.ViewModels.AnamicalSites
 {

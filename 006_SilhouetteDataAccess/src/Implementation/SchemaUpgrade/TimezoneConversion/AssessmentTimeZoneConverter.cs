@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using NodaTime;
 using NodaTime.TimeZones;
-using Silhouette.Shared.Util;
 
 namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.TimezoneConversion
 {

@@ -6,15 +6,14 @@ using System.Security.Claims;
 
 using NodaTime;
 
-using Lanlera.AuditLog;
-using Lanlera.DataAccess.Audit;
-using Lanlera.DataAccess.Domain.RowClasses;
-using Lanlera.DataAccess.Extensions;
-using Lanlera.DataAccess.Framework;
-using Lanlera.DataAccess.Generator;
-using Lanlera.Shared.Security;
+using Silhouette.AuditLog;
+using Silhouette.DataAccess.Audit;
+using Silhouette.DataAccess.Domain.RowClasses;
+using Silhouette.DataAccess.Extensions;
+using Silhouette.DataAccess.Framework;
+using Silhouette.Shared.Security;
 
-namespace Lanlera.DataAccess.Domain
+namespace Silhouette.DataAccess.Domain
 {
 	/// <summary>
 	/// Holds one stored setting that sends an assessment action's result by e-mail. Changes are
@@ -261,32 +260,32 @@ namespace Lanlera.DataAccess.Domain
 			// old value (logAll), including Guid.Empty ids.
 			if (this.originalRow == null)
 			{
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "id",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.Id, null, Row.id, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "isDeleted", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.IsDeleted, null, Row.isDeleted, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "modSyncState", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.ModSyncState, null, Row.modSyncState, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "assessmentActionFk",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.AssessmentActionFk, null, Row.assessmentActionFk, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "attachReport", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.AttachReport, null, Row.attachReport, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "emailTemplateFileFk",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.EmailTemplateFileFk, (Guid?) null, Row.emailTemplateFileFk, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "id",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.Id, null, Row.id, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "isDeleted", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.IsDeleted, null, Row.isDeleted, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "modSyncState", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.ModSyncState, null, Row.modSyncState, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "assessmentActionFk",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.AssessmentActionFk, null, Row.assessmentActionFk, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "attachReport", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.AttachReport, null, Row.attachReport, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "emailTemplateFileFk",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.EmailTemplateFileFk, (Guid?) null, Row.emailTemplateFileFk, true, auditLogActionId);
 			}
 			else if (this.Row == null || hardDelete)
 			{
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "id",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.Id, originalRow.id, null, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "isDeleted", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.IsDeleted, originalRow.isDeleted, null, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "modSyncState", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.ModSyncState, originalRow.modSyncState, null, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "assessmentActionFk",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.AssessmentActionFk, originalRow.assessmentActionFk, null, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "attachReport", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.AttachReport, originalRow.attachReport, null, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "emailTemplateFileFk",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.EmailTemplateFileFk, originalRow.emailTemplateFileFk, null, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "id",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.Id, originalRow.id, null, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "isDeleted", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.IsDeleted, originalRow.isDeleted, null, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "modSyncState", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.ModSyncState, originalRow.modSyncState, null, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "assessmentActionFk",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.AssessmentActionFk, originalRow.assessmentActionFk, null, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "attachReport", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.AttachReport, originalRow.attachReport, null, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "emailTemplateFileFk",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.EmailTemplateFileFk, originalRow.emailTemplateFileFk, null, true, auditLogActionId);
 			}
 			else
 			{
 				// In the update case logAll is false, so only the fields whose invariant-culture
 				// strings differ are recorded.
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "id",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.Id, originalRow.id, Row.id, false, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "isDeleted", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.IsDeleted, originalRow.isDeleted, Row.isDeleted, false, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "modSyncState", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.ModSyncState, originalRow.modSyncState, Row.modSyncState, false, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "assessmentActionFk",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.AssessmentActionFk, originalRow.assessmentActionFk, Row.assessmentActionFk, false, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "attachReport", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.AttachReport, originalRow.attachReport, Row.attachReport, false, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "emailTemplateFileFk",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.EmailTemplateFileFk, originalRow.emailTemplateFileFk, Row.emailTemplateFileFk, false, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "id",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.Id, originalRow.id, Row.id, false, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "isDeleted", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.IsDeleted, originalRow.isDeleted, Row.isDeleted, false, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "modSyncState", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.ModSyncState, originalRow.modSyncState, Row.modSyncState, false, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "assessmentActionFk",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.AssessmentActionFk, originalRow.assessmentActionFk, Row.assessmentActionFk, false, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "attachReport", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.AttachReport, originalRow.attachReport, Row.attachReport, false, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "emailTemplateFileFk",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmail.EmailTemplateFileFk, originalRow.emailTemplateFileFk, Row.emailTemplateFileFk, false, auditLogActionId);
 			}
 		}
 		

@@ -6,15 +6,14 @@ using System.Security.Claims;
 
 using NodaTime;
 
-using Lanlera.AuditLog;
-using Lanlera.DataAccess.Audit;
-using Lanlera.DataAccess.Domain.RowClasses;
-using Lanlera.DataAccess.Extensions;
-using Lanlera.DataAccess.Framework;
-using Lanlera.DataAccess.Generator;
-using Lanlera.Shared.Security;
+using Silhouette.AuditLog;
+using Silhouette.DataAccess.Audit;
+using Silhouette.DataAccess.Domain.RowClasses;
+using Silhouette.DataAccess.Extensions;
+using Silhouette.DataAccess.Framework;
+using Silhouette.Shared.Security;
 
-namespace Lanlera.DataAccess.Domain
+namespace Silhouette.DataAccess.Domain
 {
 	/// <summary>
 	/// Links an e-mail output setting to a recipient group. It uses the same snapshot, audit and
@@ -228,30 +227,30 @@ namespace Lanlera.DataAccess.Domain
 			// through the Guid? overload so that the referenced id is attached.
 			if (this.originalRow == null)
 			{
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "id",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.Id,null, Row.id, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "recipientGroupFk", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.RecipientGroupFk, (Guid?) null, Row.recipientGroupFk, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "assessmentActionOutputEmailFk",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.AssessmentActionOutputEmailFk, (Guid?) null, Row.assessmentActionOutputEmailFk, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "isDeleted", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.IsDeleted, null, Row.isDeleted, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "modSyncState", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.ModSyncState, null, Row.modSyncState, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "id",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.Id,null, Row.id, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "recipientGroupFk", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.RecipientGroupFk, (Guid?) null, Row.recipientGroupFk, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "assessmentActionOutputEmailFk",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.AssessmentActionOutputEmailFk, (Guid?) null, Row.assessmentActionOutputEmailFk, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "isDeleted", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.IsDeleted, null, Row.isDeleted, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "modSyncState", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.ModSyncState, null, Row.modSyncState, true, auditLogActionId);
 
 			}
 			else if (this.Row == null || hardDelete)
 			{
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "id",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.Id, originalRow.id, null, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "recipientGroupFk", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.RecipientGroupFk, originalRow.recipientGroupFk, (Guid?) null, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "assessmentActionOutputEmailFk",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.AssessmentActionOutputEmailFk, originalRow.assessmentActionOutputEmailFk, (Guid?) null, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "isDeleted", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.IsDeleted, originalRow.isDeleted, null, true, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "modSyncState", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.ModSyncState, originalRow.modSyncState, null, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "id",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.Id, originalRow.id, null, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "recipientGroupFk", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.RecipientGroupFk, originalRow.recipientGroupFk, (Guid?) null, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "assessmentActionOutputEmailFk",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.AssessmentActionOutputEmailFk, originalRow.assessmentActionOutputEmailFk, (Guid?) null, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "isDeleted", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.IsDeleted, originalRow.isDeleted, null, true, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "modSyncState", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.ModSyncState, originalRow.modSyncState, null, true, auditLogActionId);
 			}
 			else
 			{
 				// For updates only the fields whose string form changed produce entries. An
 				// unchanged row logs nothing, and the log call is then skipped.
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "id",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.Id, originalRow.id, Row.id, false, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "recipientGroupFk", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.RecipientGroupFk, originalRow.recipientGroupFk, Row.recipientGroupFk, false, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "assessmentActionOutputEmailFk",Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.AssessmentActionOutputEmailFk, originalRow.assessmentActionOutputEmailFk, Row.assessmentActionOutputEmailFk, false, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "isDeleted", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.IsDeleted, originalRow.isDeleted, Row.isDeleted, false, auditLogActionId);
-				this.AddAuditItemIfRequired(identity, objectId, objectType, "modSyncState", Lanlera.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.ModSyncState, originalRow.modSyncState, Row.modSyncState, false, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "id",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.Id, originalRow.id, Row.id, false, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "recipientGroupFk", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.RecipientGroupFk, originalRow.recipientGroupFk, Row.recipientGroupFk, false, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "assessmentActionOutputEmailFk",Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.AssessmentActionOutputEmailFk, originalRow.assessmentActionOutputEmailFk, Row.assessmentActionOutputEmailFk, false, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "isDeleted", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.IsDeleted, originalRow.isDeleted, Row.isDeleted, false, auditLogActionId);
+				this.AddAuditItemIfRequired(identity, objectId, objectType, "modSyncState", Silhouette.AuditLog.AuditLogControlIds.AssessmentActionOutputEmailRecipientGroup.ModSyncState, originalRow.modSyncState, Row.modSyncState, false, auditLogActionId);
 			}
 		}
 		

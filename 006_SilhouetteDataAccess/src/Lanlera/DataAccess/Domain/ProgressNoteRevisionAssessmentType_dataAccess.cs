@@ -4,12 +4,12 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Dapper;
 using NodaTime;
-using Lanlera.Common;
-using Lanlera.DataAccess.Framework;
-using Lanlera.DataAccess.Domain.RowClasses;
-using Lanlera.DataAccess.Extensions;
+using Silhouette.Common;
+using Silhouette.DataAccess.Framework;
+using Silhouette.DataAccess.Domain.RowClasses;
+using Silhouette.DataAccess.Extensions;
 
-namespace Lanlera.DataAccess.Domain
+namespace Silhouette.DataAccess.Domain
 {
 	/// <summary>
 	/// Data access for rows linking a progress note revision to an assessment type. Rows are

@@ -10,7 +10,6 @@ using Silhouette.Common.Util;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Implementation.SchemaUpgrade.TimezoneConversion;
 using Silhouette.License;
-using Silhouette.Shared.Framework;
 
 
 namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema

@@ -6,8 +6,6 @@ using Dapper;
 using Silhouette.Common;
 using Silhouette.Common.Util;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.ProductVersion;
-using Silhouette.License.Remote;
 
 namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
 {

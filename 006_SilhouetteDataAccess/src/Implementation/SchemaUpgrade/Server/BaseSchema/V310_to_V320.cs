@@ -5,8 +5,6 @@ using System.IO;
 using System.Linq;
 using Dapper;
 using log4net;
-using Silhouette.Common.DataObject;
-using Silhouette.Common.Process;
 using Silhouette.Common.Util;
 using Silhouette.DataAccess.Framework;
 using NodaTime;

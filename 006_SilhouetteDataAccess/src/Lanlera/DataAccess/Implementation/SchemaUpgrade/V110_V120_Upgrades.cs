@@ -4,14 +4,11 @@ using System.Linq;
 
 using log4net;
 
-using Lanlera.Common;
-using Lanlera.DataAccess.Framework;
-using Lanlera.DataAccess.Implementation.Attributes;
-using Lanlera.Shared.DataObjects;
+using Silhouette.Common;
+using Silhouette.DataAccess.Framework;
 
-using Lanlera.DataAccess.Dapper;
 
-namespace Lanlera.DataAccess.Implementation.SchemaUpgrade
+namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
 {
     /// <summary>
     /// This class upgrades the schema and data from V110 to V120 through the DatabaseUpgradeItem
