@@ -122,7 +122,7 @@ namespace Silhouette.DataAccess.Domain
 				command.AddParameterWithValue( "@changedDate", DbType.DateTime, nullForNothing( row.changedDate ) );
 				// The sync state is reduced to two outcomes. A row already MarkedForResend stays
 				// marked; every other state, whatever its value, is written as UpToDate.
-				command.AddParameterWithValue( "@modSyncState", DbType.Int32, (int)(row.modSyncState == (int) ModSyncState.MarkedForResend ? ModSyncState.MarkedForResend : ModSyncState.UpToDate) );
+				command.AddParameterWithValue( "@modSyncState", DbType.Int32, (int)(row.modSyncState == (int) ModSyncState.New ? ModSyncState.New : ModSyncState.Changed) );
 				command.AddParameterWithValue( "@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc() );
 				command.AddParameterWithValue( "@auditLogActionFk", DbType.Guid, nullForNothing( row.auditLogActionFk ) );
 				command.AddParameterWithValue( "@clientId", DbType.String, nullForNothing( row.clientId ) );

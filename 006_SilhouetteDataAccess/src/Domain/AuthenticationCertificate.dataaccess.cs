@@ -64,7 +64,7 @@ namespace Silhouette.DataAccess.Domain
 				command.AddParameterWithValue( "@data", DbType.Binary, nullForNothing( row.data ) );
 				// Only an explicit MarkedForResend survives an update. Any other state is reset to
 				// UpToDate, so an edit clears a pending send unless the caller marked the row.
-				command.AddParameterWithValue( "@modSyncState", DbType.Int32, (int)(row.modSyncState == (int) ModSyncState.MarkedForResend ? ModSyncState.MarkedForResend : ModSyncState.UpToDate) );
+				command.AddParameterWithValue( "@modSyncState", DbType.Int32, (int)(row.modSyncState == (int) ModSyncState.New ? ModSyncState.New : ModSyncState.Changed) );
 				command.AddParameterWithValue( "@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc() );
 				command.AddParameterWithValue( "@isDeleted", DbType.Boolean, nullForNothing( row.isDeleted ) );
 				DoQuery(command);

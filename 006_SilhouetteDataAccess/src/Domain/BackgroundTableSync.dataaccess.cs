@@ -56,7 +56,7 @@ namespace Silhouette.DataAccess.Domain
 				command.AddParameterWithValue( "@state", DbType.Int32, nullForNothing( row.state ) );
 				// A MarkedForResend value is kept. Any other value is written back as UpToDate on
 				// every update.
-				command.AddParameterWithValue( "@modSyncState", DbType.Int32, (int)(row.modSyncState == (int) ModSyncState.MarkedForResend ? ModSyncState.MarkedForResend : ModSyncState.UpToDate) );
+				command.AddParameterWithValue( "@modSyncState", DbType.Int32, (int)(row.modSyncState == (int) ModSyncState.New ? ModSyncState.New : ModSyncState.Changed) );
 				command.AddParameterWithValue( "@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc() );
 				command.AddParameterWithValue( "@order", DbType.Int32, nullForNothing( row.order ) );
 				DoQuery(command);

@@ -58,7 +58,7 @@ namespace Silhouette.DataAccess.Domain
 				cmd.AddParameterWithValue("@template", DbType.String, nullForNothing(row.template));
 				// Any sync state other than Modified is stored as MasterInProgress, so an update
 				// never writes back a state such as the row's original one.
-				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == SyncState.Modified ? (int) SyncState.Modified : (int) SyncState.MasterInProgress));
+				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
 				cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 				DoQuery(cmd);

@@ -75,7 +75,7 @@ namespace Silhouette.DataAccess.Domain
 				cmd.AddParameterWithValue("@units", DbType.String, nullForNothing(row.units));
 				cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				// As with Dashboard, any state other than Modified is stored as MasterInProgress.
-				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == SyncState.Modified ? (int) SyncState.Modified : (int) SyncState.MasterInProgress));
+				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
 				cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 				cmd.AddParameterWithValue("@ApplyShortlistFilter", DbType.Boolean, nullForNothing(row.ApplyShortlistFilter));
 				// dateOfBirth may be null on the way in and on the way out. It is the only non-key

@@ -83,7 +83,7 @@ namespace Silhouette.DataAccess.Domain {
 				command.AddParameterWithValue("@points", DbType.Binary, nullForNothing(row.points));
 				// Any state other than InSync is collapsed to DataChanged, so an update can only
 				// leave a row in sync or mark it changed.
-				command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == ModSyncState.InSync ? (int)ModSyncState.InSync : (int)ModSyncState.DataChanged));
+				command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
 				command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 				DoQuery(command);

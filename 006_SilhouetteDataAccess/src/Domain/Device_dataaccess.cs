@@ -57,7 +57,7 @@ namespace Silhouette.DataAccess.Domain {
 				command.AddParameterWithValue("@id", DbType.Guid, row.id);
 				command.AddParameterWithValue("@deviceId", DbType.String, nullForNothing(row.deviceId));
 				// Anything but InSync is written as DataChanged.
-				command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == ModSyncState.InSync ? (int)ModSyncState.InSync : (int)ModSyncState.DataChanged));
+				command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
 				command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 				DoQuery(command);

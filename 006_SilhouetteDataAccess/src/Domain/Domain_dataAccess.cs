@@ -59,7 +59,7 @@ namespace Silhouette.DataAccess.Domain {
 				// An update keeps a row in Conflict and moves every other state to Updated, so an
 				// edit made while a sync conflict is open never clears the conflict. Whatever
 				// modSyncState the caller set besides Conflict is ignored here.
-				command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.Conflict) ? (int)ModSyncState.Conflict : (int)ModSyncState.Updated);
+				command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New) ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 				command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 				DoQuery(command);
@@ -229,7 +229,7 @@ namespace Silhouette.DataAccess.Domain {
 				command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				// As in the other tables, a row in Conflict stays in Conflict, and any other state
 				// becomes Updated.
-				command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.Conflict) ? (int)ModSyncState.Conflict : (int)ModSyncState.Updated);
+				command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New) ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 				command.AddParameterWithValue("@objectId", DbType.Guid, nullForNothing(row.objectId));
 				DoQuery(command);
 			}
@@ -309,7 +309,7 @@ namespace Silhouette.DataAccess.Domain {
 				command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 				// The same conflict rule as elsewhere: Conflict is kept, and every other state
 				// becomes Updated.
-				command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.Conflict) ? (int)ModSyncState.Conflict : (int)ModSyncState.Updated);
+				command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New) ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 				command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				DoQuery(command);
 			}

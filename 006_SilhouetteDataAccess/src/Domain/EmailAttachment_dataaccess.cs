@@ -64,7 +64,7 @@ namespace Silhouette.DataAccess.Domain {
 				command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 				command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				// Any state other than InSync is stored as DataChanged.
-				command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == ModSyncState.InSync ? (int)ModSyncState.InSync : (int)ModSyncState.DataChanged));
+				command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
 				DoQuery(command);
 			}
 			

@@ -55,7 +55,7 @@ namespace Silhouette.DataAccess.Domain
                 command.AddParameterWithValue("@value", DbType.String, nullForNothing(row.value));
                 // Queued stays queued; any other state is written as modified, marking the row for
                 // syncing.
-                command.AddParameterWithValue("@modSyncState",DbType.Int32, ((int)row.modSyncState == (int)ModSyncState.queued ? (int)ModSyncState.queued : (int)ModSyncState.modified));
+                command.AddParameterWithValue("@modSyncState",DbType.Int32, ((int)row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
                 command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
                 DoQuery(command);            
@@ -82,7 +82,7 @@ namespace Silhouette.DataAccess.Domain
                 Instant lastServerChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(ixserverChangeDate));
                 bool isDeleted = reader.GetBoolean(ixisDeleted);
                 ModSyncState modSyncState = (ModSyncState)tempMod;
-                EncounterAttribute_rowdata row = new EncounterAttribute_rowdata(id, modSyncState, lastServerChangeDate);
+                EncounterAttribute_rowdata row = new EncounterAttribute_rowdata(id, (int)modSyncState, lastServerChangeDate);
                 // Both foreign keys and value are read without null checks, so a null in any of
                 // them throws.
                 row.encounterFk = reader.GetGuid(ixencounterFk);

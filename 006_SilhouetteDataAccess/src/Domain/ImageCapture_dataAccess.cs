@@ -235,7 +235,7 @@ namespace Silhouette.DataAccess.Domain
                 cmd.AddParameterWithValue("@id", DbType.Guid, row.id);
                 cmd.AddParameterWithValue("@date", DbType.DateTime, nullForNothing(row.date));
                 // Any state other than ServerSyncOnly is written back as OriginalValue.
-                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncStateEnum.ServerSyncOnly ? (int)ModSyncStateEnum.ServerSyncOnly : (int)ModSyncStateEnum.OriginalValue);
+                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed);
                 cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
                 cmd.AddParameterWithValue("@capturedByStaffUserFk", DbType.Guid, nullForNothing(row.capturedByStaffUserFk));

@@ -67,7 +67,7 @@ namespace Silhouette.DataAccess.Domain
                 cmd.AddParameterWithValue("@showInBucket", DbType.Boolean, nullForNothing(row.showInBucket));
                 cmd.AddParameterWithValue("@description", DbType.String, nullForNothing(row.description));
                 // Only ServerSyncOnly is kept. Every other state is saved as OriginalValue.
-                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncStateEnum.ServerSyncOnly ? (int)ModSyncStateEnum.ServerSyncOnly : (int)ModSyncStateEnum.OriginalValue);
+                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed);
                 cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
                 cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 DoQuery(cmd);

@@ -77,7 +77,7 @@ namespace Silhouette.DataAccess.Domain
                 // A row already pending sync stays pending; any other state, including a fresh or
                 // synced row, becomes LocallyModified so the change is picked up for
                 // synchronisation.
-                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState==DataAccessSyncState.SyncPending) ? DataAccessSyncState.SyncPending : DataAccessSyncState.LocallyModified);
+                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState==(int)ModSyncState.New) ? (int)ModSyncState.New : (int)ModSyncState.Changed);
                 cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 

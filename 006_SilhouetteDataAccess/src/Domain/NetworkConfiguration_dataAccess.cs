@@ -71,7 +71,7 @@ namespace Silhouette.DataAccess.Domain
                 cmd.AddParameterWithValue("@networkKey", DbType.String, nullForNothing(row.networkKey));
                 // SyncPending is kept as is; any other state is replaced by LocallyModified so the
                 // record is synchronised.
-                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState==DataAccessSyncState.SyncPending) ? DataAccessSyncState.SyncPending : DataAccessSyncState.LocallyModified);
+                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState==(int)ModSyncState.New) ? (int)ModSyncState.New : (int)ModSyncState.Changed);
                 cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 

@@ -65,7 +65,7 @@ namespace Silhouette.DataAccess.Domain
                 cmd.AddParameterWithValue("@orderFk", DbType.Guid, nullForNothing(row.orderFk));
                 cmd.AddParameterWithValue("@value", DbType.String, nullForNothing(row.value));
                 // Keeps SyncPending, otherwise marks the row LocallyModified for synchronisation.
-                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState==DataAccessSyncState.SyncPending) ? DataAccessSyncState.SyncPending : DataAccessSyncState.LocallyModified);
+                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState==(int)ModSyncState.New) ? (int)ModSyncState.New : (int)ModSyncState.Changed);
                 cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 

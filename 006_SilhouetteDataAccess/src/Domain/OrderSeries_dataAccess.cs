@@ -64,7 +64,7 @@ namespace Silhouette.DataAccess.Domain
                 cmd.AddParameterWithValue("@orderFk", DbType.Guid, nullForNothing(row.orderFk));
                 cmd.AddParameterWithValue("@seriesFk", DbType.Guid, nullForNothing(row.seriesFk));
                 // Keeps SyncPending, otherwise marks the row LocallyModified for synchronisation.
-                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState==DataAccessSyncState.SyncPending) ? DataAccessSyncState.SyncPending : DataAccessSyncState.LocallyModified);
+                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState==(int)ModSyncState.New) ? (int)ModSyncState.New : (int)ModSyncState.Changed);
                 cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 

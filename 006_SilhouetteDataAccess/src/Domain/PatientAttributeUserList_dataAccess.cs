@@ -65,7 +65,7 @@ namespace Silhouette.DataAccess.Domain
                 command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
                 // A row still NotSynchronized stays that way. Any other state, including one
                 // already synchronized, becomes ModifiedFromMobile.
-                command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState != (Int32)SyncState.NotSynchronized) ? (Int32)SyncState.ModifiedFromMobile : (Int32)SyncState.NotSynchronized);
+                command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState != (Int32)ModSyncState.New) ? (Int32)ModSyncState.Changed : (Int32)ModSyncState.New);
                 command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 DoQuery(command);
             }

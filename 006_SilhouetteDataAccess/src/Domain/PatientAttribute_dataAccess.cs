@@ -178,7 +178,7 @@ namespace Silhouette.DataAccess.Domain
                 command.AddParameterWithValue("@value", DbType.String, nullForNothing(row.value));
                 // NotSynchronized is kept as is. Every other state is rewritten to
                 // ModifiedFromMobile.
-                command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState != (Int32)SyncState.NotSynchronized) ? (Int32)SyncState.ModifiedFromMobile : (Int32)SyncState.NotSynchronized);
+                command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState != (Int32)ModSyncState.New) ? (Int32)ModSyncState.Changed : (Int32)ModSyncState.New);
                 command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
                 command.AddParameterWithValue("@patientNoteFk", DbType.Guid, nullForNothing(row.patientNoteFk));

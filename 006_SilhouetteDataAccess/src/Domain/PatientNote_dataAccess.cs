@@ -97,7 +97,7 @@ namespace Silhouette.DataAccess.Domain
                 command.AddParameterWithValue("@patientFk", DbType.Guid, nullForNothing(row.patientFk));
                 command.AddParameterWithValue("@assessmentTypeVersionFk", DbType.Guid, nullForNothing(row.assessmentTypeVersionFk));
                 // Keeps NotSynchronized and turns any other state into ModifiedFromMobile.
-                command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState != (Int32)SyncState.NotSynchronized) ? (Int32)SyncState.ModifiedFromMobile : (Int32)SyncState.NotSynchronized);
+                command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState != (Int32)ModSyncState.New) ? (Int32)ModSyncState.Changed : (Int32)ModSyncState.New);
                 command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
                 DoQuery(command);

@@ -61,7 +61,7 @@ namespace Silhouette.DataAccess.Domain
                 updateStatement.AddParameterWithValue("@staffUserFk", DbType.Guid, nullForNothing(row.staffUserFk));
                 // A row already marked Merged keeps that state. Any other state becomes
                 // ModifiedOnServer, so a sync pass can tell that the server changed the row.
-                updateStatement.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncStateEnum.Merged ? (int)ModSyncStateEnum.Merged : (int)ModSyncStateEnum.ModifiedOnServer); 
+                updateStatement.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed); 
                 updateStatement.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 updateStatement.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
                 DoQuery(updateStatement);

@@ -51,7 +51,7 @@ namespace Silhouette.DataAccess.Domain
                 updateStatement.AddParameterWithValue("@unitFk", DbType.Guid, nullForNothing(row.unitFk));
                 // Merged is kept and every other state becomes ModifiedOnServer, the same rule the
                 // criteria table uses.
-                updateStatement.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncStateEnum.Merged ? (int)ModSyncStateEnum.Merged : (int)ModSyncStateEnum.ModifiedOnServer); 
+                updateStatement.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed); 
                 updateStatement.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 DoQuery(updateStatement);
             }

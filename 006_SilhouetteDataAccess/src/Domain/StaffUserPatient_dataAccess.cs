@@ -201,7 +201,7 @@ namespace Silhouette.DataAccess.Domain
 				cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				// Unsynced stays Unsynced, since the row has never been synced. Any other state
 				// becomes Modified so the change is picked up on the next sync.
-				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.Unsynced ? (int)ModSyncState.Unsynced : (int)ModSyncState.Modified);
+				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 
 				this.DoQuery(cmd);
 			}

@@ -55,7 +55,7 @@ namespace Silhouette.DataAccess.Domain
 				cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				// Rows that have never been synced stay Unsynced. Every other row is marked
 				// Modified.
-				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.Unsynced ? (int)ModSyncState.Unsynced : (int)ModSyncState.Modified);
+				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 
 				this.DoQuery(cmd);
 			}

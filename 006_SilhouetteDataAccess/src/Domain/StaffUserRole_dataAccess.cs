@@ -85,7 +85,7 @@ namespace Silhouette.DataAccess.Domain
                 cmd.AddParameterWithValue("@roleFk", DbType.Guid, base.nullForNothing(row.roleFk));
                 // Unsynced is kept, since the row has never been synced. Any other state is marked
                 // Modified so the next sync picks up the change.
-                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.Unsynced ? (int)ModSyncState.Unsynced : (int)ModSyncState.Modified);
+                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed);
                 cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, base.nullForNothing(row.isDeleted));
 

@@ -66,7 +66,7 @@ namespace Silhouette.DataAccess.Domain
 				commandWoundAttributeUserList_1.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 				// Sent is kept as Sent. Every other incoming state becomes Modified so that the
 				// change is synced.
-				commandWoundAttributeUserList_1.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.Sent ? (int)ModSyncState.Sent : (int)ModSyncState.Modified));
+				commandWoundAttributeUserList_1.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
 				commandWoundAttributeUserList_1.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				DoQuery(commandWoundAttributeUserList_1);
 			}

@@ -186,7 +186,7 @@ namespace Silhouette.DataAccess.Domain
 				commandWoundAttribute_1.AddParameterWithValue("@value", DbType.String, nullForNothing(row.value));
 				// Sent is preserved. Every other state is written as Modified, which marks the row
 				// for the next sync.
-				commandWoundAttribute_1.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.Sent ? (int)ModSyncState.Sent : (int)ModSyncState.Modified));
+				commandWoundAttribute_1.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
 				commandWoundAttribute_1.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				commandWoundAttribute_1.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 				commandWoundAttribute_1.AddParameterWithValue("@seriesFk", DbType.Guid, nullForNothing(row.seriesFk));

@@ -87,7 +87,7 @@ namespace Silhouette.DataAccess.Domain
 				commandWoundGraphStaffUserList_1.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 				// A row already marked Sent stays Sent. Any other state, including one not yet
 				// synced, is written as Modified, so the next sync picks up this change.
-				commandWoundGraphStaffUserList_1.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.Sent ? (int)ModSyncState.Sent : (int)ModSyncState.Modified));
+				commandWoundGraphStaffUserList_1.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
 				commandWoundGraphStaffUserList_1.AddParameterWithValue("@serverChangeDate", DbType.DateTime, nullForNothing(row.serverChangeDate.ToDateTimeUtc()));
 				commandWoundGraphStaffUserList_1.AddParameterWithValue("@isAreaReductionVisible", DbType.Boolean, nullForNothing(row.isAreaReductionVisible));
 				commandWoundGraphStaffUserList_1.AddParameterWithValue("@isGestationalAgeCorrected", DbType.Boolean, nullForNothing(row.isGestationalAgeCorrected));

@@ -76,7 +76,7 @@ namespace Silhouette.DataAccess.Domain
 				commandWoundGraph_1.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 				// Sent stays Sent. Any other state is written as Modified so that the edit is
 				// synced.
-				commandWoundGraph_1.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.Sent ? (int)ModSyncState.Sent : (int)ModSyncState.Modified));
+				commandWoundGraph_1.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
 				commandWoundGraph_1.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				commandWoundGraph_1.AddParameterWithValue("@isAreaReductionVisible", DbType.Boolean, nullForNothing(row.isAreaReductionVisible));
 				commandWoundGraph_1.AddParameterWithValue("@attributeTypeKey", DbType.Guid, nullForNothing(row.attributeTypeKey));

@@ -178,7 +178,7 @@ namespace Silhouette.DataAccess.Domain
                 cmd.AddParameterWithValue("@patientFk", DbType.Guid, nullForNothing(row.patientFk) );
                 // A row already marked _MODIFIED_DIRTY keeps that state; any other state is stored
                 // as _MODIFIED.
-                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState==(int)EntityModifiedState._MODIFIED_DIRTY? (int)EntityModifiedState._MODIFIED_DIRTY : (int)EntityModifiedState._MODIFIED));
+                cmd.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState==(int)ModSyncState.New? (int)ModSyncState.New : (int)ModSyncState.Changed));
                 cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc() );
                 cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted) );					cmd.AddParameterWithValue("@anatomyFk", DbType.Guid, nullForNothing(row.anatomyFk) );					cmd.AddParameterWithValue("@auxText", DbType.String, nullForNothing(row.auxText) );					cmd.AddParameterWithValue("@woundIndex", DbType.Int32, nullForNothing(row.woundIndex) );					cmd.AddParameterWithValue("@lastCentralChangeDate", DbType.DateTime, nullForNothing(row.lastCentralChangeDate) );					cmd.AddParameterWithValue("@baselineDate", DbType.DateTimeOffset, nullForNothing(row.baselineDate) );					cmd.AddParameterWithValue("@baselineTimeZoneId", DbType.String, nullForNothing(row.baselineTimeZoneId) );
                 

@@ -180,7 +180,7 @@ namespace Silhouette.DataAccess.Framework
                 command.AddParameterWithValue("@id", DbType.Guid, id);
                 // A missing row gives null and the status NotFound. isDeleted = 1 means InActive.
                 bool? result = (bool?) this.DoScalarQuery(command);
-                if(result != null) return result.Value ? DomainObjectStatus.InActive : DomainObjectStatus.Active;
+                if(result != null) return result.Value ? DomainObjectStatus.Inactive : DomainObjectStatus.Active;
                 return DomainObjectStatus.NotFound;
             }
         }

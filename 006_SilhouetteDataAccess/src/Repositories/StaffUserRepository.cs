@@ -147,7 +147,7 @@ namespace Silhouette.DataAccess.Repositories
         /// <param name="medicalCredentials">The user's medical credentials.</param>
         /// <returns>A <see cref="StaffUser"/> instance.</returns>
         StaffUser Create(string userName, string firstName, string middleName, string lastName, string phoneNumber,
-                string email, StaffUserStatus status, UserType userType, string medicalCredentials);
+                string email, StaffUserStatus status, UserType userType, string medicalCredentials = null);
 
         /// <summary>
         /// Updates an existing user.
@@ -166,7 +166,7 @@ namespace Silhouette.DataAccess.Repositories
         /// <returns>A <see cref="StaffUser"/> instance.</returns>
         StaffUser Update(Guid id, string userName, string firstName, string middleName, string lastName, string phoneNumber,
                 string email, bool forcePasswordChange, StaffUserStatus status, UserType userType,
-                string medicalCredentials);
+                string medicalCredentials = null);
 
         /// <summary>
         /// Updates an existing user medical credentials.

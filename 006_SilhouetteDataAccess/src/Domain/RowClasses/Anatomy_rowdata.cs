@@ -30,7 +30,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// A new row gets a fresh id, the dirty sync state and Instant.MinValue until the server
 		/// stamps a change date.
 		/// </summary>
-		public Anatomy_rowdata() : this(Guid.NewGuid(), (int)EntityModifiedState._MODIFIED_DIRTY, Instant.MinValue) {}
+		public Anatomy_rowdata() : this(Guid.NewGuid(), (int)ModSyncState.New, Instant.MinValue) {}
 		public Anatomy_rowdata(Guid id, int modSyncState, Instant serverChangeDate) : base()
 		{
 			this.id = id;

@@ -183,7 +183,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         /// <summary>
         /// Initializes a new instance of the <see cref="T:System.Object"/> class.
         /// </summary>
-        public AttributeType_rowdata() : this(Guid.NewGuid(), (int)SyncState.added, Instant.MinValue) { }
+        public AttributeType_rowdata() : this(Guid.NewGuid(), (int)ModSyncState.New, Instant.MinValue) { }
 
         /// <summary>
         /// Constructor

@@ -49,7 +49,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         /// <summary>
         /// Initializes a new instance of the <see cref="T:System.Object"/> class.
         /// </summary>
-        public AuditLogControl_rowdata() : this(Guid.NewGuid(), (int)SyncState.added, Instant.MinValue) { }
+        public AuditLogControl_rowdata() : this(Guid.NewGuid(), (int)ModSyncState.New, Instant.MinValue) { }
 
         /// <summary>
         /// Constructor

@@ -58,7 +58,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// <summary/>
 		public AuditLog_rowdata() : this(
 			id: Guid.NewGuid(),
-			modSyncState: 2, // ModSyncState.Default
+			modSyncState: 2, // ModSyncState.New
 			serverChangeDate: Instant.MinValue)
 		{
 		}

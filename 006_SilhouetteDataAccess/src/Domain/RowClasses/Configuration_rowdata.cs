@@ -37,7 +37,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// <summary/>
 		public Configuration_rowdata() : this(
 			id: Guid.NewGuid(),
-			modSyncState: 2, // ModSyncState.Default
+			modSyncState: 2, // ModSyncState.New
 			serverChangeDate: Instant.MinValue)
 		{
 		}

@@ -38,7 +38,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// <summary/>
 		public Dashboard_rowdata() : this(
 			id: Guid.NewGuid(),
-			modSyncState: 2, // ModSyncState.Default
+			modSyncState: 2, // ModSyncState.New
 			serverChangeDate: Instant.MinValue)
 		{
 		}

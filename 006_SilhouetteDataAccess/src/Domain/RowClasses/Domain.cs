@@ -110,7 +110,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 			return hash;
 		}
 	}
-	public class AssessmentActionUnit_rowdata : RowDataBase {
+	public partial class AssessmentActionUnit_rowdata : RowDataBase {
 		public System.Guid id { get; set; }
 		public System.Guid unitFk { get; set; }
 		public System.Guid assessmentActionFk { get; set; }
@@ -323,7 +323,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 			return hash;
 		}
 	}
-	public class AssessmentSignature_rowdata : RowDataBase {
+	public partial class AssessmentSignature_rowdata : RowDataBase {
 		public System.Guid id { get; set; }
 		public System.Guid seriesFk { get; set; }
 		public System.Guid staffUserFk { get; set; }

@@ -7,7 +7,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
     /// Row for one attribute value attached to an encounter. Equality and hashing cover the
     /// identity, keys, value and deletion flag, not the sync fields.
     /// </summary>
-    public class EncounterAttribute_rowdata : RowDataBase
+    public partial class EncounterAttribute_rowdata : RowDataBase
     {
         public Guid id { get; set; }
 		public Guid encounterFk { get; set; }

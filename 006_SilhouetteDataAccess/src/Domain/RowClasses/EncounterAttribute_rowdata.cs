@@ -8,13 +8,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 	/// <summary>
 	/// Row class Attribute
 	/// </summary>
-	public class EncounterAttribute_rowdata : IAttributeRowData
+	public partial class EncounterAttribute_rowdata : IAttributeRowData
 	{
-		/// <summary>
-		/// Property for id
-		/// </summary>
-		public Guid id { get; set; }
-
 		/// <summary>
 		/// Write-only setter so a raw database value of any type can be assigned; it parses the
 		/// value's text, so a null value throws rather than leaving id empty.
@@ -25,11 +20,6 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			set { id = Guid.Parse(value.ToString()); }
 		}
 
-		/// <summary>
-		/// Property for serverChangeDate
-		/// </summary>
-		public Instant serverChangeDate { get; set; }
-
 		[SelectIgnore]
 		public object ServerChangeDate
 		{
@@ -37,16 +27,6 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			// already hold UTC; a null value fails the cast.
 			set { serverChangeDate = Instant.FromDateTimeUtc(DateTime.SpecifyKind((DateTime)value, DateTimeKind.Utc)); }
 		}
-
-		/// <summary>
-		/// Property for modSyncState
-		/// </summary>
-		public string modSyncState { get; set; }
-
-		/// <summary>
-		/// Property for isDeleted
-		/// </summary>
-		public bool isDeleted { get; set; }
 
 		[SelectIgnore]
 		public object IsDeleted
@@ -56,19 +36,5 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			set { isDeleted = Convert.ToBoolean(value); }
 		}
 
-		/// <summary>
-		/// Property for encounterFk
-		/// </summary>
-		public Guid encounterFk { get; set; }
-
-		/// <summary>
-		/// Property for attributeTypeFk
-		/// </summary>
-		public Guid attributeTypeFk { get; set; }
-
-		/// <summary>
-		/// Property for value
-		/// </summary>
-		public string value { get; set; }
 	}
 }

@@ -50,7 +50,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 		/// <summary>
 		/// Default constructor generates GUID and marks object as <save>Added</save>.
 		/// </summary>
-		public MessageAttributeAttributeFile_rowdata() : this(System.Guid.NewGuid(), (int)ModSyncState.Added, NodaTime.Instant.MinValue) { }
+		public MessageAttributeAttributeFile_rowdata() : this(System.Guid.NewGuid(), (int)ModSyncState.New, NodaTime.Instant.MinValue) { }
 
 		/// <summary>
 		/// Constructor sets all GUID Primarykeys and required properties excluding foreign relationships.

@@ -9,7 +9,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
     /// <summary>
     /// Links a staff user to a unit for filtering patients. This row has no isDeleted flag.
     /// </summary>
-    public class
+    public partial class
     PatientUnitFilter_rowdata : RowDataBase
     {
         public Guid id { get; set; }

@@ -8,7 +8,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
     /// <summary>
     /// Row for a progress note, which is tied to a patient and to the unit it was created in.
     /// </summary>
-    public class ProgressNote_rowdata : RowDataBase
+    public partial class ProgressNote_rowdata : RowDataBase
     {
         public Guid id { get; set; }
 

@@ -21,11 +21,11 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         public bool	isDeleted { get; set; }
 
         /// <summary>
-        /// A new row gets a fresh id, starts in RecordState.Clean and has the earliest possible
+        /// A new row gets a fresh id, starts in ModSyncState.New and has the earliest possible
         /// Instant as its server change time. That marks a row whose server change time has not
         /// been set yet.
         /// </summary>
-        public StaffUserRole_rowdata() : this(Guid.NewGuid(), (int)RecordState.Clean, Instant.MinValue)
+        public StaffUserRole_rowdata() : this(Guid.NewGuid(), (int)ModSyncState.New, Instant.MinValue)
         {}
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         /// <summary>
         /// Same defaults as the other rows: a fresh id, the Clean state and the earliest Instant.
         /// </summary>
-        public StaffUserSettings_rowdata() : this(Guid.NewGuid(), (int)RecordState.Clean, Instant.MinValue)
+        public StaffUserSettings_rowdata() : this(Guid.NewGuid(), (int)ModSyncState.New, Instant.MinValue)
         {}
 
         public StaffUserSettings_rowdata(Guid id, int modSyncState, Instant serverChangeDate)
@@ -307,7 +307,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         /// <summary>
         /// Same defaults as the other rows. The string fields start as null, not as empty strings.
         /// </summary>
-        public StaffUser_rowdata() : this(Guid.NewGuid(), (int)RecordState.Clean, Instant.MinValue)
+        public StaffUser_rowdata() : this(Guid.NewGuid(), (int)ModSyncState.New, Instant.MinValue)
         {}
 
         public StaffUser_rowdata(Guid id, int modSyncState, Instant serverChangeDate)
@@ -492,7 +492,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         /// <summary>
         /// Same defaults as the other rows. processResult starts null.
         /// </summary>
-        public SurfaceModelImageSet_rowdata() : this(Guid.NewGuid(), (int)RecordState.Clean, Instant.MinValue)
+        public SurfaceModelImageSet_rowdata() : this(Guid.NewGuid(), (int)ModSyncState.New, Instant.MinValue)
         {}
 
         public SurfaceModelImageSet_rowdata(Guid id, int modSyncState, Instant serverChangeDate)
@@ -665,7 +665,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         /// <summary>
         /// Same defaults as the other rows. surfaceModelImageSetFk stays Guid.Empty until assigned.
         /// </summary>
-        public SurfaceModelImage_rowdata() : this(Guid.NewGuid(), (int)RecordState.Clean, Instant.MinValue)
+        public SurfaceModelImage_rowdata() : this(Guid.NewGuid(), (int)ModSyncState.New, Instant.MinValue)
         {}
 
         public SurfaceModelImage_rowdata(Guid id, int modSyncState, Instant serverChangeDate)
@@ -807,7 +807,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         /// <summary>
         /// Same defaults as the other rows. Both text fields start null.
         /// </summary>
-        public SurfaceModelMatchingResults_rowdata() : this(Guid.NewGuid(), (int)RecordState.Clean, Instant.MinValue)
+        public SurfaceModelMatchingResults_rowdata() : this(Guid.NewGuid(), (int)ModSyncState.New, Instant.MinValue)
         {}
 
         public SurfaceModelMatchingResults_rowdata(Guid id, int modSyncState, Instant serverChangeDate)

@@ -50,7 +50,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// Initializes a new instance of the <see cref="SurfaceModelVersion_rowdata"/> class.
 		/// </summary>
 		public SurfaceModelVersion_rowdata()
-			: this(Guid.NewGuid(), (Int32)ModSyncState.ModifiedLocally, NodaTime.Instant.MinValue)
+			: this(Guid.NewGuid(), (Int32)ModSyncState.New, NodaTime.Instant.MinValue)
 		{
 		}
 

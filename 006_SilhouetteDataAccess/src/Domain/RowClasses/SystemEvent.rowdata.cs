@@ -53,7 +53,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// Initializes a new instance of the <see cref="SystemEvent_rowdata"/> class.
 		/// </summary>
 		public SystemEvent_rowdata()
-			: this(Guid.NewGuid(), (Int32)ModSyncState.ModifiedLocally, NodaTime.Instant.MinValue)
+			: this(Guid.NewGuid(), (Int32)ModSyncState.New, NodaTime.Instant.MinValue)
 		{
 		}
 

@@ -10,7 +10,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
     /// Row of a TimelineSummary table in the Silhouette.Domain database.
     /// </summary>
     [BelongsToDatabase("Silhouette.Domain")]
-    public class TimelineSummary_rowdata : RowDataBase
+    public partial class TimelineSummary_rowdata : RowDataBase
     {
         /// <summary>col:id</summary>
 		[CurrentNullValue]
@@ -49,7 +49,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// Initializes a new instance of the <see cref="TimelineSummary_rowdata"/> class.
 		/// </summary>
 		public TimelineSummary_rowdata()
-			: this(Guid.NewGuid(), (Int32)ModSyncState.ModifiedLocally, NodaTime.Instant.MinValue)
+			: this(Guid.NewGuid(), (Int32)ModSyncState.New, NodaTime.Instant.MinValue)
 		{
 		}
 

@@ -10,7 +10,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
     /// Row of a Unit table in the Silhouette.Domain database.
     /// </summary>
     [BelongsToDatabase("Silhouette.Domain")]
-    public class Unit_rowdata : RowDataBase
+    public partial class Unit_rowdata : RowDataBase
     {
         /// <summary>col:id</summary>
 		[CurrentNullValue]
@@ -45,7 +45,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// Initializes a new instance of the <see cref="Unit_rowdata"/> class.
 		/// </summary>
 		public Unit_rowdata()
-			: this(Guid.NewGuid(), (Int32)ModSyncState.ModifiedLocally, NodaTime.Instant.MinValue)
+			: this(Guid.NewGuid(), (Int32)ModSyncState.New, NodaTime.Instant.MinValue)
 		{
 		}
 

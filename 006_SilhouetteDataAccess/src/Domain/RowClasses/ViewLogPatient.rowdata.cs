@@ -46,7 +46,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// Initializes a new instance of the <see cref="ViewLogPatient_rowdata"/> class.
 		/// </summary>
 		public ViewLogPatient_rowdata()
-			: this(Guid.NewGuid(), (Int32)ModSyncState.ModifiedLocally, NodaTime.Instant.MinValue)
+			: this(Guid.NewGuid(), (Int32)ModSyncState.New, NodaTime.Instant.MinValue)
 		{
 		}
 

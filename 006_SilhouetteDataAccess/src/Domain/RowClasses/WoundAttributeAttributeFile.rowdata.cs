@@ -42,7 +42,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// Initializes a new instance of the <see cref="WoundAttributeAttributeFile_rowdata"/> class.
 		/// </summary>
 		public WoundAttributeAttributeFile_rowdata()
-			: this(Guid.NewGuid(), (Int32)ModSyncState.ModifiedLocally, NodaTime.Instant.MinValue)
+			: this(Guid.NewGuid(), (Int32)ModSyncState.New, NodaTime.Instant.MinValue)
 		{
 		}
 
