@@ -26,7 +26,7 @@ namespace Owin
         public static void Run(this IAppBuilder app, Func<IOwinContext, Task> handler)
         {
             if (handler == null) throw new ArgumentNullException(nameof(handler));
-            app.Use(new Func<IOwinContext, Func<Task>, Task>((context, next) => handler(context)));
+            Use(app, (context, next) => handler(context));
         }
 
         private class InlineMiddleware : OwinMiddleware
