@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace PridaDex
+namespace PridaDex.Dialogs.Main
 {
     /// <summary>
     /// Base crash dialog. Derived forms pass their own controls to the Arrange methods, which set

@@ -14,6 +14,8 @@ using System.Threading;
 
 using PridaDex.Log;
 using PridaDex.Dialogs.Main;
+using PridaDex.Exceptions;
+using PridaDex.Options;
 using System.Net.Sockets;
 
 namespace PridaDex

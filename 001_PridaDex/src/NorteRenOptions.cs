@@ -10,6 +10,7 @@ using System.Security;
 using System.Security.Permissions;
 using System.Management;
 using System.Diagnostics;
+using PridaDex.Options;
 
 namespace PridaDex {
 	[Serializable]

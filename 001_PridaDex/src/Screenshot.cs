@@ -5,7 +5,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
 
-namespace PridaDex
+namespace PridaDex.Debugging
 {
     /// <summary>
     /// Class to make screenshot (when error happened).

@@ -7,6 +7,7 @@ using System.Net.NetworkInformation;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
+using PridaDex.Net;
 
 namespace PridaDex
 {

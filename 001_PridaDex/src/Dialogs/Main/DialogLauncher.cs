@@ -5,6 +5,7 @@ using PridaDex.Dialogs.Main.MessageBox;
 using PridaDex.Dialogs.Main.MsStyle;
 using PridaDex.Log;
 using PridaDex.Dialogs.Main.NorteRen;
+using PridaDex.Debugging;
 using System.Windows;
 
 namespace PridaDex.Dialogs.Main

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using PridaDex.Debugging;
 using PridaDex.Dialogs.Send;
+using PridaDex.Exceptions;
 using PridaDex.Log;
 using PridaDex.Net;
 using PridaDex.ZipLib.Zip;

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Text.RegularExpressions;
+using PridaDex.Options;
 
 namespace PridaDex.Dialogs.Main.MsStyle
 {
@@ -42,7 +43,7 @@ namespace PridaDex.Dialogs.Main.MsStyle
                 if (!Regex.IsMatch(Email.Text,
                     @"^(([^<>()[\]\\.,;:\s@\""]+(\.[^<>()[\]\\.,;:\s@\""]+)*)|(\"".+\""))@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\])|(([a-zA-Z\-0-9]+\.)+[a-zA-Z]{2,}))$"))
                 {
-                    MessageBox.Show(ExceptData.InData.Options.GetCustomText(PridaDex.MessageType.mtInvalidEmailMsg),
+                    System.Windows.Forms.MessageBox.Show(ExceptData.InData.Options.GetCustomText(PridaDex.MessageType.mtInvalidEmailMsg),
                                     ExceptData.InData.Options.GetCustomText(PridaDex.MessageType.mtErrorMsgCaption),
                                     MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return false;

@@ -8,7 +8,7 @@ using System.Diagnostics;
 using System.Reflection;
 using PridaDex;
 using PridaDex.Dialogs.Main.MessageBox;
-using PridaDex.Dialogs.Main.ProgressBar;
+using PridaDex.Options;
 
 namespace PridaDex.Dialogs.Main.NorteRen
 {

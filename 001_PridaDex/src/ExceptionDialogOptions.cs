@@ -1,0 +1,24 @@
+namespace PridaDex
+{
+    /// <summary>
+    /// Options of the exception dialogs.
+    /// </summary>
+    [System.Flags]
+    public enum ExceptionDialogOptions
+    {
+        edoShowSendErrorReportOption = 0x1,
+        edoSendErrorReportChecked = 0x2,
+        edoShowAttachScreenshotOption = 0x4,
+        edoAttachScreenshotChecked = 0x8,
+        edoShowCopyToClipOption = 0x10,
+        edoShowDetailsButton = 0x20,
+        edoShowInDetailedMode = 0x40,
+        edoShowInTopMostMode = 0x80,
+        edoShowCustomHelpButton = 0x100,
+        // The names the dialogs read for the same options.
+        edoShowSendOption = edoShowSendErrorReportOption,
+        edoSendCrashReportChecked = edoSendErrorReportChecked,
+        edoSendScreenshotChecked = edoAttachScreenshotChecked,
+        edoShowCopyOption = edoShowCopyToClipOption,
+    }
+}

@@ -1,0 +1,57 @@
+namespace PridaDex
+{
+    /// <summary>
+    /// Fields written to the log; one bit each.
+    /// </summary>
+    [System.Flags]
+    public enum ShowOption : ulong
+    {
+        soAppStartDate = 0x1UL,
+        soAppName = 0x2UL,
+        soAppVersionNumber = 0x4UL,
+        soAppParameters = 0x8UL,
+        soAppCompilationDate = 0x10UL,
+        soAppUpTime = 0x20UL,
+        soExcDate = 0x40UL,
+        soExcAddress = 0x80UL,
+        soExcModuleName = 0x100UL,
+        soExcModuleVersion = 0x200UL,
+        soExcType = 0x400UL,
+        soExcMessage = 0x800UL,
+        soExcID = 0x1000UL,
+        soExcCount = 0x2000UL,
+        soExcStatus = 0x4000UL,
+        soExcNote = 0x8000UL,
+        soUserID = 0x10000UL,
+        soUserName = 0x20000UL,
+        soUserEmail = 0x40000UL,
+        soUserCompany = 0x80000UL,
+        soUserPrivileges = 0x100000UL,
+        soActCtlsFormClass = 0x200000UL,
+        soActCtlsFormText = 0x400000UL,
+        soActCtlsControlClass = 0x800000UL,
+        soActCtlsControlText = 0x1000000UL,
+        soCmpName = 0x2000000UL,
+        soCmpTotalMemory = 0x4000000UL,
+        soCmpFreeMemory = 0x8000000UL,
+        soCmpTotalDisk = 0x10000000UL,
+        soCmpFreeDisk = 0x20000000UL,
+        soCmpSysUpTime = 0x40000000UL,
+        soCmpProcessor = 0x80000000UL,
+        soCmpDisplayMode = 0x100000000UL,
+        soCmpDisplayDPI = 0x200000000UL,
+        soCmpVideoCard = 0x400000000UL,
+        soCmpPrinter = 0x800000000UL,
+        soOSType = 0x1000000000UL,
+        soOSBuildN = 0x2000000000UL,
+        soOSUpdate = 0x4000000000UL,
+        soOSLanguage = 0x8000000000UL,
+        soOSCharset = 0x10000000000UL,
+        soNetIP = 0x20000000000UL,
+        soNetSubmask = 0x40000000000UL,
+        soNetGateway = 0x80000000000UL,
+        soNetDNS1 = 0x100000000000UL,
+        soNetDNS2 = 0x200000000000UL,
+        soNetDHCP = 0x400000000000UL,
+    }
+}
