@@ -86,7 +86,7 @@ namespace Silhouette.Common
         /// <summary>
         /// Replaces each macro with "{0}", "{1}" and so on in order, keeping its details in Parts.
         /// </summary>
-        public static TextTemplate ParseTemplate(string value)
+        public static TextTemplate ParseTemplate(this string value)
         {
             var template = new TextTemplate
             {

@@ -11,5 +11,11 @@ namespace Silhouette.Common.Util
         Notes,
         System,
         Order,
+
+        /// <summary>Values from the patient's notes: the "patient" source.</summary>
+        PatientNote = Patient,
+
+        /// <summary>Values from the assessment's notes: the "notes" source.</summary>
+        AssessmentNote = Notes,
     }
 }
