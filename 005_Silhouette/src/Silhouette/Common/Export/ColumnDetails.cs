@@ -23,7 +23,7 @@ namespace Silhouette.Common.Export
 		public ColumnDetails(string title, ColumnDataType dataType, string description, int length)
 			: this()
 		{
-			if (Length < 0)
+			if (length < 0)
 				throw new ArgumentOutOfRangeException("length");
 
 			Title = title;
