@@ -16,5 +16,18 @@ namespace Silhouette.Common.Measurements
         MeanDepth,
         Volume,
         Count,
+
+        // Other names the callers use for these measurements.
+        Perimter = Perimeter,
+        AreaOfIsland = IslandArea,
+        AreaAffecetd = IslandArea,
+        AreaOfRuler = Ruler,
+        Depth = MaxDepth,
+        DepthA = MaxDepth,
+        Depth_Average = MeanDepth,
+        DepthB = MeanDepth,
+        WidthA = Length,
+        WidthB = Width,
+        WidthPw = Ruler,
     }
 }
