@@ -18,5 +18,17 @@ namespace Silhouette.Common.Sync
         ConnectUpgrade = 109,
         AttributeFile = 110,
         OutlineModelFile = 111,
+
+        /// <summary>A custom file, found by its key.</summary>
+        CustomFile = 7,
+
+        // Other names the callers use for these types.
+        OrganisationSetting = OrganisationalSettings,
+        AssessmentReportTemplate = SingleAssessmentReportTemplate,
+        SupportStatement = SupportStatementFile,
+        Image = Images,
+        DatabaseBackup = Database,
+        CompanyLogo = CustomerLogo,
+        OutlineModel = OutlineModelFile,
     }
 }
