@@ -5,6 +5,10 @@ namespace Silhouette.Common
     {
         Auto = 0,
         FiftyHertz = 100,
-        SixtyHertz = 120
+        SixtyHertz = 120,
+
+        // Other names the callers use for these frequencies.
+        Hz_100 = FiftyHertz,
+        Hz_120 = SixtyHertz
     }
 }

@@ -9,6 +9,12 @@ namespace Silhouette.Common
         cmSqr,
         mmSqr,
         cmCubed,
-        mmCubed
+        mmCubed,
+
+        // Units the callers use that have no value above.
+        Metre,
+        CubicMetre,
+        Kibibytes,
+        Mebibytes,
     }
 }

@@ -20,7 +20,7 @@ namespace Silhouette.Common.Export
 
 		public int Length { get; private set; }
 
-		public ColumnDetails(string title, ColumnDataType dataType, string description, int length)
+		public ColumnDetails(string title, ColumnDataType dataType, string description = null, int length = NoLength)
 			: this()
 		{
 			if (length < 0)

@@ -10,7 +10,10 @@ namespace Silhouette.Common.Export
         DateTime,
         Number,
         Percentage,
-        Guid
+        Guid,
+
+        /// <summary>Same as <see cref="Text"/>.</summary>
+        String = Text,
     }
 
     public interface IDataExportDocument : IDisposable

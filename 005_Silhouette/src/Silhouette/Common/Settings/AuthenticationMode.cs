@@ -10,6 +10,9 @@ namespace Silhouette.Common.Settings
         AutomaticAndManualAuthentication,
 
         /// <summary> Only automatic authentication is supported. Basically kiosk mode. </summary>
-        AutomaticAuthenticationOnly
+        AutomaticAuthenticationOnly,
+
+        /// <summary>Same as <see cref="ManualAuthenticationOnly"/>: a password is always required.</summary>
+        PasswordRequired = ManualAuthenticationOnly
     }
 }

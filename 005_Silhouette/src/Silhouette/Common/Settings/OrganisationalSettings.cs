@@ -4,7 +4,11 @@ namespace Silhouette.Common.Settings
     {
         OneDecimalPlace,
         RespectMeasurementUnits,
-        FullResolution
+        FullResolution,
+
+        // Other names the callers use for these settings.
+        OneDp = OneDecimalPlace,
+        DisplayResolution = RespectMeasurementUnits,
     }
 
     public enum DateFormat

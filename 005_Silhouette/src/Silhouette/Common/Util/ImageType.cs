@@ -42,5 +42,33 @@ namespace Silhouette.Common.Util
         /// The equivalent of Central2D that exists on Connect. Derived/snapshotted image from Connect's WYSIWYG.
         /// </summary>
         Device2D,
+
+        // Other names the callers use for these types.
+        Star = Sdr,
+        SilhouetteRecord = Sdr,
+        Structure = Lite,
+        TrueDepth = LitePlus,
+        Jpeg = Image,
+
+        /// <summary>The "Scaled Image" format the database holds as 5.</summary>
+        ScaledImage = Central2D,
+
+        Mobile3D = Device3D,
+        Mobile2D = Device2D,
+
+        // Types the callers use that have no value above.
+        Anonymised = 8,
+        StructureForMotionMobile,
+        StructureForMotionMobileLite,
+        ScaledMobileLite,
+        ScaledMobileLitePlus,
+        RGB,
+        RGBW,
+        Mobile2DW,
+        IOS3d,
+        SurfaceModel,
+        Volumetric2D,
+        Mobile2DImageAnalysis,
+        Volumetric2DFidologic,
     }
 }
