@@ -111,7 +111,7 @@ namespace Silhouette.Licensing
 
                 // If the existing license is valid and the new license is not newer than it,
                 // keep the existing license.
-                if (license.Validity == LicenseState.Ok && !LicenseIsNewerThanExisting(license, newLicense))
+                if (license.Validity == LicenseState.Valid && !LicenseIsNewerThanExisting(license, newLicense))
                 {
                     return LicenseRequestResult.ExistingLicenseIsLatest;
                 }
@@ -119,10 +119,10 @@ namespace Silhouette.Licensing
                 // if the new license is invalid, report accordingly
                 switch (newLicense.Validity)
                 {
-                    // Any other state, including Ok, goes on to install the new file.
-                    case LicenseState.OutsidePeriod: return LicenseRequestResult.OutsideLicensePeriod;
-                    case LicenseState.InvalidProduct:
-                    case LicenseState.InvalidLicense:
+                    // A Valid licence goes on to install the new file.
+                    case LicenseState.Expired: return LicenseRequestResult.OutsideLicensePeriod;
+                    case LicenseState.NotForThisDevice:
+                    case LicenseState.TamperedWith:
                         return LicenseRequestResult.DownloadError;
                 }
 
@@ -155,7 +155,7 @@ namespace Silhouette.Licensing
             DateTime? existingDate = null;
             // A trial or invalid licence sends no existing date, which is written as an empty dt
             // element.
-            if (!existingLicense.IsTrial && existingLicense.Validity == LicenseState.Ok)
+            if (!existingLicense.IsTrial && existingLicense.Validity == LicenseState.Valid)
             {
                 existingDate = existingLicense.Created;
             }
