@@ -8,7 +8,6 @@ using Microsoft.AspNet.SignalR.Hubs;
 
 using Newtonsoft.Json;
 
-using Silhouette.Common.Extensions;
 using Silhouette.M2.Api.Dtos;
 using Silhouette.M2.Api.Services;
 using Silhouette.M2.Models;
