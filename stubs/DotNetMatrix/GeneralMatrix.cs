@@ -1,0 +1,446 @@
+// Stand-in for DotNetMatrix.GeneralMatrix (DotNetMatrix is on no registry): a dense real matrix kept as
+// jagged rows; the decompositions hand on to MathNet.Numerics.
+using System;
+using MathNet.Numerics.LinearAlgebra;
+
+namespace DotNetMatrix
+{
+    [Serializable]
+    public class GeneralMatrix : ICloneable
+    {
+        private readonly double[][] A;
+        private readonly int m;
+        private readonly int n;
+
+        public GeneralMatrix(int m, int n)
+        {
+            this.m = m;
+            this.n = n;
+            A = new double[m][];
+            for (int i = 0; i < m; i++)
+                A[i] = new double[n];
+        }
+
+        public GeneralMatrix(int m, int n, double s) : this(m, n)
+        {
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    A[i][j] = s;
+        }
+
+        /// <summary>Uses the given rows as they are (no copy).</summary>
+        public GeneralMatrix(double[][] A)
+        {
+            m = A.Length;
+            n = m == 0 ? 0 : A[0].Length;
+            for (int i = 0; i < m; i++)
+                if (A[i].Length != n)
+                    throw new ArgumentException("All rows must have the same length.");
+            this.A = A;
+        }
+
+        public GeneralMatrix(double[][] A, int m, int n)
+        {
+            this.A = A;
+            this.m = m;
+            this.n = n;
+        }
+
+        /// <summary>Builds an m-row matrix from a one-dimensional array packed by columns.</summary>
+        public GeneralMatrix(double[] vals, int m) : this(m, m == 0 ? 0 : vals.Length / m)
+        {
+            if (m != 0 && m * n != vals.Length)
+                throw new ArgumentException("Array length must be a multiple of m.");
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    A[i][j] = vals[i + j * m];
+        }
+
+        public GeneralMatrix(double[,] vals) : this(vals.GetLength(0), vals.GetLength(1))
+        {
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    A[i][j] = vals[i, j];
+        }
+
+        public static GeneralMatrix Create(double[][] A)
+        {
+            var X = new GeneralMatrix(A.Length, A.Length == 0 ? 0 : A[0].Length);
+            for (int i = 0; i < X.m; i++)
+                System.Array.Copy(A[i], X.A[i], X.n);
+            return X;
+        }
+
+        internal static GeneralMatrix FromMathNet(Matrix<double> M)
+        {
+            var X = new GeneralMatrix(M.RowCount, M.ColumnCount);
+            for (int i = 0; i < X.m; i++)
+                for (int j = 0; j < X.n; j++)
+                    X.A[i][j] = M[i, j];
+            return X;
+        }
+
+        internal Matrix<double> ToMathNet()
+        {
+            return Matrix<double>.Build.Dense(m, n, (i, j) => A[i][j]);
+        }
+
+        public int RowDimension => m;
+
+        public int ColumnDimension => n;
+
+        /// <summary>The matrix's own rows (not a copy).</summary>
+        public double[][] Array => A;
+
+        public double[][] ArrayCopy
+        {
+            get
+            {
+                var C = new double[m][];
+                for (int i = 0; i < m; i++)
+                    C[i] = (double[])A[i].Clone();
+                return C;
+            }
+        }
+
+        public double[] ColumnPackedCopy
+        {
+            get
+            {
+                var vals = new double[m * n];
+                for (int i = 0; i < m; i++)
+                    for (int j = 0; j < n; j++)
+                        vals[i + j * m] = A[i][j];
+                return vals;
+            }
+        }
+
+        public double[] RowPackedCopy
+        {
+            get
+            {
+                var vals = new double[m * n];
+                for (int i = 0; i < m; i++)
+                    for (int j = 0; j < n; j++)
+                        vals[i * n + j] = A[i][j];
+                return vals;
+            }
+        }
+
+        public GeneralMatrix Copy()
+        {
+            return Create(A);
+        }
+
+        public object Clone()
+        {
+            return Copy();
+        }
+
+        public double GetElement(int i, int j)
+        {
+            return A[i][j];
+        }
+
+        public void SetElement(int i, int j, double s)
+        {
+            A[i][j] = s;
+        }
+
+        /// <summary>Submatrix of rows i0..i1 and columns j0..j1, both inclusive.</summary>
+        public GeneralMatrix GetMatrix(int i0, int i1, int j0, int j1)
+        {
+            var X = new GeneralMatrix(i1 - i0 + 1, j1 - j0 + 1);
+            for (int i = i0; i <= i1; i++)
+                for (int j = j0; j <= j1; j++)
+                    X.A[i - i0][j - j0] = A[i][j];
+            return X;
+        }
+
+        public GeneralMatrix GetMatrix(int[] r, int[] c)
+        {
+            var X = new GeneralMatrix(r.Length, c.Length);
+            for (int i = 0; i < r.Length; i++)
+                for (int j = 0; j < c.Length; j++)
+                    X.A[i][j] = A[r[i]][c[j]];
+            return X;
+        }
+
+        public GeneralMatrix GetMatrix(int i0, int i1, int[] c)
+        {
+            var X = new GeneralMatrix(i1 - i0 + 1, c.Length);
+            for (int i = i0; i <= i1; i++)
+                for (int j = 0; j < c.Length; j++)
+                    X.A[i - i0][j] = A[i][c[j]];
+            return X;
+        }
+
+        public GeneralMatrix GetMatrix(int[] r, int j0, int j1)
+        {
+            var X = new GeneralMatrix(r.Length, j1 - j0 + 1);
+            for (int i = 0; i < r.Length; i++)
+                for (int j = j0; j <= j1; j++)
+                    X.A[i][j - j0] = A[r[i]][j];
+            return X;
+        }
+
+        /// <summary>Writes X into rows i0..i1 and columns j0..j1, both inclusive.</summary>
+        public void SetMatrix(int i0, int i1, int j0, int j1, GeneralMatrix X)
+        {
+            for (int i = i0; i <= i1; i++)
+                for (int j = j0; j <= j1; j++)
+                    A[i][j] = X.A[i - i0][j - j0];
+        }
+
+        public GeneralMatrix Transpose()
+        {
+            var X = new GeneralMatrix(n, m);
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    X.A[j][i] = A[i][j];
+            return X;
+        }
+
+        public double Norm1()
+        {
+            double f = 0;
+            for (int j = 0; j < n; j++)
+            {
+                double s = 0;
+                for (int i = 0; i < m; i++)
+                    s += Math.Abs(A[i][j]);
+                f = Math.Max(f, s);
+            }
+            return f;
+        }
+
+        public double Norm2()
+        {
+            return ToMathNet().L2Norm();
+        }
+
+        public double NormInf()
+        {
+            double f = 0;
+            for (int i = 0; i < m; i++)
+            {
+                double s = 0;
+                for (int j = 0; j < n; j++)
+                    s += Math.Abs(A[i][j]);
+                f = Math.Max(f, s);
+            }
+            return f;
+        }
+
+        public double NormF()
+        {
+            double f = 0;
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    f += A[i][j] * A[i][j];
+            return Math.Sqrt(f);
+        }
+
+        public GeneralMatrix UnaryMinus()
+        {
+            return Multiply(-1.0);
+        }
+
+        public GeneralMatrix Add(GeneralMatrix B)
+        {
+            CheckMatrixDimensions(B);
+            var X = new GeneralMatrix(m, n);
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    X.A[i][j] = A[i][j] + B.A[i][j];
+            return X;
+        }
+
+        public GeneralMatrix AddEquals(GeneralMatrix B)
+        {
+            CheckMatrixDimensions(B);
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    A[i][j] += B.A[i][j];
+            return this;
+        }
+
+        public GeneralMatrix Subtract(GeneralMatrix B)
+        {
+            CheckMatrixDimensions(B);
+            var X = new GeneralMatrix(m, n);
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    X.A[i][j] = A[i][j] - B.A[i][j];
+            return X;
+        }
+
+        public GeneralMatrix SubtractEquals(GeneralMatrix B)
+        {
+            CheckMatrixDimensions(B);
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    A[i][j] -= B.A[i][j];
+            return this;
+        }
+
+        /// <summary>Element-by-element product.</summary>
+        public GeneralMatrix ArrayMultiply(GeneralMatrix B)
+        {
+            CheckMatrixDimensions(B);
+            var X = new GeneralMatrix(m, n);
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    X.A[i][j] = A[i][j] * B.A[i][j];
+            return X;
+        }
+
+        public GeneralMatrix ArrayMultiplyEquals(GeneralMatrix B)
+        {
+            CheckMatrixDimensions(B);
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    A[i][j] *= B.A[i][j];
+            return this;
+        }
+
+        public GeneralMatrix Multiply(double s)
+        {
+            var X = new GeneralMatrix(m, n);
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    X.A[i][j] = s * A[i][j];
+            return X;
+        }
+
+        public GeneralMatrix MultiplyEquals(double s)
+        {
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    A[i][j] *= s;
+            return this;
+        }
+
+        public GeneralMatrix Multiply(GeneralMatrix B)
+        {
+            if (B.m != n)
+                throw new ArgumentException("GeneralMatrix inner dimensions must agree.");
+            var X = new GeneralMatrix(m, B.n);
+            for (int i = 0; i < m; i++)
+            {
+                var Ai = A[i];
+                var Xi = X.A[i];
+                for (int k = 0; k < n; k++)
+                {
+                    double a = Ai[k];
+                    if (a == 0.0)
+                        continue;
+                    var Bk = B.A[k];
+                    for (int j = 0; j < B.n; j++)
+                        Xi[j] += a * Bk[j];
+                }
+            }
+            return X;
+        }
+
+        public static GeneralMatrix operator +(GeneralMatrix m1, GeneralMatrix m2)
+        {
+            return m1.Add(m2);
+        }
+
+        public static GeneralMatrix operator -(GeneralMatrix m1, GeneralMatrix m2)
+        {
+            return m1.Subtract(m2);
+        }
+
+        public static GeneralMatrix operator *(GeneralMatrix m1, GeneralMatrix m2)
+        {
+            return m1.Multiply(m2);
+        }
+
+        public static GeneralMatrix operator *(GeneralMatrix m1, double s)
+        {
+            return m1.Multiply(s);
+        }
+
+        public static GeneralMatrix operator *(double s, GeneralMatrix m1)
+        {
+            return m1.Multiply(s);
+        }
+
+        public LUDecomposition LUD()
+        {
+            return new LUDecomposition(this);
+        }
+
+        public QRDecomposition QRD()
+        {
+            return new QRDecomposition(this);
+        }
+
+        public SingularValueDecomposition SVD()
+        {
+            return new SingularValueDecomposition(this, true, true);
+        }
+
+        /// <summary>Singular value decomposition; wantU / wantV choose which singular vectors are computed.</summary>
+        public SingularValueDecomposition SVD(bool wantU, bool wantV)
+        {
+            return new SingularValueDecomposition(this, wantU, wantV);
+        }
+
+        /// <summary>Solution of A*X = B: exact for a square matrix, least squares otherwise.</summary>
+        public GeneralMatrix Solve(GeneralMatrix B)
+        {
+            return m == n ? LUD().Solve(B) : QRD().Solve(B);
+        }
+
+        public GeneralMatrix SolveTranspose(GeneralMatrix B)
+        {
+            return Transpose().Solve(B.Transpose());
+        }
+
+        /// <summary>Inverse, or pseudo-inverse (least squares) when the matrix is not square.</summary>
+        public GeneralMatrix Inverse()
+        {
+            return Solve(Identity(m, m));
+        }
+
+        public double Determinant()
+        {
+            return ToMathNet().Determinant();
+        }
+
+        public int Rank()
+        {
+            return ToMathNet().Rank();
+        }
+
+        public double Condition()
+        {
+            return ToMathNet().ConditionNumber();
+        }
+
+        public double Trace()
+        {
+            double t = 0;
+            for (int i = 0; i < Math.Min(m, n); i++)
+                t += A[i][i];
+            return t;
+        }
+
+        public static GeneralMatrix Identity(int m, int n)
+        {
+            var X = new GeneralMatrix(m, n);
+            for (int i = 0; i < Math.Min(m, n); i++)
+                X.A[i][i] = 1.0;
+            return X;
+        }
+
+        private void CheckMatrixDimensions(GeneralMatrix B)
+        {
+            if (B.m != m || B.n != n)
+                throw new ArgumentException("GeneralMatrix dimensions must agree.");
+        }
+    }
+}
