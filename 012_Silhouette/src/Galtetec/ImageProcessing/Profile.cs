@@ -102,7 +102,7 @@ namespace Galtetec.ImageProcessing
         /// offset plus pixel position times decimation/interpolation over the sensor size. Unlike
         /// the other overload, no half-pixel centre shift is added.
         /// </summary>
-        public unsafe static List<vector> DetectOnRows(ScanDataRecord.Frame frame, double LaserWidth, int Threshold, int calibrationTargetVersion)
+        public unsafe static List<vector> DetectOnRows(Silhouette.Processing.ScanDataRecord.Frame frame, double LaserWidth, int Threshold, int calibrationTargetVersion)
         {
             ByteArray Image = new ByteArray(frame.Image.Width, frame.Image.Height);
             frame.Image.RedEnhanced(ref Image);
@@ -264,7 +264,7 @@ namespace Galtetec.ImageProcessing
         /// Column version of the frame-based finder; here the centroid is along y and scaled by
         /// vpp, while the column index is scaled by upp.
         /// </summary>
-        public unsafe static List<vector> DetectOnCols(ScanDataRecord.Frame frame, double LaserWidth, int Threshold, int calibrationTargetVersion)
+        public unsafe static List<vector> DetectOnCols(Silhouette.Processing.ScanDataRecord.Frame frame, double LaserWidth, int Threshold, int calibrationTargetVersion)
         {
             ByteArray Image = new ByteArray(frame.Image.Width, frame.Image.Height);
             frame.Image.RedEnhanced(ref Image);

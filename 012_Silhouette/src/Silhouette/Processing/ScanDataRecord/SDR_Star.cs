@@ -94,7 +94,7 @@ namespace Silhouette.Processing.ScanDataRecord
         internal override void SetDetectedProfile(ProfilePlane laser, List<vector> raw_uv)
         {
             // store the raw profile point list
-            ProfilePoints[(int)laser][(int) ProfileType.Raw] = raw_uv.GetRange(0, raw_uv.Count);
+            ProfilePoints[(int)laser][(int) ProfileType.Detected] = raw_uv.GetRange(0, raw_uv.Count);
 
             // filter the detection for glitches
             List<vector> filtered_uv = RemoveGlitches(raw_uv);
@@ -533,11 +533,11 @@ namespace Silhouette.Processing.ScanDataRecord
 
         protected void WriteProfilePointsToStream(ZipFile zip)
         {
-            PointsToStream(ProfilePoints[(int)ProfilePlane.Laser1][(int)ProfileType.Raw], "Laser_1_Detected", zip);
+            PointsToStream(ProfilePoints[(int)ProfilePlane.Laser1][(int)ProfileType.Detected], "Laser_1_Detected", zip);
             PointsToStream(ProfilePoints[(int)ProfilePlane.Laser1][(int)ProfileType.Filtered], "Laser_1_Filtered", zip);
-            PointsToStream(ProfilePoints[(int)ProfilePlane.Laser2][(int)ProfileType.Raw], "Laser_2_Detected", zip);
+            PointsToStream(ProfilePoints[(int)ProfilePlane.Laser2][(int)ProfileType.Detected], "Laser_2_Detected", zip);
             PointsToStream(ProfilePoints[(int)ProfilePlane.Laser2][(int)ProfileType.Filtered], "Laser_2_Filtered", zip);
-            PointsToStream(ProfilePoints[(int)ProfilePlane.Laser3][(int)ProfileType.Raw], "Laser_3_Detected", zip);
+            PointsToStream(ProfilePoints[(int)ProfilePlane.Laser3][(int)ProfileType.Detected], "Laser_3_Detected", zip);
             PointsToStream(ProfilePoints[(int)ProfilePlane.Laser3][(int)ProfileType.Filtered], "Laser_3_Filtered", zip);
         }
 
@@ -553,17 +553,17 @@ namespace Silhouette.Processing.ScanDataRecord
             Laser_2_On = Frame.FromStream(zip, "Laser_2_On", Version);
             Laser_3_On = Frame.FromStream(zip, "Laser_3_On", Version);
 
-            ProfilePoints[(int)ProfilePlane.Laser1][(int)ProfileType.Raw] =
+            ProfilePoints[(int)ProfilePlane.Laser1][(int)ProfileType.Detected] =
                 PointsFromStream("Laser_1_Detected", zip);
             ProfilePoints[(int)ProfilePlane.Laser1][(int)ProfileType.Filtered] =
                 PointsFromStream("Laser_1_Filtered", zip);
 
-            ProfilePoints[(int)ProfilePlane.Laser2][(int)ProfileType.Raw] =
+            ProfilePoints[(int)ProfilePlane.Laser2][(int)ProfileType.Detected] =
                 PointsFromStream("Laser_2_Detected", zip);
             ProfilePoints[(int)ProfilePlane.Laser2][(int)ProfileType.Filtered] =
                 PointsFromStream("Laser_2_Filtered", zip);
 
-            ProfilePoints[(int)ProfilePlane.Laser3][(int)ProfileType.Raw] =
+            ProfilePoints[(int)ProfilePlane.Laser3][(int)ProfileType.Detected] =
                 PointsFromStream("Laser_3_Detected", zip);
             ProfilePoints[(int)ProfilePlane.Laser3][(int)ProfileType.Filtered] =
                 PointsFromStream("Laser_3_Filtered", zip);
