@@ -343,6 +343,50 @@ namespace DotNetMatrix
             return X;
         }
 
+        /// <summary>Largest element.</summary>
+        public double Max
+        {
+            get
+            {
+                double max = double.MinValue;
+                for (int i = 0; i < m; i++)
+                    for (int j = 0; j < n; j++)
+                        max = Math.Max(max, A[i][j]);
+                return max;
+            }
+        }
+
+        /// <summary>Elements inside the box whose mask element equals maskIndex.</summary>
+        public double[] GetElements(GeneralMatrix mask, double maskIndex, BoundingBox boundingBox)
+        {
+            var elements = new System.Collections.Generic.List<double>();
+            for (int i = boundingBox.MinM; i <= boundingBox.MaxM; i++)
+                for (int j = boundingBox.MinN; j <= boundingBox.MaxN; j++)
+                    if (mask.A[i][j] == maskIndex)
+                        elements.Add(A[i][j]);
+            return elements.ToArray();
+        }
+
+        /// <summary>1 where the element is greater than s, else 0.</summary>
+        public static GeneralMatrix operator >(GeneralMatrix m1, double s)
+        {
+            var X = new GeneralMatrix(m1.m, m1.n);
+            for (int i = 0; i < m1.m; i++)
+                for (int j = 0; j < m1.n; j++)
+                    X.A[i][j] = m1.A[i][j] > s ? 1.0 : 0.0;
+            return X;
+        }
+
+        /// <summary>1 where the element is less than s, else 0.</summary>
+        public static GeneralMatrix operator <(GeneralMatrix m1, double s)
+        {
+            var X = new GeneralMatrix(m1.m, m1.n);
+            for (int i = 0; i < m1.m; i++)
+                for (int j = 0; j < m1.n; j++)
+                    X.A[i][j] = m1.A[i][j] < s ? 1.0 : 0.0;
+            return X;
+        }
+
         public static GeneralMatrix operator +(GeneralMatrix m1, GeneralMatrix m2)
         {
             return m1.Add(m2);

@@ -963,7 +963,7 @@ namespace Galtetec.Geometry
             }
             // NaN values fail every comparison, so they fall into the ascending "-1" branch.
             if (am == bm) return 0;
-            if (Dir == VectorSortDir.ascending)
+            if (Dir == VectorSortDir.Up)
                 return am > bm ? 1 : -1;
             else
                 return am > bm ? -1 : 1;

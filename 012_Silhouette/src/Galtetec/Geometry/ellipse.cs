@@ -1,5 +1,4 @@
 using System;
-using Galtetec.Proprietary_C_;
 using System.Collections.Generic;
 namespace Galtetec.Geometry
 {

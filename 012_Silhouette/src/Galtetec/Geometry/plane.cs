@@ -1,4 +1,3 @@
-using Galtetec.Proprietary_C_;
 using System;
 
 namespace Galtetec.Geometry

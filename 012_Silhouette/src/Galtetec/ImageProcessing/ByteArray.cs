@@ -54,6 +54,30 @@ namespace Galtetec.ImageProcessing
             }
         }
 
+        /// <summary>Copies this image into target (resized to this image when its size differs).</summary>
+        public void Copy(ref ByteArray target)
+        {
+            if (target == null || target.Width != Width || target.Height != Height)
+            {
+                target?.Dispose();
+                target = new ByteArray(Width, Height);
+            }
+            System.Buffer.MemoryCopy((void*)buffer, (void*)target.buffer, (long)Width * Height, (long)Width * Height);
+        }
+
+        /// <summary>Sets to 0 every pixel whose mask value has none of the given bits.</summary>
+        public void Mask(ByteArray mask, int bits)
+        {
+            if (mask.Width != Width || mask.Height != Height)
+                throw new ArgumentException("Image sizes differ");
+            byte* p = (byte*)buffer;
+            byte* m = (byte*)mask.buffer;
+            long n = (long)Width * Height;
+            for (long i = 0; i < n; i++)
+                if ((m[i] & bits) == 0)
+                    p[i] = 0;
+        }
+
         /// <summary>Subtracts other pixel by pixel, clamping at 0.</summary>
         public void Sub(ByteArray other)
         {

@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using System.Xml.Serialization;
 using Galtetec.Compression.SdrZip;
-using Galtetec.Log;
 using Galtetec.ImageProcessing;
 using JetBrains.Annotations;
-using Silhouette.Common.FileStore;
 using Silhouette.Processing.Utility;
 
 namespace Silhouette.Processing.ScanDataRecord

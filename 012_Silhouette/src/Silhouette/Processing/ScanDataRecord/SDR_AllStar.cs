@@ -2,7 +2,6 @@ using Galtetec;
 using Galtetec.Compression.SdrZip;
 using Galtetec.Geometry;
 using Galtetec.ImageProcessing;
-using Galtetec.Math3D;
 using KDTreeDLL;
 using log4net;
 using OpenTK;
@@ -203,7 +202,7 @@ namespace Silhouette.Processing.ScanDataRecord
 			// Brightness correction needs a parseable creator version; records with a missing or
 			// malformed version are never corrected.
 			if (brightnessSettings.BrightnessCorrectionEnabled &&
-			    Version.TryParse(CreatedBySoftwareVersion, out Version createdBy))
+			    System.Version.TryParse(CreatedBySoftwareVersion, out Version createdBy))
 			{
 				if (createdBy >= MinimumBrightnessFilterVersion ||
 					OverrideBrightnessCorrectionVersionLimit)

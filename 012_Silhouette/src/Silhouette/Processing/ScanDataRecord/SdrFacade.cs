@@ -4,8 +4,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using Galtetec.Compression.SdrZip;
 using Silhouette.Common.FileOpsUtils;
-using Silhouette.Processing.ScanDataRecord.Data_Readers;
-using Silhouette.Processing.ScanDataRecord.Writers;
 
 namespace Silhouette.Processing.ScanDataRecord
 {    

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Galtetec.Geometry;
-using Silhouette.Common.Helpers;
 using Silhouette.Processing.DepthProcessing;
 using Silhouette.Processing.ScanDataRecord;
 

@@ -1,5 +1,4 @@
 using Galtetec.Geometry;
-using Silhouette.Common.Geometry;
 using Silhouette.Processing.Camera;
 using System.Collections.Generic;
 using System.Linq;
