@@ -8,10 +8,7 @@ using DotNetMatrix;
 
 using OpenTK;
 
-using Silhouette.Interface.Data;
 using Silhouette.Processing;
-using Silhouette.Processing.Utilities;
-using Silhouette.Utility;
 using Silhouette.Processing.Experimental;
 
 namespace Galtetec.Geometry

@@ -1,0 +1,22 @@
+namespace Galtetec.Geometry
+{
+    /// <summary>
+    /// Which way a path turns in the x-y plane.
+    /// </summary>
+    public static class TurnUtility
+    {
+        /// <summary>
+        /// The turn at b going from a to b to c: Left when the cross product of (b - a) and
+        /// (c - b) is positive, Right when negative, Straight when zero.
+        /// </summary>
+        public static Turn CalculateTurn(vector a, vector b, vector c)
+        {
+            double cross = (b.x - a.x) * (c.y - b.y) - (b.y - a.y) * (c.x - b.x);
+            if (cross > 0)
+                return Turn.Left;
+            if (cross < 0)
+                return Turn.Right;
+            return Turn.Straight;
+        }
+    }
+}
