@@ -8,7 +8,7 @@ namespace Galtetec.Geometry
     /// </summary>
     public static class DoubleUtility
     {
-        public static bool NearlyEqual(double a, double b, double epsilon)
+        public static bool NearlyEqual(double a, double b, double epsilon = 0.0000001f)
         {
             double absA = Math.Abs(a);
             double absB = Math.Abs(b);

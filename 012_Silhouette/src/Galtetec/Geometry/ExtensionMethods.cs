@@ -17,7 +17,7 @@ namespace Galtetec.Geometry
         /// order requires it; the backwards direction walks toward lower indices. IndexOf finds the
         /// first match, so duplicates resolve to the earliest one.
         /// </summary>
-        public static List<T> Between<T>(this List<T> list, T first, T second, bool forwards)
+        public static List<T> Between<T>(this List<T> list, T first, T second, bool forwards = true)
         {
             var indexOfFirst = list.IndexOf(first);
             var indexOfSecond = list.IndexOf(second);
@@ -84,6 +84,14 @@ namespace Galtetec.Geometry
         {
             int newIndex = list.IndexOf(item) + 1 == list.Count ? 0 : list.IndexOf(item) + 1;
             return list[newIndex];
+        }
+
+        /// <summary>
+        /// The vectors ordered by distance from point, nearest first.
+        /// </summary>
+        public static List<vector> OrderClosestToPoint(this List<vector> vectors, vector point)
+        {
+            return vectors.OrderBy(v => (v - point).NormSqr).ToList();
         }
 
         public static Turn SwitchLeftAndRight(this Turn turn)

@@ -51,8 +51,8 @@ namespace Galtetec.Geometry
 
             // The two points that define the line are tested against the outline, not the
             // crossings themselves.
-            var rayStartIntersection = original.Intersection( cuttingLinePoint );
-            var rayEndIntersection = original.Intersection( cuttingLinePoint2 );
+            var rayStartIntersection = (IntersectionResult)original.Intersection( cuttingLinePoint );
+            var rayEndIntersection = (IntersectionResult)original.Intersection( cuttingLinePoint2 );
             var rayStartInsideOrOnBoundary = rayStartIntersection == IntersectionResult.Inside || rayStartIntersection == IntersectionResult.On;
             var rayEndInsideOrOnBoundary = rayEndIntersection == IntersectionResult.Inside || rayEndIntersection == IntersectionResult.On;
             // When both defining points lie inside or on the outline, the first piece is replaced

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Galtetec.Geometry
 {
     /// <summary>
@@ -17,6 +19,18 @@ namespace Galtetec.Geometry
             if (cross < 0)
                 return Turn.Right;
             return Turn.Straight;
+        }
+    
+        /// <summary>
+        /// The turn the outline makes into the cutting path at the first crossing: from the
+        /// outline's vertex before the crossing, through the crossing, to the path's next vertex.
+        /// Where that is straight, the turn from the path's next vertex through the crossing to the
+        /// outline's vertex after it.
+        /// </summary>
+        public static Turn GetTurn(List<vector> path, vector endCrossing, vector startCrossing, vector pathNext, vector outlinePrevious, vector outlineNext)
+        {
+            var turn = CalculateTurn(outlinePrevious, startCrossing, pathNext);
+            return turn != Turn.Straight ? turn : CalculateTurn(pathNext, startCrossing, outlineNext);
         }
     }
 }

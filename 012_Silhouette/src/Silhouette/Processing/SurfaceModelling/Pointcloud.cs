@@ -328,7 +328,7 @@ namespace Silhouette.Processing.SurfaceModelling
         /// With propPoints set, a point lying above the surface keeps its own z, and such points
         /// are counted in pushed. Any previously fitted surface is reused, not refitted.
         /// </summary>
-        public Tuple<Pointcloud, int> ProjectVerticallyTo2DSurface(List<vector> xy, bool propPoints)
+        public Tuple<Pointcloud, int> ProjectVerticallyTo2DSurface(List<vector> xy, bool propPoints = true)
         {
             if (surface2D == null)
                 Fit2DSurface();

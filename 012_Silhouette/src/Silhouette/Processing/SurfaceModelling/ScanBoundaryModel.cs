@@ -66,7 +66,7 @@ namespace Silhouette.Processing.SurfaceModelling
 
             foreach (ModelBoundary boundary in from.ModelBoundaries)
             {
-                ModelBoundary newBoundary = new ModelBoundary(vectors: new List<vector>(boundary.Vectors), newBoundaryType: boundary.BoundaryType);
+                ModelBoundary newBoundary = new ModelBoundary(vectors: new List<vector>(boundary.Vectors), boundaryType: boundary.BoundaryType);
                 this.ModelBoundaries.Add(newBoundary);
                 boundaryLookup.Add(boundary, newBoundary);
             }
@@ -701,7 +701,7 @@ namespace Silhouette.Processing.SurfaceModelling
         public List<ModelBoundary> GenerateHierarchicalList()
         {
             List<ModelBoundary> outerBoundries = ModelBoundaries.Where(x => x.Parent == null).ToList();
-            List<ModelBoundary> modelBoundaries = ModelBoundaryUtility.Flatten(modelBoundariesToFlatten: outerBoundries);
+            List<ModelBoundary> modelBoundaries = ModelBoundaryUtility.Flatten(parents: outerBoundries);
 
             return modelBoundaries;
         }
