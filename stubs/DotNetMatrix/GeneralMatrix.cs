@@ -367,6 +367,46 @@ namespace DotNetMatrix
             return elements.ToArray();
         }
 
+        /// <summary>Sum of all elements.</summary>
+        public double Sum()
+        {
+            double sum = 0;
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    sum += A[i][j];
+            return sum;
+        }
+
+        /// <summary>1 where the element equals value, else 0.</summary>
+        public GeneralMatrix Mask(double value)
+        {
+            var X = new GeneralMatrix(m, n);
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    X.A[i][j] = A[i][j] == value ? 1.0 : 0.0;
+            return X;
+        }
+
+        /// <summary>Raw image moment: the sum of element * row^p * column^q.</summary>
+        public double Moment(int p, int q)
+        {
+            double sum = 0;
+            for (int i = 0; i < m; i++)
+                for (int j = 0; j < n; j++)
+                    sum += A[i][j] * Math.Pow(i, p) * Math.Pow(j, q);
+            return sum;
+        }
+
+        /// <summary>Each element raised to the power s.</summary>
+        public static GeneralMatrix operator ^(GeneralMatrix m1, double s)
+        {
+            var X = new GeneralMatrix(m1.m, m1.n);
+            for (int i = 0; i < m1.m; i++)
+                for (int j = 0; j < m1.n; j++)
+                    X.A[i][j] = Math.Pow(m1.A[i][j], s);
+            return X;
+        }
+
         /// <summary>1 where the element is greater than s, else 0.</summary>
         public static GeneralMatrix operator >(GeneralMatrix m1, double s)
         {

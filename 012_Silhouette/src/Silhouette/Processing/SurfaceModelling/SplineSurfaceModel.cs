@@ -387,9 +387,9 @@ namespace Silhouette.Processing.SurfaceModelling
                     // cap_area is in mm² and becomes cm² here. Volume is converted from mm³ to
                     // cm³, so MeanDepth = cm³ / cm² is in cm. For example, 2 cm³ over 4 cm² gives
                     // 0.5. Perimeter and the axes stay in mm.
-                    intOutlineMeasurementResults[i].Area = MeasurementUtilities.ConvertUnits(boundary.Result.cap_area, MeasurementUnit.SquareMillimetre, MeasurementUnit.SquareCentimetre, false);
+                    intOutlineMeasurementResults[i].Area = MeasurementUtilities.ConvertUnits(boundary.Result.cap_area, MeasurementUnit.mmSqr, MeasurementUnit.cmSqr, false);
                     intOutlineMeasurementResults[i].Perimeter = boundary.Result.perimeter;
-                    intOutlineMeasurementResults[i].Volume = MeasurementUtilities.ConvertUnits(boundary.Result.volume, MeasurementUnit.CubicMillimetre, MeasurementUnit.CubicCentimetre, false);
+                    intOutlineMeasurementResults[i].Volume = MeasurementUtilities.ConvertUnits(boundary.Result.volume, MeasurementUnit.mmCubed, MeasurementUnit.cmCubed, false);
                     intOutlineMeasurementResults[i].MeanDepth = intOutlineMeasurementResults[i].Volume / intOutlineMeasurementResults[i].Area;
                     intOutlineMeasurementResults[i].MaxDepth = boundary.Result.maxDepth;
                     intOutlineMeasurementResults[i].LengthAxisLength = boundary.Result.length_axisLength;
@@ -400,7 +400,7 @@ namespace Silhouette.Processing.SurfaceModelling
                 }
                 else if (boundary.Result.Error == SplineSurfaceModelError.AreaOnly)
                 {
-                    intOutlineMeasurementResults[i].Area = MeasurementUtilities.ConvertUnits(boundary.Result.cap_area, MeasurementUnit.SquareMillimetre, MeasurementUnit.SquareCentimetre, false);
+                    intOutlineMeasurementResults[i].Area = MeasurementUtilities.ConvertUnits(boundary.Result.cap_area, MeasurementUnit.mmSqr, MeasurementUnit.cmSqr, false);
                     intOutlineMeasurementResults[i].Perimeter = boundary.Result.perimeter;
                     intOutlineMeasurementResults[i].Volume = null;
                     intOutlineMeasurementResults[i].MeanDepth = null;

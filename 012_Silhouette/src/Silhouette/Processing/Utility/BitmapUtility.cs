@@ -106,7 +106,7 @@ namespace Silhouette.Processing.Utility
         }
 
         // normMax should either be NaN or value that is >= 255.
-        public static Bitmap ToBitmap(GeneralMatrix image, double normMax = double.NaN)
+        public static Bitmap ToBitmap(this GeneralMatrix image, double normMax = double.NaN)
         {      
             // A null matrix gives a null bitmap rather than an exception.
             if (image == null)
