@@ -1,4 +1,5 @@
 using System;
+using Silhouette.Security.Cryptography;
 
 namespace Silhouette.DataAccess
 {

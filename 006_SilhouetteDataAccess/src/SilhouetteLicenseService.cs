@@ -9,6 +9,7 @@ using Silhouette.Licensing.DataTypes;
 using Silhouette.License;
 using Silhouette.Shared;
 using Silhouette.Shared.UDI;
+using Silhouette.Shared.Util;
 using log4net;
 using NodaTime;
 

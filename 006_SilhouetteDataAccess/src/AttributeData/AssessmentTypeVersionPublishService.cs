@@ -327,7 +327,7 @@ namespace Silhouette.DataAccess.AttributeData
             foreach (var draftSetValidation in draftSet.Validations)
             {
                 var setValidation = AttributeSetValidation.CreateNew();
-                setValidation.Row = draftSetValidation.Row.Clone();
+                setValidation.Row = draftSetValidation.Row.Clone(false);
                 setValidation.Row.id = Guid.NewGuid();
                 // Each check gets a new id and points at the new set, never the draft one.
                 setValidation.AttributeSetFk = activeSet.Id;
@@ -423,7 +423,7 @@ namespace Silhouette.DataAccess.AttributeData
                 foreach (var draftAttributeLookup in draftAttributeType.Lookups)
                 {
                     var attributeLookup = AttributeLookup.CreateNew(activeAttributeType.Id, true);
-                    attributeLookup.Row = draftAttributeLookup.Row.Clone();
+                    attributeLookup.Row = draftAttributeLookup.Row.Clone(false);
                     attributeLookup.Row.id = Guid.NewGuid();
                     attributeLookup.AttributeTypeFk = activeAttributeType.Id;
                     attributeLookup.Save();
@@ -440,7 +440,7 @@ namespace Silhouette.DataAccess.AttributeData
                         {
                             var attributeLookupWoundStateDisplay = WoundStateDisplay.CreateNew(attributeLookup.Id,
                                 draftAttributeLookup.IsActiveWoundState);
-                            attributeLookupWoundStateDisplay.Row = draftWoundStateDisplay.Row.Clone();
+                            attributeLookupWoundStateDisplay.Row = draftWoundStateDisplay.Row.Clone(false);
                             attributeLookupWoundStateDisplay.Row.id = Guid.NewGuid();
                             attributeLookupWoundStateDisplay.AttributeLookupId = attributeLookup.Id;
                             attributeLookupWoundStateDisplay.Save(true);
@@ -454,7 +454,7 @@ namespace Silhouette.DataAccess.AttributeData
                 foreach (var validation in draftAttributeType.ImageCaptureValidations)
                 {
                     var imageCaptureValidation = ImageCaptureValidation.CreateNew(activeAttributeType.Id);
-                    imageCaptureValidation.Row = validation.Row.Clone();
+                    imageCaptureValidation.Row = validation.Row.Clone(false);
                     imageCaptureValidation.Row.id = Guid.NewGuid();
                     imageCaptureValidation.Row.attributeTypeFk = activeAttributeType.Id;
                     imageCaptureValidation.Save(true);
@@ -465,7 +465,7 @@ namespace Silhouette.DataAccess.AttributeData
             foreach (var draftAttributeType in draftSet.AttributeTypes)
             {
                 var attributeType = AttributeType.CreateNew(activeSet.Id);
-                attributeType.Row = draftAttributeType.Row.Clone();
+                attributeType.Row = draftAttributeType.Row.Clone(false);
                 // Fresh id so the draft field row stays in place and the new row belongs only to
                 // the new set.
                 attributeType.Row.id = Guid.NewGuid();
@@ -499,7 +499,7 @@ namespace Silhouette.DataAccess.AttributeData
         private AttributeSet CloneAttributeSet(AttributeSet draftSet)
         {
             var newSet = AttributeSet.CreateNew();
-            newSet.Row = draftSet.Row.Clone();
+            newSet.Row = draftSet.Row.Clone(false);
             newSet.Row.id = Guid.NewGuid();
             newSet.VersionType = AttributeSetVersionType.Published;
             newSet.PublishDate = publishDate;

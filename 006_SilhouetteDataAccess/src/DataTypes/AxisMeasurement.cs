@@ -1,5 +1,5 @@
 using System.Drawing;
-using Galtetec.Geometry.polygon;
+using static Galtetec.Geometry.polygon;
 
 // ReSharper disable once CheckNamespace
 

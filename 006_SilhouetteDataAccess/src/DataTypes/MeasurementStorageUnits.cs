@@ -10,10 +10,10 @@ namespace Silhouette.DataAccess.DataTypes
     /// </summary>
     public static class MeasurementStorageUnits
     {
-        public static readonly MeasurementUnit Area = MeasurementUnit.Millimetre2;
-        public static readonly MeasurementUnit Perimeter = MeasurementUnit.Millimetre;
-        public static readonly MeasurementUnit Ruler = MeasurementUnit.Millimetre;
-        public static readonly MeasurementUnit Depth = MeasurementUnit.Millimetre;
-        public static readonly MeasurementUnit Volume = MeasurementUnit.Millimetre3;
+        public static readonly MeasurementUnit Area = MeasurementUnit.mmSqr;
+        public static readonly MeasurementUnit Perimeter = MeasurementUnit.mm;
+        public static readonly MeasurementUnit Ruler = MeasurementUnit.mm;
+        public static readonly MeasurementUnit Depth = MeasurementUnit.mm;
+        public static readonly MeasurementUnit Volume = MeasurementUnit.mmCubed;
     }
 }

@@ -11,6 +11,7 @@ using Silhouette.DataAccess.Framework;
 using Silhouette.Shared.Security;
 using NodaTime;
 
+using Silhouette.Security.Cryptography;
 namespace Silhouette.DataAccess.Domain
 {
     /// <summary>

@@ -20,7 +20,7 @@ namespace Silhouette.DataAccess.Domain
 	
 		public List<AccessGroupUnit_rowdata> SelectAllByAccessGroup(System.Guid accessGroupId)
 		{
-			string selectString = GetStandardSelect(additionalWhere: "accessGroupFk = @accessGroupId");
+			string selectString = GetStandardSelect(returnDeletedRows: false, whereClause: "accessGroupFk = @accessGroupId");
 			
 			using (var command = GetCommand(selectString))
 			{
@@ -32,7 +32,7 @@ namespace Silhouette.DataAccess.Domain
 
 		public List<AccessGroupUnit_rowdata> SelectByUnit(System.Guid unitId)
 		{
-			string selectString = GetStandardSelect(additionalWhere: "unitFk = @unitId");
+			string selectString = GetStandardSelect(returnDeletedRows: false, whereClause: "unitFk = @unitId");
 			
 			using (var command = GetCommand(selectString))
 			{

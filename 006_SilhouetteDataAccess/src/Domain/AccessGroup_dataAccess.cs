@@ -20,7 +20,7 @@ namespace Silhouette.DataAccess.Domain
 	
 		public AccessGroup_rowdata SelectByName(string name)
 		{
-			string selectString = GetStandardSelect(additionalWhere: "name = @name");
+			string selectString = GetStandardSelect(returnDeletedRows: false, whereClause: "name = @name");
 			
 			using (var command = GetCommand(selectString))
 			{

@@ -50,7 +50,7 @@ namespace Silhouette.DataAccess.Domain
 		{
 			// Siblings come back in sortOrder order, from GetGeneralOrderByString appended after
 			// the standard WHERE.
-			string selectString = GetStandardSelect(additionalWhere: " parentId = @parentId and level = @level ") + GetGeneralOrderByString();
+			string selectString = GetStandardSelect(returnDeletedRows: false, whereClause: " parentId = @parentId and level = @level ") + GetGeneralOrderByString();
 			
 			using (var command = GetCommand(selectString))
 			{

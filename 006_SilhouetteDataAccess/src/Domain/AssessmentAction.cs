@@ -106,8 +106,8 @@ namespace Silhouette.DataAccess.Domain
 		{
 			var instance = new AssessmentAction { IsNew = true };
 			// An id is generated when none is given. The server change date starts at
-			// Instant.MinValue, and the sync state starts as None.
-			instance.Row = new AssessmentAction_rowdata(id ?? Guid.NewGuid(), ModSyncStates.None, NodaTime.Instant.MinValue)
+			// Instant.MinValue, and the sync state starts as New.
+			instance.Row = new AssessmentAction_rowdata(id ?? Guid.NewGuid(), (int)ModSyncState.New, NodaTime.Instant.MinValue)
 			{ name = name, actionType = (int)outputType, status = (short)status, 
 			triggerType = (int)triggerType, condition = condition, allUnits = allUnits, description = description,
 			assessmentTypeFk = assessmentTypeId, minDefinitionVersion = minDefinitionVersion, maxDefinitionVersion = maxDefinitionVersion };
@@ -158,7 +158,7 @@ namespace Silhouette.DataAccess.Domain
 				{
 					// A copy is stored so that later setter changes on row do not also change the
 					// baseline used by IsDirty and the audit diff.
-					originalRow = value.Clone();
+					originalRow = value.Clone(false);
 				}
 				else
 				{
@@ -246,7 +246,7 @@ namespace Silhouette.DataAccess.Domain
 			}
 			// The baseline is re-snapshotted after writing, so the next save audits and reports
 			// dirty only for changes made after this one.
-			originalRow = row.Clone();
+			originalRow = row.Clone(false);
 		}
 
 		public void Delete(bool hardDelete)

@@ -629,7 +629,7 @@ namespace Silhouette.DataAccess.Domain
                                                                   currentValue,
                                                                   newVal,
                                                                   SystemClock.Instance.GetCurrentInstant(),
-                                                                  auditControlValue: newValue,
+                                                                  newValueObjectId: newValue,
                                                                   auditLogActionId: auditLogActionId);
                 // The new Guid also goes in as the audit control value, so the log can resolve the
                 // referenced object; for deletions it is null.

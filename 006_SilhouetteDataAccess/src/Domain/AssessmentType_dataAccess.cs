@@ -12,7 +12,7 @@
 	using Silhouette.DataAccess.Domain.RowClasses;
 	using Silhouette.DataAccess.Extensions;
 	using Silhouette.DataAccess.Framework;
-	using IDataReaderExtensions = Silhouette.DataAccess.Framework.IDataReaderExtensions;
+	using IDataReaderExtensions = Silhouette.DataAccess.Extensions.IDataReaderExtensions;
 	using IDbCommandExtensions = Silhouette.DataAccess.Framework.IDbCommandExtensions;
 
 	// Table: AssessmentType (ada208e5-11a0-4973-bedf-af60a6412167)
@@ -115,7 +115,7 @@
 					cmd.AddParameterWithValue("@orderIndex", DbType.Int32, nullForNothing(row.orderIndex));
 					// JustSaved is kept as it is; any other state, including one marking local
 					// changes, is written back as Saved.
-					cmd.AddParameterWithValue("@modSyncState", DbType.Int32,(row.modSyncState == (int)DataRowState.JustSaved) ? (int)DataRowState.JustSaved : (int)DataRowState.Saved);
+					cmd.AddParameterWithValue("@modSyncState", DbType.Int32,(row.modSyncState == (int)ModSyncState.New) ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 					cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 					cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 					cmd.AddParameterWithValue("@applicationRights", DbType.Int16, nullForNothing(row.applicationRights));

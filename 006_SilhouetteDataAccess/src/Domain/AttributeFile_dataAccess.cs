@@ -11,7 +11,7 @@
 	using Silhouette.DataAccess.Domain.RowClasses;
 	using Silhouette.DataAccess.Extensions;
 	using Silhouette.DataAccess.Framework;
-	using IDataReaderExtensions = Silhouette.DataAccess.Framework.IDataReaderExtensions;
+	using IDataReaderExtensions = Silhouette.DataAccess.Extensions.IDataReaderExtensions;
 	using IDbCommandExtensions = Silhouette.DataAccess.Framework.IDbCommandExtensions;
 
 	// Table: AttributeFile (8e8e39cc-a10a-4848-be81-aeba44c04129)
@@ -72,7 +72,7 @@
 					cmd.AddParameterWithValue("@uploadedDate", DbType.DateTime, nullForNothing(row.uploadedDate));
 					cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 					// A JustSaved row stays JustSaved; every other state is stored as Saved.
-					cmd.AddParameterWithValue("@modSyncState", DbType.Int32,(row.modSyncState == (int)DataRowState.JustSaved) ? (int)DataRowState.JustSaved : (int)DataRowState.Saved);
+					cmd.AddParameterWithValue("@modSyncState", DbType.Int32,(row.modSyncState == (int)ModSyncState.New) ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 					cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 
 					DoQuery(cmd);

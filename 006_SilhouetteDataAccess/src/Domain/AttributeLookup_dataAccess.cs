@@ -12,7 +12,7 @@ using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;
-using IDataReaderExtensions = Silhouette.DataAccess.Framework.IDataReaderExtensions;
+using IDataReaderExtensions = Silhouette.DataAccess.Extensions.IDataReaderExtensions;
 using IDbCommandExtensions = Silhouette.DataAccess.Framework.IDbCommandExtensions;
 
 // Table: AttributeLookup (5d92b8db-b341-4326-bb1c-02eab81ad365)
@@ -184,7 +184,7 @@ namespace Silhouette.DataAccess.Domain
 				cmd.AddParameterWithValue("@orderIndex", DbType.Int32, nullForNothing(row.orderIndex));
 				cmd.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 				// JustSaved is kept; any other state is written as Saved.
-				cmd.AddParameterWithValue("@modSyncState", DbType.Int32,(row.modSyncState == (int)DataRowState.JustSaved) ? (int)DataRowState.JustSaved : (int)DataRowState.Saved);
+				cmd.AddParameterWithValue("@modSyncState", DbType.Int32,(row.modSyncState == (int)ModSyncState.New) ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 				cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				cmd.AddParameterWithValue("@value", DbType.String, nullForNothing(row.value));
 				cmd.AddParameterWithValue("@code", DbType.String, nullForNothing(row.code));

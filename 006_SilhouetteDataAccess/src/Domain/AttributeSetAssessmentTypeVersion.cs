@@ -68,7 +68,7 @@ namespace Silhouette.DataAccess.Domain
         // comparison in the audit diff relies on that.
         if (value != null && IsNew == false)
         {
-          this.originalRow = value.Clone(cloneId: false);
+          this.originalRow = value.Clone(false);
         }
         else
         {
@@ -151,7 +151,7 @@ namespace Silhouette.DataAccess.Domain
 		    
       // The snapshot is refreshed after saving, so later diffs and IsDirty compare against what
       // was persisted.
-      this.originalRow = row.Clone(cloneId: false);
+      this.originalRow = row.Clone(false);
 }
 
 		public void Delete(bool hardDelete) => Delete(hardDelete, logChanges: true);

@@ -4,7 +4,6 @@ namespace Silhouette.DataAccess.Domain {
   using Silhouette.DataAccess;
   using Silhouette.DataAccess.Extensions;
   using Silhouette.DataAccess.Framework;
-  using Log = Silhouette.Log;
   using IDataReader = System.Data.IDataReader;
   using IDbCommand = System.Data.IDbCommand;
   using DbType = System.Data.DbType;
@@ -13,11 +12,7 @@ namespace Silhouette.DataAccess.Domain {
   using SystemClock = global::NodaTime.SystemClock;
   using DateTimeZone = global::NodaTime.DateTimeZone;
   using LocalDateTime = global::NodaTime.LocalDateTime;
-  using DateHelper = Silhouette.Sys.DateHelper;
-  using LicenseStatus = Silhouette.Licensing.Custom.LicenseStatus;
-  using LogWriter = Silhouette.Logging.LogWriter;
-  using LogUtil = Silhouette.Logging.LogUtil;
-  using DatabaseSyncMode = Silhouette.DataAccess.DataAccess.DatabaseSyncMode;
+  using DateHelper = Silhouette.DataAccess.DateHelper;
   using Silhouette.DataAccess.Domain.RowClasses;
 
   #region AttributeSetAssessmentTypeVersion_dataAccess (abstract class)
@@ -71,13 +66,13 @@ namespace Silhouette.DataAccess.Domain {
       using (IDbCommand command = this.GetCommand(sql)) {
         //add parameters
         command.AddParameterWithValue("@id", DbType.Guid, row.id);
-        command.AddParameterWithValue("@attributeSetFk", DbType.Guid, generic_DataAccessBase.nullForNothing(row.attributeSetFk));
-        command.AddParameterWithValue("@assessmentTypeVersionFk", DbType.Guid, generic_DataAccessBase.nullForNothing(row.assessmentTypeVersionFk));
-        command.AddParameterWithValue("@orderIndex", DbType.Int32, generic_DataAccessBase.nullForNothing(row.orderIndex));
+        command.AddParameterWithValue("@attributeSetFk", DbType.Guid, nullForNothing(row.attributeSetFk));
+        command.AddParameterWithValue("@assessmentTypeVersionFk", DbType.Guid, nullForNothing(row.assessmentTypeVersionFk));
+        command.AddParameterWithValue("@orderIndex", DbType.Int32, nullForNothing(row.orderIndex));
         // The instant is sent as a UTC DateTime, and ReadRows turns the stored value back with
         // ToInstantFromUtc, so both sides must keep treating the column as UTC.
         command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
-        command.AddParameterWithValue("@isDeleted", DbType.Boolean, generic_DataAccessBase.nullForNothing(row.isDeleted));
+        command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 
         //execute
         this.DoQuery(command);
@@ -97,14 +92,14 @@ namespace Silhouette.DataAccess.Domain {
       using (IDbCommand command = this.GetCommand(sql)) {
         //add parameters
         command.AddParameterWithValue("@id", DbType.Guid, row.id);
-        command.AddParameterWithValue("@attributeSetFk", DbType.Guid, generic_DataAccessBase.nullForNothing(row.attributeSetFk));
-        command.AddParameterWithValue("@assessmentTypeVersionFk", DbType.Guid, generic_DataAccessBase.nullForNothing(row.assessmentTypeVersionFk));
-        command.AddParameterWithValue("@orderIndex", DbType.Int32, generic_DataAccessBase.nullForNothing(row.orderIndex));
+        command.AddParameterWithValue("@attributeSetFk", DbType.Guid, nullForNothing(row.attributeSetFk));
+        command.AddParameterWithValue("@assessmentTypeVersionFk", DbType.Guid, nullForNothing(row.assessmentTypeVersionFk));
+        command.AddParameterWithValue("@orderIndex", DbType.Int32, nullForNothing(row.orderIndex));
         // Any state other than 2 is written back as 1, so an update always leaves the row marked
         // as changed unless it already carried state 2, which is kept as is.
         command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == 2) ? 2 : 1);
         command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
-        command.AddParameterWithValue("@isDeleted", DbType.Boolean, generic_DataAccessBase.nullForNothing(row.isDeleted));
+        command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 
         //execute
         this.DoQuery(command);

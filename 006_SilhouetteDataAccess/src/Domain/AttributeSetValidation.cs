@@ -105,7 +105,7 @@ namespace Silhouette.DataAccess.Domain
         // id.
         if (value != null && IsNew == false)
         {
-          this.originalRow = value.Clone(cloneId: false);
+          this.originalRow = value.Clone(false);
         }
         else
         {
@@ -181,7 +181,7 @@ namespace Silhouette.DataAccess.Domain
 	      Database.Instance.AttributeSetValidation.update(this.Row);
 		    
       // After saving, the snapshot matches the persisted row and IsDirty becomes false.
-      this.originalRow = row.Clone(cloneId: false);
+      this.originalRow = row.Clone(false);
 }
 
 		public void Delete(bool hardDelete) => Delete(hardDelete, logChanges: true);

@@ -4,7 +4,6 @@ namespace Silhouette.DataAccess.Domain {
   using Silhouette.DataAccess;
   using Silhouette.DataAccess.Extensions;
   using Silhouette.DataAccess.Framework;
-  using Log = Silhouette.Log;
   using IDataReader = System.Data.IDataReader;
   using IDbCommand = System.Data.IDbCommand;
   using DbType = System.Data.DbType;
@@ -13,11 +12,7 @@ namespace Silhouette.DataAccess.Domain {
   using SystemClock = global::NodaTime.SystemClock;
   using DateTimeZone = global::NodaTime.DateTimeZone;
   using LocalDateTime = global::NodaTime.LocalDateTime;
-  using DateHelper = Silhouette.Sys.DateHelper;
-  using LicenseStatus = Silhouette.Licensing.Custom.LicenseStatus;
-  using LogWriter = Silhouette.Logging.LogWriter;
-  using LogUtil = Silhouette.Logging.LogUtil;
-  using DatabaseSyncMode = Silhouette.DataAccess.DataAccess.DatabaseSyncMode;
+  using DateHelper = Silhouette.DataAccess.DateHelper;
   using Silhouette.DataAccess.Domain.RowClasses;
 
   #region AttributeSetValidation_dataAccess (abstract class)
@@ -67,15 +62,15 @@ namespace Silhouette.DataAccess.Domain {
       using (IDbCommand command = this.GetCommand(sql)) {
         //add parameters
         command.AddParameterWithValue("@id", DbType.Guid, row.id);
-        command.AddParameterWithValue("@attributeSetFk", DbType.Guid, generic_DataAccessBase.nullForNothing(row.attributeSetFk));
-        command.AddParameterWithValue("@validationExpression", DbType.String, generic_DataAccessBase.nullForNothing(row.validationExpression));
-        command.AddParameterWithValue("@validationErrorMessage", DbType.String, generic_DataAccessBase.nullForNothing(row.validationErrorMessage));
+        command.AddParameterWithValue("@attributeSetFk", DbType.Guid, nullForNothing(row.attributeSetFk));
+        command.AddParameterWithValue("@validationExpression", DbType.String, nullForNothing(row.validationExpression));
+        command.AddParameterWithValue("@validationErrorMessage", DbType.String, nullForNothing(row.validationErrorMessage));
         // displayAttributeTypeFk is optional, and ReadRows maps a database NULL back to null for
         // it.
-        command.AddParameterWithValue("@displayAttributeTypeFk", DbType.Guid, generic_DataAccessBase.nullForNothing(row.displayAttributeTypeFk));
-        command.AddParameterWithValue("@evaluationOrder", DbType.Int32, generic_DataAccessBase.nullForNothing(row.evaluationOrder));
+        command.AddParameterWithValue("@displayAttributeTypeFk", DbType.Guid, nullForNothing(row.displayAttributeTypeFk));
+        command.AddParameterWithValue("@evaluationOrder", DbType.Int32, nullForNothing(row.evaluationOrder));
         command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
-        command.AddParameterWithValue("@isDeleted", DbType.Boolean, generic_DataAccessBase.nullForNothing(row.isDeleted));
+        command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 
         //execute
         this.DoQuery(command);
@@ -95,18 +90,18 @@ namespace Silhouette.DataAccess.Domain {
       using (IDbCommand command = this.GetCommand(sql)) {
         //add parameters
         command.AddParameterWithValue("@id", DbType.Guid, row.id);
-        command.AddParameterWithValue("@attributeSetFk", DbType.Guid, generic_DataAccessBase.nullForNothing(row.attributeSetFk));
-        command.AddParameterWithValue("@validationExpression", DbType.String, generic_DataAccessBase.nullForNothing(row.validationExpression));
-        command.AddParameterWithValue("@validationErrorMessage", DbType.String, generic_DataAccessBase.nullForNothing(row.validationErrorMessage));
-        command.AddParameterWithValue("@displayAttributeTypeFk", DbType.Guid, generic_DataAccessBase.nullForNothing(row.displayAttributeTypeFk));
-        command.AddParameterWithValue("@evaluationOrder", DbType.Int32, generic_DataAccessBase.nullForNothing(row.evaluationOrder));
+        command.AddParameterWithValue("@attributeSetFk", DbType.Guid, nullForNothing(row.attributeSetFk));
+        command.AddParameterWithValue("@validationExpression", DbType.String, nullForNothing(row.validationExpression));
+        command.AddParameterWithValue("@validationErrorMessage", DbType.String, nullForNothing(row.validationErrorMessage));
+        command.AddParameterWithValue("@displayAttributeTypeFk", DbType.Guid, nullForNothing(row.displayAttributeTypeFk));
+        command.AddParameterWithValue("@evaluationOrder", DbType.Int32, nullForNothing(row.evaluationOrder));
         // Any state other than 2 is written back as 1, so an update always leaves the row marked
         // as changed unless it already carried state 2, which is kept as is.
         command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == 2) ? 2 : 1);
         // The instant is sent as a UTC DateTime, and ReadRows turns the stored value back with
         // ToInstantFromUtc, so both sides must keep treating the column as UTC.
         command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
-        command.AddParameterWithValue("@isDeleted", DbType.Boolean, generic_DataAccessBase.nullForNothing(row.isDeleted));
+        command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
 
         //execute
         this.DoQuery(command);

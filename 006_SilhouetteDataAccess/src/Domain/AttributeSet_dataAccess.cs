@@ -4,7 +4,6 @@ namespace Silhouette.DataAccess.Domain {
   using Silhouette.DataAccess;
   using Silhouette.DataAccess.Extensions;
   using Silhouette.DataAccess.Framework;
-  using Log = Silhouette.Log;
   using IDataReader = System.Data.IDataReader;
   using IDbCommand = System.Data.IDbCommand;
   using DbType = System.Data.DbType;
@@ -13,11 +12,7 @@ namespace Silhouette.DataAccess.Domain {
   using SystemClock = global::NodaTime.SystemClock;
   using DateTimeZone = global::NodaTime.DateTimeZone;
   using LocalDateTime = global::NodaTime.LocalDateTime;
-  using DateHelper = Silhouette.Sys.DateHelper;
-  using LicenseStatus = Silhouette.Licensing.Custom.LicenseStatus;
-  using LogWriter = Silhouette.Logging.LogWriter;
-  using LogUtil = Silhouette.Logging.LogUtil;
-  using DatabaseSyncMode = Silhouette.DataAccess.DataAccess.DatabaseSyncMode;
+  using DateHelper = Silhouette.DataAccess.DateHelper;
   using Silhouette.DataAccess.Domain.RowClasses;
 
   #region AttributeSet_dataAccess (abstract class)
@@ -112,19 +107,19 @@ namespace Silhouette.DataAccess.Domain {
       using (IDbCommand command = this.GetCommand(sql)) {
         //add parameters
         command.AddParameterWithValue("@id", DbType.Guid, row.id);
-        command.AddParameterWithValue("@name", DbType.String, generic_DataAccessBase.nullForNothing(row.name));
-        command.AddParameterWithValue("@isDeleted", DbType.Boolean, generic_DataAccessBase.nullForNothing(row.isDeleted));
+        command.AddParameterWithValue("@name", DbType.String, nullForNothing(row.name));
+        command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
         command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
-        command.AddParameterWithValue("@description", DbType.String, generic_DataAccessBase.nullForNothing(row.description));
-        command.AddParameterWithValue("@attributeSetKey", DbType.Guid, generic_DataAccessBase.nullForNothing(row.attributeSetKey));
-        command.AddParameterWithValue("@versionType", DbType.Int16, generic_DataAccessBase.nullForNothing(row.versionType));
-        command.AddParameterWithValue("@type", DbType.Int16, generic_DataAccessBase.nullForNothing(row.type));
-        command.AddParameterWithValue("@patientNoteAssessmentTypeFk", DbType.Guid, generic_DataAccessBase.nullForNothing(row.patientNoteAssessmentTypeFk));
+        command.AddParameterWithValue("@description", DbType.String, nullForNothing(row.description));
+        command.AddParameterWithValue("@attributeSetKey", DbType.Guid, nullForNothing(row.attributeSetKey));
+        command.AddParameterWithValue("@versionType", DbType.Int16, nullForNothing(row.versionType));
+        command.AddParameterWithValue("@type", DbType.Int16, nullForNothing(row.type));
+        command.AddParameterWithValue("@patientNoteAssessmentTypeFk", DbType.Guid, nullForNothing(row.patientNoteAssessmentTypeFk));
         // publishDate goes to the database as it is given, while ReadRows reads it back with
         // GetDateTimeUtc, so it is meant to hold a UTC value.
-        command.AddParameterWithValue("@publishDate", DbType.DateTime, generic_DataAccessBase.nullForNothing(row.publishDate));
-        command.AddParameterWithValue("@viewerInfo", DbType.String, generic_DataAccessBase.nullForNothing(row.viewerInfo));
-        command.AddParameterWithValue("@editorInfo", DbType.String, generic_DataAccessBase.nullForNothing(row.editorInfo));
+        command.AddParameterWithValue("@publishDate", DbType.DateTime, nullForNothing(row.publishDate));
+        command.AddParameterWithValue("@viewerInfo", DbType.String, nullForNothing(row.viewerInfo));
+        command.AddParameterWithValue("@editorInfo", DbType.String, nullForNothing(row.editorInfo));
 
         //execute
         this.DoQuery(command);
@@ -144,20 +139,20 @@ namespace Silhouette.DataAccess.Domain {
       using (IDbCommand command = this.GetCommand(sql)) {
         //add parameters
         command.AddParameterWithValue("@id", DbType.Guid, row.id);
-        command.AddParameterWithValue("@name", DbType.String, generic_DataAccessBase.nullForNothing(row.name));
-        command.AddParameterWithValue("@isDeleted", DbType.Boolean, generic_DataAccessBase.nullForNothing(row.isDeleted));
+        command.AddParameterWithValue("@name", DbType.String, nullForNothing(row.name));
+        command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
         // Any state other than 2 is written back as 1, so an update always leaves the row marked
         // as changed unless it already carried state 2, which is kept as is.
         command.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == 2) ? 2 : 1);
         command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
-        command.AddParameterWithValue("@description", DbType.String, generic_DataAccessBase.nullForNothing(row.description));
-        command.AddParameterWithValue("@attributeSetKey", DbType.Guid, generic_DataAccessBase.nullForNothing(row.attributeSetKey));
-        command.AddParameterWithValue("@versionType", DbType.Int16, generic_DataAccessBase.nullForNothing(row.versionType));
-        command.AddParameterWithValue("@type", DbType.Int16, generic_DataAccessBase.nullForNothing(row.type));
-        command.AddParameterWithValue("@patientNoteAssessmentTypeFk", DbType.Guid, generic_DataAccessBase.nullForNothing(row.patientNoteAssessmentTypeFk));
-        command.AddParameterWithValue("@publishDate", DbType.DateTime, generic_DataAccessBase.nullForNothing(row.publishDate));
-        command.AddParameterWithValue("@viewerInfo", DbType.String, generic_DataAccessBase.nullForNothing(row.viewerInfo));
-        command.AddParameterWithValue("@editorInfo", DbType.String, generic_DataAccessBase.nullForNothing(row.editorInfo));
+        command.AddParameterWithValue("@description", DbType.String, nullForNothing(row.description));
+        command.AddParameterWithValue("@attributeSetKey", DbType.Guid, nullForNothing(row.attributeSetKey));
+        command.AddParameterWithValue("@versionType", DbType.Int16, nullForNothing(row.versionType));
+        command.AddParameterWithValue("@type", DbType.Int16, nullForNothing(row.type));
+        command.AddParameterWithValue("@patientNoteAssessmentTypeFk", DbType.Guid, nullForNothing(row.patientNoteAssessmentTypeFk));
+        command.AddParameterWithValue("@publishDate", DbType.DateTime, nullForNothing(row.publishDate));
+        command.AddParameterWithValue("@viewerInfo", DbType.String, nullForNothing(row.viewerInfo));
+        command.AddParameterWithValue("@editorInfo", DbType.String, nullForNothing(row.editorInfo));
 
         //execute
         this.DoQuery(command);

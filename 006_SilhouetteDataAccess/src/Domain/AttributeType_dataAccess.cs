@@ -28,7 +28,7 @@ namespace Silhouette.DataAccess.Domain
             // When showVisibleOnly is false, @isVisible is 0 and the second condition always
             // holds, so visibility only narrows the result when it is true. Deleted rows are
             // included only when activeOnly is false.
-            var getAttributeTypes = GetStandardSelect(includeDeleted: !activeOnly, filterExpression: "attributeSetFk = @attributeSetFk and (@isVisible = 0  or isVisible = 1) ") + GetGeneralOrderByString();
+            var getAttributeTypes = GetStandardSelect(returnDeletedRows: !activeOnly, whereClause: "attributeSetFk = @attributeSetFk and (@isVisible = 0  or isVisible = 1) ") + GetGeneralOrderByString();
 
             using (var command = GetCommand(getAttributeTypes))
             {
@@ -154,7 +154,7 @@ namespace Silhouette.DataAccess.Domain
             // matches each row once.
             var idList = string.Join(",", attributeTypeIds.Select(id => $"'{id}'").ToArray());
 
-            var filterString = GetStandardSelect(includeDeleted: false, filterExpression: "id in (" + idList + ")");
+            var filterString = GetStandardSelect(returnDeletedRows: false, whereClause: "id in (" + idList + ")");
 
             using (var command = GetCommand(filterString))
             {

@@ -64,7 +64,7 @@ namespace Silhouette.DataAccess.Domain {
 				// Only two states are ever written: a row already marked deleted stays deleted,
 				// and any other value becomes changed, so an update never carries an unchanged
 				// state into the table.
-				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)AuditLogActionType_modSyncState.deleted ? (int)AuditLogActionType_modSyncState.deleted : (int)AuditLogActionType_modSyncState.changed);
+				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 				cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 
  

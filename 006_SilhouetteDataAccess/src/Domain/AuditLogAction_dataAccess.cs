@@ -66,7 +66,7 @@ namespace Silhouette.DataAccess.Domain {
 				cmd.AddParameterWithValue("@description", DbType.String, nullForNothing(row.description));
 				// Only two states are ever written: a row already marked deleted stays deleted,
 				// and any other value becomes changed.
-				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)AuditLogAction_modSyncState.deleted ? (int)AuditLogAction_modSyncState.deleted : (int)AuditLogAction_modSyncState.changed);
+				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 				cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				cmd.AddParameterWithValue("@actionDate", DbType.DateTime, nullForNothing(row.actionDate));
 				cmd.AddParameterWithValue("@centralDate", DbType.DateTime, nullForNothing(row.centralDate));

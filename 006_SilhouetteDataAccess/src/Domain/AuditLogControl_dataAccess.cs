@@ -81,7 +81,7 @@ namespace Silhouette.DataAccess.Domain {
 				cmd.AddParameterWithValue("@displayProperty", DbType.String, nullForNothing(row.displayProperty));
 				// Only two states are ever written: a row already marked deleted stays deleted,
 				// and any other value becomes changed.
-				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)AuditLogControl_modSyncState.deleted ? (int)AuditLogControl_modSyncState.deleted : (int)AuditLogControl_modSyncState.changed);
+				cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 				cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 
  

@@ -192,7 +192,7 @@ namespace Silhouette.DataAccess.Domain
                 this.row = value;
                 if (value != null && !this.IsNew)
                 {
-                    this.originalRow = value.Clone(cloneAllFields:false);
+                    this.originalRow = value.Clone(false);
                 }
                 else
                 {
@@ -310,7 +310,7 @@ namespace Silhouette.DataAccess.Domain
             }
             // Resetting the baseline makes IsDirty false and makes the next save audit only later
             // changes.
-            this.originalRow = row.Clone(cloneAllFields:false);
+            this.originalRow = row.Clone(false);
         }
 
         #region public Delete overrides

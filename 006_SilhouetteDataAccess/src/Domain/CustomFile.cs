@@ -123,7 +123,7 @@ namespace Silhouette.DataAccess.Domain
                 this.row = value;
                 if (value != null && !IsNew)
                 {
-                    this.originalRow = value.Clone(cloneAllFields:false);
+                    this.originalRow = value.Clone(false);
                 }
                 else
                 {
@@ -234,7 +234,7 @@ namespace Silhouette.DataAccess.Domain
                 Database.Instance.CustomFile.update(this.Row);
             }
             // The new baseline means later saves audit only fields changed after this one.
-            this.originalRow = this.row.Clone(cloneAllFields:false);
+            this.originalRow = this.row.Clone(false);
         }
 
         #region public Delete overrides

@@ -195,7 +195,7 @@ namespace Silhouette.DataAccess.Domain
             {
                 row = value;
                 if ((value != null) && (IsNew == false))
-                    originalRow = value.Clone();
+                    originalRow = value.Clone(false);
                 else
                     originalRow = null;
             }
@@ -277,7 +277,7 @@ namespace Silhouette.DataAccess.Domain
 
             // After a successful write, the saved values become the new baseline, so a second Save
             // with no edits logs nothing.
-            originalRow = row.Clone();
+            originalRow = row.Clone(false);
         }
 
         public void Delete(bool hardDelete)

@@ -89,7 +89,7 @@ namespace Silhouette.DataAccess.Domain
                 row = value;
                 // Existing rows get a copy to compare against; new ones get none.
                 if ((value != null) && (IsNew == false))
-                    originalRow = value.Clone();
+                    originalRow = value.Clone(false);
                 else
                     originalRow = null;
             }
@@ -159,7 +159,7 @@ namespace Silhouette.DataAccess.Domain
             }
 
             // The saved values become the baseline for the next audit diff.
-            originalRow = row.Clone();
+            originalRow = row.Clone(false);
         }
 
         public void Delete(bool hardDelete)

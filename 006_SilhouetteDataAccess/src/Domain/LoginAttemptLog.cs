@@ -147,7 +147,7 @@ namespace Silhouette.DataAccess.Domain
                 row = value;
                 if (value != null && !IsNew)
                 {
-                    originalRow = value.Clone();
+                    originalRow = value.Clone(false);
                 }
                 else
                 {
@@ -238,7 +238,7 @@ namespace Silhouette.DataAccess.Domain
             }
 
             // Resetting the baseline makes IsDirty false until the row changes again.
-            originalRow = row.Clone();
+            originalRow = row.Clone(false);
         }
 
         public void Delete()

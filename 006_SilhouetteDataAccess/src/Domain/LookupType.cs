@@ -117,7 +117,7 @@ namespace Silhouette.DataAccess.Domain
                 // snapshotting it.
                 if (value != null && !IsNew)
                 {
-                    originalRow = value.Clone();
+                    originalRow = value.Clone(false);
                 }
                 else
                 {
@@ -198,7 +198,7 @@ namespace Silhouette.DataAccess.Domain
             {
                 Database.Instance.LookupType.update(Row);
             }
-            originalRow = row.Clone();
+            originalRow = row.Clone(false);
         }
 
         public void Delete(bool hardDelete)

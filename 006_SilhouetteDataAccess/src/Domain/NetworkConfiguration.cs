@@ -352,7 +352,7 @@ namespace Silhouette.DataAccess.Domain
                     strOldValue,
                     strNewValue,
                     SystemClock.Instance.GetCurrentInstant(),
-                    newValue: newValue,
+                    newValueObjectId: newValue,
                     auditLogActionId: auditLogActionId);
 
 

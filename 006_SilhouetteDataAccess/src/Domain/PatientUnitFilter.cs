@@ -394,7 +394,7 @@ namespace Silhouette.DataAccess.Domain
                                         objectProperty: objectProperty,
                                         oldValue: oldStr,
                                         newValue: newStr,
-                                        actionDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
+                                        logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
                                         xmlContext: null,
                                         auditLogActionId: auditLogActionId
                                       );
@@ -430,7 +430,7 @@ namespace Silhouette.DataAccess.Domain
                                         objectProperty: objectProperty,
                                         oldValue: oldStr,
                                         newValue: newStr,
-                                        actionDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
+                                        logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
                                         xmlContext: newValue,
                                         auditLogActionId: auditLogActionId
                                       );

@@ -347,7 +347,7 @@ using System.Linq;
                     objectProperty: objectProperty,
                     oldValue: oldStr,
                     newValue: newStr,
-                    eventDate: NodaTime.SystemClock.Instance.GetCurrentInstant(),
+                    logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
                     newValueUuid: null, auditLogActionId: auditLogActionId);
                 auditItems.Add(item);
             }
@@ -372,7 +372,7 @@ using System.Linq;
                     objectProperty: objectProperty,
                     oldValue: oldStr,
                     newValue: newStr,
-                    eventDate: NodaTime.SystemClock.Instance.GetCurrentInstant(),
+                    logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
                     newValueUuid: newValue, auditLogActionId: auditLogActionId);
                 auditItems.Add(item);
             }

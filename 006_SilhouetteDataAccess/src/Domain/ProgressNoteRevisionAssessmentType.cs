@@ -246,7 +246,7 @@ using System.Security.Claims;
                     objectProperty: objectProperty,
                     oldValue: oldStr,
                     newValue: newStr,
-                    eventDate: NodaTime.SystemClock.Instance.GetCurrentInstant(),
+                    logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
                     newValueUuid: null, auditLogActionId: auditLogActionId);
                 auditItems.Add(item);
             }
@@ -271,7 +271,7 @@ using System.Security.Claims;
                     objectProperty: objectProperty,
                     oldValue: oldStr,
                     newValue: newStr,
-                    eventDate: NodaTime.SystemClock.Instance.GetCurrentInstant(),
+                    logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
                     newValueUuid: newValue, auditLogActionId: auditLogActionId);
                 auditItems.Add(item);
             }

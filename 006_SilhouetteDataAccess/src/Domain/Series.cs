@@ -11,7 +11,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Security.Claims;
-using static Silhouette.DataAccess.Audit.AuditLog;
+using static Silhouette.DataAccess.Domain.AuditLog;
 
 namespace Silhouette.DataAccess.Domain
 {
@@ -366,7 +366,7 @@ namespace Silhouette.DataAccess.Domain
                 {
                     // A shallow clone is enough for value-typed fields. It is the reference point
                     // that IsDirty and the audit diff compare against.
-                    originalRow = value.Clone(deep: false);
+                    originalRow = value.Clone(true);
                 }
                 else
                 {
@@ -488,7 +488,7 @@ namespace Silhouette.DataAccess.Domain
             // logging on only audits fields changed since this save. Because it is a shallow
             // clone, any reference-typed field still shared with the live row will not show as a
             // difference.
-            originalRow = row.Clone(deep: false);
+            originalRow = row.Clone(true);
         }
 
         /// <summary>
@@ -624,13 +624,13 @@ namespace Silhouette.DataAccess.Domain
             // tied to this object. Without an action id nothing is added, and Save writes nothing.
             if (!this.auditItems.Any() && auditLogActionId.HasValue)
             {
-                var item = new LogItems(auditLogId: objectId,
-                    runBy: identity,
+                var item = new LogItems(objectId: objectId,
+                    identity: identity,
                     auditLogControlId: AuditLogControlId.Get(objectType, "id"),
-                    auditLogProperty: "id",
+                    objectProperty: "id",
                     oldValue: this.row.id.ToString(),
                     newValue: this.row.id.ToString(),
-                    auditDate: SystemClock.Instance.GetCurrentInstant(),
+                    logDateTime: SystemClock.Instance.GetCurrentInstant(),
                     auditLogActionId: auditLogActionId);
 
                 this.auditItems.Add(item);
@@ -671,13 +671,13 @@ namespace Silhouette.DataAccess.Domain
             // hard-delete branches.
             if (logAll || (oldVal != newVal))
             {
-                var item = new LogItems(auditLogId: objectId,
-                    runBy: identity,
+                var item = new LogItems(objectId: objectId,
+                    identity: identity,
                     auditLogControlId: auditLogControlId,
-                    auditLogProperty: objectProperty,
+                    objectProperty: objectProperty,
                     oldValue: oldVal,
                     newValue: newVal,
-                    auditDate: SystemClock.Instance.GetCurrentInstant(),
+                    logDateTime: SystemClock.Instance.GetCurrentInstant(),
                     auditLogActionId: auditLogActionId);
 
                 this.auditItems.Add(item);
@@ -718,13 +718,13 @@ namespace Silhouette.DataAccess.Domain
             // is logged. Two equal Guids are not.
             if (logAll || (oldVal != newVal))
             {
-                var item = new LogItems(auditLogId: objectId,
-                    runBy: identity,
+                var item = new LogItems(objectId: objectId,
+                    identity: identity,
                     auditLogControlId: auditLogControlId,
-                    auditLogProperty: objectProperty,
+                    objectProperty: objectProperty,
                     oldValue: oldVal,
                     newValue: newVal,
-                    auditDate: SystemClock.Instance.GetCurrentInstant(),
+                    logDateTime: SystemClock.Instance.GetCurrentInstant(),
                     newAuditLogId: newValue,
                     auditLogActionId: auditLogActionId);
 

@@ -7,6 +7,7 @@ using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;
 using NodaTime;
+using Silhouette.Shared.Util;
 using System.Linq;
 
 namespace Silhouette.DataAccess.Domain

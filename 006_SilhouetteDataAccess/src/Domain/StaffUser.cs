@@ -2,10 +2,9 @@ namespace Silhouette.DataAccess.Domain
 {
     using Framework;
     using Interfaces;
-    using Loyc;
     using NodaTime;
     using RowClasses;
-    using Security.Cryptography;
+    using Silhouette.Security.Cryptography;
     using Shared;
     using Shared.Security;
     using System;
@@ -557,7 +556,7 @@ namespace Silhouette.DataAccess.Domain
             {
                 // The hash is always made with the V2 scheme, whatever scheme the stored password
                 // used before.
-                var hashedPassword = PasswordHelper.Hash(this.NewPassword, PasswordVersion.V2);
+                var hashedPassword = PasswordHelper.Hash(this.NewPassword, PasswordVersion.Two);
 
                 // Make sure the RequirePasswordChange value is copied to the new password if one already exists.
                 if (CurrentStaffUserPassword != null)

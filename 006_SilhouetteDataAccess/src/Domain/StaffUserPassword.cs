@@ -3,6 +3,7 @@ using Silhouette.Common.Util;
 using Silhouette.DataAccess.Audit;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Framework;
+using Silhouette.Security.Cryptography;
 using Silhouette.Shared.Security;
 using System;
 using System.Data.SqlTypes;

@@ -295,7 +295,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldValueString != newValueString)
             {
-                var auditItem = new AuditLog.LogItems(auditLogControlId: auditLogControlId, objectId: objectId, oldValue: oldValueString, newValue: newValueString, timestamp: NodaTime.SystemClock.Instance.GetCurrentInstant(), objectProperty: objectProperty, identity: identity, auditLogActionId: auditLogActionId);
+                var auditItem = new AuditLog.LogItems(auditLogControlId: auditLogControlId, objectId: objectId, oldValue: oldValueString, newValue: newValueString, logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(), objectProperty: objectProperty, identity: identity, auditLogActionId: auditLogActionId);
                 this.auditItems.Add(auditItem);
             }
         }
@@ -311,7 +311,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldValueString != newValueString)
             {
-                var auditItem = new AuditLog.LogItems(auditLogControlId: auditLogControlId, objectId: objectId, oldValue: oldValueString, newValue: newValueString, timestamp: NodaTime.SystemClock.Instance.GetCurrentInstant(), identifier: newValue, objectProperty: objectProperty, identity: identity, auditLogActionId: auditLogActionId);
+                var auditItem = new AuditLog.LogItems(auditLogControlId: auditLogControlId, objectId: objectId, oldValue: oldValueString, newValue: newValueString, logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(), identifier: newValue, objectProperty: objectProperty, identity: identity, auditLogActionId: auditLogActionId);
                 this.auditItems.Add(auditItem);
             }
         }

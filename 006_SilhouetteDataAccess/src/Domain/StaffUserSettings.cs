@@ -339,7 +339,7 @@ public class StaffUserSettings : IDomainObject, INonSoftDeletableDomainObject, I
         {
             var auditItem = new AuditLog.LogItems(
                 objectId: objectId,
-                userIdentity: identity,
+                identity: identity,
                 auditLogControlId: auditLogControlId,
                 objectProperty: objectProperty,
                 oldValue: oldValueString,
@@ -364,7 +364,7 @@ public class StaffUserSettings : IDomainObject, INonSoftDeletableDomainObject, I
         {
             var auditItem = new AuditLog.LogItems(
                 objectId: objectId,
-                userIdentity: identity,
+                identity: identity,
                 auditLogControlId: auditLogControlId,
                 objectProperty: objectProperty,
                 oldValue: oldValueString,

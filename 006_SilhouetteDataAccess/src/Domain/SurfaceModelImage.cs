@@ -355,7 +355,7 @@ public class SurfaceModelImage : IDomainObject, ISoftDeletableDomainObject, IVer
         {
             var auditItem = new AuditLog.LogItems(
                 objectId: objectId,
-                userIdentity: identity,
+                identity: identity,
                 auditLogControlId: auditLogControlId,
                 objectProperty: objectProperty,
                 oldValue: oldValueString,
@@ -380,7 +380,7 @@ public class SurfaceModelImage : IDomainObject, ISoftDeletableDomainObject, IVer
         {
             var auditItem = new AuditLog.LogItems(
                 objectId: objectId,
-                userIdentity: identity,
+                identity: identity,
                 auditLogControlId: auditLogControlId,
                 objectProperty: objectProperty,
                 oldValue: oldValueString,

@@ -249,7 +249,7 @@ namespace Silhouette.DataAccess.Domain
                     objectProperty: objectProperty,
                     oldValue: oldString,
                     newValue: newString,
-                    actionDateTime: SystemClock.Instance.GetCurrentInstant(),
+                    logDateTime: SystemClock.Instance.GetCurrentInstant(),
                     updatedRowId: null,
                     auditLogActionId: auditLogActionId
                 );
@@ -278,7 +278,7 @@ namespace Silhouette.DataAccess.Domain
                     objectProperty: objectProperty,
                     oldValue: oldString,
                     newValue: newString,
-                    actionDateTime: SystemClock.Instance.GetCurrentInstant(),
+                    logDateTime: SystemClock.Instance.GetCurrentInstant(),
                     updatedRowId: newValue,
                     auditLogActionId: auditLogActionId
                 );

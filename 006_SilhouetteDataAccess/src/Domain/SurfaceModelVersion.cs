@@ -265,7 +265,7 @@ namespace Silhouette.DataAccess.Domain
                     objectProperty: objectProperty,
                     oldValue: oldString,
                     newValue: newString,
-                    actionDateTime: SystemClock.Instance.GetCurrentInstant(),
+                    logDateTime: SystemClock.Instance.GetCurrentInstant(),
                     updatedRowId: null,
                     auditLogActionId: auditLogActionId
                 );
@@ -293,7 +293,7 @@ namespace Silhouette.DataAccess.Domain
                     objectProperty: objectProperty,
                     oldValue: oldString,
                     newValue: newString,
-                    actionDateTime: SystemClock.Instance.GetCurrentInstant(),
+                    logDateTime: SystemClock.Instance.GetCurrentInstant(),
                     updatedRowId: newValue,
                     auditLogActionId: auditLogActionId
                 );

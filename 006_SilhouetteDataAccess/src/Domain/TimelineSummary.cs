@@ -5,7 +5,6 @@ using System.Security.Claims;
 using System.Globalization;
 
 using NodaTime;
-using Loyc.Collections;
 using Silhouette.Shared.Security;
 using Silhouette.AuditLog;
 using Silhouette.DataAccess.Audit;

@@ -8,7 +8,6 @@ namespace Silhouette.DataAccess.Domain
 
     using Audit;
 
-    using AuditLog = Silhouette.DataAccess.Audit.AuditLog;
 
     using AuditLogUser = Silhouette.Shared.Security.AuditLogUser;
 

@@ -8,7 +8,6 @@ namespace Silhouette.DataAccess.Domain
 
     using DataAccess.Audit;
 
-    using AuditLog = DataAccess.Audit.AuditLog;
 
     using AuditLogUser = Silhouette.Shared.Security.AuditLogUser;
 

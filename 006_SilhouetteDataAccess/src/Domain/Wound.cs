@@ -342,7 +342,7 @@ namespace Silhouette.DataAccess.Domain
                 // created.
                 if (value != null && !this.IsNew)
                 {
-                    this.originalRow = value.Clone(cloneKeysOnly: false);
+                    this.originalRow = value.Clone(false);
                 }
                 else
                 {
@@ -459,7 +459,7 @@ namespace Silhouette.DataAccess.Domain
 
             // Re-snapshotting after the write makes the next save log only fields changed since
             // this one.
-            this.originalRow = this.row.Clone(cloneKeysOnly: false);
+            this.originalRow = this.row.Clone(false);
         }
         
 	    /// <summary>

@@ -465,7 +465,7 @@ namespace Silhouette.DataAccess.Domain
 
 			if (logAll || oldStringValue != newStringValue)
 			{
-				var logItem = new AuditLog.LogItems(objectId, identity, auditLogControlId, objectProperty, oldStringValue, newStringValue, SystemClock.Instance.GetCurrentInstant(), objectRef: newValue, auditLogActionId: auditLogActionId);
+				var logItem = new AuditLog.LogItems(objectId, identity, auditLogControlId, objectProperty, oldStringValue, newStringValue, SystemClock.Instance.GetCurrentInstant(), newValueObjectId: newValue, auditLogActionId: auditLogActionId);
 				auditItems.Add(logItem);
 			}
 		}

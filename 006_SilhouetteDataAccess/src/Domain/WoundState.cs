@@ -13,8 +13,6 @@ using System.Globalization;
 using Silhouette.DataAccess.Framework;
 using Silhouette.Shared.Security;
 using Silhouette.DataAccess.Audit;
-using WoundStateEnumerableExtensions = Silhouette.DataAccess.Domain.RowClasses.WoundStateEnumerableExtensions;
-using ConflictData = Silhouette.DataAccess.Sync.Model.ConflictData;
 
 namespace Silhouette.DataAccess.Domain
 {

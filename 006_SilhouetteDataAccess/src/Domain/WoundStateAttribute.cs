@@ -13,7 +13,6 @@ using System.Globalization;
 using Silhouette.DataAccess.Framework;
 using Silhouette.Shared.Security;
 using Silhouette.DataAccess.Audit;
-using WoundStateAttributeEnumerableExtensions = Silhouette.DataAccess.Domain.RowClasses.WoundStateAttributeEnumerableExtensions;
 
 namespace Silhouette.DataAccess.Domain
 {

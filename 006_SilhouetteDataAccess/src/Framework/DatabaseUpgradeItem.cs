@@ -545,7 +545,7 @@ namespace Silhouette.DataAccess.Framework
             }
         }
 
-        internal void CreateColumnIfNotExists(string tableName, string columnName, string dataType, bool isNotNull, string defaultValue = null, string tableSchema = "dbo")
+        internal void CreateColumnIfNotExists(string tableName, string columnName, string dataType, bool isNotNull = false, string defaultValue = null, string tableSchema = "dbo")
         {
             if (!ColumnExists(tableName, columnName, tableSchema))
             {
@@ -553,7 +553,7 @@ namespace Silhouette.DataAccess.Framework
             }
         }
 
-        internal void CreateColumn(string tableName, string columnName, string dataType, bool required, string defaultValue = null, string tableSchema = "dbo")
+        internal void CreateColumn(string tableName, string columnName, string dataType, bool required = false, string defaultValue = null, string tableSchema = "dbo")
         {
             // The default constraint is named DF__<table>__<column>; for example table Users with
             // column Age gives DF__Users__Age. No constraint is added when defaultValue is blank.

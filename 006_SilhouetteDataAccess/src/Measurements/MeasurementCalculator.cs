@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using Galtetec.Geometry.polygon;
+using static Galtetec.Geometry.polygon;
 using Silhouette.Shared.Settings;
 using Silhouette.DataAccess.DataTypes;
 using Silhouette.DataAccess.Domain;

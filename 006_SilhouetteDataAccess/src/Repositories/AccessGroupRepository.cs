@@ -204,7 +204,7 @@ namespace Silhouette.DataAccess.Repositories
 
                 foreach (AccessGroupUnit delete in changes.deletesNeeded)
                 {
-                    delete.Delete(saveTransaction: false, LogChanges);
+                    delete.Delete(hardDelete: false, LogChanges);
                 }
 
                 transaction.Commit();
@@ -240,18 +240,18 @@ namespace Silhouette.DataAccess.Repositories
 
                 foreach (AccessGroupUnit unit in association)
                 {
-                    unit.Delete(saveTransaction: false, LogChanges);
+                    unit.Delete(hardDelete: false, LogChanges);
                 }
 
                 IReadOnlyList<ExternalAuthenticationProviderAccessGroupKey> externalAccessGroupKeys = ExternalAuthenticationProviderAccessGroupKey.GetByAccessGroup(group.Id);
 
                 foreach (ExternalAuthenticationProviderAccessGroupKey accessGroupKey in externalAccessGroupKeys)
                 {
-                    accessGroupKey.Delete(saveTransaction: false, LogChanges);
+                    accessGroupKey.Delete(hardDelete: false, LogChanges);
                 }
 
                 // The group is deleted last, after every row that refers to it has been removed.
-                group.Delete(saveTransaction: false, LogChanges);
+                group.Delete(hardDelete: false, LogChanges);
 
                 transaction.Commit();
             }

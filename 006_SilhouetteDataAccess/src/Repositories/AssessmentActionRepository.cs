@@ -5,6 +5,7 @@ using System.Linq;
 
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Framework;
+using Silhouette.Shared.Util;
 
 namespace Silhouette.DataAccess.Repositories
 {
@@ -182,7 +183,7 @@ namespace Silhouette.DataAccess.Repositories
             // The TryGetValue check always succeeds, because toRemove comes only from active,
             // which is built from currentUnits. For example, if active is {A,B} and unitIds is
             // {B,C}, then A is deleted, C is added and B is left untouched.
-            assessmentActionUnit.Delete(updateState: false, logChanges: true);
+            assessmentActionUnit.Delete(hardDelete: false, logChanges: true);
           }
         }
 
@@ -309,7 +310,7 @@ namespace Silhouette.DataAccess.Repositories
         {
           if (currentRecipientGroups.TryGetValue(recipientGroupId, out var assessmentActionOutputEmailRecipientGroup))
           {
-            assessmentActionOutputEmailRecipientGroup.Delete(updateState: false, logChanges: true);
+            assessmentActionOutputEmailRecipientGroup.Delete(hardDelete: false, logChanges: true);
           }
         }
 
@@ -430,10 +431,10 @@ namespace Silhouette.DataAccess.Repositories
         // handles them.
         foreach (var unit in assessmentActionUnits)
         {
-          unit.Delete(updateState: false, logChanges: true);
+          unit.Delete(hardDelete: false, logChanges: true);
         }
 
-        assessmentAction.Delete(updateState: false, logChanges: true);
+        assessmentAction.Delete(hardDelete: false, logChanges: true);
 
         transaction.Commit();
       }
@@ -454,14 +455,14 @@ namespace Silhouette.DataAccess.Repositories
 
         foreach (var assessmentActionOutputEmailRecipientGroup in assessmentActionOutputEmailRecipientGroups)
         {
-          assessmentActionOutputEmailRecipientGroup.Delete(updateState: false, logChanges: logChanges);
+          assessmentActionOutputEmailRecipientGroup.Delete(hardDelete: false, logChanges: logChanges);
         }
 
         var assessmentActionOutputEmails = AssessmentActionOutputEmail.SelectByAssessmentAction(assessmentActionId, includeDeleted: false);
 
         foreach (var assessmentActionOutputEmail in assessmentActionOutputEmails)
         {
-          assessmentActionOutputEmail.Delete(updateState: false, logChanges: logChanges);
+          assessmentActionOutputEmail.Delete(hardDelete: false, logChanges: logChanges);
         }
 
         transaction.Commit();

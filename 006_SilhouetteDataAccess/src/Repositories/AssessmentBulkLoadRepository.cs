@@ -10,6 +10,7 @@ using NodaTime;
 using Silhouette.DataAccess.DapperTypeHandlers;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Domain.RowClasses;
+using Silhouette.Shared.Util;
 
 namespace Silhouette.DataAccess.Repositories
 {

@@ -19,6 +19,6 @@ namespace Silhouette.DataAccess.Repositories
         /// <summary>
         /// Returns pairs of label identifier and label value for the anatomy entry.
         /// </summary>
-        IReadOnlyList<(string labelIdentifier, string labelValue)> GetAnatomyVariables(Guid id);
+        IReadOnlyList<(string VariableName, string Value)> GetAnatomyVariables(Guid id);
     }
 }

@@ -1,7 +1,6 @@
 using Dapper;
 using Silhouette.DataAccess.Domain;
 using Silhouette.Processing.Camera;
-using Silhouette.Processing.Camera.FishEyeCorrection;
 using Silhouette.Utilities;
 using System;
 using System.Collections.Generic;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.DataTypes;
-using Silhouette.Processing.Camera.CameraParameters;
+using static Silhouette.Processing.Camera.CameraParameters;
 
 
 namespace Silhouette.DataAccess.Repositories

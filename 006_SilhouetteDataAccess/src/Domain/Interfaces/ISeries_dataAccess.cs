@@ -47,7 +47,7 @@ namespace Silhouette.DataAccess.Domain.Interfaces
         /// </summary>
         int CountByAssessmentType(Guid assessmentTypeId);
 
-        (int patientCount, int woundCount) CountAssessments(Guid patientId, Guid? woundId);
+        (int assessmentCount, int signatureCount) CountAssessments(Guid patientId, Guid? woundId);
 
         /// <summary>
         /// Returns the series for a patient, or for one wound when woundId is given, that use an

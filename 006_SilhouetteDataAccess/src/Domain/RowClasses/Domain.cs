@@ -7,6 +7,7 @@ using System.Text;
 using Silhouette.DataAccess.DataTypes;
 using Silhouette.DataAccess.Framework;
 using Silhouette.Processing;
+using Silhouette.Security.Cryptography;
 using NodaTime;
 
 namespace Silhouette.DataAccess.Domain.RowClasses {
@@ -678,9 +679,9 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 			if (string.IsNullOrWhiteSpace(value) || attributeType == null) return value;
 			try {
 				switch (attributeType.dataType) {
-					case AttributeType.DataType.UserList:
+					case (int)AttributeTypeDataType.UserList:
 						throw new NotSupportedException($"The UserList type (AttributeTypeId {attributeType.id}) is not supported for this assessment type.");
-					case AttributeType.DataType.DateSpec:
+					case (int)AttributeTypeDataType.Date:
 						// The stored value must match this exact pattern under the invariant
 						// culture. Any other layout throws, and the catch returns the raw string.
 						// The output uses the caller's dateFormat, also formatted with the
@@ -688,7 +689,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 						// thread culture.
 						var daValue = DateTime.ParseExact(value, "yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 						return daValue.ToString(dateFormat, System.Globalization.CultureInfo.InvariantCulture);
-					case AttributeType.DataType.Numeric:
+					case (int)AttributeTypeDataType.Decimal:
 						// NumberStyles.Any with the invariant culture also accepts thousands
 						// separators, a currency symbol, surrounding whitespace and parentheses
 						// for negatives. A dot is always read as the decimal separator.
@@ -696,22 +697,22 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 							return Silhouette.Common.Util.NotesUtil.NotesDecimalString(decValue);
 						}
 						else return value;	// dont break anything if it isnt valid, just output the original string
-					case AttributeType.DataType.NCodes:
+					case (int)AttributeTypeDataType.SourceList:
 						// The NCodes value is in its database form and goes through
 						// LookupNoteValue to get the display string. If that conversion throws,
 						// the raw value is returned.
 						return DataAccess.DataTypes.LookupNoteValue.FromDatabaseValue(value).GetDisplayString();
-					case AttributeType.DataType.Examination:
+					case (int)AttributeTypeDataType.MultiSelectList:
 						// Strips semicolons from both ends before joining, so no comma appears at
 						// the start or end. For example, ";a;b;" becomes "a, b".
 						return value.Trim(';').Replace(";", ", ");
-					case AttributeType.DataType.CheckBox:
+					case (int)AttributeTypeDataType.Boolean:
 						// bool.Parse accepts only "True" or "False", ignoring case and surrounding
 						// whitespace. Any other text, such as "1" or "yes", throws, and the raw
 						// value is returned.
 						bool boValue = bool.Parse(value);
 						return boValue ? "Yes" : "No";
-					case AttributeType.DataType.Images:
+					case (int)AttributeTypeDataType.ImageCapture:
 						// Leaves the stored comma-separated id list as it is; the break drops to
 						// the final return of the unchanged value.
 						if (keepImageCapturesAsListOfIds) {

@@ -2,6 +2,7 @@ using Dapper;
 using Silhouette.AuditLog;
 using Silhouette.Common;
 using Silhouette.DataAccess.Framework;
+using Silhouette.Security.Cryptography;
 using log4net;
 using System;
 using System.Collections.Generic;

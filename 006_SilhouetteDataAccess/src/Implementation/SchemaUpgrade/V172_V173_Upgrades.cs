@@ -8,6 +8,8 @@ using System.Xml;
 using log4net;
 using Silhouette.Common.Settings;
 using Silhouette.DataAccess.Framework;
+using Silhouette.Security.Cryptography;
+using Silhouette.Shared.Util;
 
 namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
 {

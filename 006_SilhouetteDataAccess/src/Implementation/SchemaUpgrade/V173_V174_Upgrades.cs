@@ -59,7 +59,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
         public MissingUpgradePrecondition OnMissingUpgradePrecondition()
         {
             if (ctx.IsCreatingNewDatabase)
-                return MissingUpgradePrecondition.None;
+                return Framework.MissingUpgradePrecondition.None;
 
             var patientIdentifierTypes = ctx.ExecuteQuery("SELECT id FROM PatientIdentifierType WHERE isDeleted = 0")
                                             .Select(row => (Guid)row.First()).ToArray();
@@ -67,7 +67,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             if (patientIdentifierTypes.Length == 1)
             {
                 Log.Info("There is a single patient identifier type to upgrade.");
-                return MissingUpgradePrecondition.None;
+                return Framework.MissingUpgradePrecondition.None;
             }
 
             var service = new PatientIdentifierUpgradeService(ctx.DataRootDirectory);
@@ -75,7 +75,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             if (service.MappingFileExists() == false)
             {
                 Log.InfoFormat("There are multiple ({0}) patient identifier types and no mapping file exits.", patientIdentifierTypes.Length);
-                return MissingUpgradePrecondition.PatientIdentifierMapping;
+                return Framework.MissingUpgradePrecondition.PatientIdentifierMapping;
             }
 
             // An incomplete mapping file is deleted so that the next attempt asks for a fresh one
@@ -84,11 +84,11 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             {
                 service.DeleteMappingFileIfExists();
                 Log.InfoFormat("There are multiple ({0}) patient identifier types and the mapping file is invalid.", patientIdentifierTypes.Length);
-                return MissingUpgradePrecondition.PatientIdentifierMapping;
+                return Framework.MissingUpgradePrecondition.PatientIdentifierMapping;
             }
 
             Log.InfoFormat("There are multiple ({0}) patient identifier types and the mapping file exists and is valid.", patientIdentifierTypes.Length);
-            return MissingUpgradePrecondition.None;
+            return Framework.MissingUpgradePrecondition.None;
         }
 
         private void AllowWoundsToHaveNoLabelAssigned()

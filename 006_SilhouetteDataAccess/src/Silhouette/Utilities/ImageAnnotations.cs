@@ -2,7 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
-using Galtetec.Geometry.polygon;
+using static Galtetec.Geometry.polygon;
 using Silhouette.DataAccess.DataTypes;
 using Silhouette.DataAccess.Domain;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using NodaTime;
 using NodaTime.TimeZones;
+using Silhouette.Shared.Util;
 
 namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.TimezoneConversion
 {

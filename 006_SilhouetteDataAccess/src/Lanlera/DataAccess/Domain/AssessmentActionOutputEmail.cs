@@ -121,7 +121,7 @@ namespace Silhouette.DataAccess.Domain
 				// Such that changes are detected at the time the object is saved to the database.
 				if (value != null && !IsNew)
 				{
-					originalRow = value.Clone();
+					originalRow = value.Clone(false);
 				}
 				else
 				{
@@ -208,7 +208,7 @@ namespace Silhouette.DataAccess.Domain
 				Database.Instance.AssessmentActionOutputEmail.update(Row);
 			}
 			// The new snapshot makes the next IsDirty check and audit diff relative to this save.
-			this.originalRow = Row.Clone();
+			this.originalRow = Row.Clone(false);
 		}
 
 		public void Delete(bool hardDelete)

@@ -97,7 +97,7 @@ namespace Silhouette.DataAccess.Domain
 				// Such that changes are detected at the time the object is saved to the database.
 				if (value != null && !IsNew)
 				{
-					originalRow = value.Clone();
+					originalRow = value.Clone(false);
 				}
 				else
 				{
@@ -179,7 +179,7 @@ namespace Silhouette.DataAccess.Domain
 				Database.Instance.AssessmentActionOutputEmailRecipientGroup.update(Row);
 			}
 			// The refreshed snapshot makes later diffs start from this saved state.
-			this.originalRow = Row.Clone();
+			this.originalRow = Row.Clone(false);
 		}
 
 		public void Delete(bool hardDelete)

@@ -26,7 +26,7 @@ namespace Silhouette.DataAccess.Domain
 		/// </summary>
 		public IList<ProgressNoteRevisionSeries_rowdata> SelectByProgressNoteRevision(Guid progressNoteRevisionId)
 		{
-			var sql = GetStandardSelect(includeDeleted: false,
+			var sql = GetStandardSelect(returnDeletedRows: false,
 				where: "progressNoteRevisionFk = @progressNoteRevisionId");
 
 			using (var cmd = GetCommand(sql))

@@ -34,7 +34,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
             // New databases have no existing wound states to migrate so don't check for prerequisites
             if (IsCreatingNewDatabase)
             {
-                return MissingUpgradePrecondition.None;
+                return Framework.MissingUpgradePrecondition.None;
             }
 
             // Check unit timezone mapping file is present (will be manually created when upgrading from 21.0)
@@ -44,7 +44,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
             // zone.
             if (!timeZoneMappingService.MappingFileExists())
             {
-                return MissingUpgradePrecondition.UnitTimezoneMapping;
+                return Framework.MissingUpgradePrecondition.UnitTimezoneMapping;
             }
 
             // Check mappings exist for each current unit in database
@@ -55,10 +55,10 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
             {
                 // Remove incomplete mapping file to prevent possible mistakes on future upgrade retries
                 timeZoneMappingService.DeleteMappingFileIfExists();
-                return MissingUpgradePrecondition.UnitTimezoneMapping;
+                return Framework.MissingUpgradePrecondition.UnitTimezoneMapping;
             }
 
-            return MissingUpgradePrecondition.None;
+            return Framework.MissingUpgradePrecondition.None;
         }
 
         /// <inheritdoc/>

@@ -24,14 +24,14 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
             // because MigrateOrders is the only step that converts dates with it.
             if (IsCreatingNewDatabase || !HasOrderRecordsToMigrate())
             {
-                return MissingUpgradePrecondition.None;
+                return Framework.MissingUpgradePrecondition.None;
             }
 
             UnitTimeZoneMappingService unitTimeZoneMappingService = new UnitTimeZoneMappingService(DataRootDirectory);
 
             if (!unitTimeZoneMappingService.MappingFileExists())
             {
-                return MissingUpgradePrecondition.UnitTimezoneMapping;
+                return Framework.MissingUpgradePrecondition.UnitTimezoneMapping;
             }
 
             Guid[] unitIds = ExecuteQuery("SELECT id FROM Unit WHERE isDeleted = 0")
@@ -44,10 +44,10 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
             {
                 unitTimeZoneMappingService.DeleteMappingFileIfExists();
 
-                return MissingUpgradePrecondition.UnitTimezoneMapping;
+                return Framework.MissingUpgradePrecondition.UnitTimezoneMapping;
             }
 
-            return MissingUpgradePrecondition.None;
+            return Framework.MissingUpgradePrecondition.None;
         }
 
         /// <summary>

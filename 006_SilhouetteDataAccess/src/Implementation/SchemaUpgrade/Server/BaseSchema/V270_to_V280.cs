@@ -17,7 +17,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
         {
             if (IsCreatingNewDatabase || !IsServer)
             {
-                return MissingUpgradePrecondition.None;
+                return Framework.MissingUpgradePrecondition.None;
             }
 
             // Check that the machine.settings.xml file has a valid OpenIdConnectAuthority
@@ -26,10 +26,10 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
             XmlNode oidcAuthorityNode = machineSettings.SelectSingleNode("//OpenIdConnectAuthority");
             if (oidcAuthorityNode != null && Uri.TryCreate(oidcAuthorityNode.InnerText, UriKind.Absolute, out _))
             {
-                return MissingUpgradePrecondition.None;
+                return Framework.MissingUpgradePrecondition.None;
             }
 
-            return MissingUpgradePrecondition.SecurityTokenServiceAuthority;
+            return Framework.MissingUpgradePrecondition.SecurityTokenServiceAuthority;
         }
 
         protected override Version OnUpgrade()

@@ -52,7 +52,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Upgrades.V360
 
     private void AddImageReplicationConfiguration()
     {
-      AddOrUpdateConfigurationValue("image-replication.enabled", "false", isReadOnly: true);
+      AddOrUpdateConfigurationValue("image-replication.enabled", "false", syncAllowed: true);
     }
 
     private void AddSourceImageFkColumnToImageCaptureTable()

@@ -211,10 +211,10 @@ CREATE NONCLUSTERED INDEX [IX_SecurityStamp_staffUserFk] ON [dbo].[SecurityStamp
 
     private void AddSyncImageLimitConfigurations()
     {
-      AddOrUpdateConfigurationValue("sync-image-limit.days-for-non-pinned-patients", "30", isReadOnly: true);
-      AddOrUpdateConfigurationValue("sync-image-limit.days-for-pinned-patients", "90", isReadOnly: true);
-      AddOrUpdateConfigurationValue("sync-image-limit.include-inactive-wounds", "false", isReadOnly: true);
-      AddOrUpdateConfigurationValue("sync-image-limit.always-download-baseline-images", "true", isReadOnly: true);
+      AddOrUpdateConfigurationValue("sync-image-limit.days-for-non-pinned-patients", "30", syncAllowed: true);
+      AddOrUpdateConfigurationValue("sync-image-limit.days-for-pinned-patients", "90", syncAllowed: true);
+      AddOrUpdateConfigurationValue("sync-image-limit.include-inactive-wounds", "false", syncAllowed: true);
+      AddOrUpdateConfigurationValue("sync-image-limit.always-download-baseline-images", "true", syncAllowed: true);
     }
 
     private void CreateAllowBarcodeColumn()
@@ -270,8 +270,8 @@ CREATE NONCLUSTERED INDEX [IX_SecurityStamp_staffUserFk] ON [dbo].[SecurityStamp
 
     private void AddBarcodeConfigurations()
     {
-      AddOrUpdateConfigurationValue("barcode.regular-expression", string.Empty, isReadOnly: true);
-      AddOrUpdateConfigurationValue("barcode.regular-expression-replacement", string.Empty, isReadOnly: true);
+      AddOrUpdateConfigurationValue("barcode.regular-expression", string.Empty, syncAllowed: true);
+      AddOrUpdateConfigurationValue("barcode.regular-expression-replacement", string.Empty, syncAllowed: true);
     }
 
     private void CreateMessageTablesInReportingSchema()
