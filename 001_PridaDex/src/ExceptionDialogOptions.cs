@@ -1,7 +1,8 @@
 namespace PridaDex
 {
     /// <summary>
-    /// Options of the exception dialogs.
+    /// Options of the exception dialogs; the detailed dialog tests 0x8 (details button) and 0x10
+    /// (detailed mode) by value.
     /// </summary>
     [System.Flags]
     public enum ExceptionDialogOptions
@@ -9,10 +10,10 @@ namespace PridaDex
         edoShowSendErrorReportOption = 0x1,
         edoSendErrorReportChecked = 0x2,
         edoShowAttachScreenshotOption = 0x4,
-        edoAttachScreenshotChecked = 0x8,
-        edoShowCopyToClipOption = 0x10,
-        edoShowDetailsButton = 0x20,
-        edoShowInDetailedMode = 0x40,
+        edoShowDetailsButton = 0x8,
+        edoShowInDetailedMode = 0x10,
+        edoAttachScreenshotChecked = 0x20,
+        edoShowCopyToClipOption = 0x40,
         edoShowInTopMostMode = 0x80,
         edoShowCustomHelpButton = 0x100,
         // The names the dialogs read for the same options.

@@ -1,17 +1,19 @@
 namespace PridaDex
 {
     /// <summary>
-    /// Options of the error log file.
+    /// Options of the error log file; the detailed dialog tests 0x2 (reproduce text) and 0x10
+    /// (modules and processes) by value.
     /// </summary>
     [System.Flags]
     public enum LogOptions
     {
         loNone = 0x0,
-        loShowDialog = 0x1,
-        loSaveModulesAndProcessesSections = 0x2,
-        loAppendReproduceText = 0x4,
-        loDeleteLogAtVersionChange = 0x8,
-        loAddComputerNameInFileName = 0x10,
+        loAppendReproduceText = 0x2,
+        loDeleteLogAtVersionChange = 0x4,
+        loAddComputerNameInFileName = 0x8,
+        loSaveModulesAndProcessesSections = 0x10,
         loNoDuplicateErrors = 0x20,
+        // The name the message-box dialog reads for asking how to reproduce the error.
+        loShowDialog = loAppendReproduceText,
     }
 }

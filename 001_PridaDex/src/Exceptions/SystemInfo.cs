@@ -141,25 +141,11 @@ namespace PridaDex.Exceptions
         }
 
         /// <summary>
-        /// The link time written in the program's PE header.
+        /// When the program's file was built, taken from its last write time.
         /// </summary>
         public static DateTime GetProgramCompilationTime()
         {
-            try
-            {
-                byte[] header = new byte[2048];
-                using (FileStream fs = File.OpenRead(ProgramAssembly.Location))
-                {
-                    fs.Read(header, 0, header.Length);
-                }
-                int peOffset = BitConverter.ToInt32(header, 0x3C);
-                int seconds = BitConverter.ToInt32(header, peOffset + 8);
-                return new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddSeconds(seconds);
-            }
-            catch
-            {
-                return File.GetLastWriteTimeUtc(ProgramAssembly.Location);
-            }
+            return File.GetLastWriteTime(ProgramAssembly.Location);
         }
 
         public static string GetGMTDate(DateTime date)
