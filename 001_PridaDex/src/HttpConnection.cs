@@ -82,12 +82,16 @@ namespace PridaDex
         private event EventHandler<ProgressBarEventArgs> DataSent;
 
         /// <summary>
-        /// data must be the SendDialog; any other type makes the cast throw. Calling this twice
+        /// data must be the SendDialog or null; any other type makes the cast throw. Calling this twice
         /// subscribes the handlers twice.
         /// </summary>
         public override void Customize(object data)
         {
             SendDialog dlg = (SendDialog)data;
+            // Without a send dialog (none shown, or the parameterless report constructor) there
+            // is nothing to update.
+            if (dlg == null)
+                return;
             this.StatusChanged += dlg.onStatusChanged;
             this.DataSent += dlg.onDataSent;
         }

@@ -965,9 +965,10 @@ namespace PridaDex
         internal void OpenResponseHtmlPage()
         {
             // Save Page
-            File.WriteAllText("c:\\ResultPage.html", response.Html);
+            string resultPage = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ResultPage.html");
+            File.WriteAllText(resultPage, response.Html);
             // Open page
-            Process.Start("c:\\ResultPage.html");
+            Process.Start(resultPage);
         }
 
         private string CompleteNumber(int number)

@@ -226,7 +226,7 @@ namespace PridaDex
                     {
                         using (StreamReader readStream = new StreamReader(receiveStream))
                         {
-                            File.WriteAllText(@"c:\result.txt", readStream.ReadToEnd());
+                            File.WriteAllText(Path.Combine(Path.GetTempPath(), "result.txt"), readStream.ReadToEnd());
                         }
                     }
                 }
@@ -764,7 +764,7 @@ namespace PridaDex
 
         internal static void SendToDebug(string s, string title)
         {
-            File.WriteAllText(@"c:\" + title + @".html", s);
+            File.WriteAllText(Path.Combine(Path.GetTempPath(), title + ".html"), s);
         }
 
         internal static string ParserHtml(string html, string tag, int num)

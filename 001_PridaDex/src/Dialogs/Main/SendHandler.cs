@@ -87,6 +87,10 @@ namespace PridaDex.Dialogs.Main
         // thread go through BeginInvoke.
         var newThread = new System.Threading.Thread(CreateSendDialog);
         newThread.Start();
+        // The sends below report to the dialog and close it through BeginInvoke, which needs its
+        // window handle, so they wait until the dialog thread has shown it.
+        while (newThread.IsAlive && (indicator == null || !indicator.IsHandleCreated))
+          System.Threading.Thread.Sleep(10);
       }
       System.Windows.Forms.Application.DoEvents();
       var SendEmailResult = SendEmailMessage();
@@ -97,7 +101,6 @@ namespace PridaDex.Dialogs.Main
       var SendWebResult = SendWebMessage(out Message0, out resultResponse);
       CheckSuccessSent(SendWebResult);
       System.Windows.Forms.Application.DoEvents();
-      // BeginInvoke needs a window handle, and the dialog thread may not have created one yet.
       if (indicator != null && indicator.IsHandleCreated)
         indicator.BeginInvoke(new Close_Delegate(() => { indicator.closeDialog(); }));
 
@@ -277,6 +280,8 @@ namespace PridaDex.Dialogs.Main
       var oZipStream = new ZipOutputStream(System.IO.File.Create(zipFilePath));
       // Uses level 6 on the 0–9 scale, trading speed against size.
       oZipStream.SetLevel(6);
+      // An empty password leaves the archive unencrypted.
+      oZipStream.Password = password;
 
       // This 256 KB buffer is reused for every file.
       byte[] bBuffer = new byte[256 * 1024];
