@@ -26,7 +26,17 @@ namespace PridaDex.Tests
 
         public DialogDriver On<T>(Action<T> action) where T : Form
         {
-            steps.Enqueue(new KeyValuePair<Func<Form, bool>, Action<Form>>(f => f is T, f => action((T)f)));
+            steps.Enqueue(new KeyValuePair<Func<Form, bool>, Action<Form>>(f => f is T && f.Visible, f => action((T)f)));
+            return this;
+        }
+
+        /// <summary>
+        /// Closes a form of type T, shown or hidden (Windows ends the modal loop of a dialog that
+        /// hides itself; Mono keeps it, and shows it again).
+        /// </summary>
+        public DialogDriver Close<T>() where T : Form
+        {
+            steps.Enqueue(new KeyValuePair<Func<Form, bool>, Action<Form>>(f => f is T, f => f.Close()));
             return this;
         }
 
@@ -37,7 +47,7 @@ namespace PridaDex.Tests
         public DialogDriver OnMessageBox()
         {
             steps.Enqueue(new KeyValuePair<Func<Form, bool>, Action<Form>>(
-                f => f.GetType().Name == "MessageBoxForm",
+                f => f.GetType().Name == "MessageBoxForm" && f.Visible,
                 f => { MessageBoxTexts.Add(MessageBoxText(f)); f.Close(); }));
             return this;
         }
@@ -68,21 +78,15 @@ namespace PridaDex.Tests
         {
             foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
             {
-                if (!form.Visible)
-                    continue;
-                if (!Seen.Contains(form.GetType().Name))
+                if (form.Visible && !Seen.Contains(form.GetType().Name))
                     Seen.Add(form.GetType().Name);
                 if (steps.Count > 0 && steps.Peek().Key(form))
                 {
-                    timer.Stop();
-                    try
-                    {
-                        steps.Dequeue().Value(form);
-                    }
-                    finally
-                    {
-                        timer.Start();
-                    }
+                    // Run from the message loop, not from the tick, so a dialog the step opens
+                    // gets its own ticks.
+                    Action<Form> step = steps.Dequeue().Value;
+                    Form target = form;
+                    form.BeginInvoke((MethodInvoker)(() => step(target)));
                     return;
                 }
                 if (DateTime.Now > deadline && form.Modal)
