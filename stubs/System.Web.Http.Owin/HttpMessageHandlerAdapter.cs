@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.AspNet.WebApi.Owin (package not served): turns the OWIN request into an
 // HttpRequestMessage for Web API's HttpServer and copies its HttpResponseMessage back. A 404 for
-// which no route matched passes the request on to the next middleware.
+// which no route matched passes the request (body included) on to the next middleware.
 using System;
 using System.IO;
 using System.Linq;
@@ -33,15 +33,18 @@ namespace System.Web.Http.Owin
             var owinResponse = context.Response;
             var cancellationToken = owinRequest.CallCancelled;
 
+            // The body is read into memory, and the OWIN request keeps a copy, so a request that
+            // Web API passes on can still be read by the next middleware.
             var body = new MemoryStream();
             if (owinRequest.Body != null)
             {
                 await owinRequest.Body.CopyToAsync(body).ConfigureAwait(false);
-                body.Position = 0;
             }
+            var bytes = body.ToArray();
+            owinRequest.Body = new MemoryStream(bytes, false);
             using (var request = new HttpRequestMessage(new HttpMethod(owinRequest.Method), owinRequest.Uri))
             {
-                request.Content = new StreamContent(body);
+                request.Content = new ByteArrayContent(bytes);
                 foreach (var header in owinRequest.Headers)
                 {
                     if (!request.Headers.TryAddWithoutValidation(header.Key, header.Value))
@@ -69,6 +72,7 @@ namespace System.Web.Http.Owin
                     if (response.StatusCode == HttpStatusCode.NotFound
                         && request.Properties.TryGetValue(HttpPropertyKeys.NoRouteMatched, out var noRoute) && noRoute is bool noRouteMatched && noRouteMatched)
                     {
+                        owinRequest.Body = new MemoryStream(bytes, false);
                         await Next.Invoke(context).ConfigureAwait(false);
                         return;
                     }
