@@ -27,7 +27,7 @@ namespace Microsoft.Owin.StaticFiles
             var isGet = request.Method == "GET";
             if (!(isGet || request.Method == "HEAD")
                 || !request.Path.StartsWithSegments(options.RequestPath, out var subpath)
-                || !TryGetContentType(subpath.Value, out var contentType)
+                || !options.ContentTypeProvider.TryGetContentType(subpath.Value, out var contentType)
                 || !fileSystem.TryGetFileInfo(subpath.Value, out var file)
                 || file.IsDirectory)
             {
@@ -46,17 +46,6 @@ namespace Microsoft.Owin.StaticFiles
             {
                 await stream.CopyToAsync(response.Body, 64 * 1024, request.CallCancelled);
             }
-        }
-
-        private bool TryGetContentType(string subpath, out string contentType)
-        {
-            if (options.ContentTypeProvider.TryGetContentType(subpath, out contentType)) return true;
-            if (options.ServeUnknownFileTypes)
-            {
-                contentType = options.DefaultContentType;
-                return true;
-            }
-            return false;
         }
     }
 }

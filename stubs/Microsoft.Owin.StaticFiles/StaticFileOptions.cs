@@ -21,11 +21,6 @@ namespace Microsoft.Owin.StaticFiles
 
         public IContentTypeProvider ContentTypeProvider { get; set; }
 
-        /// <summary>The Content-Type of files whose type is not known, when <see cref="ServeUnknownFileTypes"/> is set.</summary>
-        public string DefaultContentType { get; set; }
-
-        public bool ServeUnknownFileTypes { get; set; }
-
         /// <summary>Called after the status and headers are set and before the body is sent.</summary>
         public Action<StaticFileResponseContext> OnPrepareResponse { get; set; }
     }

@@ -7,14 +7,6 @@ namespace Microsoft.Owin
 {
     public class OwinContext : IOwinContext
     {
-        public OwinContext()
-            : this(new Dictionary<string, object>(StringComparer.Ordinal))
-        {
-            Environment["owin.Version"] = "1.0";
-            Environment["owin.RequestHeaders"] = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
-            Environment["owin.ResponseHeaders"] = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
-        }
-
         public OwinContext(IDictionary<string, object> environment)
         {
             Environment = environment ?? throw new ArgumentNullException(nameof(environment));

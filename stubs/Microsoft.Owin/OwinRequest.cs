@@ -5,16 +5,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Security.Principal;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace Microsoft.Owin
 {
     public class OwinRequest : IOwinRequest
     {
-        private const string FormKey = "Microsoft.Owin.Form#collection";
-
         public OwinRequest(IDictionary<string, object> environment)
         {
             Environment = environment ?? throw new ArgumentNullException(nameof(environment));
@@ -62,8 +58,6 @@ namespace Microsoft.Owin
             set => Set("owin.RequestQueryString", value.Value ?? string.Empty);
         }
 
-        public IReadableStringCollection Query => new ReadableStringCollection(ReadableStringCollection.Parse(QueryString.Value));
-
         public Uri Uri
         {
             get
@@ -71,16 +65,11 @@ namespace Microsoft.Owin
                 var host = Host;
                 if (string.IsNullOrEmpty(host))
                 {
-                    host = (LocalIpAddress ?? "localhost") + (LocalPort.HasValue ? ":" + LocalPort : string.Empty);
+                    var port = Get<string>("server.LocalPort");
+                    host = (Get<string>("server.LocalIpAddress") ?? "localhost") + (string.IsNullOrEmpty(port) ? string.Empty : ":" + port);
                 }
                 return new Uri((Scheme ?? "http") + "://" + host + PathBase.ToUriComponent() + Path.ToUriComponent() + QueryString.ToUriComponent());
             }
-        }
-
-        public string Protocol
-        {
-            get => Get<string>("owin.RequestProtocol");
-            set => Set("owin.RequestProtocol", value);
         }
 
         public IHeaderDictionary Headers
@@ -101,12 +90,6 @@ namespace Microsoft.Owin
             set => Headers["Content-Type"] = value;
         }
 
-        public string Accept
-        {
-            get => Headers["Accept"];
-            set => Headers["Accept"] = value;
-        }
-
         public Stream Body
         {
             get => Get<Stream>("owin.RequestBody");
@@ -119,51 +102,10 @@ namespace Microsoft.Owin
             set => Set("owin.CallCancelled", value);
         }
 
-        public string LocalIpAddress
-        {
-            get => Get<string>("server.LocalIpAddress");
-            set => Set("server.LocalIpAddress", value);
-        }
-
-        public int? LocalPort
-        {
-            get => int.TryParse(Get<string>("server.LocalPort"), out var port) ? port : (int?)null;
-            set => Set("server.LocalPort", value?.ToString());
-        }
-
-        public string RemoteIpAddress
-        {
-            get => Get<string>("server.RemoteIpAddress");
-            set => Set("server.RemoteIpAddress", value);
-        }
-
-        public int? RemotePort
-        {
-            get => int.TryParse(Get<string>("server.RemotePort"), out var port) ? port : (int?)null;
-            set => Set("server.RemotePort", value?.ToString());
-        }
-
         public IPrincipal User
         {
             get => Get<IPrincipal>("server.User");
             set => Set("server.User", value);
-        }
-
-        /// <summary>Reads an application/x-www-form-urlencoded body once; later calls give the same values.</summary>
-        public async Task<IFormCollection> ReadFormAsync()
-        {
-            var form = Get<IFormCollection>(FormKey);
-            if (form == null)
-            {
-                string text;
-                using (var reader = new StreamReader(Body ?? Stream.Null, Encoding.UTF8, true, 4096, leaveOpen: true))
-                {
-                    text = await reader.ReadToEndAsync().ConfigureAwait(false);
-                }
-                form = new FormCollection(ReadableStringCollection.Parse(text));
-                Set(FormKey, form);
-            }
-            return form;
         }
 
         public T Get<T>(string key)

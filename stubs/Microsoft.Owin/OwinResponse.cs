@@ -1,13 +1,9 @@
 // Stand-in for Microsoft.Owin (package not served): reads and writes the OWIN 1.0 response keys
-// (owin.ResponseStatusCode, owin.ResponseReasonPhrase, owin.ResponseHeaders, owin.ResponseBody,
-// server.OnSendingHeaders).
+// (owin.ResponseStatusCode, owin.ResponseReasonPhrase, owin.ResponseHeaders, owin.ResponseBody).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using System.Text;
-using System.Threading;
-using System.Threading.Tasks;
 
 namespace Microsoft.Owin
 {
@@ -33,12 +29,6 @@ namespace Microsoft.Owin
         {
             get => Get<string>("owin.ResponseReasonPhrase");
             set => Set("owin.ResponseReasonPhrase", value);
-        }
-
-        public string Protocol
-        {
-            get => Get<string>("owin.ResponseProtocol");
-            set => Set("owin.ResponseProtocol", value);
         }
 
         public IHeaderDictionary Headers
@@ -68,32 +58,6 @@ namespace Microsoft.Owin
             get => long.TryParse(Headers["Content-Length"], NumberStyles.None, CultureInfo.InvariantCulture, out var length) ? length : (long?)null;
             set => Headers["Content-Length"] = value?.ToString(CultureInfo.InvariantCulture);
         }
-
-        /// <summary>Registers a callback the server runs just before it sends the status and headers.</summary>
-        public void OnSendingHeaders(Action<object> callback, object state)
-        {
-            var register = Get<Action<Action<object>, object>>("server.OnSendingHeaders");
-            if (register == null) throw new NotSupportedException("The host does not support server.OnSendingHeaders.");
-            register(callback, state);
-        }
-
-        public void Redirect(string location)
-        {
-            StatusCode = 302;
-            Headers.Set("Location", location);
-        }
-
-        public void Write(string text) => Write(Encoding.UTF8.GetBytes(text));
-
-        public void Write(byte[] data) => Body.Write(data, 0, data.Length);
-
-        public Task WriteAsync(string text) => WriteAsync(text, CancellationToken.None);
-
-        public Task WriteAsync(string text, CancellationToken token) => WriteAsync(Encoding.UTF8.GetBytes(text), token);
-
-        public Task WriteAsync(byte[] data) => WriteAsync(data, CancellationToken.None);
-
-        public Task WriteAsync(byte[] data, CancellationToken token) => Body.WriteAsync(data, 0, data.Length, token);
 
         public T Get<T>(string key)
         {

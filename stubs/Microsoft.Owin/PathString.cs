@@ -29,11 +29,6 @@ namespace Microsoft.Owin
             return string.Join("/", segments);
         }
 
-        public static PathString FromUriComponent(string uriComponent)
-        {
-            return new PathString(Uri.UnescapeDataString(uriComponent ?? string.Empty));
-        }
-
         public bool StartsWithSegments(PathString other)
         {
             return StartsWithSegments(other, out _);

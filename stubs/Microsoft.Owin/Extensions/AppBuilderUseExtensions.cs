@@ -1,7 +1,6 @@
-// Stand-in for Microsoft.Owin (package not served): the typed Use/Run helpers on IAppBuilder.
+// Stand-in for Microsoft.Owin (package not served): the typed Use helper on IAppBuilder, as
+// UseSilhouetteIdentityAuthAuthentication calls it.
 using System;
-using System.Threading.Tasks;
-using Microsoft.Owin;
 
 namespace Owin
 {
@@ -12,37 +11,6 @@ namespace Owin
         {
             if (app == null) throw new ArgumentNullException(nameof(app));
             return app.Use(typeof(T), args);
-        }
-
-        /// <summary>Adds inline middleware; <c>next()</c> runs the rest of the pipeline.</summary>
-        public static IAppBuilder Use(this IAppBuilder app, Func<IOwinContext, Func<Task>, Task> handler)
-        {
-            if (app == null) throw new ArgumentNullException(nameof(app));
-            if (handler == null) throw new ArgumentNullException(nameof(handler));
-            return app.Use(typeof(InlineMiddleware), handler);
-        }
-
-        /// <summary>Ends the pipeline with <paramref name="handler"/>.</summary>
-        public static void Run(this IAppBuilder app, Func<IOwinContext, Task> handler)
-        {
-            if (handler == null) throw new ArgumentNullException(nameof(handler));
-            Use(app, (context, next) => handler(context));
-        }
-
-        private class InlineMiddleware : OwinMiddleware
-        {
-            private readonly Func<IOwinContext, Func<Task>, Task> handler;
-
-            public InlineMiddleware(OwinMiddleware next, Func<IOwinContext, Func<Task>, Task> handler)
-                : base(next)
-            {
-                this.handler = handler;
-            }
-
-            public override Task Invoke(IOwinContext context)
-            {
-                return handler(context, () => Next.Invoke(context));
-            }
         }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for Microsoft.Owin (package not served): keeps the user in server.User and the pending
-// sign-in in security.SignIn / security.SignInProperties of the OWIN environment.
+// Stand-in for Microsoft.Owin (package not served): keeps the pending sign-in in security.SignIn /
+// security.SignInProperties of the OWIN environment.
 using System;
 using System.Collections.Generic;
 using System.Security.Claims;
@@ -13,12 +13,6 @@ namespace Microsoft.Owin.Security
         public AuthenticationManager(IOwinContext context)
         {
             this.context = context ?? throw new ArgumentNullException(nameof(context));
-        }
-
-        public ClaimsPrincipal User
-        {
-            get => context.Request.User as ClaimsPrincipal;
-            set => context.Request.User = value;
         }
 
         public AuthenticationResponseGrant AuthenticationResponseGrant

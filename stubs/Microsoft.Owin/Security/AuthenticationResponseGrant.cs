@@ -6,13 +6,6 @@ namespace Microsoft.Owin.Security
 {
     public class AuthenticationResponseGrant
     {
-        public AuthenticationResponseGrant(ClaimsIdentity identity, AuthenticationProperties properties)
-        {
-            Principal = new ClaimsPrincipal(identity);
-            Identity = identity;
-            Properties = properties;
-        }
-
         public AuthenticationResponseGrant(ClaimsPrincipal principal, AuthenticationProperties properties)
         {
             Principal = principal;

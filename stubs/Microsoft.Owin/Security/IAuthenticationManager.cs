@@ -1,12 +1,10 @@
-// Stand-in for Microsoft.Owin (package not served): the request's signed-in user and pending sign-in.
+// Stand-in for Microsoft.Owin (package not served): the request's pending sign-in.
 using System.Security.Claims;
 
 namespace Microsoft.Owin.Security
 {
     public interface IAuthenticationManager
     {
-        ClaimsPrincipal User { get; set; }
-
         /// <summary>The sign-in for authentication middleware to issue with the response (security.SignIn).</summary>
         AuthenticationResponseGrant AuthenticationResponseGrant { get; set; }
     }
