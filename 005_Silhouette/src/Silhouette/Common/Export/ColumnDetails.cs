@@ -20,10 +20,10 @@ namespace Silhouette.Common.Export
 
 		public int Length { get; private set; }
 
-		public ColumnDetails(string title, ColumnDataType dataType, string description, int length)
+		public ColumnDetails(string title, ColumnDataType dataType, string description = null, int length = NoLength)
 			: this()
 		{
-			if (Length < 0)
+			if (length < 0)
 				throw new ArgumentOutOfRangeException("length");
 
 			Title = title;
