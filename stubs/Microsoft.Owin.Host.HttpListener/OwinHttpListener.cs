@@ -31,8 +31,6 @@ namespace Microsoft.Owin.Host.HttpListener
             this.app = app ?? throw new ArgumentNullException(nameof(app));
         }
 
-        public System.Net.HttpListener Listener => listener;
-
         public void AddPrefix(string scheme, string host, string port, string path)
         {
             var pathBase = (path ?? string.Empty).TrimEnd('/');

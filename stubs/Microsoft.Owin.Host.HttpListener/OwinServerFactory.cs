@@ -15,9 +15,6 @@ namespace Microsoft.Owin.Host.HttpListener
         {
             if (properties == null) throw new ArgumentNullException(nameof(properties));
             properties["owin.Version"] = "1.0";
-            properties["server.Capabilities"] = properties.TryGetValue("server.Capabilities", out var capabilities) && capabilities != null
-                ? capabilities
-                : new Dictionary<string, object>(StringComparer.Ordinal);
         }
 
         /// <summary>
