@@ -9,6 +9,7 @@ using Silhouette.M2.Api.Dtos;
 
 namespace Silhouette.M2.Api.CameraUpgrade
 {
+    [RoutePrefix("CameraUpgrade")]
     [AllowAnonymous]
     [ApiVersionNeutral]
     public class CameraUpgradeController : ApiController
@@ -25,6 +26,7 @@ namespace Silhouette.M2.Api.CameraUpgrade
         private readonly ICameraUpgradeManager upgradeManager;
 
         [HttpGet]
+        [Route("")]
         public HttpResponseMessage Get(string baseImageVersion)
         {
             var softwareVersionDto = upgradeManager.GetLatestM2Patch(baseImageVersion);

@@ -14,6 +14,7 @@ using Silhouette.M2.Api.SignalR;
 
 namespace Silhouette.M2.Api.Controllers
 {
+    [RoutePrefix("sdr")]
     [AllowAnonymous]
     [ApiVersionNeutral]
     public class SDRController : ApiController
@@ -27,6 +28,7 @@ namespace Silhouette.M2.Api.Controllers
         private static readonly ILog Log = LogManager.GetLogger(typeof(SDRController));
 
         [HttpPost]
+        [Route("")]
         public async Task<IHttpActionResult> Post()
         {
             try

@@ -81,7 +81,7 @@ namespace Microsoft.AspNet.SignalR.Hubs
                     await Send(request, connection).ConfigureAwait(false);
                     return;
                 case "poll":
-                    await Poll(request, connection, false).ConfigureAwait(false);
+                    await Poll(request, connection).ConfigureAwait(false);
                     return;
                 case "abort":
                     connection.Request = request;
@@ -168,7 +168,7 @@ namespace Microsoft.AspNet.SignalR.Hubs
             }
         }
 
-        private async Task Poll(ServerRequest request, Connection connection, bool reconnect)
+        private async Task Poll(ServerRequest request, Connection connection)
         {
             connection.RequestStarted(request);
             try
