@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.AspNet.SignalR.Client;
+using Microsoft.AspNet.SignalR.Client.Transports;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -28,13 +29,13 @@ namespace Silhouette.M2.Api.Tests
 
         public IHubProxy Proxy { get; }
 
-        /// <summary>A camera, connecting the way the scanner's SignalRConnection does (url ".../signalr").</summary>
+        /// <summary>A camera, connecting the way the scanner's SignalRConnection does (url ".../signalr", server-sent events).</summary>
         public static HubClient Camera(CameraApiServer server, string sessionId, string serial)
         {
             var client = new HubClient(server.BaseAddress + "signalr", "WirelessStarHub",
                 new Dictionary<string, string> { { "SerialNo", serial }, { "ModelNo", "2" }, { "RevisionNo", "1" }, { "SessionId", sessionId }, { "AllocatedIp", "::1" } },
                 "CameraUnpaired", "UpdateState", "PairedCameraCheck", "CameraCommand");
-            client.Connection.Start().Wait(TimeSpan.FromSeconds(20));
+            client.Connection.Start(new ServerSentEventsTransport()).Wait(TimeSpan.FromSeconds(20));
             return client;
         }
 
