@@ -1,28 +1,28 @@
+using System;
 using System.Collections.Generic;
 
 namespace Galtetec.Geometry
 {
     /// <summary>
-    /// Distances, comparisons and edges of vectors and vertex lists.
+    /// Distances, comparisons and edges of polygon vertices. Like the polygon tests, distances and
+    /// comparisons look at x and y only.
     /// </summary>
     public static class VectorUtility
     {
         private const double DefaultTolerance = 1.0000000116860974E-07;
 
+        /// <summary>Distance in the x-y plane.</summary>
         public static double GetDistance(vector a, vector b)
         {
-            return (a - b).Norm;
+            double dx = a.x - b.x;
+            double dy = a.y - b.y;
+            return Math.Sqrt(dx * dx + dy * dy);
         }
 
-        /// <summary>True when every coordinate of a and b is nearly equal.</summary>
+        /// <summary>True when x and y of a and b are nearly equal.</summary>
         public static bool AreVectorsNearlyEqual(vector a, vector b, double tolerance = DefaultTolerance)
         {
-            if (a.Dim != b.Dim)
-                return false;
-            for (int i = 0; i < a.Dim; i++)
-                if (!DoubleUtility.NearlyEqual(a[i], b[i], tolerance))
-                    return false;
-            return true;
+            return DoubleUtility.NearlyEqual(a.x, b.x, tolerance) && DoubleUtility.NearlyEqual(a.y, b.y, tolerance);
         }
 
         public static vector GenerateMidVector(vector a, vector b)
@@ -43,7 +43,7 @@ namespace Galtetec.Geometry
             return lines;
         }
 
-        /// <summary>Length of the open path through the vectors in order.</summary>
+        /// <summary>Length of the open path through the vectors in order, in the x-y plane.</summary>
         public static double CalculateDistance(List<vector> vectors)
         {
             double distance = 0;
