@@ -384,12 +384,12 @@ namespace Silhouette.Processing.SurfaceModelling
 
                 if (boundary.Result.Error == SplineSurfaceModelError.None)
                 {
-                    // cap_area is in mm² and becomes cm² here. Volume is converted from mm³ to
-                    // cm³, so MeanDepth = cm³ / cm² is in cm. For example, 2 cm³ over 4 cm² gives
-                    // 0.5. Perimeter and the axes stay in mm.
-                    intOutlineMeasurementResults[i].Area = MeasurementUtilities.ConvertUnits(boundary.Result.cap_area, MeasurementUnit.mmSqr, MeasurementUnit.cmSqr, false);
+                    // cap_area is in cm² and becomes mm² here. Volume is converted from cm³ to
+                    // mm³, so MeanDepth = mm³ / mm² is in mm. For example, 2000 mm³ over 400 mm²
+                    // gives 5. Perimeter and the axes stay in mm.
+                    intOutlineMeasurementResults[i].Area = MeasurementUtilities.ConvertUnits(boundary.Result.cap_area, MeasurementUnit.cmSqr, MeasurementUnit.mmSqr, false);
                     intOutlineMeasurementResults[i].Perimeter = boundary.Result.perimeter;
-                    intOutlineMeasurementResults[i].Volume = MeasurementUtilities.ConvertUnits(boundary.Result.volume, MeasurementUnit.mmCubed, MeasurementUnit.cmCubed, false);
+                    intOutlineMeasurementResults[i].Volume = MeasurementUtilities.ConvertUnits(boundary.Result.volume, MeasurementUnit.cmCubed, MeasurementUnit.mmCubed, false);
                     intOutlineMeasurementResults[i].MeanDepth = intOutlineMeasurementResults[i].Volume / intOutlineMeasurementResults[i].Area;
                     intOutlineMeasurementResults[i].MaxDepth = boundary.Result.maxDepth;
                     intOutlineMeasurementResults[i].LengthAxisLength = boundary.Result.length_axisLength;
@@ -400,7 +400,7 @@ namespace Silhouette.Processing.SurfaceModelling
                 }
                 else if (boundary.Result.Error == SplineSurfaceModelError.AreaOnly)
                 {
-                    intOutlineMeasurementResults[i].Area = MeasurementUtilities.ConvertUnits(boundary.Result.cap_area, MeasurementUnit.mmSqr, MeasurementUnit.cmSqr, false);
+                    intOutlineMeasurementResults[i].Area = MeasurementUtilities.ConvertUnits(boundary.Result.cap_area, MeasurementUnit.cmSqr, MeasurementUnit.mmSqr, false);
                     intOutlineMeasurementResults[i].Perimeter = boundary.Result.perimeter;
                     intOutlineMeasurementResults[i].Volume = null;
                     intOutlineMeasurementResults[i].MeanDepth = null;
