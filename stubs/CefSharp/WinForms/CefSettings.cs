@@ -1,0 +1,7 @@
+// Stand-in for CefSharp.WinForms.CefSettings (package not served).
+namespace CefSharp.WinForms
+{
+    public class CefSettings : CefSettingsBase
+    {
+    }
+}

@@ -1,0 +1,85 @@
+// Stand-in for CefSharp.WinForms.ChromiumWebBrowser (package not served): a plain WinForms control that keeps the
+// address it is given. Each navigation goes to the request handler first; one it does not cancel becomes the
+// address and raises AddressChanged and the loading events. It renders nothing.
+using System;
+using System.Windows.Forms;
+
+namespace CefSharp.WinForms
+{
+    public class ChromiumWebBrowser : Control, IWebBrowser
+    {
+        private readonly Browser browser;
+
+        public ChromiumWebBrowser(string address)
+        {
+            browser = new Browser(this);
+            InitialAddress = address;
+        }
+
+        public event EventHandler<AddressChangedEventArgs> AddressChanged;
+
+        public event EventHandler<LoadingStateChangedEventArgs> LoadingStateChanged;
+
+        public event EventHandler<FrameLoadEndEventArgs> FrameLoadEnd;
+
+        public string Address { get; private set; }
+
+        public bool IsBrowserInitialized { get; private set; }
+
+        public IRequestHandler RequestHandler { get; set; }
+
+        public ILifeSpanHandler LifeSpanHandler { get; set; }
+
+        public IContextMenuHandler MenuHandler { get; set; }
+
+        public IDownloadHandler DownloadHandler { get; set; }
+
+        private string InitialAddress { get; }
+
+        public void Load(string url)
+        {
+            Navigate(url, true);
+        }
+
+        public void Reload()
+        {
+            if (Address != null)
+            {
+                Navigate(Address, false);
+            }
+        }
+
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            if (!IsBrowserInitialized)
+            {
+                IsBrowserInitialized = true;
+                LifeSpanHandler?.OnAfterCreated(this, browser);
+                if (!string.IsNullOrEmpty(InitialAddress))
+                {
+                    Navigate(InitialAddress, false);
+                }
+            }
+        }
+
+        private void Navigate(string url, bool userGesture)
+        {
+            var request = new Request { Url = url };
+            if (RequestHandler != null && RequestHandler.OnBeforeBrowse(this, browser, browser, request, userGesture, false))
+            {
+                return;
+            }
+
+            LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(browser, true));
+            if (!string.Equals(Address, request.Url, StringComparison.Ordinal))
+            {
+                Address = request.Url;
+                AddressChanged?.Invoke(this, new AddressChangedEventArgs(browser, Address));
+            }
+
+            FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs(browser, browser, 200));
+            LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(browser, false));
+        }
+    }
+}
