@@ -5,6 +5,8 @@ using Silhouette.Shared.Security;
 
 namespace Silhouette.Api.Authorization
 {
+    using Patient = Silhouette.DataAccess.Domain.Patient;
+
     public partial class AuthorizationService : IAuthorizationService
     {
         private readonly IClaimsPrincipalProvider claimsPrincipalProvider;
@@ -61,7 +63,7 @@ namespace Silhouette.Api.Authorization
                     return authorizationRepository.GetPatientByImageSet(resourceId);
 
                 case ResourceType.Mobile2DImageData:
-                    return authorizationRepository.GetPatientByImageSet(resourceId);
+                    return authorizationRepository.GetPatientByMobile2DImageData(resourceId);
 
                 case ResourceType.ProgressNote:
                     return authorizationRepository.GetPatientByProgressNote(resourceId);

@@ -17,5 +17,7 @@ public enum ResourceType
     StaffUser,
     ImageSet,
     Mobile2DImageData,
-    Message
+    Message,
+    RolePriorityEncounterNotesTab,
+    RolePriorityEncounterVideoCalling
 }

@@ -7,10 +7,8 @@ using log4net;
 using Castle.Windsor;
 using Castle.MicroKernel.Lifestyle;
 using log4net.Core;
-using Silhouette.Api.BusinessLogic.App;
 using Silhouette.Common.Util;
 using Silhouette.DataAccess.Infrastructure;
-using Silhouette.Shared.DependencyInjection;
 
 namespace Silhouette.Api.Infrastructure
 {
