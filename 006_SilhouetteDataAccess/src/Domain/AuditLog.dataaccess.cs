@@ -5,13 +5,9 @@ using System.Data.SqlServerCe;
 using System.Collections.Generic;
 using log4net;
 using NodaTime;
-using CommonUtilities;
-using CommonUtilities.Data;
-using CommonUtilities.Data.Providers;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;
-using Silhouette.DataAccess.Domain.RowFactories;
 using Silhouette.DataAccess.Domain;
 
 namespace Silhouette.DataAccess.Domain
@@ -126,7 +122,7 @@ namespace Silhouette.DataAccess.Domain
 				command.AddParameterWithValue( "@changedDate", DbType.DateTime, nullForNothing( row.changedDate ) );
 				// The sync state is reduced to two outcomes. A row already MarkedForResend stays
 				// marked; every other state, whatever its value, is written as UpToDate.
-				command.AddParameterWithValue( "@modSyncState", DbType.Int32, (int)(row.modSyncState == (int) ModSyncState.MarkedForResend ? ModSyncState.MarkedForResend : ModSyncState.UpToDate) );
+				command.AddParameterWithValue( "@modSyncState", DbType.Int32, (int)(row.modSyncState == (int) ModSyncState.New ? ModSyncState.New : ModSyncState.Changed) );
 				command.AddParameterWithValue( "@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc() );
 				command.AddParameterWithValue( "@auditLogActionFk", DbType.Guid, nullForNothing( row.auditLogActionFk ) );
 				command.AddParameterWithValue( "@clientId", DbType.String, nullForNothing( row.clientId ) );

@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using log4net;
 using NodaTime;
-using Silhouette.CommonModels.Enums;
-using Silhouette.Common.Enums;
-using Silhouette.Shared.Enums;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Properties;
-using Silhouette.Shared.Exceptions;
-using Silhouette.Shared.Patient.Models;
 
 namespace Silhouette.DataAccess.Domain
 {
@@ -66,7 +61,7 @@ namespace Silhouette.DataAccess.Domain
                 updateStatement.AddParameterWithValue("@staffUserFk", DbType.Guid, nullForNothing(row.staffUserFk));
                 // A row already marked Merged keeps that state. Any other state becomes
                 // ModifiedOnServer, so a sync pass can tell that the server changed the row.
-                updateStatement.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncStateEnum.Merged ? (int)ModSyncStateEnum.Merged : (int)ModSyncStateEnum.ModifiedOnServer); 
+                updateStatement.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed); 
                 updateStatement.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 updateStatement.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
                 DoQuery(updateStatement);

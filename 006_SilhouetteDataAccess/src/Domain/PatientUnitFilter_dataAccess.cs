@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using log4net;
 using NodaTime;
-using Silhouette.CommonModels.Enums;
-using Silhouette.Common.Enums;
-using Silhouette.Shared.Enums;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Extensions;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Properties;
-using Silhouette.Shared.Exceptions;
-using Silhouette.Shared.Patient.Models;
 
 namespace Silhouette.DataAccess.Domain
 {
@@ -56,7 +51,7 @@ namespace Silhouette.DataAccess.Domain
                 updateStatement.AddParameterWithValue("@unitFk", DbType.Guid, nullForNothing(row.unitFk));
                 // Merged is kept and every other state becomes ModifiedOnServer, the same rule the
                 // criteria table uses.
-                updateStatement.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncStateEnum.Merged ? (int)ModSyncStateEnum.Merged : (int)ModSyncStateEnum.ModifiedOnServer); 
+                updateStatement.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed); 
                 updateStatement.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 DoQuery(updateStatement);
             }

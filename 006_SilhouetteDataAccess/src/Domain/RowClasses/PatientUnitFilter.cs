@@ -1,18 +1,15 @@
 using Silhouette.Common;
 using Silhouette.DataAccess.Framework;
-using Silhouette.Shared.Cryptography;
-using Silhouette.Shared.Objects;
 using System;
 using System.Data.SqlClient;
 using NodaTime;
-using Silhouette.DataAccess.Framework.Cache;
 
 namespace Silhouette.DataAccess.Domain.RowClasses
 {
     /// <summary>
     /// Links a staff user to a unit for filtering patients. This row has no isDeleted flag.
     /// </summary>
-    public class
+    public partial class
     PatientUnitFilter_rowdata : RowDataBase
     {
         public Guid id { get; set; }
