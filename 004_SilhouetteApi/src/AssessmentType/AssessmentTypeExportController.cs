@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Web.Http;
 using Microsoft.Web.Http;
 using Silhouette.Api.Admin;
-using Silhouette.Api.Filters;
 using Silhouette.Api.Security.Authorization;
 using Silhouette.DataAccess.Domain;
 

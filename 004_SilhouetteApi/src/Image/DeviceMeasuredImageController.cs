@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Microsoft.Web.Http;
 using System.Web.Http.Description;
 using log4net;
-using Silhouette.Api.Filters;
 using Silhouette.Api.Image.Dtos;
 using Silhouette.Api.Infrastructure;
 using Silhouette.Common.DataRepository;

@@ -1,5 +1,4 @@
 using Microsoft.Web.Http;
-using Silhouette.Api.Filters;
 using Silhouette.Common.OperationHandling;
 using System;
 using System.Collections.Generic;

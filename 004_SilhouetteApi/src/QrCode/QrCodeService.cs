@@ -1,14 +1,12 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Security.Claims;
-using Silhouette.Api.Exceptions.Mappers;
 using Silhouette.Api.QrCode.Dtos;
-using Silhouette.Api.Shared;
 using Silhouette.Common.Crypto;
 using Silhouette.Common.OperationHandling;
-using Silhouette.Common.SignalR;
 using Silhouette.Common.Util;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;
-using Silhouette.Password;
 using Silhouette.Shared.Security;
 
 namespace Silhouette.Api.QrCode
@@ -23,6 +21,27 @@ namespace Silhouette.Api.QrCode
             this.claimsPrincipalProvider = claimsPrincipalProvider ?? throw new System.ArgumentNullException(nameof(claimsPrincipalProvider));
             this.clock = clock ?? throw new System.ArgumentNullException(nameof(clock));
             this.staffUserRepository = staffUserRepository ?? throw new System.ArgumentNullException(nameof(staffUserRepository));
+        }
+
+        /// <summary>
+        /// One QR code per camera network, each carrying the session; the network the signed-in
+        /// user last used is marked as the default.
+        /// </summary>
+        public IOperationResult<IList<NetworkAndQrCodeDto>> Get(string sessionId) {
+            System.Guid? staffUserId = claimsPrincipalProvider.CurrentClaimsPrincipal.GetStaffUserId();
+            System.Guid? lastNetwork = staffUserId.HasValue ? staffUserRepository.GetUserSettings(staffUserId.Value)?.LastNetwork : null;
+
+            IList<NetworkAndQrCodeDto> networks = NetworkConfiguration.Select()
+                .Select(network => new NetworkAndQrCodeDto
+                {
+                    NetworkConfigurationId = network.Id,
+                    NetworkDescription = network.Row.networkDescription,
+                    EncrypedQrCode = GetEncryptedQrCodeText(sessionId, network),
+                    NetworkIsDefault = network.Id == lastNetwork
+                })
+                .ToList();
+
+            return OperationResult<IList<NetworkAndQrCodeDto>>.Ok(networks);
         }
 
         public IOperationResult<string> Dhcp(string computerIp, string cameraIp, string subnetMask) {
