@@ -23,6 +23,8 @@ using static Silhouette.Common.OperationHandling.OperationResult;
 
 namespace Silhouette.Api.Admin
 {
+    using ExternalAuthenticationProvider = Silhouette.DataAccess.Domain.ExternalAuthenticationProvider;
+
     /// <summary>
     /// Admin operations on access groups; each result carries NotFound or ValidationFailed instead
     /// of throwing for expected failures.

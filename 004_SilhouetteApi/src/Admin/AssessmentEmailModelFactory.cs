@@ -21,6 +21,8 @@ using System.Linq;
 
 namespace Silhouette.Api.Admin
 {
+    using Order = Silhouette.DataAccess.Domain.Order;
+
     using Note = Silhouette.Email.Template.Models.Note;
     using NoteGroup = Silhouette.Email.Template.Models.NoteGroup;
 

@@ -1,3 +1,7 @@
+using System;
+using Silhouette.Api.Admin.Dtos;
+using Silhouette.DataAccess.Domain;
+
 namespace Silhouette.Api.Admin;
 
 public static class CameraNetworkMapper

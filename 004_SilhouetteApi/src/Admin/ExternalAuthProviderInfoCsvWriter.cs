@@ -7,6 +7,8 @@ using System.Linq;
 
 namespace Silhouette.Api.Admin
 {
+    using ExternalAuthenticationProvider = Silhouette.DataAccess.Domain.ExternalAuthenticationProvider;
+
     /// <summary>
     /// Writes sign-in provider cells into the current row. The keys must be written in the same
     /// provider order as the names so each cell sits under its header.

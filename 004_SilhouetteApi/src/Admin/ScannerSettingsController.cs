@@ -1,3 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web.Http;
+using System.Web.Http.Description;
+using Microsoft.Web.Http;
+using Silhouette.Api.Admin.Dtos;
+using Silhouette.Api.Security.Authorization;
+using Silhouette.Common;
+using Silhouette.Common.OperationHandling;
+using Silhouette.DataAccess.Domain;
+
 namespace Silhouette.Api.Admin;
 
 [ApiVersion("4.0")]

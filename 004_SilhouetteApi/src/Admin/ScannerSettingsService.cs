@@ -1,3 +1,7 @@
+using System;
+using System.Collections.Generic;
+using Silhouette.Api.Admin.Dtos;
+using Silhouette.Common.OperationHandling;
 using Silhouette.Api.Admin.Configuration;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Domain;

@@ -1,3 +1,11 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Silhouette.Api.Admin.Dtos;
+using Silhouette.Common.OperationHandling;
+using Silhouette.DataAccess.Domain;
+using Silhouette.DataAccess.Repositories;
+
 namespace Silhouette.Api.Admin;
 
 public sealed class ScannerSettingsValidator : BaseValidator, IScannerSettingsValidator

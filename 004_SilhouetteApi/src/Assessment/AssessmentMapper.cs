@@ -15,6 +15,7 @@ using Silhouette.Shared.Util;
 
 namespace Silhouette.Api.Assessment;
 
+using Order = Silhouette.DataAccess.Domain.Order;
 /// <summary>
 /// Builds assessment transfer records, either one at a time or for a whole list in a single
 /// read-committed database pass.

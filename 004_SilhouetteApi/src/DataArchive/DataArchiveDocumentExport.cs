@@ -9,6 +9,8 @@ using System.Linq;
 
 namespace Silhouette.Api.DataArchive
 {
+    using Patient = Silhouette.DataAccess.Domain.Patient;
+
     /// <summary>
     /// Copies files attached to patient or wound attributes into an archive folder, collecting
     /// problems as messages instead of throwing.

@@ -12,6 +12,8 @@ using System.Linq;
 
 namespace Silhouette.Api.DataArchive
 {
+    using Patient = Silhouette.DataAccess.Domain.Patient;
+
     /// <summary>
     /// Exports the images and attachments for a data archive.
     /// </summary>

@@ -1,5 +1,11 @@
 namespace Silhouette.Api.DataArchive
 {
+    using Wound = Silhouette.DataAccess.Domain.Wound;
+
+    using Patient = Silhouette.DataAccess.Domain.Patient;
+
+    using DataArchive = Silhouette.DataAccess.Domain.DataArchive;
+
     using System;
     using System.Collections.Generic;
     using System.IO.Abstractions;

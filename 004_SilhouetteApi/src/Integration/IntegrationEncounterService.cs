@@ -15,6 +15,8 @@ using Silhouette.DataAccess.Repositories;
 
 namespace Silhouette.Api.Integration
 {
+    using Patient = Silhouette.DataAccess.Domain.Patient;
+
     /// <summary>
     /// Creates or updates encounters sent by outside systems. The definition, the patient and the
     /// identifier notes are all checked before anything is written.

@@ -9,6 +9,8 @@ using Silhouette.DataAccess.Repositories;
 
 namespace Silhouette.Api.Integration
 {
+    using Patient = Silhouette.DataAccess.Domain.Patient;
+
     /// <summary>
     /// Finds patients and encounters by exact identifier note values. Every identifier attribute
     /// type must match for an entity to be returned.

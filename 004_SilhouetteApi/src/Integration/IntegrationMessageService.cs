@@ -1,4 +1,6 @@
 namespace Silhouette.Api.Integration {
+    using Message = Silhouette.DataAccess.Domain.Message;
+
     using System;
     using System.Collections.Generic;
     using System.Data;

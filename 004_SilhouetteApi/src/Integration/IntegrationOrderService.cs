@@ -17,6 +17,10 @@ using System.Linq;
 
 namespace Silhouette.Api.Integration
 {
+    using Order = Silhouette.DataAccess.Domain.Order;
+
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
+
 /// <summary>
 /// Links orders received from outside systems to an encounter and optionally to an expected
 /// assessment type. The order and its notes are written in a single transaction.

@@ -26,6 +26,10 @@ using static Silhouette.DataAccess.Domain.ProgressNoteRevision;
 
 namespace Silhouette.Api.ProgressNote
 {
+    using Patient = Silhouette.DataAccess.Domain.Patient;
+
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
+
     /// <summary>
     /// Creates signed progress-note revisions and reads them back. A revision is stored as a row
     /// plus a PDF file on disk, and this class keeps the two in step.

@@ -10,6 +10,8 @@ using NodaTime;
 
 namespace Silhouette.Api.ProgressNote
 {
+	using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
+
 	/// <summary>
 	/// Checks a progress-note create request; CanCreate returns an empty list when valid, otherwise
 	/// the errors found, and stops at the first structural failure.

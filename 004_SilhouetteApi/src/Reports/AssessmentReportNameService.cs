@@ -21,6 +21,12 @@ using HtmlAgilityPack;
 
 namespace Silhouette.Api.Reports
 {
+    using Wound = Silhouette.DataAccess.Domain.Wound;
+
+    using Patient = Silhouette.DataAccess.Domain.Patient;
+
+    using Order = Silhouette.DataAccess.Domain.Order;
+
     /// <summary>
     /// Builds report names for assessments and file names for exported reports and images.
     /// Report-name values come from the assessment, its wound, the latest linked order and that

@@ -1,5 +1,7 @@
 namespace Silhouette.Api.Wound
 {
+    using Wound = Silhouette.DataAccess.Domain.Wound;
+
     using System;
     using System.Collections.Generic;
     using System.Linq;

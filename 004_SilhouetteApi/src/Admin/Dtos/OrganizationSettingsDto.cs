@@ -2,7 +2,6 @@ using System.ComponentModel.DataAnnotations;
 using Galtetec.Geometry.polygon;
 using Silhouette.Common;
 using Silhouette.Common.Settings;
-using Silhouette.Shared.Resources;
 using Silhouette.Shared.Settings;
 
 namespace Silhouette.Api.Admin.Dtos

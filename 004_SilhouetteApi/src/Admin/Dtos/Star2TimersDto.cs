@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Silhouette.Shared.Resources;
 
 namespace Silhouette.Api.Admin.Dtos
 {

@@ -3,7 +3,6 @@ using System.ComponentModel.DataAnnotations;
 using NodaTime;
 using Silhouette.DataAccess.Domain;
 using Silhouette.Shared;
-using Silhouette.Shared.Resources;
 
 namespace Silhouette.Api.Admin.Dtos
 {

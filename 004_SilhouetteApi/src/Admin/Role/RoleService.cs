@@ -21,6 +21,8 @@ using OperationStatus = Silhouette.Common.OperationHandling.OperationStatus;
 
 namespace Silhouette.Api.Admin.Role
 {
+    using ExternalAuthenticationProvider = Silhouette.DataAccess.Domain.ExternalAuthenticationProvider;
+
     using Role = Silhouette.DataAccess.Domain.Role;
 
     public class RoleService : IRoleService

@@ -19,6 +19,8 @@ using Silhouette.Shared;
 
 namespace Silhouette.Api.Admin.User
 {
+    using Role = Silhouette.DataAccess.Domain.Role;
+
     /// <summary>
     /// Creates home users and manages their access status to patients.
     /// </summary>

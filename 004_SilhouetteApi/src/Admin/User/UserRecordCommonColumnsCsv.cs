@@ -6,6 +6,8 @@ using Silhouette.DataAccess.Domain.Interfaces;
 
 namespace Silhouette.Api.Admin.User
 {
+    using Role = Silhouette.DataAccess.Domain.Role;
+
     /// <summary>
     /// Columns shared by every staff user CSV export. The Name attributes set the header text
     /// CsvHelper writes.

@@ -24,6 +24,8 @@ using Silhouette.Shared.Security;
 
 namespace Silhouette.Api.Admin.User
 {
+    using ExternalAuthenticationProvider = Silhouette.DataAccess.Domain.ExternalAuthenticationProvider;
+
     public partial class UserService : IUserService
     {
         private readonly IStaffUserRepository userRepository;

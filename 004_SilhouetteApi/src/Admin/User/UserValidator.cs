@@ -12,6 +12,8 @@ using Silhouette.Shared.Security;
 
 namespace Silhouette.Api.Admin.User
 {
+    using Role = Silhouette.DataAccess.Domain.Role;
+
     public partial class UserValidator : BaseValidator, IUserValidator
     {
         private readonly IRoleRepository roleRepository;
