@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Silhouette.Common.OperationHandling;
 
 namespace Silhouette.Api.Infrastructure
 {
@@ -17,5 +18,9 @@ namespace Silhouette.Api.Infrastructure
         /// True when the password matches the one stored for the user.
         /// </summary>
         Task<bool> ValidatePassword(Guid userId, string password);
+        /// <summary>
+        /// Gives the sign-in credentials a new password.
+        /// </summary>
+        Task<IOperationResult> ResetCredentials(Guid credentialsId, string newPassword);
     }
 }
