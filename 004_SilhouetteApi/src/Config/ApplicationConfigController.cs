@@ -147,9 +147,9 @@ namespace Silhouette.Api.Config
 				AssessmentTypeIds = assessmentTypeIds,
 			};
 
-			// The orders right is added only when orders are enabled, the user is Staff and the
+			// The orders right is added only when orders are enabled, the user is Clinical and the
 			// repository allows viewing orders. It is never added as not granted.
-			var isViewingOrdersAllowed = ordersEnabled && userType == UserType.Staff && this.staffUserRepository.CanViewOrders(staffUserId);
+			var isViewingOrdersAllowed = ordersEnabled && userType == UserType.Clinical && this.staffUserRepository.CanViewOrders(staffUserId);
 			if (isViewingOrdersAllowed)
 			{
 				staffUserRights.SilhouetteRights.Add(new RightDto

@@ -105,7 +105,7 @@ namespace Silhouette.Api.Admin.Role
         /// </summary>
         private static void CheckCanManageClinicalUsersRights(RoleDto roleDto, List<OperationError> errors)
         {
-            if (roleDto.Type != UserType.Staff)
+            if (roleDto.Type != UserType.Clinical)
             {
                 return;
             }
@@ -348,7 +348,7 @@ namespace Silhouette.Api.Admin.Role
         /// </summary>
         private void CheckCanExportRights(RoleDto roleDto, List<OperationError> errors)
         {
-            if (roleDto.Type != UserType.Staff)
+            if (roleDto.Type != UserType.Clinical)
             {
                 return;
             }

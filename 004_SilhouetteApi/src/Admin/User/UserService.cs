@@ -78,7 +78,7 @@ namespace Silhouette.Api.Admin.User
         {
             var allUsers = StaffUser.Select(false);
             var results = allUsers
-                .Where(u => u.Type == UserType.Staff)
+                .Where(u => u.Type == UserType.Clinical)
                 .Select(UserListStaffUserDto.Create)
                 .OrderBy(user => user.Name)
                 .ToList();
@@ -208,7 +208,7 @@ namespace Silhouette.Api.Admin.User
                 homeUserRecord.PatientAccess = string.Join("|", homeUserService.GetAssociatedPatients(user.StaffUserId).Result.AccessiblePatients.Select(p => p.Identifier));
                 csvWriter.WriteRecord(homeUserRecord);
             }
-            else if (user.Type == UserType.Staff)
+            else if (user.Type == UserType.Clinical)
             {
                 var clinicalUserRecord = new ClinicalUserRecordCsv
                 {
@@ -301,7 +301,7 @@ namespace Silhouette.Api.Admin.User
                         userDto.PhoneNumber,
                         userDto.Email,
                         userDto.Status,
-                        UserType.Staff,
+                        UserType.Clinical,
                         userDto.MedicalCredentials
                     );
 
@@ -437,7 +437,7 @@ namespace Silhouette.Api.Admin.User
         private void SetRolesForUser(StaffUser user, Guid[] newStaffGroupIds, Guid[] currentStaffGroups)
         {
             newStaffGroupIds = newStaffGroupIds ?? Array.Empty<Guid>();
-            if (user.Type == UserType.Staff)
+            if (user.Type == UserType.Clinical)
             {
                 // For staff users, requested ids are limited to those the caller may assign, with
                 // the current ids taken into account. Home users skip this filter.
