@@ -1,7 +1,5 @@
 using Microsoft.Web.Http;
 using Silhouette.Api.Authorization;
-using Silhouette.Api.Controllers;
-using Silhouette.Api.M2.Notes.Controllers.Dtos;
 using Silhouette.Api.Security.Authorization;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;

@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Web.Http;
 using System.Web.Http.Description;
 using Microsoft.Web.Http;
-using Silhouette.Api.Controllers;
 using Silhouette.Api.Security.Authorization;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;

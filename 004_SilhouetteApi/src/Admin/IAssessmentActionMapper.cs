@@ -1,8 +1,6 @@
 using PDTStudio.Shared.ReportExpressionEngine.Models;
 using PDTStudio.Shared.ReportExpressionEngine.Parsing;
-using Silhouette.Api.Admin.Condition;
 using Silhouette.Api.Email;
-using Silhouette.Api.Reports.DereferencingReports;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;
 using Unit = Silhouette.DataAccess.Domain.MobileIntegration.Unit;

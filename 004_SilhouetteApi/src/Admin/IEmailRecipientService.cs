@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Silhouette.Api.Admin.EmailRecipient;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Domain;

@@ -1,6 +1,5 @@
 using System;
 using Silhouette.Api.Admin.EmailTemplate;
-using Silhouette.Api.Email.Templates;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Repositories;

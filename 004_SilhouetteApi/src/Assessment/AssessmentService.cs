@@ -3,12 +3,10 @@ using NodaTime;
 using Silhouette.Api.Assessment.Dtos;
 using Silhouette.Api.AttributeFile;
 using Silhouette.Api.Authorization;
-using Silhouette.Api.Authorization.Dtos;
 using Silhouette.Api.Image;
 using Silhouette.Api.Image.Dtos;
 using Silhouette.Api.Infrastructure;
 using Silhouette.Api.Note;
-using Silhouette.Api.Note.Dtos;
 using Silhouette.Api.Signing;
 using Silhouette.Api.Wound;
 using Silhouette.Common.OperationHandling;
@@ -30,7 +28,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web.Http;
-using Silhouette.Api.Email.Services;
 
 namespace Silhouette.Api.Assessment
 {

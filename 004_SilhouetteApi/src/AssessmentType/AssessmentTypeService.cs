@@ -6,7 +6,6 @@ using log4net;
 using Silhouette.Api.AssessmentDefinitions;
 using Silhouette.Api.AssessmentDefinitions.Dtos;
 using Silhouette.Api.Admin;
-using Silhouette.Api.Admin.Models;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.AttributeData;

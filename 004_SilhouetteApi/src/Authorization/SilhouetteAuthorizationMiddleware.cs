@@ -3,7 +3,6 @@ using Microsoft.AspNet.SignalR;
 using Microsoft.AspNet.SignalR.Hubs;
 using Microsoft.Owin;
 using Microsoft.Owin.Logging;
-using Silhouette.Api.Hubs;
 
 namespace Silhouette.Api.Authorization
 {

@@ -4,7 +4,6 @@ using NodaTime.Extensions;
 using Silhouette.Api.Admin;
 using Silhouette.Api.ClinicalExport.Dtos;
 using Silhouette.Api.Config;
-using Silhouette.Api.Files;
 using Silhouette.Common;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.AttributeData;

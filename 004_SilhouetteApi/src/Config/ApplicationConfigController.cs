@@ -11,7 +11,6 @@ using Silhouette.Api.Admin.Dtos;
 using Silhouette.Api.Admin.Role;
 using Silhouette.Api.Security;
 using Silhouette.Api.Wound;
-using Silhouette.Api.Wound.Triggers;
 using Silhouette.Common.OperationHandling;
 using Silhouette.Api.AssessmentType;
 using Silhouette.DataAccess;

@@ -1,7 +1,6 @@
 using System;
 using System.Web.Http;
 using Microsoft.Web.Http;
-using Silhouette.Api.Common;
 using Silhouette.Api.Security.Authorization;
 
 namespace Silhouette.Api.Email

@@ -3,7 +3,6 @@ using System.Web.Http;
 using System.Web.Http.Description;
 using Microsoft.Web.Http;
 using Silhouette.Api.Authorization;
-using Silhouette.Api.Exceptions;
 using Silhouette.Api.Image.Dtos;
 using Silhouette.Api.Security.Authorization;
 using Silhouette.Common.OperationHandling;

@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using Galtetec.Geometry;
 using Silhouette.Api.Authorization;
 using Silhouette.Api.Image.Dtos;
-using Silhouette.Api.OperationHandling;
-using Silhouette.Api.Patients;
 using Silhouette.Common.OperationHandling;
 using Silhouette.Common.Util;
 using Silhouette.DataAccess;

@@ -1,7 +1,6 @@
 using Microsoft.Web.Http;
 
 using Silhouette.Api.Authorization;
-using Silhouette.Api.BodyContentFormatting;
 using Silhouette.Api.Image.Dtos;
 using Silhouette.Api.Infrastructure;
 using Silhouette.Api.Security.Authorization;

@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using Galtetec.Compression.SdrZip;
 using log4net;
 using Silhouette.Api.Admin.Configuration;
-using Silhouette.Api.Authentication;
 using Silhouette.Api.Image.Dtos;
 using Silhouette.Common.OperationHandling;
 using Silhouette.Common.Util;

@@ -4,7 +4,6 @@ using System.Web.Http;
 using System.Web.Http.Description;
 using log4net;
 using Microsoft.Web.Http;
-using Silhouette.Api.Common;
 using Silhouette.Api.Config;
 
 namespace Silhouette.Api.ImageRequest

@@ -5,7 +5,6 @@ using Silhouette.Api.Security.Authorization;
 using Silhouette.Api.Wound.Dto;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.Domain;
-using Silhouette.Api.Security.Json;
 using Silhouette.Api.Http;
 
 namespace Silhouette.Api.Wound

@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Silhouette.Api.Admin.Configuration.ConfigurationModules;
-using Silhouette.Api.Shared.Configuration;
-using Silhouette.Api.Shared.Configuration.ConfigurationModules;
 using Silhouette.Common;
 using Silhouette.Common.OperationHandling;
 using Silhouette.Common.Util;

@@ -1,7 +1,6 @@
 using Microsoft.Web.Http;
 using Silhouette.Api.Authorization;
 using Silhouette.Api.Infrastructure;
-using Silhouette.Api.Util;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.Domain;
 using System;

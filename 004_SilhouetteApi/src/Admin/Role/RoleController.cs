@@ -8,7 +8,6 @@ using CsvHelper;
 using CsvHelper.Configuration;
 using Microsoft.Web.Http;
 using Silhouette.Api.Admin.Dtos;
-using Silhouette.Api.Admin.Dtos.Mapping;
 using Silhouette.Api.Security.Authorization;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.Domain;

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Silhouette.Api.Admin.Dtos;
-using Silhouette.Api.Controllers;
 using Silhouette.Api.Http;
 using Silhouette.Api.Note;
 using Silhouette.Api.Security;

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using Silhouette.Api.ImageCaptureControl;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.AttributeData;
 using Silhouette.DataAccess.Domain;
