@@ -12,6 +12,7 @@ using Silhouette.DataAccess;
 using Silhouette.DataAccess.Audit;
 using Silhouette.DataAccess.DataTypes;
 using Silhouette.DataAccess.Domain;
+using Domain = Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Repositories;
 using Silhouette.Shared;
