@@ -15,7 +15,8 @@ namespace RazorEngine.Compilation
             this.GeneratedClassContext = new GeneratedClassContext("Execute", "Write", "WriteLiteral", "WriteTo", "WriteLiteralTo", null)
             {
                 WriteAttributeMethodName = "WriteAttribute",
-                WriteAttributeToMethodName = "WriteAttributeTo"
+                WriteAttributeToMethodName = "WriteAttributeTo",
+                ResolveUrlMethodName = "ResolveUrl"
             };
             this.NamespaceImports.Add("System");
             this.NamespaceImports.Add("System.Collections.Generic");

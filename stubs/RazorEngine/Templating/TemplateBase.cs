@@ -87,6 +87,15 @@ namespace RazorEngine.Templating
             writer.Write(suffix.Item1);
         }
 
+        /// <summary>
+        /// Resolves an application-relative URL ("~/..."); a template has no application root, so the
+        /// URL is taken from the root of the site.
+        /// </summary>
+        public string ResolveUrl(string path)
+        {
+            return path.StartsWith("~", StringComparison.Ordinal) ? path.Substring(1) : path;
+        }
+
         internal string Run(object model)
         {
             this.SetModel(model);
