@@ -33,7 +33,7 @@ namespace RazorEngine.Compilation
             {
                 throw new InvalidOperationException(
                     "Unable to parse the template: "
-                    + string.Join(Environment.NewLine, generated.ParserErrors.Select(e => e.ToString())));
+                    + string.Join(Environment.NewLine, generated.ParserErrors.Select(e => $"line {e.Location.LineIndex + 1}: {e.Message}")));
             }
 
             var parameters = new CompilerParameters
