@@ -1,0 +1,13 @@
+namespace Galtetec.Scanner
+{
+    public interface ISoundManager
+    {
+        bool Mute { get; set; }
+
+        void PlayButtonPressedSound();
+
+        void PlayErrorSound();
+
+        void PlayShutterSound();
+    }
+}

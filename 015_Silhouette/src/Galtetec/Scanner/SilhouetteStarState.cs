@@ -1,0 +1,10 @@
+namespace Galtetec.Scanner
+{
+    public enum SilhouetteStarState
+    {
+        Disconnected,
+        Connected,
+        Activated,
+        Capture
+    }
+}

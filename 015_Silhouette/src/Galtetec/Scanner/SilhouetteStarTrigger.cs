@@ -1,0 +1,13 @@
+namespace Galtetec.Scanner
+{
+    public enum SilhouetteStarTrigger
+    {
+        SilhouetteStarPluggedIn,
+        SilhouetteStarUnplugged,
+        TriggerPressed,
+        CaptureTimeout,
+        DeactivateSilhouetteStar,
+        CaptureFinished,
+        CaptureFailed
+    }
+}

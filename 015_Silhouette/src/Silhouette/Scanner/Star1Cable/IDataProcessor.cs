@@ -1,0 +1,7 @@
+namespace Silhouette.Scanner.Star1Cable
+{
+    public interface IDataProcessor
+    {
+        void BytesReceived(byte[] data, uint length);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Silhouette.Scanner.Star1Cable
+{
+    public interface IDataProcessorFactory
+    {
+        IDataProcessor Create(string portName);
+    }
+}

@@ -1,0 +1,9 @@
+namespace Silhouette.Scanner.Star1Cable
+{
+    public enum Star1SerialState
+    {
+        NotConnected,
+        Connected,
+        Error
+    }
+}
