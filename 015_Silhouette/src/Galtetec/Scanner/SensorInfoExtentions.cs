@@ -1,5 +1,5 @@
 using Silhouette.Processing.ScanDataRecord;
-using static Silhouette.Scanner.uEye.IDS;
+using Silhouette.Scanner.uEye.IDS;
 
 namespace Galtetec.Scanner
 {
