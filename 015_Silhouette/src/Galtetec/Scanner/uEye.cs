@@ -166,7 +166,7 @@ namespace Galtetec.Scanner
         {
             var entrySize = Marshal.SizeOf(typeof(UEYE_CAMERA_INFO));
             var room = list.uci?.Length ?? 0;
-            var buffer = new byte[IntPtr.Size + Math.Max(room, 1) * entrySize];
+            var buffer = new byte[sizeof(uint) + Math.Max(room, 1) * entrySize];
             BitConverter.GetBytes((uint)room).CopyTo(buffer, 0);
 
             var ret = api.is_GetCameraList(buffer);
@@ -177,7 +177,7 @@ namespace Galtetec.Scanner
             {
                 for (var i = 0; i < room && i < list.dwCount; i++)
                 {
-                    var entry = pinned.AddrOfPinnedObject() + IntPtr.Size + i * entrySize;
+                    var entry = pinned.AddrOfPinnedObject() + sizeof(uint) + i * entrySize;
                     list.uci[i] = (UEYE_CAMERA_INFO)Marshal.PtrToStructure(entry, typeof(UEYE_CAMERA_INFO));
                 }
             }
