@@ -117,7 +117,7 @@ namespace Silhouette.Connect
 				// the using block encloses it.
 				using(SingleApplicationInstanceVerifier appVerifier = new SingleApplicationInstanceVerifier())
 				{
-					if (appVerifier.RunState != SingleApplicationInstanceState.OK)
+					if (appVerifier.RunState != SingleApplicationInstanceState.OnlyInstance)
 					{
 						if (appVerifier.RunState == SingleApplicationInstanceState.AnotherUserIsRunningSilhouetteConnect)
 						{
@@ -273,8 +273,8 @@ namespace Silhouette.Connect
 				{
 					// The anonymous property names must match the constructor parameter names for
 					// Windsor to pass them.
-					StartupView startupView = WindsorContainer.Resolve<StartupView>(new { isSetup = runMode == RunMode.Setup });
-					mainForm = WindsorContainer.Resolve<ShellForm>(new { startupView });
+					StartupView startupView = WindsorContainer.Resolve<StartupView>(new { forceModeSelection = runMode == RunMode.Setup });
+					mainForm = WindsorContainer.Resolve<ShellForm>(new { initialView = startupView });
 
 					Application.Run(mainForm);
 				}

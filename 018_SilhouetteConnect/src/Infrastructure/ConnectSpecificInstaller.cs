@@ -123,6 +123,9 @@ namespace Silhouette.Connect.Infrastructure
             container.Register(Component.For<ISettingsFileRepository>()
                 .ImplementedBy<SettingsFileRepository>());
 
+            container.Register(Component.For<System.IO.Abstractions.IFileSystem>()
+                .ImplementedBy<System.IO.Abstractions.FileSystem>());
+
             container.Register(Component.For<IApplicationSettings>()
                 .ImplementedBy<ApplicationSettings>());
 

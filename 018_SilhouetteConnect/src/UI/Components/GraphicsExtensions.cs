@@ -136,7 +136,7 @@ namespace Silhouette.Connect.UI.Components
             return GetRoundRect(new RectangleF(0, 0, size.Width, size.Height), radius);
         }
 
-        public static GraphicsPath GetRoundRect(RectangleF rect, float radius)
+        public static GraphicsPath GetRoundRect(this RectangleF rect, float radius)
         {
             var path = new GraphicsPath();
             // A zero radius would give zero-size arcs, so a plain rectangle is used instead.

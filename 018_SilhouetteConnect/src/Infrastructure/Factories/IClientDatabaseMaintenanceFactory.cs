@@ -1,0 +1,9 @@
+namespace Silhouette.Connect.Infrastructure.Factories
+{
+    using Silhouette.DataAccess.Framework;
+
+    public interface IClientDatabaseMaintenanceFactory
+    {
+        IClientDatabaseMaintenance Create(ClientDatabaseType databaseType = ClientDatabaseType.Current);
+    }
+}
