@@ -47,12 +47,12 @@ namespace Silhouette.Connect.Initialization
         }
 
         /// <summary>
-        /// missingUpgradePrecondition is only set to something other than NotSpecified when
+        /// missingUpgradePrecondition is only set to something other than None when
         /// PreconditionNeedsSatisfying is returned.
         /// </summary>
         public DatabaseInitializationResult Run(out MissingUpgradePrecondition missingUpgradePrecondition)
         {
-            missingUpgradePrecondition = MissingUpgradePrecondition.NotSpecified;
+            missingUpgradePrecondition = MissingUpgradePrecondition.None;
 
             try
             {
@@ -116,7 +116,7 @@ namespace Silhouette.Connect.Initialization
                 {
                     switch (ex.MissingUpgradePrecondition)
                     {
-                        case MissingUpgradePrecondition.UnitTimeZoneMapping:
+                        case MissingUpgradePrecondition.UnitTimezoneMapping:
                             Log.Error("Unit time zone mapping file was not found, and this is required for upgrading the Connect database when sync is enabled.");
                             return DatabaseInitializationResult.PreconditionFailedUnitTimezoneMapping;
 

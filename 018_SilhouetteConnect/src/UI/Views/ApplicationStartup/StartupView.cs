@@ -528,7 +528,7 @@ namespace Silhouette.Connect.UI.Views.ApplicationStartup
         {
             // UnitTimeZoneMapping is the only precondition handled by a view. It is given the TZDB
             // zone provider.
-            if (missingPrecondition == MissingUpgradePrecondition.UnitTimeZoneMapping)
+            if (missingPrecondition == MissingUpgradePrecondition.UnitTimezoneMapping)
             {
                 var unitTimeZoneMappingView = new UnitTimeZoneMappingView(DateTimeZoneProviders.Tzdb);
                 Shell.MoveToView(unitTimeZoneMappingView);
