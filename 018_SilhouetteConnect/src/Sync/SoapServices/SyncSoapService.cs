@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Silhouette.Connect.Authentication;
 using Silhouette.Synchronisation;
 using Silhouette.Synchronisation.DataTypes;
-using Silhouette.Synchronisation.DataTypes.TransportErrors;
+using static Silhouette.Synchronisation.DataTypes.TransportErrors;
 
 namespace Silhouette.Connect.Sync.SoapServices
 {
