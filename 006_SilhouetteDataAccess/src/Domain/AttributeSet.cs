@@ -246,7 +246,7 @@ namespace Silhouette.DataAccess.Domain
 				this.row = value;
 				if (value != null && !this.IsNew)
 				{
-					this.originalRow = value.Clone<AttributeSet_rowdata>(false);
+					this.originalRow = value.Clone(false);
 				}
 				else
 				{

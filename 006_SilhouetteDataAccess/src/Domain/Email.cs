@@ -123,7 +123,7 @@ namespace Silhouette.DataAccess.Domain
                     subject = subject,
                     body = body,
                     to = to,
-                    status = (int)EmailStatus.ToBeSent,
+                    status = (int)EmailStatus.Pending,
                     systemEventId = systemEventId,
                     created = SystemClock.Instance.GetCurrentInstant().ToDateTimeUtc(),
                     type = (int)type

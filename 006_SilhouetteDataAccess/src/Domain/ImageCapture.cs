@@ -516,7 +516,7 @@ namespace Silhouette.DataAccess.Domain
             {
                 // This overload is chosen for Guid and Guid? arguments. The new value, which is
                 // null on deletes, is stored as the item's index value.
-                AuditLog.LogItems l = new AuditLog.LogItems(objectId, identity, auditLogControlId, objectProperty, oldValueString, newValueString, SystemClock.Instance.GetCurrentInstant(), auditLogItemIndexValue: newValue, auditLogActionId: auditLogActionId);
+                AuditLog.LogItems l = new AuditLog.LogItems(objectId, identity, auditLogControlId, objectProperty, oldValueString, newValueString, SystemClock.Instance.GetCurrentInstant(), newValueObjectId: newValue, auditLogActionId: auditLogActionId);
                 auditItems.Add(l);
             }
         }

@@ -514,7 +514,7 @@ namespace Silhouette.DataAccess.Domain
 					strOldValue,
 					strNewValue,
 					SystemClock.Instance.GetCurrentInstant(),
-					newValue: newValue,
+					newValueObjectId: newValue,
 					auditLogActionId: auditLogActionId);
 				            
                 

@@ -395,7 +395,7 @@ namespace Silhouette.DataAccess.Domain
                                         oldValue: oldStr,
                                         newValue: newStr,
                                         logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
-                                        xmlContext: null,
+                                        newValueObjectId: null,
                                         auditLogActionId: auditLogActionId
                                       );
             this.auditItems.Add( logItem );
@@ -431,7 +431,7 @@ namespace Silhouette.DataAccess.Domain
                                         oldValue: oldStr,
                                         newValue: newStr,
                                         logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
-                                        xmlContext: newValue,
+                                        newValueObjectId: newValue,
                                         auditLogActionId: auditLogActionId
                                       );
             this.auditItems.Add( logItem );

@@ -413,7 +413,7 @@ namespace Silhouette.DataAccess.Domain
                                         oldValue: oldStr,
                                         newValue: newStr,
                                         logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
-                                        xmlContext: null,
+                                        newValueObjectId: null,
                                         auditLogActionId: auditLogActionId
                                       );
             this.auditItems.Add( logItem );
@@ -449,7 +449,7 @@ namespace Silhouette.DataAccess.Domain
                                         oldValue: oldStr,
                                         newValue: newStr,
                                         logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
-                                        xmlContext: newValue,
+                                        newValueObjectId: newValue,
                                         auditLogActionId: auditLogActionId
                                       );
             this.auditItems.Add( logItem );

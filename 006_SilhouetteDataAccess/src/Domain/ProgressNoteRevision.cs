@@ -348,7 +348,7 @@ using System.Linq;
                     oldValue: oldStr,
                     newValue: newStr,
                     logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
-                    newValueUuid: null, auditLogActionId: auditLogActionId);
+                    newValueObjectId: null, auditLogActionId: auditLogActionId);
                 auditItems.Add(item);
             }
         }
@@ -373,7 +373,7 @@ using System.Linq;
                     oldValue: oldStr,
                     newValue: newStr,
                     logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
-                    newValueUuid: newValue, auditLogActionId: auditLogActionId);
+                    newValueObjectId: newValue, auditLogActionId: auditLogActionId);
                 auditItems.Add(item);
             }
         }

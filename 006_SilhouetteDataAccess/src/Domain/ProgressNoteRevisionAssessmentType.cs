@@ -247,7 +247,7 @@ using System.Security.Claims;
                     oldValue: oldStr,
                     newValue: newStr,
                     logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
-                    newValueUuid: null, auditLogActionId: auditLogActionId);
+                    newValueObjectId: null, auditLogActionId: auditLogActionId);
                 auditItems.Add(item);
             }
         }
@@ -272,7 +272,7 @@ using System.Security.Claims;
                     oldValue: oldStr,
                     newValue: newStr,
                     logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(),
-                    newValueUuid: newValue, auditLogActionId: auditLogActionId);
+                    newValueObjectId: newValue, auditLogActionId: auditLogActionId);
                 auditItems.Add(item);
             }
         }

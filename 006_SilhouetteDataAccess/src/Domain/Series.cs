@@ -725,7 +725,7 @@ namespace Silhouette.DataAccess.Domain
                     oldValue: oldVal,
                     newValue: newVal,
                     logDateTime: SystemClock.Instance.GetCurrentInstant(),
-                    newAuditLogId: newValue,
+                    newValueObjectId: newValue,
                     auditLogActionId: auditLogActionId);
 
                 this.auditItems.Add(item);

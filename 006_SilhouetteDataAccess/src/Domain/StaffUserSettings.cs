@@ -344,7 +344,7 @@ public class StaffUserSettings : IDomainObject, INonSoftDeletableDomainObject, I
                 objectProperty: objectProperty,
                 oldValue: oldValueString,
                 newValue: newValueString,
-                occurred: SystemClock.Instance.GetCurrentInstant(),
+                logDateTime: SystemClock.Instance.GetCurrentInstant(),
                 auditLogActionId: auditLogActionId);
 
             auditItems.Add(auditItem);
@@ -369,7 +369,7 @@ public class StaffUserSettings : IDomainObject, INonSoftDeletableDomainObject, I
                 objectProperty: objectProperty,
                 oldValue: oldValueString,
                 newValue: newValueString,
-                occurred: SystemClock.Instance.GetCurrentInstant(),
+                logDateTime: SystemClock.Instance.GetCurrentInstant(),
                 auditLogActionId: auditLogActionId,
                 newObjectId: newValue);
 

@@ -360,7 +360,7 @@ public class SurfaceModelImage : IDomainObject, ISoftDeletableDomainObject, IVer
                 objectProperty: objectProperty,
                 oldValue: oldValueString,
                 newValue: newValueString,
-                occurred: SystemClock.Instance.GetCurrentInstant(),
+                logDateTime: SystemClock.Instance.GetCurrentInstant(),
                 auditLogActionId: auditLogActionId);
 
             auditItems.Add(auditItem);
@@ -385,7 +385,7 @@ public class SurfaceModelImage : IDomainObject, ISoftDeletableDomainObject, IVer
                 objectProperty: objectProperty,
                 oldValue: oldValueString,
                 newValue: newValueString,
-                occurred: SystemClock.Instance.GetCurrentInstant(),
+                logDateTime: SystemClock.Instance.GetCurrentInstant(),
                 auditLogActionId: auditLogActionId,
                 newObjectId: newValue);
 

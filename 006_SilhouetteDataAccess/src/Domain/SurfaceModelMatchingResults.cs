@@ -250,7 +250,7 @@ namespace Silhouette.DataAccess.Domain
                     oldValue: oldString,
                     newValue: newString,
                     logDateTime: SystemClock.Instance.GetCurrentInstant(),
-                    updatedRowId: null,
+                    objectId: null,
                     auditLogActionId: auditLogActionId
                 );
 
@@ -279,7 +279,7 @@ namespace Silhouette.DataAccess.Domain
                     oldValue: oldString,
                     newValue: newString,
                     logDateTime: SystemClock.Instance.GetCurrentInstant(),
-                    updatedRowId: newValue,
+                    objectId: newValue,
                     auditLogActionId: auditLogActionId
                 );
 

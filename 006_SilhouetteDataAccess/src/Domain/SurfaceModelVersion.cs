@@ -266,7 +266,7 @@ namespace Silhouette.DataAccess.Domain
                     oldValue: oldString,
                     newValue: newString,
                     logDateTime: SystemClock.Instance.GetCurrentInstant(),
-                    updatedRowId: null,
+                    objectId: null,
                     auditLogActionId: auditLogActionId
                 );
 
@@ -294,7 +294,7 @@ namespace Silhouette.DataAccess.Domain
                     oldValue: oldString,
                     newValue: newString,
                     logDateTime: SystemClock.Instance.GetCurrentInstant(),
-                    updatedRowId: newValue,
+                    objectId: newValue,
                     auditLogActionId: auditLogActionId
                 );
 

@@ -72,11 +72,11 @@ namespace Silhouette.DataAccess.Server.Domain
                 // both dates are given.
                 switch (status)
                 {
-                    case EmailStatus.Queued:
+                    case EmailStatus.Pending:
                         filter += " AND created >= @from AND created <= @to";
                         break;
 
-                    case EmailStatus.Sending:
+                    case EmailStatus.Failed:
                     case EmailStatus.Sent:
                         filter += " AND lastRetryDate >= @from AND lastRetryDate <= @to";
                         break;

@@ -27,7 +27,7 @@ namespace Silhouette.DataAccess.Domain
 		public IList<ProgressNoteRevisionAssessmentType_rowdata> SelectByProgressNoteRevision(Guid progressNoteRevisionId)
 		{
 			var sql = GetStandardSelect(returnDeletedRows: false,
-				where: "progressNoteRevisionFk = @progressNoteRevisionId");
+				whereClause: "progressNoteRevisionFk = @progressNoteRevisionId");
 
 			using (var cmd = GetCommand(sql))
 			{

@@ -1271,22 +1271,22 @@ VALUES ( @id, @format, 1, 0, 0, @description )";
 
       if (!ColumnExists("Clients", "InitiateLoginUri", "sts"))
       {
-        CreateColumn("Clients", "InitiateLoginUri", "nvarchar(2000)", TableColumnNull.Nullable, schema: "sts");
+        CreateColumn("Clients", "InitiateLoginUri", "nvarchar(2000)", TableColumnNull.Nullable, tableSchema: "sts");
       }
 
       if (!ColumnExists("Clients", "RequireDPoP", "sts"))
       {
-        CreateColumn("Clients", "RequireDPoP", "bit", TableColumnNull.NotNullable, "0", schema: "sts");
+        CreateColumn("Clients", "RequireDPoP", "bit", TableColumnNull.NotNullable, "0", tableSchema: "sts");
       }
 
       if (!ColumnExists("Clients", "DPoPValidationMode", "sts"))
       {
-        CreateColumn("Clients", "DPoPValidationMode", "int", TableColumnNull.NotNullable, "0", schema: "sts");
+        CreateColumn("Clients", "DPoPValidationMode", "int", TableColumnNull.NotNullable, "0", tableSchema: "sts");
       }
 
       if (!ColumnExists("Clients", "DPoPClockSkew", "sts"))
       {
-        CreateColumn("Clients", "DPoPClockSkew", "time", TableColumnNull.NotNullable, "'00:00:00'", schema: "sts");
+        CreateColumn("Clients", "DPoPClockSkew", "time", TableColumnNull.NotNullable, "'00:00:00'", tableSchema: "sts");
       }
     }
 
