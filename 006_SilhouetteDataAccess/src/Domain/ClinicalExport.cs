@@ -83,7 +83,7 @@ namespace Silhouette.DataAccess.Domain
                 toDateTime = to?.ToDateTimeOffset(),
                 createdDateTime = NodaTime.SystemClock.Instance.GetCurrentInstant().ToDateTimeUtc(),
                 patientFk = patientId,
-                status = (int)ClinicalExportStatus.Initialising,
+                status = (int)ClinicalExportStatus.Queued,
                 isDataArchive = isDataArchive
             };
             // IsNew must be set before Row. The Row setter checks IsNew to decide whether to take

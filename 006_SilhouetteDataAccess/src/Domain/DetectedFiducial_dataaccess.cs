@@ -119,7 +119,7 @@ namespace Silhouette.DataAccess.Domain {
 				var modSyncState = (ModSyncState)reader.GetInt32(modSyncState_colOrd);
 				var serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(serverChangeDate_colOrd));
 				var isDeleted = reader.GetBoolean(isDeleted_colOrd);
-				var row = new DetectedFiducial_rowdata(id, modSyncState, serverChangeDate);
+				var row = new DetectedFiducial_rowdata(id, (int)modSyncState, serverChangeDate);
 				// The typed getters assume non-null columns; a database null in any of these
 				// throws on read even though insert allows writing one.
 				row.imageCaptureFk = reader.GetGuid(imageCaptureFk_colOrd);

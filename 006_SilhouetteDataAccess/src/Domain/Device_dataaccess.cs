@@ -81,7 +81,7 @@ namespace Silhouette.DataAccess.Domain {
 				var modSyncState = (ModSyncState)reader.GetInt32(modSyncState_colOrd);
 				var serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(serverChangeDate_colOrd));
 				var isDeleted = reader.GetBoolean(isDeleted_colOrd);
-				var row = new Device_rowdata(id, modSyncState, serverChangeDate);
+				var row = new Device_rowdata(id, (int)modSyncState, serverChangeDate);
 				// GetString throws on a database null, so a row stored with a null deviceId cannot
 				// be read back by this method.
 				row.deviceId = reader.GetString(deviceId_colOrd);

@@ -88,7 +88,7 @@ namespace Silhouette.DataAccess.Domain {
 				var modSyncState = (ModSyncState)reader.GetInt32(modSyncState_colOrd);
 				var serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(serverChangeDate_colOrd));
 				var isDeleted = reader.GetBoolean(isDeleted_colOrd);
-				var row = new EmailAttachment_rowdata(id, modSyncState, serverChangeDate);
+				var row = new EmailAttachment_rowdata(id, (int)modSyncState, serverChangeDate);
 				row.attachment = reader.GetString(attachment_colOrd);
 				// created is read as UTC, so callers must supply it in UTC on write for the round
 				// trip to hold.

@@ -87,7 +87,7 @@ namespace Silhouette.DataAccess.Domain
                 Instant lastServerChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(ixserverChangeDate));
                 bool isDeleted = reader.GetBoolean(ixisDeleted);
                 ModSyncState modSyncState = (ModSyncState)tempMod;
-                EmailTemplateFile_rowdata row = new EmailTemplateFile_rowdata(id, modSyncState, lastServerChangeDate);
+                EmailTemplateFile_rowdata row = new EmailTemplateFile_rowdata(id, (int)modSyncState, lastServerChangeDate);
                 // fileName and displayFilename are read without a null check, so a null in either
                 // column throws here.
                 row.fileName = reader.GetString(ixfileName);

@@ -102,7 +102,7 @@ namespace Silhouette.DataAccess.Domain
                 Instant lastServerChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(ixserverChangeDate));
                 bool isDeleted = reader.GetBoolean(ixisDeleted);
                 ModSyncState modSyncState = (ModSyncState)tempMod;
-                Email_rowdata row = new Email_rowdata(id, modSyncState, lastServerChangeDate);
+                Email_rowdata row = new Email_rowdata(id, (int)modSyncState, lastServerChangeDate);
                 // subject, body, to, created, status and type are read without null checks, so a
                 // null in any of them throws.
                 row.subject = reader.GetString(ixsubject);

@@ -81,7 +81,7 @@ namespace Silhouette.DataAccess.Domain
                 Instant lastServerChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(ixserverChangeDate));
                 bool isDeleted = reader.GetBoolean(ixisDeleted);
                 ModSyncState modSyncState = (ModSyncState)tempMod;
-                Encounter_rowdata row = new Encounter_rowdata(id, modSyncState, lastServerChangeDate);
+                Encounter_rowdata row = new Encounter_rowdata(id, (int)modSyncState, lastServerChangeDate);
                 // patientFk, assessmentTypeVersionFk and encounterId are read without null checks,
                 // so a null in any of them throws.
                 row.patientFk = reader.GetGuid(ixpatientFk);

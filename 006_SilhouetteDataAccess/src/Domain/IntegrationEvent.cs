@@ -93,7 +93,7 @@ namespace Silhouette.DataAccess.Domain
 					eventData = eventData,
 					eventType = (int) eventType,
 					systemEventFk = systemEventId,
-					status = (int)IntegrationEventStatus.New,
+					status = (int)IntegrationEventStatus.Pending,
 				}
 			};
 		}

@@ -211,7 +211,7 @@ namespace Silhouette.DataAccess.Domain
 
             // Site users see every patient. The role checks run in this order, so a user who is
             // both a site user and a clinical user gets the site-user query.
-            if (user.Type == SilhouetteUserInfo.UserType.SiteUser)
+            if (user.Type == SilhouetteUserInfo.UserType.ClinicalUser)
             {
                 // The clause ends with "where " so the filters after it can begin with "and". When
                 // includeDeleted is true nothing follows the "where", and a prefix or exclusion

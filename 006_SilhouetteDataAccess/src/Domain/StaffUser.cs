@@ -236,7 +236,7 @@ namespace Silhouette.DataAccess.Domain
             StaffUser_rowdata row = new StaffUser_rowdata();
             row.firstName = firstName;
             row.lastName = lastName;
-            row.status = (int)StaffUserStatus.Active;
+            row.status = (int)StaffUserStatus.Enabled;
 
             obj.IsNew = true;
             obj.Row = row;

@@ -283,7 +283,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldValueString != newValueString)
             {
-                var auditItem = new AuditLog.LogItems(auditLogControlId: auditLogControlId, objectId: objectId, oldValue: oldValueString, newValue: newValueString, logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(), identity: newValue, objectProperty: objectProperty, identity: identity, auditLogActionId: auditLogActionId);
+                var auditItem = new AuditLog.LogItems(auditLogControlId: auditLogControlId, objectId: objectId, oldValue: oldValueString, newValue: newValueString, logDateTime: NodaTime.SystemClock.Instance.GetCurrentInstant(), newValueObjectId: newValue, objectProperty: objectProperty, identity: identity, auditLogActionId: auditLogActionId);
                 this.auditItems.Add(auditItem);
             }
         }

@@ -250,7 +250,7 @@ namespace Silhouette.DataAccess.Domain
                     oldValue: oldString,
                     newValue: newString,
                     logDateTime: SystemClock.Instance.GetCurrentInstant(),
-                    objectId: null,
+                    newValueObjectId: null,
                     auditLogActionId: auditLogActionId
                 );
 
@@ -279,7 +279,7 @@ namespace Silhouette.DataAccess.Domain
                     oldValue: oldString,
                     newValue: newString,
                     logDateTime: SystemClock.Instance.GetCurrentInstant(),
-                    objectId: newValue,
+                    newValueObjectId: newValue,
                     auditLogActionId: auditLogActionId
                 );
 

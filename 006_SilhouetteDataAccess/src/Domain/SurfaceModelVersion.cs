@@ -266,7 +266,7 @@ namespace Silhouette.DataAccess.Domain
                     oldValue: oldString,
                     newValue: newString,
                     logDateTime: SystemClock.Instance.GetCurrentInstant(),
-                    objectId: null,
+                    newValueObjectId: null,
                     auditLogActionId: auditLogActionId
                 );
 
@@ -294,7 +294,7 @@ namespace Silhouette.DataAccess.Domain
                     oldValue: oldString,
                     newValue: newString,
                     logDateTime: SystemClock.Instance.GetCurrentInstant(),
-                    objectId: newValue,
+                    newValueObjectId: newValue,
                     auditLogActionId: auditLogActionId
                 );
 

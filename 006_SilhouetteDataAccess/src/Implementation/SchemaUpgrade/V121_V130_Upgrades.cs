@@ -313,7 +313,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
 	            { "@staffGroupId", staffGroupId },
 	            { "@password", DefaultPasswordBytes },
               { "@lastPasswordChangeDate", StaffUserPassword.ChangePasswordOnNextLoginDate },
-              { "@status", StaffUserStatus.Normal },
+              { "@status", StaffUserStatus.Enabled },
 	            { "@utcNow", DateTime.UtcNow }
 	        });
     }
@@ -337,7 +337,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
 	  { "@staffGroupId", staffGroupId },
 	  { "@password", DefaultPasswordBytes },
 	  { "@lastPasswordChangeDate", StaffUserPassword.ChangePasswordOnNextLoginDate },
-	  { "@status", StaffUserStatus.Normal },
+	  { "@status", StaffUserStatus.Enabled },
 		{ "@utcNow", DateTime.UtcNow }
 	});
     }

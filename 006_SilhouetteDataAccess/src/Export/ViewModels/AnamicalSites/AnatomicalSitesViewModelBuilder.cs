@@ -16,7 +16,7 @@ namespace Silhouette.DataAccess.Export.ViewModels.AnamicalSites
         {
             AnatomicalSitesViewModel vm = new AnatomicalSitesViewModel(madcap);
 
-            List<Anatomy_rowdata> groups = Anatomy.GetByParentAndLevel(Guid.Empty, AnatomyLevel.Group);
+            List<Anatomy_rowdata> groups = Anatomy.GetByParentAndLevel(Guid.Empty, (int)AnatomyLevel.Group);
             foreach (Anatomy_rowdata group in groups)
             {
                 // Roots always get level Group and an empty code. The group row's own code is not
@@ -31,7 +31,7 @@ namespace Silhouette.DataAccess.Export.ViewModels.AnamicalSites
 
         private static void BuildGrossDivision(SiteItem parentViewModel)
         {
-            List<Anatomy_rowdata> grossDivisions = Anatomy.GetByParentAndLevel(parentViewModel.Id, AnatomyLevel.GrossDivision);
+            List<Anatomy_rowdata> grossDivisions = Anatomy.GetByParentAndLevel(parentViewModel.Id, (int)AnatomyLevel.GrossDivision);
             if (grossDivisions.Any())
             {
                 foreach (Anatomy_rowdata grossDivision in grossDivisions)
@@ -50,7 +50,7 @@ namespace Silhouette.DataAccess.Export.ViewModels.AnamicalSites
 
         private static void BuildHandedness(SiteItem parentViewModel)
         {
-            List<Anatomy_rowdata> handednesses = Anatomy.GetByParentAndLevel(parentViewModel.Id, AnatomyLevel.Handedness);
+            List<Anatomy_rowdata> handednesses = Anatomy.GetByParentAndLevel(parentViewModel.Id, (int)AnatomyLevel.Handedness);
             if (handednesses.Any())
             {
                 foreach (Anatomy_rowdata handedness in handednesses)
@@ -68,7 +68,7 @@ namespace Silhouette.DataAccess.Export.ViewModels.AnamicalSites
 
         private static void BuildRegions(SiteItem parentViewModel)
         {
-            List<Anatomy_rowdata> regions = Anatomy.GetByParentAndLevel(parentViewModel.Id, AnatomyLevel.Region);
+            List<Anatomy_rowdata> regions = Anatomy.GetByParentAndLevel(parentViewModel.Id, (int)AnatomyLevel.Region);
             // Regions are always leaves here; nothing below them is fetched.
             foreach (Anatomy_rowdata region in regions)
             {
