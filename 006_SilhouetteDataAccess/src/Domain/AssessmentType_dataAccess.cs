@@ -52,7 +52,7 @@
 
 				// The version type enum value is formatted into the text as an integer, while the
 				// user-supplied name stays a parameter.
-				using (IDbCommand cmd = GetCommand(string.Format(sql, (int) AssessmentTypeVersionType.VersionType.Active) + GetGeneralOrderByString()))
+				using (IDbCommand cmd = GetCommand(string.Format(sql, (int) AssessmentTypeVersionType.Active) + GetGeneralOrderByString()))
 				{
 					cmd.AddParameterWithValue("@assessmentTypeName", DbType.String, assessmentTypeName);
 					return doSelectQuery(cmd);

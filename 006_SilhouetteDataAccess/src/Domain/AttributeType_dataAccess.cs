@@ -431,7 +431,7 @@ namespace Silhouette.DataAccess.Domain
 
                 // attributeSetFk is read as a non-null Guid even though the property is nullable.
                 // A NULL in the column throws here. The same applies to attributeTypeKey.
-                row.attributeSetFk = (Guid?)reader.GetGuid(attributeSetFk);
+                row.attributeSetFk = reader.GetGuid(attributeSetFk);
                 row.orderIndex = reader.GetInt32(orderIndex);
 
                 if(reader.IsDBNull(step))
@@ -503,7 +503,7 @@ namespace Silhouette.DataAccess.Domain
                     row.imageCaptureSource = reader.GetInt16(imageCaptureSource);
                 }
 
-                row.attributeTypeKey = (Guid?)reader.GetGuid(attributeTypeKey);
+                row.attributeTypeKey = reader.GetGuid(attributeTypeKey);
 
                 if(reader.IsDBNull(acceptedFileTypes))
                 {

@@ -337,7 +337,7 @@ namespace Silhouette.DataAccess.Domain
 
             // Audit entries come from originalRow. A new, unsaved object has none, so its delete
             // is audited as an insert instead.
-            Database.Instance.Configuration.delete(this.Row.id, computePermanentDelete:true);
+            Database.Instance.Configuration.delete(this.Row.id, hardDelete:true);
         }
         #endregion
 
@@ -400,7 +400,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldStr != newStr)
             {
-                var auditItem = new LogItems(
+                var auditItem = new AuditLog.LogItems(
                     objectId, identity, auditLogControlId, objectProperty,
                     oldStr,
                     newStr,
@@ -421,7 +421,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldStr != newStr)
             {
-                var auditItem = new LogItems(
+                var auditItem = new AuditLog.LogItems(
                     objectId, identity, auditLogControlId, objectProperty,
                     oldStr,
                     newStr,

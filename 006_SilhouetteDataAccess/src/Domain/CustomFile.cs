@@ -335,7 +335,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldStr != newStr)
             {
-                var auditItem = new LogItems(
+                var auditItem = new AuditLog.LogItems(
                     objectId, identity, auditLogControlId, objectProperty,
                     oldStr,
                     newStr,
@@ -356,7 +356,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldStr != newStr)
             {
-                var auditItem = new LogItems(
+                var auditItem = new AuditLog.LogItems(
                     objectId, identity, auditLogControlId, objectProperty,
                     oldStr,
                     newStr,

@@ -1,6 +1,7 @@
 namespace Silhouette.DataAccess.Domain
 {
     using Audit;
+using Silhouette.AuditLog;
     using Silhouette.Common;
     using Silhouette.Shared;
     using System;
@@ -389,7 +390,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldValueString != newValueString)
             {
-                this.auditItems.Add(new LogItems(objectId, identity, auditLogControlId, objectProperty, oldValueString, newValueString, SystemClock.Instance.GetCurrentInstant(), null, auditLogActionId));
+                this.auditItems.Add(new AuditLog.LogItems(objectId, identity, auditLogControlId, objectProperty, oldValueString, newValueString, SystemClock.Instance.GetCurrentInstant(), null, auditLogActionId));
             }
         }
 
@@ -404,7 +405,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldValueString != newValueString)
             {
-                this.auditItems.Add(new LogItems(objectId, identity, auditLogControlId, objectProperty, oldValueString, newValueString, SystemClock.Instance.GetCurrentInstant(), newValue, auditLogActionId));
+                this.auditItems.Add(new AuditLog.LogItems(objectId, identity, auditLogControlId, objectProperty, oldValueString, newValueString, SystemClock.Instance.GetCurrentInstant(), newValue, auditLogActionId));
             }
         }
     }

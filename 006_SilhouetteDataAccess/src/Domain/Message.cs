@@ -50,7 +50,7 @@ namespace Silhouette.DataAccess.Domain
         /// Throws if the row has no creation date. CreateNew always sets one, so only rows loaded
         /// without a date can fail here.
         /// </summary>
-        public DateTimeOffset Created => row.creationDate.Value;
+        public DateTimeOffset Created => row.creationDate;
         public string Summary
         {
             get => row.summary;

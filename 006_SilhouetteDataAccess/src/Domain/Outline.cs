@@ -101,7 +101,7 @@ namespace Silhouette.DataAccess.Domain
             {
                 var points = value ?? new List<PointF>();
                 Row.pointCount = (short) points.Count;
-                Row.points = points.GetBytesFromFloatPointList();
+                Row.points = Converter.GetBytesFromFloatPointList(points);
             }
         }
 

@@ -624,7 +624,7 @@ namespace Silhouette.DataAccess.Domain
             // tied to this object. Without an action id nothing is added, and Save writes nothing.
             if (!this.auditItems.Any() && auditLogActionId.HasValue)
             {
-                var item = new LogItems(objectId: objectId,
+                var item = new AuditLog.LogItems(objectId: objectId,
                     identity: identity,
                     auditLogControlId: AuditLogControlId.Get(objectType, "id"),
                     objectProperty: "id",
@@ -671,7 +671,7 @@ namespace Silhouette.DataAccess.Domain
             // hard-delete branches.
             if (logAll || (oldVal != newVal))
             {
-                var item = new LogItems(objectId: objectId,
+                var item = new AuditLog.LogItems(objectId: objectId,
                     identity: identity,
                     auditLogControlId: auditLogControlId,
                     objectProperty: objectProperty,
@@ -718,7 +718,7 @@ namespace Silhouette.DataAccess.Domain
             // is logged. Two equal Guids are not.
             if (logAll || (oldVal != newVal))
             {
-                var item = new LogItems(objectId: objectId,
+                var item = new AuditLog.LogItems(objectId: objectId,
                     identity: identity,
                     auditLogControlId: auditLogControlId,
                     objectProperty: objectProperty,

@@ -48,7 +48,7 @@ namespace Silhouette.DataAccess.Domain
             {
                 // Returns null when the stored version string does not parse, since TryParse
                 // leaves the out value null.
-                Version.TryParse(this.Row.version, out var v);
+                System.Version.TryParse(this.Row.version, out var v);
 
                 return v;
             }

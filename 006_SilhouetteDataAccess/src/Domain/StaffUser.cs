@@ -1,5 +1,6 @@
 namespace Silhouette.DataAccess.Domain
 {
+using Silhouette.AuditLog;
     using Framework;
     using Interfaces;
     using NodaTime;
@@ -457,7 +458,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (roles.IsNullOrEmpty())
             {
-                throw new InvalidAuthenticatedUserException(AuthenticatedUserClaimsError.RolesAreNotSpecified);
+                throw new InvalidAuthenticatedUserException(AuthenticatedUserClaimsError.NoRolesInformation);
             }
 
             var userInfo = new UserInfo() { Id = staffUserId };
@@ -905,7 +906,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldValueStr != newValueStr)
             {
-                var item = new LogItems(objectId, identity, auditLogControlId, objectProperty, oldValueStr, newValueStr, SystemClock.Instance.GetCurrentInstant(), null, auditLogActionId);
+                var item = new AuditLog.LogItems(objectId, identity, auditLogControlId, objectProperty, oldValueStr, newValueStr, SystemClock.Instance.GetCurrentInstant(), null, auditLogActionId);
                 this.auditItems.Add(item);
             }
         }
@@ -928,7 +929,7 @@ namespace Silhouette.DataAccess.Domain
 
             if (logAll || oldValueStr != newValueStr)
             {
-                var item = new LogItems(objectId, identity, auditLogControlId, objectProperty, oldValueStr, newValueStr, SystemClock.Instance.GetCurrentInstant(), newValue, auditLogActionId);
+                var item = new AuditLog.LogItems(objectId, identity, auditLogControlId, objectProperty, oldValueStr, newValueStr, SystemClock.Instance.GetCurrentInstant(), newValue, auditLogActionId);
                 this.auditItems.Add(item);
             }
         }

@@ -100,7 +100,7 @@ namespace Silhouette.DataAccess.Domain
                 this.row = value;
                 if (value != null && !this.IsNew)
                 {
-                    this.originalRow = value.Clone<Silhouette.DataAccess.Domain.RowClasses.StaffUserAccessGroup_rowdata>(false);
+                    this.originalRow = value.Clone(false);
                     return;
                 }
                 this.originalRow = null;
@@ -198,7 +198,7 @@ namespace Silhouette.DataAccess.Domain
                 Silhouette.DataAccess.Domain.Database.Instance.StaffUserAccessGroup.update(this.Row);
             }
             // Resnapshot so the next Save logs only the changes made after this one.
-            this.originalRow = this.row.Clone<Silhouette.DataAccess.Domain.RowClasses.StaffUserAccessGroup_rowdata>(false);
+            this.originalRow = this.row.Clone(false);
         }
 
         public void Delete(bool hardDelete)

@@ -149,7 +149,7 @@ namespace Silhouette.DataAccess.Domain
 				this.row = value;
 				if (value != null && !this.IsNew)
 				{
-					this.originalRow = value.Clone<Silhouette.DataAccess.Domain.RowClasses.StaffUserPassword_rowdata>(false);
+					this.originalRow = value.Clone(false);
 					return;
 				}
 				this.originalRow = null;
@@ -231,7 +231,7 @@ namespace Silhouette.DataAccess.Domain
 			{
 				Silhouette.DataAccess.Domain.Database.Instance.StaffUserPassword.update(this.Row);
 			}
-			this.originalRow = this.row.Clone<Silhouette.DataAccess.Domain.RowClasses.StaffUserPassword_rowdata>(false);
+			this.originalRow = this.row.Clone(false);
 		}
 
 		public void Delete()

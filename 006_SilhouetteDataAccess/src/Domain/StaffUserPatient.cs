@@ -284,7 +284,7 @@ namespace Silhouette.DataAccess.Domain
             // not logged.
             if (logAll || oldString != newString)
             {
-                var logItem = new LogItems(
+                var logItem = new AuditLog.LogItems(
                     objectId,
                     identity,
                     auditLogControlId,
@@ -308,7 +308,7 @@ namespace Silhouette.DataAccess.Domain
             var newString = newValue.HasValue ? newValue.Value.ToString() : string.Empty;
             if (logAll || oldString != newString)
             {
-                var logItem = new LogItems(
+                var logItem = new AuditLog.LogItems(
                     objectId,
                     identity,
                     auditLogControlId,

@@ -237,7 +237,7 @@ namespace Silhouette.DataAccess.Domain
             var newString = newValue == null ? string.Empty : Convert.ToString(newValue, CultureInfo.InvariantCulture);
             if (logAll || oldString != newString)
             {
-                var logItem = new LogItems(
+                var logItem = new AuditLog.LogItems(
                     objectId,
                     identity,
                     auditLogControlId,
@@ -260,7 +260,7 @@ namespace Silhouette.DataAccess.Domain
             var newString = newValue.HasValue ? newValue.Value.ToString() : string.Empty;
             if (logAll || oldString != newString)
             {
-                var logItem = new LogItems(
+                var logItem = new AuditLog.LogItems(
                     objectId,
                     identity,
                     auditLogControlId,

@@ -353,7 +353,7 @@ public class StaffUserSettings : IDomainObject, INonSoftDeletableDomainObject, I
 
     /// <summary>
     /// Guid overload, picked for Guid and Guid? arguments, with the same empty-string rule for
-    /// null. The new value is also passed as newObjectId, which is null on delete.
+    /// null. The new value is also passed as newValueObjectId, which is null on delete.
     /// </summary>
     void AddAuditItemIfRequired(AuditLogUser identity, Guid objectId, string objectType, string objectProperty, Guid auditLogControlId, Guid? oldValue, Guid? newValue, bool logAll, Guid? auditLogActionId = null)
     {
@@ -371,7 +371,7 @@ public class StaffUserSettings : IDomainObject, INonSoftDeletableDomainObject, I
                 newValue: newValueString,
                 logDateTime: SystemClock.Instance.GetCurrentInstant(),
                 auditLogActionId: auditLogActionId,
-                newObjectId: newValue);
+                newValueObjectId: newValue);
 
             auditItems.Add(auditItem);
         }

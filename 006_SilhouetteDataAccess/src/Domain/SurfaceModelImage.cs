@@ -368,7 +368,7 @@ public class SurfaceModelImage : IDomainObject, ISoftDeletableDomainObject, IVer
     }
 
     /// <summary>
-    /// Guid overload with the same empty-for-null rule. The new value also goes to newObjectId,
+    /// Guid overload with the same empty-for-null rule. The new value also goes to newValueObjectId,
     /// which is null when a row is deleted.
     /// </summary>
     void AddAuditItemIfRequired(AuditLogUser identity, Guid objectId, string objectType, string objectProperty, Guid auditLogControlId, Guid? oldValue, Guid? newValue, bool logAll, Guid? auditLogActionId = null)
@@ -387,7 +387,7 @@ public class SurfaceModelImage : IDomainObject, ISoftDeletableDomainObject, IVer
                 newValue: newValueString,
                 logDateTime: SystemClock.Instance.GetCurrentInstant(),
                 auditLogActionId: auditLogActionId,
-                newObjectId: newValue);
+                newValueObjectId: newValue);
 
             auditItems.Add(auditItem);
         }

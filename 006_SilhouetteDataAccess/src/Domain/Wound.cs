@@ -65,7 +65,7 @@ namespace Silhouette.DataAccess.Domain
 
             switch (format)
             {
-                case WoundLabelFormat.AlphabeticalFromOne:
+                case WoundLabelFormat.Alphabetical:
                     // A remainder of 0 means the last letter is 'Z', so -1 is mapped to 25 below.
                     // For example, 26 % 26 - 1 = -1, which becomes 25, giving 'Z'.
                     int modResult = (i.Value % 26) - 1;

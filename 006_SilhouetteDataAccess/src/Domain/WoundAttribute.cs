@@ -120,7 +120,7 @@ namespace Silhouette.DataAccess.Domain
 		/// </summary>
 		public string FormatValue(AttributeType_rowdata attributeType, string dateFormat, bool keepImageCapturesAsListOfIds)
 		{
-			if (attributeType.dataType == (byte)AttributeTypeDataType.UserDefinedList)
+			if (attributeType.dataType == (byte)AttributeTypeDataType.UserList)
 			{
 				var list = WoundAttributeUserList.GetByWoundAttributeId(this.Id);
 				return AttributeTypeUtils.FormatUserList(list);

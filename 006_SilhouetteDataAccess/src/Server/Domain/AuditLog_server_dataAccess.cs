@@ -37,7 +37,7 @@ class AuditLog_server_dataAccess : AuditLog_dataAccess, IAuditLog_dataAccess
                 log.Row.auditLogActionFk = item.AuditLogActionId.Value;
             }
 
-            log.Save( doPublishChanges: false );
+            log.Save( logChanges: false );
         }
     }
 }
