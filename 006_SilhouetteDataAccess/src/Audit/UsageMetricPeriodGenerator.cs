@@ -15,7 +15,7 @@ namespace Silhouette.DataAccess.Audit
 
         public Instant GetStartDateInclusive()
         {
-            return Instant.FromUtc(Year, Month, day: 1, hour: 0, minute: 0);
+            return Instant.FromUtc(Year, Month, dayOfMonth: 1, hourOfDay: 0, minuteOfHour: 0);
         }
 
         /// <summary>
