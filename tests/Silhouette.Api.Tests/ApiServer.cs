@@ -12,6 +12,8 @@ using Castle.MicroKernel.Resolvers.SpecializedResolvers;
 using Castle.Windsor;
 using Silhouette.Api.Config;
 using Silhouette.Api.Infrastructure;
+using Silhouette.M2.Api.Infrastructure;
+using Silhouette.M2.Models;
 using Silhouette.Shared.Infrastructure;
 using Xunit;
 
@@ -34,6 +36,7 @@ namespace Silhouette.Api.Tests
         {
             Container = new WindsorContainer();
             Container.Kernel.Resolver.AddSubResolver(new CollectionResolver(Container.Kernel, allowEmptyCollections: true));
+            Container.Install(new CameraApiInstaller(ApplicationType.Connect));
             Container.Install(new SilhouetteSharedInstaller());
             Container.Install(new SilhouetteApiInstaller());
             Container.Register(Component.For<IApplicationSettings>().Instance(new TestApplicationSettings()));
