@@ -92,6 +92,33 @@ namespace Silhouette.Api.Admin
             return OperationResult<IReadOnlyList<AccessGroupDto>>.Ok(accessGroupDtos);
         }
 
+        /// <summary>
+        /// A user whose access groups reach all units sees every access group; any other user sees
+        /// the groups limited to units their own access groups reach.
+        /// </summary>
+        public IOperationResult<IReadOnlyList<AccessGroupDto>> GetVisibleToCurrentUser()
+        {
+            Guid? staffUserId = claimsPrincipalProvider.CurrentClaimsPrincipal.GetStaffUserId();
+            if (!staffUserId.HasValue)
+            {
+                return OperationResult<IReadOnlyList<AccessGroupDto>>.Error(OperationStatus.Unauthorized);
+            }
+
+            var userGroups = accessGroupRepository.GetByUser(staffUserId.Value);
+            if (userGroups.Any(group => group.CanAccessAllUnits))
+            {
+                return Get();
+            }
+
+            var userUnitIds = new HashSet<Guid>(userGroups.SelectMany(group => group.GetAccessGroupUnits()).Select(unit => unit.Row.unitFk));
+            IReadOnlyList<AccessGroupDto> visible = (accessGroupRepository.Get() ?? new List<AccessGroup>())
+                .Where(group => !group.CanAccessAllUnits && group.GetAccessGroupUnits().All(unit => userUnitIds.Contains(unit.Row.unitFk)))
+                .Select(group => accessGroupMapper.Map(group, false))
+                .ToList();
+
+            return OperationResult<IReadOnlyList<AccessGroupDto>>.Ok(visible);
+        }
+
         public async Task<IOperationResult> GetCsv(Stream stream)
         {
             var accessGroups = accessGroupRepository.Get();

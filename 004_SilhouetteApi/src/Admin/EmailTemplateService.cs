@@ -419,6 +419,25 @@ namespace Silhouette.Api.Admin
         }
 
         /// <summary>
+        /// Queues the welcome email built from the template for the user, addressed to the user's
+        /// e-mail address, and gives the queued e-mail's id.
+        /// </summary>
+        public IOperationResult<Guid> QueueEmail(Guid templateId, Guid userId)
+        {
+            var populatedResponse = GetPopulatedWelcomeEmailTemplate(templateId, userId);
+            if (!populatedResponse.Success)
+            {
+                return OperationResult<Guid>.Error(populatedResponse.Status, populatedResponse.Message);
+            }
+
+            var template = GetEmailTemplate(templateId).Result;
+            var user = userRepository.Get(userId, false);
+            var email = emailRepository.QueueEmail(template.Subject, populatedResponse.Result, user.Email, EmailType.Welcome);
+
+            return OperationResult<Guid>.Ok(email.Id);
+        }
+
+        /// <summary>
         /// Parse a certificate reminder email template.
         /// </summary>
         /// <param name="templateId">Template id.</param>

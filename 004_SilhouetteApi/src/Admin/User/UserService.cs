@@ -61,6 +61,25 @@ namespace Silhouette.Api.Admin.User
             this.dashboardRepository = dashboardRepository ?? throw new ArgumentNullException(nameof(dashboardRepository));
         }
 
+        /// <summary>
+        /// One page of users matching the filters, mapped as the user details routes show them.
+        /// </summary>
+        public IOperationResult<PaginatedDatasetResponse<UserDto>> Get(
+            string query = null,
+            Guid? roleId = null,
+            Guid? accessGroupId = null,
+            QueryParameter<Guid> emailRecipientGroupId = null,
+            bool includeHomeUsers = true,
+            int page = 0,
+            int pageSize = 50)
+        {
+            var pagination = PaginationHelper.GetFetchOffSet(page, pageSize);
+            var users = this.userRepository.Get(pagination.Fetch, pagination.Offset, query, roleId, accessGroupId, emailRecipientGroupId, includeHomeUsers, ApiSettings.IsConnect);
+            var userDtos = users.Dataset.Select(user => this.mapper.Map<UserDto>(user)).ToList();
+
+            return OperationResult<PaginatedDatasetResponse<UserDto>>.Ok(new PaginatedDatasetResponse<UserDto>(userDtos, page, pageSize, users.TotalCount));
+        }
+
         public IOperationResult<UserDto> Get(Guid id)
         {
             StaffUser staffUser = this.userRepository.Get(id, false);
