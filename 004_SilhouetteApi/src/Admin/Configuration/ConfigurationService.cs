@@ -7,7 +7,7 @@ using Silhouette.Common.Util;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;
-using AuthenticationCertificate = Silhouette.Api.Shared.Configuration.AuthenticationCertificate;
+using AuthenticationCertificate = Silhouette.Api.Admin.Configuration.AuthenticationCertificate;
 
 namespace Silhouette.Api.Admin.Configuration
 {
@@ -43,17 +43,17 @@ namespace Silhouette.Api.Admin.Configuration
 			this.authenticationCertificateRepository = authenticationCertificateRepository ?? throw new ArgumentNullException(nameof(authenticationCertificateRepository));
 		}
 
-		public IOperationResult<Shared.Configuration.ConfigurationDto> GetAll()
+		public IOperationResult<ConfigurationDto> GetAll()
 		{
 			IReadOnlyList<Silhouette.DataAccess.Domain.Configuration> configurations = configurationRepository.GetAll();
 			IReadOnlyList<Silhouette.DataAccess.Domain.AuthenticationCertificate> activeMobile3dCertificates = authenticationCertificateRepository.GetCurrent();
-			Shared.Configuration.ConfigurationDto dto = ToConfigurationDto(configurations, activeMobile3dCertificates);
+			ConfigurationDto dto = ToConfigurationDto(configurations, activeMobile3dCertificates);
 			// The decrypted integration password is never sent to the admin client; only
 			// AuthorizationBasicPasswordHasBeenSet tells it whether one exists. Update depends on
 			// the client echoing that flag with an empty password to keep the stored one.
 			dto.Integration.AuthorizationBasicPassword = string.Empty;
 			dto.DataArchive = GetDataArchiveConfiguration();
-			return OperationResult<Shared.Configuration.ConfigurationDto>.Ok(dto);
+			return OperationResult<ConfigurationDto>.Ok(dto);
 		}
 
 		public IOperationResult<AutomaticBoundaryDetectionConfiguration> GetAutomaticBoundaryDetectionConfiguration()

@@ -5,6 +5,7 @@ using SilhouetteOrganisation = Silhouette.Email.Template.Models.SilhouetteOrgani
 using System;
 
 namespace Silhouette.Api.Admin.EmailTemplate;
+using User = Silhouette.Email.Template.Models.User;
 
 public class WelcomeEmailModelFactory : IWelcomeEmailModelFactory
 {
