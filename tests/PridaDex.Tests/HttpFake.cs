@@ -72,7 +72,7 @@ namespace PridaDex.Tests
                     Reply reply = pages(request) ?? new Reply();
                     context.Response.StatusCode = reply.Status;
                     if (reply.Location != null)
-                        context.Response.Headers["Location"] = reply.Location;
+                        context.Response.RedirectLocation = reply.Location;
                     byte[] html = Encoding.UTF8.GetBytes(reply.Html);
                     context.Response.ContentLength64 = html.Length;
                     context.Response.OutputStream.Write(html, 0, html.Length);

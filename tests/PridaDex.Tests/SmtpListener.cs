@@ -17,6 +17,7 @@ namespace PridaDex.Tests
         private readonly Thread thread;
         public readonly List<string> Commands = new List<string>();
         public readonly List<string> Messages = new List<string>();
+        public bool RefuseRecipients;
 
         public SmtpListener()
         {
@@ -53,6 +54,8 @@ namespace PridaDex.Tests
                                 writer.WriteLine("334 UGFzc3dvcmQ6");
                             else if (Commands.Count >= 3 && Commands[Commands.Count - 3].StartsWith("AUTH"))
                                 writer.WriteLine("235 Authenticated");
+                            else if (verb == "RCPT" && RefuseRecipients)
+                                writer.WriteLine("550 No such user");
                             else if (verb == "DATA")
                             {
                                 writer.WriteLine("354 Go ahead");
