@@ -37,8 +37,8 @@ namespace PridaDex.Tests
             Options.CustomizedTexts = new NorteRenOptions("").CustomizedTexts;
             Options.ExceptionFilters = new System.Collections.Generic.List<EurekaExceptionFilter>();
             Options.OutputPath = Folder;
-            // The modules and processes sections read every process of the machine, which on Mono
-            // races with processes that exit meanwhile; tests leave them out.
+            // The modules and processes sections read every process of the machine; only the test
+            // of those sections keeps them.
             Options.LogOptions = LogOptions.loNone;
             Options.CommonSendOptions = 0;
         }

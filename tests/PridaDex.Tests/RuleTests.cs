@@ -109,6 +109,19 @@ namespace PridaDex.Tests
         }
 
         [Fact]
+        public void Log_holds_the_modules_and_processes_sections_by_default()
+        {
+            Options.LogOptions = new NorteRenOptions("").LogOptions;
+
+            Report();
+
+            string log = LogText();
+            Assert.Contains(Options.GetCustomText(MessageType.mtDialog_ModulesHeader) + ":", log);
+            Assert.Contains(Options.GetCustomText(MessageType.mtDialog_ProcessesHeader) + ":", log);
+            Assert.Contains(System.Diagnostics.Process.GetCurrentProcess().ProcessName, log);
+        }
+
+        [Fact]
         public void Log_keeps_only_the_newest_reports()
         {
             Options.ErrorsNumberToSave = 2;

@@ -442,9 +442,23 @@ namespace PridaDex.Exceptions
             return Process.GetCurrentProcess().Modules;
         }
 
+        /// <summary>
+        /// The running processes whose name can still be read; one that exits meanwhile is left
+        /// out.
+        /// </summary>
         public static Process[] GetProcessesInfo()
         {
-            return Process.GetProcesses();
+            return Process.GetProcesses().Where(p =>
+            {
+                try
+                {
+                    return p.ProcessName != null;
+                }
+                catch (InvalidOperationException)
+                {
+                    return false;
+                }
+            }).ToArray();
         }
 
         #endregion
