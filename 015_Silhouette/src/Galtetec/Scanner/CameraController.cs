@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Galtetec.Scanner;
-using Silhouette.Common.Extensions;
 using Silhouette.M2.Models;
 using Silhouette.Processing.ScanDataRecord;
 using Silhouette.Scanner.Star1Cable;
@@ -88,13 +87,13 @@ namespace Galtetec.Scanner
         {
             switch (cameraCommand)
             {
-                case CameraCommand.Mute:
+                case CameraCommand.Toggle_Mute:
                     soundManager.Mute = (bool)data;
                     break;
                 default:
                     // Commands that come before Mute in the enum are accepted and ignored; any
                     // other value throws. The Mute payload must be a boolean, or the cast throws.
-                    if (cameraCommand >= 0 && cameraCommand < CameraCommand.Mute)
+                    if (cameraCommand >= 0 && cameraCommand < CameraCommand.Toggle_Mute)
                     {
                         break;
                     }

@@ -232,22 +232,22 @@ namespace Galtetec.Scanner
 
             switch (cameraCommand)
             {
-                case CameraCommand.UpdateCameraSettings:
-                case CameraCommand.ApplyCameraSettings:
+                case Silhouette.M2.Models.CameraCommand.Calibration_General:
+                case Silhouette.M2.Models.CameraCommand.Calibration_StartCalibration:
                     return JsonConvert.DeserializeObject<ExposureSettingsDto>(jsonData);
-                case CameraCommand.SaveCalibrationRecord:
+                case Silhouette.M2.Models.CameraCommand.Calibration_SaveCalibration:
                     return JsonConvert.DeserializeObject<SaveCalibrationRecordCommand>(jsonData);
-                case CameraCommand.SetLaserLedState:
+                case Silhouette.M2.Models.CameraCommand.Calibration_LaserLed:
                     return JsonConvert.DeserializeObject<LaserLedCommand>(jsonData);
-                case CameraCommand.UpdateFlashlightState:
+                case Silhouette.M2.Models.CameraCommand.Calibration_Flash:
                     // The flashlight payload is a bare JSON boolean, so the returned object is a
                     // boxed bool.
                     return JsonConvert.DeserializeObject<bool>(jsonData);
-                case CameraCommand.ApplyColorCorrectionMatrix:
+                case Silhouette.M2.Models.CameraCommand.Calibration_ColorCorrection:
                     return JsonConvert.DeserializeObject<ColorCorrectionCommand>(jsonData);
-                case CameraCommand.SaveFocusRecord:
+                case Silhouette.M2.Models.CameraCommand.Calibration_SaveFocus:
                     return JsonConvert.DeserializeObject<SaveFocusRecordCommand>(jsonData);
-                case CameraCommand.ShareCalibrationFolder:
+                case Silhouette.M2.Models.CameraCommand.Calibration_ShareCalibrationFolder:
                     return JsonConvert.DeserializeObject<ShareCalibrationFolderCommand>(jsonData);
                 default:
                     Log.WarnFormat("Unexpected data provided for command {0}", cameraCommand);

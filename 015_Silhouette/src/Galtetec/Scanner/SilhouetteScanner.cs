@@ -108,7 +108,7 @@ namespace Galtetec.Scanner
                 // Star1 units that report revision "01" and have 'T' as the fourth serial
                 // character are reported as revision "02". This indexes serialNumber without a
                 // length check, so it relies on serial numbers having at least four characters.
-                if (Model == CameraModel.Star1 && revision == "01")
+                if (Model == CameraModel.SilhouetteStar3MP && revision == "01")
                 {
                     //The first rolled out star 1(Revision 01 until OCT2018) had the characteristics of the revision 02
                     //so they are actually 02
@@ -122,7 +122,7 @@ namespace Galtetec.Scanner
                 // from 1 to 35 report revision "03", whatever the stored revision is. Substring
                 // throws on serials shorter than nine characters, and a failed parse leaves count
                 // at 0, so nothing is overridden.
-                if (Model == CameraModel.Star1 && serialNumber.Substring(0, 4) == "E16A")
+                if (Model == CameraModel.SilhouetteStar3MP && serialNumber.Substring(0, 4) == "E16A")
                 {
                     int count;
                     int.TryParse(serialNumber.Substring(4, 5), out count);

@@ -136,7 +136,7 @@ namespace Silhouette.Scanner.Star1Cable
         
         private void SignalRConnectionOnCameraCommand(CameraCommand cameraCommand, object data)
         {
-            if (cameraCommand == CameraCommand.Mute)
+            if (cameraCommand == CameraCommand.Toggle_Mute)
             {
                 // The data payload must be a boxed bool for Mute; any other type throws an invalid
                 // cast.

@@ -1,0 +1,9 @@
+namespace Galtetec.Scanner
+{
+    public interface IStar1CentralNetworkMonitor
+    {
+        string SessionId { get; }
+
+        void RestartConnectionTimer();
+    }
+}

@@ -1,0 +1,4 @@
+namespace Galtetec.Scanner
+{
+    public delegate void SilhouetteScannerDetectionEventHandler(SilhouetteScannerMonitor sender, ISilhouetteScanner scanner);
+}
