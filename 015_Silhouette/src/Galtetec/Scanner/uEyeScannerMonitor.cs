@@ -149,9 +149,9 @@ namespace Galtetec.Scanner
         }
 
         /// <summary>
-        /// The sensor size picks the scanner type. Its serial number, model and revision come
-        /// from the calibration record in the camera's memory; a camera whose record can't be
-        /// read is not reported.
+        /// The sensor size picks the scanner type. The scanner's serial number is the camera's, as
+        /// its unique id says; the revision comes from the calibration record in the camera's
+        /// memory, and a camera without a readable record counts as revision 0.
         /// </summary>
         private SilhouetteScanner CreateScanner(string uniqueId, uEye.UEYE_CAMERA_INFO info)
         {
@@ -161,33 +161,32 @@ namespace Galtetec.Scanner
                 model = driver.GetCameraType(uniqueId);
             }
 
+            var description = ScannerInfo.CameraModelToString(model);
             SilhouetteScanner scanner;
             switch (model)
             {
                 case CameraModel.SilhouetteStar3MP:
-                    scanner = new uEyeScanner(this, uniqueId, null, null, null, settings, info.Model, info.SerNo);
+                    scanner = new uEyeScanner(this, uniqueId, description, null, info.SerNo, settings, info.Model, info.SerNo);
                     break;
                 case CameraModel.SilhouetteStar5MP:
-                    scanner = new uEyeScanner5MP(this, uniqueId, null, null, null, settings, info.Model, info.SerNo);
+                    scanner = new uEyeScanner5MP(this, uniqueId, description, null, info.SerNo, settings, info.Model, info.SerNo);
                     break;
                 default:
                     Log.WarnFormat("Camera {0} ({1}) is not a supported scanner", uniqueId, info.Model);
                     return null;
             }
 
+            var revision = 0;
             try
             {
-                var calibration = scanner.Calibration;
-                scanner.SerialNumber = calibration.SerialNumber;
-                scanner.Revision = calibration.RevisionNumber.ToString("00", CultureInfo.InvariantCulture);
-                scanner.ModelDescription = ScannerInfo.CameraModelToString(model);
-                return scanner;
+                revision = scanner.Calibration.RevisionNumber;
             }
             catch (Exception ex)
             {
                 Log.Warn($"Unable to read the calibration record of camera {uniqueId}", ex);
-                return null;
             }
+            scanner.Revision = revision.ToString("00", CultureInfo.InvariantCulture);
+            return scanner;
         }
     }
 }
