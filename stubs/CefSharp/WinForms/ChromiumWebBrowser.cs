@@ -41,6 +41,17 @@ namespace CefSharp.WinForms
             Navigate(url, true);
         }
 
+        /// <summary>
+        /// Shows the given page as if loaded from the given address; the page itself is kept, not rendered.
+        /// </summary>
+        public void LoadHtml(string html, string url)
+        {
+            Html = html;
+            Navigate(url, false);
+        }
+
+        public string Html { get; private set; }
+
         public void Reload()
         {
             if (Address != null)
