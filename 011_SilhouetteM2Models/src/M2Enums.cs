@@ -17,7 +17,8 @@ namespace Silhouette.M2.Models
         Central,
         Connect,
         Connect3,
-        Calibration
+        Calibration,
+        SightVisionView
     }
 
     /// <summary>

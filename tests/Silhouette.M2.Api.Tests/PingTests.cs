@@ -21,7 +21,7 @@ namespace Silhouette.M2.Api.Tests
             server.Persistence.Versions.Clear();
         }
 
-        [Fact(Skip = "PingController waits for ApplicationType.SightVisionView (011)")]
+        [Fact]
         public void GetPing_AnswersOnceTheBrowserIsConnected()
         {
             // Connected by USB: the camera is refused until the website's page is open.
@@ -35,7 +35,7 @@ namespace Silhouette.M2.Api.Tests
             }
         }
 
-        [Fact(Skip = "PingController waits for ApplicationType.SightVisionView (011)")]
+        [Fact]
         public void PostPing_ChecksTheCameraInWithItsPatch()
         {
             server.Persistence.Versions.Add(new SoftwareVersionDto { DeviceType = DeviceType.M2Camera, Version = "20190312104500-20200101120000", CabName = "patch.cab", FileHash = "abc" });
@@ -53,7 +53,7 @@ namespace Silhouette.M2.Api.Tests
             }
         }
 
-        [Fact(Skip = "PingController waits for ApplicationType.SightVisionView (011)")]
+        [Fact]
         public void PostPing_RefusesACameraWhoseBaseHasNoPatch_AndOneWithoutBrowser()
         {
             server.Persistence.Versions.Add(new SoftwareVersionDto { DeviceType = DeviceType.M2Camera, Version = "20190312104500-20200101120000", CabName = "patch.cab" });
