@@ -25,7 +25,7 @@ namespace System.Web.Http
             setupAction(options);
             configuration.Properties[typeof(ApiVersioningOptions)] = options;
             var inner = configuration.Services.GetHttpControllerSelector() ?? new DefaultHttpControllerSelector(configuration);
-            configuration.Services.Replace(typeof(IHttpControllerSelector), new ApiVersionControllerSelector(inner, options));
+            configuration.Services.Replace(typeof(IHttpControllerSelector), new ApiVersionControllerSelector(inner, options, configuration));
             if (options.ReportApiVersions)
             {
                 configuration.Filters.Add(new ReportApiVersionsAttribute(options.DefaultApiVersion));

@@ -24,16 +24,40 @@ namespace Microsoft.Web.Http.Versioning
 
         private readonly IHttpControllerSelector inner;
         private readonly ApiVersioningOptions options;
+        private readonly HttpConfiguration configuration;
+        private readonly Lazy<IDictionary<string, HttpControllerDescriptor>> mapping;
 
-        public ApiVersionControllerSelector(IHttpControllerSelector inner, ApiVersioningOptions options)
+        public ApiVersionControllerSelector(IHttpControllerSelector inner, ApiVersioningOptions options, HttpConfiguration configuration)
         {
             this.inner = inner ?? throw new ArgumentNullException(nameof(inner));
             this.options = options ?? throw new ArgumentNullException(nameof(options));
+            this.configuration = configuration ?? throw new ArgumentNullException(nameof(configuration));
+            mapping = new Lazy<IDictionary<string, HttpControllerDescriptor>>(BuildMapping);
         }
 
         public IDictionary<string, HttpControllerDescriptor> GetControllerMapping()
         {
-            return inner.GetControllerMapping();
+            return mapping.Value;
+        }
+
+        /// <summary>
+        /// Web API's own mapping leaves out controllers whose names clash (a PingController in two
+        /// namespaces, of different API versions); here each of them stays in, under its full type
+        /// name, so that attribute routing maps their routes too.
+        /// </summary>
+        private IDictionary<string, HttpControllerDescriptor> BuildMapping()
+        {
+            var result = new Dictionary<string, HttpControllerDescriptor>(inner.GetControllerMapping(), StringComparer.OrdinalIgnoreCase);
+            var mapped = new HashSet<Type>(result.Values.Select(descriptor => descriptor.ControllerType));
+            var services = configuration.Services;
+            foreach (var type in services.GetHttpControllerTypeResolver().GetControllerTypes(services.GetAssembliesResolver()).Where(type => !mapped.Contains(type)))
+            {
+                var name = type.Name.EndsWith(DefaultHttpControllerSelector.ControllerSuffix, StringComparison.OrdinalIgnoreCase)
+                    ? type.Name.Substring(0, type.Name.Length - DefaultHttpControllerSelector.ControllerSuffix.Length)
+                    : type.Name;
+                result[type.FullName] = new HttpControllerDescriptor(configuration, name, type);
+            }
+            return result;
         }
 
         public HttpControllerDescriptor SelectController(HttpRequestMessage request)
