@@ -31,6 +31,8 @@ using System.Web.Http;
 
 namespace Silhouette.Api.Assessment
 {
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
+
     public class AssessmentService : IAssessmentService
     {
         private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(AssessmentService));

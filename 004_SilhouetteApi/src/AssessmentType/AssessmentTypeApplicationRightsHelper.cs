@@ -1,4 +1,4 @@
-using Silhouette.DataAccess.Domain.AssessmentType;
+using static Silhouette.DataAccess.Domain.AssessmentType;
 using System;
 
 namespace Silhouette.Api.AssessmentType

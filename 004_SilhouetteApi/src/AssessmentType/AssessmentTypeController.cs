@@ -7,7 +7,7 @@ using Silhouette.Common;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.AttributeData;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.Domain.AssessmentType;
+using static Silhouette.DataAccess.Domain.AssessmentType;
 using Silhouette.DataAccess.Domain.Users;
 using Silhouette.DataAccess.Queries.AssessmentType;
 using Silhouette.DataAccess.Queries.UserPreferences;

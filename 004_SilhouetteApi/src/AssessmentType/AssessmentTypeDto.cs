@@ -1,6 +1,6 @@
 using Silhouette.Api.AssessmentDefinitions.Dtos;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.Domain.AssessmentType;
+using static Silhouette.DataAccess.Domain.AssessmentType;
 using NodaTime;
 using System;
 using System.ComponentModel.DataAnnotations;

@@ -13,6 +13,8 @@ using Silhouette.Shared.Settings;
 
 namespace Silhouette.Api.ClinicalExport
 {
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
+
     /// <summary>
     /// Builds the ordered export columns for an assessment type version, or for active patient
     /// notes; column order here is the CSV column order.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Silhouette.Api.Admin.Configuration;
-using Silhouette.DataAccess.ConfigurationConstants;
+using static Silhouette.DataAccess.ConfigurationConstants;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Repositories;

@@ -9,10 +9,10 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using NodaTime;
-using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
 
 namespace Silhouette.Api.Note
 {
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
     /// <summary>
     /// Holds one note value of a single kind chosen by Type; only the member matching Type is set,
     /// the others stay null or default. Consumers read the value through Match rather than checking

@@ -21,6 +21,8 @@ using HtmlAgilityPack;
 
 namespace Silhouette.Api.Reports
 {
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
+
     using Wound = Silhouette.DataAccess.Domain.Wound;
 
     using Patient = Silhouette.DataAccess.Domain.Patient;

@@ -17,7 +17,7 @@ using Silhouette.Api.StructureFromMotion.SurfaceModellingAPI;
 using Silhouette.Common;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
-using Silhouette.DataAccess.ConfigurationConstants;
+using static Silhouette.DataAccess.ConfigurationConstants;
 using Silhouette.DataAccess.Domain;
 
 namespace Silhouette.Api.Admin.Configuration

@@ -1,5 +1,5 @@
 using System.ComponentModel.DataAnnotations;
-using Galtetec.Geometry.polygon;
+using static Galtetec.Geometry.polygon;
 using Silhouette.Common;
 using Silhouette.Common.Settings;
 using Silhouette.Shared.Settings;

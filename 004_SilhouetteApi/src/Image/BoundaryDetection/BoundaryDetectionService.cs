@@ -16,7 +16,7 @@ using Silhouette.Api.Image.Dtos;
 using Silhouette.Common;
 using Silhouette.Common.OperationHandling;
 using Silhouette.Common.Util;
-using Silhouette.DataAccess.ConfigurationConstants;
+using static Silhouette.DataAccess.ConfigurationConstants;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;
 using Silhouette.Processing.BoundaryDetection;
