@@ -58,7 +58,7 @@ namespace PridaDex.Tests
         }
 
         [Fact]
-        public void Http_upload_posts_the_zipped_log_and_screenshot_while_the_send_dialog_shows()
+        public void Http_upload_posts_the_zipped_log_xml_copy_and_screenshot_while_the_send_dialog_shows()
         {
             bool dialogOpen = false;
             using (var web = new HttpFake(r =>
@@ -71,7 +71,7 @@ namespace PridaDex.Tests
                 norteRen.AttachedFilesRequest += (error, options, files) => files.Add(typeof(SenderTests).Assembly.Location);
                 norteRen.CustomWebFieldsRequest += (error, options, fields) => fields.Add("machine", "scanner-7");
                 SendTo(WebSendMode.wsmHTTP, web.Url + "reports/upload.php", web.Port);
-                Options.CommonSendOptions = CommonSendOptions.sndShowSendDialog | CommonSendOptions.sndSendScreenshot;
+                Options.CommonSendOptions = CommonSendOptions.sndShowSendDialog | CommonSendOptions.sndSendScreenshot | CommonSendOptions.sndSendXMLLogCopy;
                 Options.ZipPassword = "zip-secret";
 
                 Report("belt stopped");
@@ -82,6 +82,7 @@ namespace PridaDex.Tests
                 var entries = ZipEntries(UploadedFile(upload.Body, "ErrorReport.zip"), "zip-secret");
                 Assert.Contains(Path.GetFileName(typeof(SenderTests).Assembly.Location), entries);
                 Assert.Contains(entries, e => e.EndsWith(".el"));
+                Assert.Contains(entries, e => e.EndsWith(".xml"));
                 Assert.Contains("Screenshot.png", entries);
                 Assert.True(dialogOpen);
                 System.Threading.Thread.Sleep(200);
