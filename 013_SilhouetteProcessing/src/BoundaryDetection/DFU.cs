@@ -506,7 +506,7 @@ namespace Silhouette.Processing.BoundaryDetection
 
                     // Apply same snapping process as is used on convex hull
                     EdgeSnap.SnapToEdge(woundMaskImage, unsnappedLocs, settings.BoundaryRefining,
-                        out List<PointI> snappedLocs, out GeneralMatrix edgeNormals, false);
+                        out List<PointI> snappedLocs, out List<PointI> resampledSegment, false);
                     Logger.DebugFormat("snapping user segment, resulting {0} points", snappedLocs.Count);
 
                     // Smooth the locations

@@ -62,9 +62,9 @@ namespace Silhouette.Processing.BoundaryDetection
 
         /// <summary>
         /// The last argument is a percentage of the larger image side, e.g. 5 on a 640 by 480 image
-        /// gives 32 pixels of search.
+        /// gives 32 pixels of search; the default, 100, searches the whole image.
         /// </summary>
-        public static PointI AlignPt2Edge(GeneralMatrix maskIn, PointI pt_in, int nPercentage)
+        public static PointI AlignPt2Edge(GeneralMatrix maskIn, PointI pt_in, int nPercentage = 100)
         {
             int nRowCount = maskIn.RowDimension;
             int nColCount = maskIn.ColumnDimension;

@@ -99,7 +99,7 @@ namespace Silhouette.Processing.Filter
             return filtered;
         }
 
-        public static System.Collections.Generic.List<Galtetec.Geometry.vector> Smooth(System.Collections.Generic.List<PointI> locs, int filterSize, int filterOrder, bool circular)
+        public static System.Collections.Generic.List<Galtetec.Geometry.vector> Smooth(System.Collections.Generic.List<PointI> locs, int filterSize, int filterOrder, bool circular = true)
         {
             System.Collections.Generic.List<Galtetec.Geometry.vector> locs2 = new List<Galtetec.Geometry.vector>();
 
