@@ -297,7 +297,7 @@ namespace Silhouette.Connect.Authentication
                     {
                         loginAttemptLogger.LogAttempt(new LoginAttemptLogParameters
                         {
-                            Reason = LoginAttemptLog.Reason.AutoLogin,
+                            Reason = LoginAttemptLog.Reason.Successful,
                             StaffUserId = persistedUserId.Value,
                         });
                     }
@@ -406,7 +406,7 @@ namespace Silhouette.Connect.Authentication
             {
                 loginAttemptLogger.LogAttempt(new LoginAttemptLogParameters
                 {
-                    Reason = LoginAttemptLog.Reason.AutoLogin,
+                    Reason = LoginAttemptLog.Reason.Successful,
                     StaffUserId = staffUserId.Value,
                 });
             }
