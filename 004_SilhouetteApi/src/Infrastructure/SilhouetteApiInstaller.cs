@@ -3,8 +3,10 @@ using System.Web.Http;
 using Castle.MicroKernel.Registration;
 using Castle.MicroKernel.SubSystems.Configuration;
 using Castle.Windsor;
+using NodaTime;
 using Silhouette.M2.Api.SignalR;
 using Silhouette.Shared.Security;
+using Silhouette.Shared.Settings;
 
 namespace Silhouette.Api.Infrastructure
 {
@@ -45,6 +47,19 @@ namespace Silhouette.Api.Infrastructure
                 Component
                     .For<IGetUserFromContext>()
                     .ImplementedBy<SignalRContextUser>()
+                    .LifestyleTransient());
+
+            container.Register(
+                Component
+                    .For<IClock>()
+                    .Instance(SystemClock.Instance));
+
+            // The settings last read from the organisation's settings file; transient, so a reload
+            // of the file is seen by the next request.
+            container.Register(
+                Component
+                    .For<OrganisationSettings>()
+                    .UsingFactoryMethod(() => OrganisationSettings.Instance)
                     .LifestyleTransient());
 
             // Every other class of the API that has a matching interface (UserService for
