@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Net.Http;
 using System.Security.Claims;
 using System.Threading;
@@ -40,6 +42,7 @@ namespace Silhouette.Api.Tests
             Container.Install(new SilhouetteSharedInstaller());
             Container.Install(new SilhouetteApiInstaller());
             Container.Register(Component.For<IApplicationSettings>().Instance(new TestApplicationSettings()));
+            Container.Register(Component.For<IBackgroundJobRunner>().Instance(JobRunner));
 
             var configuration = new HttpConfiguration();
             configuration.Services.Add(typeof(IExceptionLogger), new UnhandledExceptionLogger());
@@ -54,6 +57,9 @@ namespace Silhouette.Api.Tests
         }
 
         public IWindsorContainer Container { get; }
+
+        /// <summary>The jobs the API queued, instead of the program's background job runner.</summary>
+        public RecordingJobRunner JobRunner { get; } = new RecordingJobRunner();
 
         public HttpClient Http { get; }
 
@@ -109,6 +115,25 @@ namespace Silhouette.Api.Tests
             public string DateFormat => "yyyy-MM-dd";
             public int JpegQuality => 90;
         }
+    }
+
+    public sealed class RecordingJobRunner : IBackgroundJobRunner
+    {
+        public List<LambdaExpression> Jobs { get; } = new List<LambdaExpression>();
+
+        public string Enqueue<T>(Expression<Func<T, Task>> methodCall)
+        {
+            Jobs.Add(methodCall);
+            return Jobs.Count.ToString();
+        }
+
+        public string Enqueue<T>(Expression<Action<T>> methodCall)
+        {
+            Jobs.Add(methodCall);
+            return Jobs.Count.ToString();
+        }
+
+        public bool Delete(string jobId) => false;
     }
 
     [CollectionDefinition(Name)]
