@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
@@ -16,6 +17,7 @@ using Silhouette.Api.Config;
 using Silhouette.Api.Infrastructure;
 using Silhouette.M2.Api.Infrastructure;
 using Silhouette.M2.Models;
+using Silhouette.Shared;
 using Silhouette.Shared.Infrastructure;
 using Xunit;
 
@@ -25,8 +27,9 @@ namespace Silhouette.Api.Tests
     /// The API as the program serves it, in memory through Web API's own HttpServer: the
     /// program's installers and static hooks, its HttpConfiguration (exception logger, Windsor
     /// composition root) and the API's routing and versioning setup. What the program's own
-    /// installer and sign-in middleware give is stood in for here: the application settings, and
-    /// a principal built from the test's "X-Test-Claims" header.
+    /// installer and sign-in middleware give is stood in for here: the application settings, the
+    /// directories, the background job runner, the file system as the program registers it, and a
+    /// principal built from the test's "X-Test-Claims" header.
     /// </summary>
     public sealed class ApiServer : IDisposable
     {
@@ -43,6 +46,8 @@ namespace Silhouette.Api.Tests
             Container.Install(new SilhouetteApiInstaller());
             Container.Register(Component.For<IApplicationSettings>().Instance(new TestApplicationSettings()));
             Container.Register(Component.For<IBackgroundJobRunner>().Instance(JobRunner));
+            Container.Register(Component.For<System.IO.Abstractions.IFileSystem>().ImplementedBy<System.IO.Abstractions.FileSystem>());
+            Container.Register(Component.For<IDirectoryManager>().Instance(new TestDirectoryManager(DataDirectory)));
 
             var configuration = new HttpConfiguration();
             configuration.Services.Add(typeof(IExceptionLogger), new UnhandledExceptionLogger());
@@ -57,6 +62,9 @@ namespace Silhouette.Api.Tests
         }
 
         public IWindsorContainer Container { get; }
+
+        /// <summary>This run's own folder for the files the API writes.</summary>
+        public string DataDirectory { get; } = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "Silhouette.Api.Tests", Guid.NewGuid().ToString("N"))).FullName;
 
         /// <summary>The jobs the API queued, instead of the program's background job runner.</summary>
         public RecordingJobRunner JobRunner { get; } = new RecordingJobRunner();
@@ -79,6 +87,7 @@ namespace Silhouette.Api.Tests
             Http.Dispose();
             server.Dispose();
             Container.Dispose();
+            Directory.Delete(DataDirectory, true);
         }
 
         private sealed class TestSignIn : DelegatingHandler
@@ -98,6 +107,38 @@ namespace Silhouette.Api.Tests
                 }
                 return base.SendAsync(request, cancellationToken);
             }
+        }
+
+        private sealed class TestDirectoryManager : IDirectoryManager
+        {
+            private readonly string root;
+
+            public TestDirectoryManager(string root)
+            {
+                this.root = root;
+            }
+
+            public string GetSupportStatementTextPath() => Path.Combine(root, "SupportStatement.txt");
+            public string GetSettingsDirectory() => root;
+            public string GetSdrPath(string filename) => throw new NotSupportedException();
+            public string GetCustomerLogoPath() => throw new NotSupportedException();
+            public string GetCustomFilePath(string filename) => throw new NotSupportedException();
+            public string GetCabInstallPath(string cabName) => throw new NotSupportedException();
+            public string GetImagePath(string imageFullName) => throw new NotSupportedException();
+            public string GetEmailTemplatePath(string fileName) => throw new NotSupportedException();
+            public string GetAssessmentReportTemplatePath(Guid reportTemplateId) => throw new NotSupportedException();
+            public string GetCustomCoverTemplatePath() => throw new NotSupportedException();
+            public string GetClinicalExportDirectory() => throw new NotSupportedException();
+            public string GetClinicalImagesDirectory() => throw new NotSupportedException();
+            public string GetReportTemplateDirectory() => throw new NotSupportedException();
+            public string GetFileNotesDirectory() => throw new NotSupportedException();
+            public string GetAttributeFilePath(string fileName) => throw new NotSupportedException();
+            public string GetAttributeFileDirectory(string fileName) => throw new NotSupportedException();
+            public string GetProgressNotesDirectory() => throw new NotSupportedException();
+            public string GetProgressNoteFilePath(Guid revisionId) => throw new NotSupportedException();
+            public string GetOutlineModelDirectory() => throw new NotSupportedException();
+            public string GetDashboardsDirectory() => throw new NotSupportedException();
+            public string GetOutlineModelFilePath(string fileName) => throw new NotSupportedException();
         }
 
         private sealed class TestApplicationSettings : IApplicationSettings
