@@ -30,7 +30,7 @@ namespace Silhouette.Email.Template.Models
         /// <summary>
         /// Gets a value indicating whether the note is an image capture note.
         /// </summary>
-        public bool IsImageCaptureField => this.NoteType == AttributeTypeDataType.AttributeImageCapture;
+        public bool IsImageCaptureField => this.NoteType == AttributeTypeDataType.ImageCapture;
 
         /// <summary>
         /// Gets a value indicating whether the note has images.
