@@ -39,13 +39,6 @@ namespace DotNetMatrix
             this.A = A;
         }
 
-        public GeneralMatrix(double[][] A, int m, int n)
-        {
-            this.A = A;
-            this.m = m;
-            this.n = n;
-        }
-
         /// <summary>Builds an m-row matrix from a one-dimensional array packed by columns.</summary>
         public GeneralMatrix(double[] vals, int m) : this(m, m == 0 ? 0 : vals.Length / m)
         {
@@ -56,14 +49,7 @@ namespace DotNetMatrix
                     A[i][j] = vals[i + j * m];
         }
 
-        public GeneralMatrix(double[,] vals) : this(vals.GetLength(0), vals.GetLength(1))
-        {
-            for (int i = 0; i < m; i++)
-                for (int j = 0; j < n; j++)
-                    A[i][j] = vals[i, j];
-        }
-
-        public static GeneralMatrix Create(double[][] A)
+        private static GeneralMatrix Create(double[][] A)
         {
             var X = new GeneralMatrix(A.Length, A.Length == 0 ? 0 : A[0].Length);
             for (int i = 0; i < X.m; i++)
@@ -91,17 +77,6 @@ namespace DotNetMatrix
 
         /// <summary>The matrix's own rows (not a copy).</summary>
         public double[][] Array => A;
-
-        public double[][] ArrayCopy
-        {
-            get
-            {
-                var C = new double[m][];
-                for (int i = 0; i < m; i++)
-                    C[i] = (double[])A[i].Clone();
-                return C;
-            }
-        }
 
         public double[] ColumnPackedCopy
         {
@@ -157,33 +132,6 @@ namespace DotNetMatrix
             return X;
         }
 
-        public GeneralMatrix GetMatrix(int[] r, int[] c)
-        {
-            var X = new GeneralMatrix(r.Length, c.Length);
-            for (int i = 0; i < r.Length; i++)
-                for (int j = 0; j < c.Length; j++)
-                    X.A[i][j] = A[r[i]][c[j]];
-            return X;
-        }
-
-        public GeneralMatrix GetMatrix(int i0, int i1, int[] c)
-        {
-            var X = new GeneralMatrix(i1 - i0 + 1, c.Length);
-            for (int i = i0; i <= i1; i++)
-                for (int j = 0; j < c.Length; j++)
-                    X.A[i - i0][j] = A[i][c[j]];
-            return X;
-        }
-
-        public GeneralMatrix GetMatrix(int[] r, int j0, int j1)
-        {
-            var X = new GeneralMatrix(r.Length, j1 - j0 + 1);
-            for (int i = 0; i < r.Length; i++)
-                for (int j = j0; j <= j1; j++)
-                    X.A[i][j - j0] = A[r[i]][j];
-            return X;
-        }
-
         /// <summary>Writes X into rows i0..i1 and columns j0..j1, both inclusive.</summary>
         public void SetMatrix(int i0, int i1, int j0, int j1, GeneralMatrix X)
         {
@@ -201,51 +149,6 @@ namespace DotNetMatrix
             return X;
         }
 
-        public double Norm1()
-        {
-            double f = 0;
-            for (int j = 0; j < n; j++)
-            {
-                double s = 0;
-                for (int i = 0; i < m; i++)
-                    s += Math.Abs(A[i][j]);
-                f = Math.Max(f, s);
-            }
-            return f;
-        }
-
-        public double Norm2()
-        {
-            return ToMathNet().L2Norm();
-        }
-
-        public double NormInf()
-        {
-            double f = 0;
-            for (int i = 0; i < m; i++)
-            {
-                double s = 0;
-                for (int j = 0; j < n; j++)
-                    s += Math.Abs(A[i][j]);
-                f = Math.Max(f, s);
-            }
-            return f;
-        }
-
-        public double NormF()
-        {
-            double f = 0;
-            for (int i = 0; i < m; i++)
-                for (int j = 0; j < n; j++)
-                    f += A[i][j] * A[i][j];
-            return Math.Sqrt(f);
-        }
-
-        public GeneralMatrix UnaryMinus()
-        {
-            return Multiply(-1.0);
-        }
-
         public GeneralMatrix Add(GeneralMatrix B)
         {
             CheckMatrixDimensions(B);
@@ -256,15 +159,6 @@ namespace DotNetMatrix
             return X;
         }
 
-        public GeneralMatrix AddEquals(GeneralMatrix B)
-        {
-            CheckMatrixDimensions(B);
-            for (int i = 0; i < m; i++)
-                for (int j = 0; j < n; j++)
-                    A[i][j] += B.A[i][j];
-            return this;
-        }
-
         public GeneralMatrix Subtract(GeneralMatrix B)
         {
             CheckMatrixDimensions(B);
@@ -273,15 +167,6 @@ namespace DotNetMatrix
                 for (int j = 0; j < n; j++)
                     X.A[i][j] = A[i][j] - B.A[i][j];
             return X;
-        }
-
-        public GeneralMatrix SubtractEquals(GeneralMatrix B)
-        {
-            CheckMatrixDimensions(B);
-            for (int i = 0; i < m; i++)
-                for (int j = 0; j < n; j++)
-                    A[i][j] -= B.A[i][j];
-            return this;
         }
 
         /// <summary>Element-by-element product.</summary>
@@ -295,15 +180,6 @@ namespace DotNetMatrix
             return X;
         }
 
-        public GeneralMatrix ArrayMultiplyEquals(GeneralMatrix B)
-        {
-            CheckMatrixDimensions(B);
-            for (int i = 0; i < m; i++)
-                for (int j = 0; j < n; j++)
-                    A[i][j] *= B.A[i][j];
-            return this;
-        }
-
         public GeneralMatrix Multiply(double s)
         {
             var X = new GeneralMatrix(m, n);
@@ -311,14 +187,6 @@ namespace DotNetMatrix
                 for (int j = 0; j < n; j++)
                     X.A[i][j] = s * A[i][j];
             return X;
-        }
-
-        public GeneralMatrix MultiplyEquals(double s)
-        {
-            for (int i = 0; i < m; i++)
-                for (int j = 0; j < n; j++)
-                    A[i][j] *= s;
-            return this;
         }
 
         public GeneralMatrix Multiply(GeneralMatrix B)
@@ -452,19 +320,9 @@ namespace DotNetMatrix
             return m1.Multiply(s);
         }
 
-        public LUDecomposition LUD()
-        {
-            return new LUDecomposition(this);
-        }
-
         public QRDecomposition QRD()
         {
             return new QRDecomposition(this);
-        }
-
-        public SingularValueDecomposition SVD()
-        {
-            return new SingularValueDecomposition(this, true, true);
         }
 
         /// <summary>Singular value decomposition; wantU / wantV choose which singular vectors are computed.</summary>
@@ -476,12 +334,7 @@ namespace DotNetMatrix
         /// <summary>Solution of A*X = B: exact for a square matrix, least squares otherwise.</summary>
         public GeneralMatrix Solve(GeneralMatrix B)
         {
-            return m == n ? LUD().Solve(B) : QRD().Solve(B);
-        }
-
-        public GeneralMatrix SolveTranspose(GeneralMatrix B)
-        {
-            return Transpose().Solve(B.Transpose());
+            return m == n ? new LUDecomposition(this).Solve(B) : QRD().Solve(B);
         }
 
         /// <summary>Inverse, or pseudo-inverse (least squares) when the matrix is not square.</summary>
@@ -495,25 +348,7 @@ namespace DotNetMatrix
             return ToMathNet().Determinant();
         }
 
-        public int Rank()
-        {
-            return ToMathNet().Rank();
-        }
-
-        public double Condition()
-        {
-            return ToMathNet().ConditionNumber();
-        }
-
-        public double Trace()
-        {
-            double t = 0;
-            for (int i = 0; i < Math.Min(m, n); i++)
-                t += A[i][i];
-            return t;
-        }
-
-        public static GeneralMatrix Identity(int m, int n)
+        private static GeneralMatrix Identity(int m, int n)
         {
             var X = new GeneralMatrix(m, n);
             for (int i = 0; i < Math.Min(m, n); i++)

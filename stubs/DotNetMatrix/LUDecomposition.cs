@@ -6,23 +6,16 @@ using MathNet.Numerics.LinearAlgebra.Factorization;
 namespace DotNetMatrix
 {
     [Serializable]
-    public class LUDecomposition
+    internal class LUDecomposition
     {
         private readonly LU<double> lu;
-        private readonly int n;
 
         public LUDecomposition(GeneralMatrix A)
         {
-            n = A.ColumnDimension;
             lu = A.ToMathNet().LU();
         }
 
         public bool IsNonSingular => lu.Determinant != 0.0;
-
-        public double Determinant()
-        {
-            return lu.Determinant;
-        }
 
         public GeneralMatrix Solve(GeneralMatrix B)
         {

@@ -101,13 +101,6 @@ namespace KDTreeDLL
             return result;
         }
 
-        /// <summary>Value of the key nearest to key.</summary>
-        public object nearest(double[] key)
-        {
-            var found = nearest(key, 1);
-            return found.Length == 0 ? null : found[0];
-        }
-
         private void Range(Node t, int lev, double[] lo, double[] hi, List<object> found)
         {
             if (t == null)

@@ -11,10 +11,5 @@ namespace Loyc.Geometry
             X = x;
             Y = y;
         }
-
-        public override string ToString()
-        {
-            return "(" + X + "," + Y + ")";
-        }
     }
 }

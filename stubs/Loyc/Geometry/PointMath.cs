@@ -14,11 +14,6 @@ namespace Loyc.Geometry
             return new ListSource<Point<double>>(Hull(points.ToList(), p => p.X, p => p.Y));
         }
 
-        public static IListSource<Point<float>> ComputeConvexHull(IEnumerable<Point<float>> points)
-        {
-            return new ListSource<Point<float>>(Hull(points.ToList(), p => p.X, p => p.Y));
-        }
-
         public static IListSource<Point<int>> ComputeConvexHull(IEnumerable<Point<int>> points)
         {
             return new ListSource<Point<int>>(Hull(points.ToList(), p => p.X, p => p.Y));

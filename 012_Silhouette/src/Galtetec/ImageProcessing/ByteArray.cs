@@ -34,12 +34,6 @@ namespace Galtetec.ImageProcessing
         /// <summary>Pointer to row y.</summary>
         public byte* this[int y] => (byte*)buffer + (long)y * Width;
 
-        public byte this[int y, int x]
-        {
-            get { return this[y][x]; }
-            set { this[y][x] = value; }
-        }
-
         /// <summary>Mean pixel value.</summary>
         public double Mean
         {
