@@ -16,6 +16,7 @@ using Silhouette.Reports.Framework.Layout.Containers;
 using Silhouette.Reports.Framework.Layout.Elements;
 using Silhouette.Reports.Framework.Layout.Markers;
 using Silhouette.Shared.Util;
+using Container = Silhouette.Reports.Framework.Layout.Containers.Container;
 
 namespace Silhouette.Reports.Framework.Layout
 {
