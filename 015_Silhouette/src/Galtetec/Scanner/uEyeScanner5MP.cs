@@ -1,5 +1,5 @@
 using Galtetec.ImageProcessing;
-using Galtetec.Services.Interfaces;
+using ScanDataRecord = Silhouette.Processing.ScanDataRecord;
 using Silhouette.Common;
 using Silhouette.Processing;
 using Silhouette.Processing.Calibration;
@@ -1498,6 +1498,9 @@ namespace Galtetec.Scanner
             }
         }
 
+        const int Laser1 = 0x01;
+        const int Laser2 = 0x02;
+        const int Laser3 = 0x04;
         const int LED1_EN_GPIOMask = 0x10; //LED_EN
         const int LED2_EN_GPIOMask = 0x08;
         const int SUPERCAP_CHG_EN_GPIOMask = 0x80;
