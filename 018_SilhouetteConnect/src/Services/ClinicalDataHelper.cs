@@ -6,7 +6,6 @@ using Silhouette.Api.Config;
 using Silhouette.Common.Util;
 using Silhouette.Connect.Configuration;
 using Silhouette.Connect.Infrastructure.Factories;
-using Silhouette.Connect.SystemPurge;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Repositories;
 using Silhouette.Shared.Util;

@@ -15,7 +15,6 @@ using Silhouette.Common.Sync;
 using Silhouette.Connect.Configuration;
 using Silhouette.Connect.Infrastructure.Factories;
 using Silhouette.Connect.Initialization;
-using Silhouette.Connect.Preferences;
 using Silhouette.Connect.Properties;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Domain;

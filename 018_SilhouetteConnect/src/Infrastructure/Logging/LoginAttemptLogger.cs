@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
-using Silhouette.Connect.Infrastructure.Jobs;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Repositories;
 

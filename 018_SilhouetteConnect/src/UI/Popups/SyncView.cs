@@ -6,14 +6,11 @@ using Silhouette.Connect.Sync;
 using Silhouette.Connect.UI.Views;
 using Castle.MicroKernel.Lifestyle;
 using Silhouette.Connect.Properties;
-using Silhouette.Connect.Patients;
 using Silhouette.Gs1Barcode.Fhir;
 using Silhouette.Shared.Fhir;
 using Silhouette.Shared.Security;
-using Silhouette.Connect.Sync.PatientLabel;
 using Silhouette.Reports.Points;
 using Silhouette.Reports.Summaries;
-using Silhouette.Connect.Analytics;
 
 namespace Silhouette.Connect.UI.Popups
 {
