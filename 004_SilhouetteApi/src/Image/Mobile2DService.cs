@@ -52,6 +52,25 @@ namespace Silhouette.Api.Image
             this.jobRunner = jobRunner ?? throw new ArgumentNullException(nameof(jobRunner));
         }
 
+        /// <summary>
+        /// The new record measures with the system's default fiducial type until the capture says
+        /// otherwise.
+        /// </summary>
+        public IOperationResult<Mobile2DImageDataDto> CreateImageData()
+        {
+            var fiducialType = fiducialTypeRepository.GetAll().FirstOrDefault(type => type.IsSystemDefault);
+            if (fiducialType == null)
+            {
+                return OperationResult<Mobile2DImageDataDto>.Error(OperationStatus.UnprocessableInput, new[]
+                {
+                    new OperationError("fiducialTypeId", "There is no default Fiducial Type.")
+                });
+            }
+
+            var result = mobile2DImageDataRepository.Create(fiducialType.Id);
+            return OperationResult<Mobile2DImageDataDto>.Ok(mapper.Map<Mobile2DImageDataDto>(result));
+        }
+
         public IOperationResult<Mobile2DImageDataDto> CreateImageData(Guid id, Guid imageCaptureId, Guid fiducialTypeId, Mobile2DImageStatus status, bool isAccepted, double? imageScale)
         {
             var imageCapture = imageCaptureRepository.Get(imageCaptureId, true);
