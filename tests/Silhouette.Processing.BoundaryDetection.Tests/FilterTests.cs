@@ -75,8 +75,8 @@ namespace Silhouette.Processing.BoundaryDetection.Tests
         [Fact]
         public void Filter2D_masks_thresholds_and_locates_pixels()
         {
-            var image = new GeneralMatrix(new double[,] { { 0, 2, 4 }, { 6, 8, 10 } });
-            var mask = new GeneralMatrix(new double[,] { { 1, 1, 0 }, { 1, 1, 0 } });
+            var image = new GeneralMatrix(new[] { new double[] { 0, 2, 4 }, new double[] { 6, 8, 10 } });
+            var mask = new GeneralMatrix(new[] { new double[] { 1, 1, 0 }, new double[] { 1, 1, 0 } });
 
             Assert.Equal(new[] { 0.0, 2, -1, 6, 8, -1 }, Filter2D.ApplyMask(image, mask, -1).RowPackedCopy);
             Assert.Equal(new[] { 0.0, 2, 6, 8 }, Filter2D.ApplyMaskAndExtract(image, mask).RowPackedCopy);
