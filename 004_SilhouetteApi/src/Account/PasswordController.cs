@@ -8,7 +8,6 @@ using Silhouette.Api.Infrastructure;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.History;
 using Silhouette.DataAccess.Repositories;
 using Silhouette.Shared.Security;
 using Exception = System.Exception;

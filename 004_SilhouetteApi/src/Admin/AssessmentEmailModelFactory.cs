@@ -4,7 +4,6 @@ using Silhouette.Api.Assessment.Dtos;
 using Silhouette.Api.Image.Dtos;
 using Silhouette.Api.Note;
 using Silhouette.Api.Patient;
-using Silhouette.Common.Extensions;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.AttributeData;
 using Silhouette.DataAccess.DataTypes;

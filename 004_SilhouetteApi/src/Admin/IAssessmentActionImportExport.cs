@@ -4,7 +4,6 @@ using Silhouette.Api.AssessmentType;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.Domain.Exporter;
 
 namespace Silhouette.Api.Admin;
 

@@ -1,5 +1,3 @@
-using PDTStudio.Shared.ReportExpressionEngine.Models;
-using PDTStudio.Shared.ReportExpressionEngine.Parsing;
 using Silhouette.Api.Email;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.History;
 using Silhouette.DataAccess.Repositories;
 using ModuleType = Silhouette.DataAccess.Domain.MobileIntegration.ModuleType;
 

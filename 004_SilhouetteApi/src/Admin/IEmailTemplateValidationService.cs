@@ -3,7 +3,6 @@ using Silhouette.Api.Admin.EmailTemplate;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Repositories;
-using Silhouette.Email.Template.Validation;
 
 namespace Silhouette.Api.Admin
 {

@@ -19,7 +19,6 @@ using Silhouette.DataAccess;
 using Silhouette.DataAccess.Domain;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.Repositories;
-using Silhouette.DataAccess.Entities;
 using System.Security;
 using System.Net.Http;
 using log4net;

@@ -6,7 +6,6 @@ using Silhouette.Api.AssessmentDefinitions.Dtos;
 using Silhouette.Api.AssessmentType;
 using Silhouette.Api.AssessmentType.TimelineSummary;
 using Silhouette.Api.Http;
-using Silhouette.Common.ApiHandling;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.AttributeData;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Web.Http;
 using Silhouette.Api.AssessmentDefinitions.Dtos;
-using Silhouette.Common.ApiHandling;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.Domain;
 using Microsoft.Web.Http;

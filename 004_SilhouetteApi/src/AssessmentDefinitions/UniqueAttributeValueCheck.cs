@@ -1,7 +1,6 @@
 using Silhouette.Api.AssessmentDefinitions.Dtos;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.AttributeData;
-using Silhouette.DataAccess.Data;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Domain.RowClasses;
 using System;

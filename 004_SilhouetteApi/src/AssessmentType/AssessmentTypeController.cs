@@ -8,17 +8,12 @@ using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.AttributeData;
 using Silhouette.DataAccess.Domain;
 using static Silhouette.DataAccess.Domain.AssessmentType;
-using Silhouette.DataAccess.Domain.Users;
 using Silhouette.DataAccess.Queries.AssessmentType;
-using Silhouette.DataAccess.Queries.UserPreferences;
-using Silhouette.Shared.Queries;
 using System;
 using System.IO;
 using System.Net.Http;
 using System.Web.Http;
 using Silhouette.Api.Wound;
-using Silhouette.DataAccess.Domains.Specs;
-using Silhouette.DataAccess.Specs;
 
 namespace Silhouette.Api.AssessmentType
 {

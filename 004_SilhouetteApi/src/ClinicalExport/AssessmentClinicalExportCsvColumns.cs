@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.AttributeData;
-using Silhouette.DataAccess.DataTypes.Attributes;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Export;
 using Silhouette.Shared.Settings;

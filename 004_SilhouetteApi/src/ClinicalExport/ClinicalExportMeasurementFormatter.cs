@@ -295,10 +295,10 @@ namespace Silhouette.Api.ClinicalExport
         {
             switch (unit)
             {
-                case MeasurementUnit.Millimetre:
+                case MeasurementUnit.mm:
                     return (2, "0.00");
 
-                case MeasurementUnit.Centimetre:
+                case MeasurementUnit.cm:
                 case MeasurementUnit.Metre:
                 case MeasurementUnit.Kibibytes:
                 case MeasurementUnit.Mebibytes:
@@ -307,7 +307,7 @@ namespace Silhouette.Api.ClinicalExport
                 case MeasurementUnit.CubicMetre:
                     return (3, "0.000");
 
-                case MeasurementUnit.SquareCentimetre:
+                case MeasurementUnit.cmSqr:
                     return (4, "0.0000");
                 
                 default:

@@ -8,7 +8,6 @@ using Silhouette.Common;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.AttributeData;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.DomainIds;
 using Silhouette.DataAccess.Export;
 using Silhouette.DataAccess.Repositories;
 using System;
@@ -17,7 +16,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Web;
-using AssessmentTypeVersionIdExtensions = Silhouette.DataAccess.Domain.AssessmentTypeVersionIdExtensions;
+using AssessmentTypeVersionIdExtensions = Silhouette.Api.AssessmentTypeVersionIdExtensions;
 using WoundStateConstants = Silhouette.DataAccess.WoundStateConstants;
 
 namespace Silhouette.Api.ClinicalExport

@@ -16,7 +16,6 @@ using Silhouette.Api.AssessmentType;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Repositories;
 using Silhouette.Shared;
-using Silhouette.Shared.Http;
 using Silhouette.Shared.Security;
 using Silhouette.Shared.Settings;
 

@@ -8,11 +8,8 @@ using System.Web.Http.Description;
 using log4net;
 using Silhouette.Api.Image.Dtos;
 using Silhouette.Api.Infrastructure;
-using Silhouette.Common.DataRepository;
 using Silhouette.Common.OperationHandling;
-using Silhouette.Common.ValidationHandling;
 using Silhouette.DataAccess.Request;
-using Silhouette.Sdr.Enforcement;
 
 namespace Silhouette.Api.Image
 {

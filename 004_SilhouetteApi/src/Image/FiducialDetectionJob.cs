@@ -5,7 +5,6 @@ using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Repositories;
 using Silhouette.Processing.ScanDataRecord;
-using Silhouette.Shared.Extensions;
 
 namespace Silhouette.Api.Image
 {

@@ -6,7 +6,6 @@ using Silhouette.Api.Infrastructure;
 using Silhouette.Api.Security.Authorization;
 using Silhouette.Common.Images;
 using Silhouette.Common.OperationHandling;
-using Silhouette.Common.Storage;
 using Silhouette.DataAccess.Repositories;
 
 using System;

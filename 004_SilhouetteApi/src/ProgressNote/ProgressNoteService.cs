@@ -21,7 +21,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using Silhouette.DataAccess.Domain.Events;
 using static Silhouette.DataAccess.Domain.ProgressNoteRevision;
 
 namespace Silhouette.Api.ProgressNote

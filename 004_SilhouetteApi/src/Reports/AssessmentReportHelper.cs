@@ -6,7 +6,6 @@ using Silhouette.Api.Patient;
 using Silhouette.DataAccess.AttributeData;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;
-using Silhouette.DataAccess.WoundRepositoryFreeFunctions;
 
 namespace Silhouette.Api.Reports
 {

@@ -3,7 +3,6 @@ using Silhouette.Api.AssessmentDefinitions;
 using Silhouette.Api.AssessmentDefinitions.Dtos;
 using Silhouette.Common;
 using Silhouette.Common.OperationHandling;
-using Silhouette.DataAccess.Common;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Repositories;

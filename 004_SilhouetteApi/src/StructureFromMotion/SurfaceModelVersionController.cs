@@ -5,7 +5,6 @@ using Silhouette.DataAccess;
 using Silhouette.DataAccess.Domain;
 using System.Collections.Generic;
 using System;
-using Silhouette.DataAccess.BusinessEntities;
 using AutoMapper;
 using Silhouette.Common.OperationHandling;
 using Silhouette.Api.Image;

@@ -4,7 +4,6 @@ using System.Linq;
 using Silhouette.Api.Note;
 using Silhouette.Api.Wound.Dto;
 using Silhouette.Common.OperationHandling;
-using Silhouette.Common.Contracts;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.AttributeData;
 using Silhouette.DataAccess.Domain;

@@ -8,7 +8,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Description;
-using Galtetec.AspNetDataAccess;
 using Microsoft.Web.Http;
 using Silhouette.Api.Admin.Dtos;
 using Silhouette.Api.Security.Authorization;

@@ -6,7 +6,6 @@ using Silhouette.Api.Admin.Dtos;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.Domain;
 using Silhouette.Shared.Security;
-using Silhouette.Shared.MessageBroker;
 
 namespace Silhouette.Api.Admin.User
 {
