@@ -346,7 +346,7 @@ namespace Silhouette.Api.AssessmentType
             foreach (var timelineSummaryDto in dto.TimelineSummaries)
             {
                 var newTimelineSummary = TimelineSummary.CreateNew(draftAssessmentTypeVersion.Id,
-                                                                   timelineSummaryDto.AttributeTypeKey = allAttributeTypesForAssessmentType[order].Id,
+                                                                   allAttributeTypesForAssessmentType.First(i => i.AttributeTypeKey == timelineSummaryDto.AttributeTypeKey).Id,
                                                                    timelineSummaryDto.Label,
                                                                    order++);
                 newTimelineSummary.Save(logChanges);
