@@ -25,7 +25,12 @@ namespace sharpPDF
             document = new PdfDocument();
             document.Info.Title = title;
             document.Info.Author = author;
-            document.Options.CompressContentStreams = flateCompression;
+
+            // Mono's DeflateStream leaves the last block of a compressed stream unwritten, so under
+            // Mono the document is written uncompressed.
+            bool mono = Type.GetType("Mono.Runtime") != null;
+            document.Options.CompressContentStreams = flateCompression && !mono;
+            document.Options.NoCompression = mono;
         }
 
         public pdfPage addPage(predefinedPageSize pageSize)
