@@ -11,8 +11,6 @@ namespace Silhouette.Reports.SingleAssessment
     using DataAccess.Domain;
     using DataAccess.Domain.RowClasses;
     using DataAccess.Measurements;
-    using Framework.Atoms;
-    using Framework.Display;
     using Framework.Layout;
     using Framework.Layout.Elements;
     using Framework.Renderer;
@@ -185,9 +183,9 @@ namespace Silhouette.Reports.SingleAssessment
                 using PDFRenderer renderer = new PDFRenderer(
                     data: this.data,
                     output: output,
-                    templateFile: templateStream,
-                    dateInfo: reportDateFormat,
-                    dateTimeInfo: reportDateTimeFormat,
+                    templateData: templateStream,
+                    dateFormatString: reportDateFormat,
+                    dateTimeFormatString: reportDateTimeFormat,
                     Silhouette.Shared.Settings.OrganisationSettings.Instance.LengthUnits,
                     Silhouette.Shared.Settings.OrganisationSettings.Instance.AreaUnits,
                     Silhouette.Shared.Settings.OrganisationSettings.Instance.DepthUnits,

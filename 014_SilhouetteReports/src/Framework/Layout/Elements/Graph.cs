@@ -2,7 +2,7 @@ using System.Drawing;
 using Silhouette.Common;
 using Silhouette.Reports.Framework.Graphs;
 using Silhouette.Reports.Framework.Renderer;
-using Silhouette.Reports.Framework.Renderer.PDFRenderer;
+using static Silhouette.Reports.Framework.Renderer.PDFRenderer;
 using Silhouette.Reports.SingleAssessment.Model;
 
 namespace Silhouette.Reports.Framework.Layout.Elements
@@ -20,7 +20,7 @@ namespace Silhouette.Reports.Framework.Layout.Elements
 		public Graph()
 		{
 			this.GraphType = ReportGraphType.Area;
-			this.units = MeasurementUnit.CentimetersSquared;
+			this.units = MeasurementUnit.cmSqr;
 		}
 
 		public ReportGraph GraphData { get; set; }
