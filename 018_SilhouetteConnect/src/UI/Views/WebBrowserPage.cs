@@ -8,8 +8,10 @@ using Silhouette.Shared.Diagnostics;
 namespace Silhouette.Connect.UI.Views
 {
     /// <summary>
-    /// The main page after login: the web application served by this program, shown in the embedded browser.
-    /// The page last created is kept in <see cref="HtmlPage"/>, so handlers running off the UI thread can reach it.
+    /// The main page after login: the web application served by this program, shown in the embedded browser. It
+    /// opens through authentication/login, which gives the browser the cookie the API's authentication accepts
+    /// and sends it on to the web application. The page last created is kept in <see cref="HtmlPage"/>, so
+    /// handlers running off the UI thread can reach it.
     /// </summary>
     public class WebBrowserPage : ShellView
     {
@@ -19,7 +21,7 @@ namespace Silhouette.Connect.UI.Views
         {
             CefInitialiser.InitialiseCefIfRequired();
 
-            browser = new ChromiumWebBrowser(M2ConnectionConstants.SilhouetteWebUrl)
+            browser = new ChromiumWebBrowser(M2ConnectionConstants.SilhouetteWebUrl + "/authentication/login")
             {
                 Dock = DockStyle.Fill,
                 RequestHandler = new BrowserRequestHandler(new ProcessProxy(), aboutAndHelpService),
