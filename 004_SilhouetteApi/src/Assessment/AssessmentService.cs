@@ -13,9 +13,7 @@ using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Audit;
 using Silhouette.DataAccess.AttributeData;
-using Silhouette.DataAccess.Casting;
 using Silhouette.DataAccess.Domain;
-using Silhouette.DataAccess.Domain.Context;
 using Silhouette.DataAccess.DataTypes;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Repositories;
@@ -31,6 +29,8 @@ using System.Web.Http;
 
 namespace Silhouette.Api.Assessment
 {
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
+
     public class AssessmentService : IAssessmentService
     {
         private static readonly log4net.ILog Log = log4net.LogManager.GetLogger(typeof(AssessmentService));

@@ -8,7 +8,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Description;
-using Galtetec.AspNetDataAccess;
 using Microsoft.Web.Http;
 using Silhouette.Api.Admin.Dtos;
 using Silhouette.Api.Security.Authorization;
@@ -17,7 +16,7 @@ using Silhouette.Api.StructureFromMotion.SurfaceModellingAPI;
 using Silhouette.Common;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
-using Silhouette.DataAccess.ConfigurationConstants;
+using static Silhouette.DataAccess.ConfigurationConstants;
 using Silhouette.DataAccess.Domain;
 
 namespace Silhouette.Api.Admin.Configuration
