@@ -45,7 +45,7 @@ namespace Silhouette.DataAccess.Repositories
       var assessmentAction = AssessmentAction.CreateNew(
         id: id,
         name: name,
-        type: outputType,
+        outputType: outputType,
         status: status,
         triggerType: triggerType,
         condition: condition,
@@ -70,7 +70,7 @@ namespace Silhouette.DataAccess.Repositories
           {
             // The new action's Id is used as the foreign key here. Save is called before this
             // loop, so the link is created after its parent action row.
-            var assessmentActionUnit = AssessmentActionUnit.CreateNew(unitFk: unitId, assessmentActionFk: assessmentAction.Id);
+            var assessmentActionUnit = AssessmentActionUnit.CreateNew(unitId: unitId, assessmentActionId: assessmentAction.Id);
 
             assessmentActionUnit.Save(logChanges: true);
           }
@@ -169,7 +169,7 @@ namespace Silhouette.DataAccess.Repositories
           }
           else // otherwise create a new link for them.
           {
-            var newAssessmentActionUnit = AssessmentActionUnit.CreateNew(unitFk: unitId, assessmentActionFk: id);
+            var newAssessmentActionUnit = AssessmentActionUnit.CreateNew(unitId: unitId, assessmentActionId: id);
 
             newAssessmentActionUnit.Save(logChanges: true);
           }
@@ -208,7 +208,7 @@ namespace Silhouette.DataAccess.Repositories
       var aaoe = AssessmentActionOutputEmail.CreateNew(
         attachReport: attachReport,
         emailTemplateId: emailTemplateId,
-        assessmentActionFk: assessmentActionId);
+        assessmentActionId: assessmentActionId);
 
       using (var transaction = new DatabaseTransaction(IsolationLevel.ReadCommitted))
       {
@@ -225,7 +225,7 @@ namespace Silhouette.DataAccess.Repositories
         // the template and email saves are then rolled back because Commit is never reached.
         foreach (var recipientGroupId in recipientGroupIds)
         {
-          var assessmentActionOutputEmailRecipientGroup = AssessmentActionOutputEmailRecipientGroup.CreateNew(assessmentActionOutputEmailFk: aaoe.Id, recipientGroupFk: recipientGroupId);
+          var assessmentActionOutputEmailRecipientGroup = AssessmentActionOutputEmailRecipientGroup.CreateNew(assessmentActionOutputEmailId: aaoe.Id, recipientGroupId: recipientGroupId);
 
           assessmentActionOutputEmailRecipientGroup.Save(logChanges: true);
         }
@@ -299,7 +299,7 @@ namespace Silhouette.DataAccess.Repositories
           }
           else // otherwise create a new link for them.
           {
-            var newAssessmentActionOutputEmailRecipientGroup = AssessmentActionOutputEmailRecipientGroup.CreateNew(assessmentActionOutputEmailFk: assessmentActionOutputEmailId, recipientGroupFk: recipientGroupId);
+            var newAssessmentActionOutputEmailRecipientGroup = AssessmentActionOutputEmailRecipientGroup.CreateNew(assessmentActionOutputEmailId: assessmentActionOutputEmailId, recipientGroupId: recipientGroupId);
 
             newAssessmentActionOutputEmailRecipientGroup.Save(logChanges: true);
           }

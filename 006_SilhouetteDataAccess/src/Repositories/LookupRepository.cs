@@ -121,7 +121,7 @@ namespace Silhouette.DataAccess.Repositories
             {
                 // This query is not capped and returns every item of the type, with searchDetails
                 // aliased to SearchPattern for mapping.
-                var result = connectionWrapper.Connection.Query<LookupItemRecordCsv>(sql, null, null, true).OrderBy(r => r.Code).ToList();
+                var result = connectionWrapper.Connection.Query<LookupItemRecordCsv>(sql, param: null, transaction: null, buffered: true).OrderBy(r => r.Code).ToList();
 
                 return result;
             }

@@ -54,7 +54,7 @@ namespace Silhouette.DataAccess.Repositories
             }
 
             var attribute = MessageAttribute.CreateNew(messageId, attributeTypeId, value);
-            attribute.Save();
+            attribute.Save(true);
             return attribute;
         }
 

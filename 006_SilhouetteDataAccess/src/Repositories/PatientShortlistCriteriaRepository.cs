@@ -161,7 +161,7 @@ namespace Silhouette.DataAccess.Repositories
             StaffUserPatientShortlistPin[] pins = Database.Instance.StaffUserPatientShortlistPin.SelectDuplicates().Select(StaffUserPatientShortlistPin.Load).ToArray();
             foreach (var pin in pins)
             {
-                pin.Delete(managedInternally: true);
+                pin.Delete(hardDelete: true);
             }
         }
 

@@ -118,7 +118,7 @@ namespace Silhouette.DataAccess.Repositories
 
                 foreach (StaffUserRecipientGroup removedUser in usersToRemove)
                 {
-                    removedUser.Delete(managedInternally: false);
+                    removedUser.Delete(hardDelete: false);
                 }
 
                 // The group row is saved last, after member changes, so a failed member write
@@ -183,11 +183,11 @@ namespace Silhouette.DataAccess.Repositories
                 {
                     foreach (StaffUserRecipientGroup member in members)
                     {
-                        member.Delete(managedInternally: false);
+                        member.Delete(hardDelete: false);
                     }
                 }
 
-                recipientGroup.Delete(managedInternally: false);
+                recipientGroup.Delete(hardDelete: false);
                 transaction.Commit();
             }
         }

@@ -441,7 +441,7 @@ namespace Silhouette.DataAccess.Repositories
             {
                 switch (staffUser.Type)
                 {
-                    case UserType.Home:
+                    case UserType.HomeUser:
                         DeleteHomeUserData(id);
                         break;
                     case UserType.Clinical:
@@ -761,7 +761,7 @@ namespace Silhouette.DataAccess.Repositories
         /// </summary>
         private void DeleteClinicalUserData(Guid userId)
         {
-            List<StaffUserRecipientGroup> recipientGroupAssociations = StaffUserRecipientGroup.SelectByStaffUserId(userId);
+            List<StaffUserRecipientGroup> recipientGroupAssociations = StaffUserRecipientGroup.SelectByStaffUserId(userId, false);
 
             // This null check is kept in front of Any, unlike the access group list below, whose
             // Any call would throw on a null list.

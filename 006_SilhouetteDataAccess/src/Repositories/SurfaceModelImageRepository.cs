@@ -122,7 +122,7 @@ namespace Silhouette.DataAccess.Repositories
             var image = SurfaceModelImage.CreateNew(
                     surfaceModelImageSetId: surfaceModelImageSetId,
                     imageIndex: imageIndex,
-                    status: status);
+                    state: status);
 
             // Saved on its own with auditing enabled. No transaction is opened here, so one is
             // shared only if the caller already has one open.

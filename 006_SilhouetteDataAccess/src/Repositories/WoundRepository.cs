@@ -442,7 +442,7 @@ namespace Silhouette.DataAccess.Repositories
         public void DeleteWoundStatesAndAttributes(Guid woundId)
         {
             // With no series id given, the states of every series of the wound are deleted.
-            var states = WoundState.SelectByWoundAndSeriesId(woundId);
+            var states = WoundState.SelectByWoundAndSeriesId(woundId, null);
             foreach (var state in states)
             {
                 // A state's attributes are removed before the state itself.
