@@ -20,7 +20,7 @@ namespace Silhouette.DataAccess.Framework
 
         public static void InitialiseClientDatabase(string connectionString, string commonProgramDataDirectory, string userProgramDataDirectory, bool syncEnabled)
         {
-            DatabaseUpgraderType upgraderType = syncEnabled ? DatabaseUpgraderType.SilhouetteProSynchronised : DatabaseUpgraderType.SilhouettePro;
+            DatabaseUpgraderType upgraderType = syncEnabled ? DatabaseUpgraderType.SilhouetteConnectSyncing : DatabaseUpgraderType.SilhouetteConnectStandalone;
 
             InitialiseWithExpressEditionDatabase(connectionString, upgraderType, commonProgramDataDirectory, userProgramDataDirectory);
         }
@@ -43,7 +43,7 @@ namespace Silhouette.DataAccess.Framework
 
                         var databaseUpgrader = new DatabaseUpgrader(sqlConnection, commonProgramDataDirectory, upgraderType, userProgramDataDirectory, Log);
 
-                        Version currentSchemaVersion = sqlConnection.GetCurrentSchemaVersion();
+                        Version currentSchemaVersion = DatabaseHelper.GetCurrentSchemaVersion(sqlConnection);
                         // Any difference from the latest version, not only an older one, leads
                         // into the precondition check and the upgrade.
                         if (currentSchemaVersion != databaseUpgrader.LatestDatabaseSchemaVersion)

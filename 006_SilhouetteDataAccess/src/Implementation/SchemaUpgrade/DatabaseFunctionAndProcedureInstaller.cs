@@ -33,9 +33,9 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             this.connection = connection ?? throw new ArgumentNullException(nameof(connection));
             this.transaction = transaction ?? throw new ArgumentNullException(nameof(transaction));
             // Resources whose names contain the other deployment's folder are skipped, so a
-            // ConnectMed database never receives CentralOnly scripts and any other type never
-            // receives ConnectOnly ones.
-            this.excludeNamespace = upgraderType == DatabaseUpgraderType.ConnectMed ? ".ConnectOnly." : ".CentralOnly.";
+            // SilhouetteCentral database never receives ConnectOnly scripts and any other type
+            // never receives CentralOnly ones.
+            this.excludeNamespace = upgraderType == DatabaseUpgraderType.SilhouetteCentral ? ".ConnectOnly." : ".CentralOnly.";
         }
 
         public void Run()

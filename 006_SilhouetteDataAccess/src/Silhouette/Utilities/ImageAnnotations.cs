@@ -107,7 +107,7 @@ namespace Silhouette.Utilities
 											Graphics unwrappedImageGraphics)
 		{
 			// Rulers are skipped when they are turned off or when the scan has none.
-			if (drawRulers == RulerDrawMode.Disabled || rulers == null) return;
+			if (drawRulers == RulerDrawMode.None || rulers == null) return;
 
 			//Put the colour index outside of the foreach, so that it continues to increase with each new line:
 			int colourIndex = 0;
@@ -184,9 +184,9 @@ namespace Silhouette.Utilities
 		/// </summary>
 		private static bool RectangularAxisMethod(AxisMeasurement item)
 		{
-			return item.AxisExtentMethod == ExtentMethod.BestFitRectangle
-				|| item.AxisExtentMethod == ExtentMethod.GreatestApicalDiameter
-				|| item.AxisExtentMethod == ExtentMethod.ClockExtent;
+			return item.AxisExtentMethod == ExtentMethod.SmallestRectangle
+				|| item.AxisExtentMethod == ExtentMethod.NorthSouthEastWestRectangle_NorthSouthIsLength
+				|| item.AxisExtentMethod == ExtentMethod.NorthSouthEastWestRectangle_EastWestIsLength;
 		}
 
 		/// <summary>
@@ -308,7 +308,7 @@ namespace Silhouette.Utilities
 				}
 
 				////Draw the rulers and axes:
-				if (drawRulers != RulerDrawMode.Disabled || drawAxes)
+				if (drawRulers != RulerDrawMode.None || drawAxes)
 				{
 					// When axes are off, null is passed so that DrawAxesOnImage draws nothing,
 					// while the rulers can still be drawn.
