@@ -1,5 +1,6 @@
 using System;
 using System.Web.Http;
+using AutoMapper;
 using Castle.MicroKernel.Registration;
 using Castle.MicroKernel.SubSystems.Configuration;
 using Castle.Windsor;
@@ -48,6 +49,13 @@ namespace Silhouette.Api.Infrastructure
                     .For<IGetUserFromContext>()
                     .ImplementedBy<SignalRContextUser>()
                     .LifestyleTransient());
+
+            // One mapper for the whole API, built from the AutoMapper profiles of this assembly.
+            container.Register(
+                Component
+                    .For<IMapper>()
+                    .UsingFactoryMethod(() => new MapperConfiguration(configuration => configuration.AddMaps(typeof(SilhouetteApiInstaller).Assembly)).CreateMapper())
+                    .LifestyleSingleton());
 
             container.Register(
                 Component
