@@ -12,6 +12,8 @@ using Silhouette.Common.Util;
 
 namespace Silhouette.Api.Admin
 {
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
+
     /// <summary>
     /// Checks action conditions and report file-name templates against the variables the assessment
     /// definitions expose.

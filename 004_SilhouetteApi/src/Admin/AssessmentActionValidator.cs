@@ -10,6 +10,8 @@ using Silhouette.DataAccess.Repositories;
 
 namespace Silhouette.Api.Admin
 {
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
+
     /// <summary>
     ///     Validation service for assessment actions.
     /// </summary>

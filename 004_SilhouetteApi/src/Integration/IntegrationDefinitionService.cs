@@ -16,6 +16,7 @@ using Silhouette.Api.DataArchive;
 
 namespace Silhouette.Api.Integration;
 
+using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
 public class IntegrationDefinitionService : IIntegrationDefinitionService
 {
     private static readonly ILog Log = LogManager.GetLogger(typeof(IntegrationDefinitionService));

@@ -7,6 +7,8 @@ using System.Linq;
 
 namespace Silhouette.Api.Message
 {
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
+
     public class MessageMapper : IMessageMapper
     {
         private readonly IAssessmentTypeDataLoader assessmentTypeDataLoader;

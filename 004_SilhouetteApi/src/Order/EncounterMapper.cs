@@ -7,6 +7,8 @@ using System.Linq;
 
 namespace Silhouette.Api.Order
 {
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
+
 	public class EncounterMapper : IEncounterMapper
 	{
 		private readonly IAssessmentTypeDataLoader assessmentTypeDataLoader;

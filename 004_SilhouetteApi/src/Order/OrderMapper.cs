@@ -5,10 +5,10 @@ using Silhouette.Api.Note;
 using Silhouette.DataAccess.AttributeData;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;
-using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
 
 namespace Silhouette.Api.Order;
 
+using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
 public class OrderMapper: IOrderMapper
 {
     private readonly IAssessmentTypeDataLoader assessmentTypeDataLoader;

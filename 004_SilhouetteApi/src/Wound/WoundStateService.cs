@@ -19,6 +19,8 @@ using Silhouette.Shared.Util;
 
 namespace Silhouette.Api.Wound
 {
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
+
     public class WoundStateService : IWoundStateService
     {
         /// <summary>
