@@ -55,7 +55,7 @@ namespace Silhouette.Reports.ProgressNote
             // appear on the cover page.
             foreach (var noteSet in patientNotes)
             {
-                noteSet.Data = noteSet.Data.Where(data => data.Type != ReportNoteType.TextBoxData).ToArray();
+                noteSet.Data = noteSet.Data.Where(data => data.Type != Silhouette.DataAccess.DataTypes.AttributeTypeDataType.Information).ToArray();
             }
 
             // The generator owns the logo bitmaps, so it must be disposed even when Generate

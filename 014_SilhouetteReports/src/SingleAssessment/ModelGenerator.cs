@@ -326,8 +326,8 @@ namespace Silhouette.Reports.SingleAssessment {
             // Millimetre depth is reported in centimetres. Every other depth unit, and the area,
             // length and volume units, are passed through unchanged from the organisation
             // settings.
-            if (depthUnits == MeasurementUnit.Millimeters) {
-                depthUnits = MeasurementUnit.Centimeters;
+            if (depthUnits == MeasurementUnit.mm) {
+                depthUnits = MeasurementUnit.cm;
             }
 
             return new ReportMeasurementUnits {

@@ -239,7 +239,7 @@ namespace Silhouette.Reports.SingleAssessment
 
             // SingleOrDefault throws if the series has more than one non-deleted wound state for
             // this wound. When there is none, an empty result is returned.
-            WoundState woundState = this.woundRepository.GetWoundStates(woundId, series.Id, returnDeleted: false).SingleOrDefault();
+            WoundState woundState = this.woundRepository.GetWoundStates(woundId, series.Id, includeDeleted: false).SingleOrDefault();
             if (woundState == null)
             {
                 return new ReportNoteSet[0];
@@ -297,7 +297,7 @@ namespace Silhouette.Reports.SingleAssessment
 
             // Order-specific attribute types are dropped from the values, as are values whose type
             // is not in this assessment type version.
-            List<OrderAttribute> values = this.orderRepository.GetAttributes(order.Id, returnDeleted: false)
+            List<OrderAttribute> values = this.orderRepository.GetAttributes(order.Id, includeDeleted: false)
                 .Where(attribute => assessmentTypeData.TryGetAttributeType(attribute.attributeTypeFk, out var attributeType) && !OrderAttributeTypes.OrderAttributeTypeKeys.Contains(attributeType.AttributeTypeKey)).ToList();
 
             var result = new ReportOrder
@@ -359,7 +359,7 @@ namespace Silhouette.Reports.SingleAssessment
                 throw new ApplicationException(string.Format("Unable to find encounter domain id attribute type for AssessmentTypeVersion {0}", encounter.AssessmentTypeVersionId));
             }
 
-            List<EncounterAttribute> values = this.encounterRepository.GetAttributes(encounter.Id, returnDeleted: false);
+            List<EncounterAttribute> values = this.encounterRepository.GetAttributes(encounter.Id, includeDeleted: false);
 
             var result = new ReportEncounter
             {

@@ -49,7 +49,7 @@ namespace Silhouette.Reports.Framework.Graphs
                         MeasurementUtilities.ConvertUnits(
                             measurement.Volume,
                             MeasurementStorageUnits.Volume,
-                            volumeUnits).Value);
+                            volumeUnits, true).Value);
                     if (measurement.Volume > maxValue)
                     {
                         maxValue = measurement.Volume ?? maxValue;
@@ -64,7 +64,7 @@ namespace Silhouette.Reports.Framework.Graphs
                             MeasurementUtilities.ConvertUnits(
                                 measurement.Volume,
                                 MeasurementStorageUnits.Volume,
-                                volumeUnits).Value);
+                                volumeUnits, true).Value);
                     }
                 }
             }
@@ -92,7 +92,7 @@ namespace Silhouette.Reports.Framework.Graphs
             surface.YAxis1.WorldMax = MeasurementUtilities.ConvertUnits(
                     maxValue,
                     MeasurementStorageUnits.Volume,
-                    volumeUnits).Value *
+                    volumeUnits, true).Value *
                 1.05;
             // The converted maximum can still be below 1, so the axis height is held at least at 1
             // display unit.
@@ -105,6 +105,6 @@ namespace Silhouette.Reports.Framework.Graphs
 
         internal override string Title => "Volume";
 
-        internal override string Units => MeasurementUtilities.MeasurementUnitString(volumeUnits, includeUnitSuffix: false);
+        internal override string Units => MeasurementUtilities.MeasurementUnitString(volumeUnits, false);
     }
 }

@@ -260,14 +260,14 @@ namespace Silhouette.Reports.SingleAssessment.Model
             for (int i = current; i < input.Length; i++)
             {
                 var inputNote = input[i];
-                if (inputNote.Type == AttributeTypeDataType.Image)
+                if (inputNote.Type == AttributeTypeDataType.ImageCapture)
                 {
                     // These are the notes between current and the image. Since none of them is an
                     // image, the flag passed below is always false.
                     var nonImageNotes = input.Skip(current).Take(i - current).ToArray();
                     if (nonImageNotes.Any())
                     {
-                        accumulator.Add(new ReportNoteGroup(nonImageNotes, nonImageNotes[0].Type == AttributeTypeDataType.Image));
+                        accumulator.Add(new ReportNoteGroup(nonImageNotes, nonImageNotes[0].Type == AttributeTypeDataType.ImageCapture));
                     }
 
                     // Add the image note as a group of 1
@@ -281,7 +281,7 @@ namespace Silhouette.Reports.SingleAssessment.Model
             // Reached only when no image remains, so this group is the trailing run and holds at
             // least one note.
             var group = current == 0 ? input : input.Skip(current).ToArray();
-            var isImage = group[0].Type == AttributeTypeDataType.Image;
+            var isImage = group[0].Type == AttributeTypeDataType.ImageCapture;
             accumulator.Add(new ReportNoteGroup(group, isImage));
 
             return this.GroupData(input, input.Length, accumulator);
