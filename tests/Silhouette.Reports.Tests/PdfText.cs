@@ -19,6 +19,7 @@ namespace Silhouette.Reports.Tests
             using (var doc = PdfReader.Open(new MemoryStream(pdf), PdfDocumentOpenMode.Import))
             {
                 Pages = doc.Pages.Cast<PdfPage>().Select(ReadPage).ToList();
+                ImageCounts = doc.Pages.Cast<PdfPage>().Select(p => p.Resources.Elements.GetDictionary("/XObject")?.Elements.Count ?? 0).ToList();
                 Outlines = doc.Outlines.SelectMany(Flatten).ToList();
             }
         }
@@ -26,6 +27,9 @@ namespace Silhouette.Reports.Tests
         public IReadOnlyList<string> Pages { get; }
 
         public IReadOnlyList<string> Outlines { get; }
+
+        /// <summary>The number of images (XObjects) each page draws.</summary>
+        public IReadOnlyList<int> ImageCounts { get; }
 
         public string All => string.Join("\n", Pages);
 
