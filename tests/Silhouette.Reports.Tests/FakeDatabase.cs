@@ -5,6 +5,9 @@ using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using Silhouette.DataAccess.Domain;
 
+// The domain classes reach the database through the static Database.Instance, so tests that set it run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Silhouette.Reports.Tests
 {
     /// <summary>
