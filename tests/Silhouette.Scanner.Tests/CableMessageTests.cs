@@ -10,13 +10,6 @@ namespace Silhouette.Scanner.Tests
 {
     public class CableMessageTests
     {
-        private sealed class SyncDispatcher : IDispatcher
-        {
-            public bool InvokeRequired => false;
-            public void BeginInvoke(Action action) => action();
-            public void Invoke(Action action) => action();
-        }
-
         private sealed class Recorder :
             IListener<HelloResponseEvent>,
             IListener<CameraPluggedInCableEvent>,
