@@ -5,7 +5,6 @@ using Galtetec.Scanner;
 using Silhouette.Common;
 using Silhouette.Connect.Configuration;
 using Silhouette.Shared.Settings;
-using SilhouetteScanningBackend;
 
 namespace Silhouette.Connect.Star1
 {
