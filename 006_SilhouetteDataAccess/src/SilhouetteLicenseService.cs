@@ -53,11 +53,11 @@ namespace Silhouette.DataAccess
 
       switch (result)
       {
-        case LicenseRequestResult.TooManyUpdateRequests:
+        case LicenseRequestResult.ClientCodeUsedTooManyTimes:
           status = new LicenseUpdateResult { Status = LicenseUpdateStatus.ClientCodeUsedTooManyTimes };
           break;
 
-        case LicenseRequestResult.ClientCodeNotFound:
+        case LicenseRequestResult.ClientNotFound:
           status = new LicenseUpdateResult { Status = LicenseUpdateStatus.ClientNotFound };
           break;
 
@@ -124,7 +124,7 @@ namespace Silhouette.DataAccess
             status = new LicenseUpdateResult { Status = LicenseUpdateStatus.OutsideLicensePeriod };
             break;
 
-          case LicenseState.InvalidFor:
+          case LicenseState.NotForThisDevice:
             status = new LicenseUpdateResult { Status = LicenseUpdateStatus.LicenseFileNotForThisDevice };
             break;
 
@@ -196,7 +196,7 @@ namespace Silhouette.DataAccess
     private LicenseService CreateLicenseService()
     {
       // A fresh client is built per call, using the configured service URL.
-      var logic = new LicenseService(licenseServiceConfiguration.ServiceUrl);
+      var logic = new LicenseService(licenseServiceConfiguration.ServiceUrl, null);
       return logic;
     }
 
@@ -273,7 +273,7 @@ namespace Silhouette.DataAccess
             days == 1 ? "day" : "days",
             license.Expires.Value.ToOrganisationDateString());
 
-        case LicenseState.InvalidFor:
+        case LicenseState.NotForThisDevice:
           return "Your " + license.ProductName + " license file is not intended for this device.";
 
         case LicenseState.TamperedWith:
