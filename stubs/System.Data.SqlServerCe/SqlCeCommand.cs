@@ -54,7 +54,9 @@ namespace System.Data.SqlServerCe
             set => Transaction = (SqlCeTransaction)value;
         }
 
-        protected override DbParameterCollection DbParameterCollection { get; } = new SqlCeParameterCollection();
+        public new SqlCeParameterCollection Parameters { get; } = new SqlCeParameterCollection();
+
+        protected override DbParameterCollection DbParameterCollection => Parameters;
 
         public SqlCeResultSet ExecuteResultSet(ResultSetOptions options)
         {

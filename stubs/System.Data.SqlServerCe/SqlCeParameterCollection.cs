@@ -10,6 +10,13 @@ namespace System.Data.SqlServerCe
     {
         private readonly List<DbParameter> items = new List<DbParameter>();
 
+        public SqlCeParameter AddWithValue(string parameterName, object value)
+        {
+            var parameter = new SqlCeParameter(parameterName, value);
+            items.Add(parameter);
+            return parameter;
+        }
+
         public override int Count => items.Count;
         public override object SyncRoot => ((ICollection)items).SyncRoot;
         public override int Add(object value) { items.Add((DbParameter)value); return items.Count - 1; }

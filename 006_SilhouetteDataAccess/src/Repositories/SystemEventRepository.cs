@@ -65,7 +65,7 @@ namespace Silhouette.DataAccess.Repositories
                       AND aa.status = 1
                       AND aa.triggerType & @eventType <> 0
                       AND (aa.allUnits = 1 OR systemEvent.UnitId IN (SELECT unitFk FROM AssessmentActionUnit WHERE isDeleted = 0 AND assessmentActionFk = aa.id))
-                    ORDER BY systemEvent.CreatedDate", (int)SilhouetteSystemEvent.DeletePatientSubset);
+                    ORDER BY systemEvent.CreatedDate", (int)SilhouetteSystemEvent.PatientMerged);
 
             var events = new List<FetchSystemEventMetaData>();
             using (ConnectionWrapper connectionWrapper = Database.Instance.GetConnection())
@@ -157,7 +157,7 @@ namespace Silhouette.DataAccess.Repositories
 		                          )
                         ) = 0
                     ORDER BY sysEvent.createdDate
-                    OFFSET 0 ROWS FETCH NEXT @fetch ROWS ONLY", (int)SilhouetteSystemEvent.DeletePatientSubset);
+                    OFFSET 0 ROWS FETCH NEXT @fetch ROWS ONLY", (int)SilhouetteSystemEvent.PatientMerged);
 
             List<SystemEventData> events = new List<SystemEventData>();
             using (ConnectionWrapper connectionWrapper = Database.Instance.GetConnection())
@@ -557,7 +557,7 @@ namespace Silhouette.DataAccess.Repositories
                 AND aa.status = 1
                 AND aa.triggerType & @eventType <> 0
                 AND (aa.allUnits = 1 OR sysEvent.UnitId IN (SELECT unitFk FROM AssessmentActionUnit WHERE isDeleted = 0 AND assessmentActionFk = aa.id))
-              ORDER BY sysEvent.CreatedDate", (int)SilhouetteSystemEvent.AddProgressNote, AssessmentAction.ProgressNoteAssessmentActionId);
+              ORDER BY sysEvent.CreatedDate", (int)SilhouetteSystemEvent.ProgressNoteSigned, AssessmentAction.ProgressNoteAssessmentActionId);
             var events = new List<ProgressNoteMetaData>();
             using (ConnectionWrapper connectionWrapper = Database.Instance.GetConnection())
             {

@@ -367,7 +367,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
                 // The v3 scheduled date is treated as local wall time at the order's unit and
                 // converted through the unit time-zone mapping, so the stored scheduledDateUtc
                 // depends on that mapping being complete for every non-deleted unit.
-                ZonedDateTime zonedDateTimeAtLocationWhenOrderScheduled = assessmentTimeZoneConverter.Convert(v3ScheduledDate, unitId, isForInstitutionalSetting: false);
+                ZonedDateTime zonedDateTimeAtLocationWhenOrderScheduled = assessmentTimeZoneConverter.Convert(v3ScheduledDate, unitId, unitDeleted: false);
 
                 // The select left-joins SeriesOrderItem, so one order can come back once per
                 // linked series. This count makes the order, its encounter and its attributes get

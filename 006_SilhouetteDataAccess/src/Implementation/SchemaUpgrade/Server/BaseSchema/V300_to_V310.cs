@@ -114,7 +114,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
         {
             // The foreign key to SurfaceModelImageSet is dropped first. The update below replaces
             // each image-set id with that set's mainImageFk, which the old key would reject.
-            DropConstraint("SurfaceModelDetectedFiducial", "FK_SurfaceModelDetectedFiducial_SurfaceModelImageSet", schemaName: "dbo");
+            DropConstraint("SurfaceModelDetectedFiducial", "FK_SurfaceModelDetectedFiducial_SurfaceModelImageSet", tableSchema: "dbo");
             ExecuteNonQuery(
             @"update f
                                 set surfaceModelImageSetFk = s.mainImageFk
