@@ -8,9 +8,9 @@ namespace CefSharp
     {
         private static readonly object LockObject = new object();
 
-        public static bool IsInitialized { get; private set; }
+        private static bool IsInitialized { get; set; }
 
-        public static CefSettingsBase Settings { get; private set; }
+        private static CefSettingsBase Settings { get; set; }
 
         public static bool Initialize(CefSettingsBase settings)
         {

@@ -1,6 +1,6 @@
 // Stand-in for CefSharp.WinForms.ChromiumWebBrowser (package not served): a plain WinForms control that keeps the
 // address it is given. Each navigation goes to the request handler first; one it does not cancel becomes the
-// address and raises AddressChanged and the loading events. It renders nothing.
+// address. The life-span handler hears of the browser's creation. It renders nothing.
 using System;
 using System.Windows.Forms;
 
@@ -16,15 +16,9 @@ namespace CefSharp.WinForms
             InitialAddress = address;
         }
 
-        public event EventHandler<AddressChangedEventArgs> AddressChanged;
-
-        public event EventHandler<LoadingStateChangedEventArgs> LoadingStateChanged;
-
-        public event EventHandler<FrameLoadEndEventArgs> FrameLoadEnd;
-
         public string Address { get; private set; }
 
-        public bool IsBrowserInitialized { get; private set; }
+        private bool IsBrowserInitialized { get; set; }
 
         public IRequestHandler RequestHandler { get; set; }
 
@@ -50,7 +44,7 @@ namespace CefSharp.WinForms
             Navigate(url, false);
         }
 
-        public string Html { get; private set; }
+        private string Html { get; set; }
 
         public void Reload()
         {
@@ -82,15 +76,7 @@ namespace CefSharp.WinForms
                 return;
             }
 
-            LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(browser, true));
-            if (!string.Equals(Address, request.Url, StringComparison.Ordinal))
-            {
-                Address = request.Url;
-                AddressChanged?.Invoke(this, new AddressChangedEventArgs(browser, Address));
-            }
-
-            FrameLoadEnd?.Invoke(this, new FrameLoadEndEventArgs(browser, browser, 200));
-            LoadingStateChanged?.Invoke(this, new LoadingStateChangedEventArgs(browser, false));
+            Address = request.Url;
         }
     }
 }
