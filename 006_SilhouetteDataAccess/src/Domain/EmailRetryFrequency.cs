@@ -15,6 +15,8 @@ namespace Silhouette.DataAccess.Domain
         TwelveHours = 7,
         TwentyFourHours = 8,
         ThirtySixHours = 9,
-        FortyEight = 10
+        FortyEight = 10,
+        DoNotRetry = None,
+        FortyEightHours = FortyEight
     }
 }
