@@ -55,7 +55,7 @@ namespace Silhouette.DataAccess.Audit
         {
             // Filters are ignored so that the unit is still found for patients the current user
             // cannot see.
-            var patient = patientRepository.Get(patientId, ignoreFilters: true);
+            var patient = patientRepository.Get(patientId, includeDeleted: true);
             return patient?.UnitId;
         }
     }
