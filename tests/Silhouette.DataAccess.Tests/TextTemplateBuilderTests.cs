@@ -1,7 +1,4 @@
 using System;
-using System.Reflection;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using Silhouette.Common.Util;
 using Silhouette.DataAccess.AttributeData;
 using Silhouette.DataAccess.Measurements;
@@ -12,24 +9,6 @@ namespace Silhouette.DataAccess.Tests
 {
     public class TextTemplateBuilderTests
     {
-        /// <summary>
-        /// A dependency the builder holds but these cases never call: every call returns the default value.
-        /// </summary>
-        private sealed class Unused<T> : RealProxy
-        {
-            private Unused() : base(typeof(T)) { }
-
-            public static T Create() => (T)new Unused<T>().GetTransparentProxy();
-
-            public override IMessage Invoke(IMessage msg)
-            {
-                var call = (IMethodCallMessage)msg;
-                Type returnType = ((MethodInfo)call.MethodBase).ReturnType;
-                object value = returnType.IsValueType && returnType != typeof(void) ? Activator.CreateInstance(returnType) : null;
-                return new ReturnMessage(value, null, 0, call.LogicalCallContext, call);
-            }
-        }
-
         private static TextTemplateBuilder Builder() => new TextTemplateBuilder(
             Unused<IAssessmentTypeDataLoader>.Create(), Unused<IMeasurementCalculator>.Create(),
             Unused<IAssessmentRepository>.Create(), Unused<IPatientNoteRepository>.Create());
