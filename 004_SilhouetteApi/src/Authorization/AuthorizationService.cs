@@ -82,7 +82,7 @@ namespace Silhouette.Api.Authorization
 
             if (item == null) { return false; }
 
-            return item.AccessStatus == StaffUserPatientAccessStatus.Accepted;
+            return item.AccessStatus == StaffUserPatientAccessStatus.Granted;
         }
     }
 }
