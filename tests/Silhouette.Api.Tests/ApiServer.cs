@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Reflection;
 using System.Net.Http;
 using System.Security.Claims;
 using System.Threading;
@@ -39,6 +40,10 @@ namespace Silhouette.Api.Tests
 
         public ApiServer()
         {
+            // The API runs inside SilhouetteConnect.exe, which ApiSettings.IsConnect recognises by the
+            // entry assembly's name; under the test host that is set as the program would find it.
+            typeof(ApiSettings).GetField("IsConnectField", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new Lazy<bool>(() => true));
+
             Container = new WindsorContainer();
             Container.Kernel.Resolver.AddSubResolver(new CollectionResolver(Container.Kernel, allowEmptyCollections: true));
             Container.Install(new CameraApiInstaller(ApplicationType.Connect));
