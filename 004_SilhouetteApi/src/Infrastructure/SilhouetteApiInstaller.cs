@@ -80,14 +80,28 @@ namespace Silhouette.Api.Infrastructure
                     .WithService.DefaultInterfaces()
                     .LifestyleTransient());
 
-            // The data access: repositories and services of Silhouette.DataAccess by their
-            // matching interfaces.
+            // What the API is built on, each class by its matching interface: the data access
+            // (repositories, services, mappers; not the domain objects), the token service's data,
+            // the e-mail templates and the reports. As fallbacks, so that the program's own
+            // registrations (such as its IWoundLabeler) win.
             container.Register(
                 Classes
                     .FromAssemblyNamed("Silhouette.DataAccess")
-                    .Where(type => type.Name.EndsWith("Repository") || type.Name.EndsWith("Service"))
+                    .Where(type => type.Namespace == null || !type.Namespace.StartsWith("Silhouette.DataAccess.Domain"))
                     .WithService.DefaultInterfaces()
+                    .Configure(component => component.IsFallback())
                     .LifestyleTransient());
+
+            foreach (var assembly in new[] { "Silhouette.TokenService.DataAccess", "Silhouette.Email", "Silhouette.Reports" })
+            {
+                container.Register(
+                    Classes
+                        .FromAssemblyNamed(assembly)
+                        .Pick()
+                        .WithService.DefaultInterfaces()
+                        .Configure(component => component.IsFallback())
+                        .LifestyleTransient());
+            }
         }
     }
 }
