@@ -11,6 +11,8 @@ namespace Silhouette.Api.Tests
         private const string PasswordReset = "v4.0/sendemail/passwordreset";
         private const string StaffUser = "sub=6f1c2a4e-2b7d-4c55-9d7e-0c1f6b1a7e21";
 
+        private const string WoundBaselines = "v4.0/wound-baseline";
+
         private readonly ApiServer api;
 
         public AuthorizationTests(ApiServer api)
@@ -41,6 +43,23 @@ namespace Silhouette.Api.Tests
             var response = await api.Http.SendAsync(ApiServer.Request(HttpMethod.Post, PasswordReset, StaffUser, "scope=send_email"));
 
             Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        }
+
+        [Fact]
+        public async Task A_resource_is_not_given_to_an_anonymous_caller()
+        {
+            var response = await api.Http.SendAsync(ApiServer.Request(HttpMethod.Get, WoundBaselines + "?patientId=" + System.Guid.NewGuid()));
+
+            Assert.Equal(HttpStatusCode.Unauthorized, response.StatusCode);
+        }
+
+        [Fact]
+        public async Task A_malformed_resource_id_is_refused_with_400()
+        {
+            var response = await api.Http.SendAsync(ApiServer.Request(HttpMethod.Get, WoundBaselines + "?patientId=patient-7", StaffUser));
+
+            Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+            Assert.Contains("A resource identifier must be provided and be a valid guid", await response.Content.ReadAsStringAsync());
         }
     }
 }
