@@ -109,7 +109,7 @@ namespace Silhouette.Api.Admin.Role
         [Route("exportHome"), HttpGet]
         public async Task<HttpResponseMessage> GetHomeRolesCsv()
         {
-            return await GetCsv(UserType.Home);
+            return await GetCsv(UserType.HomeUser);
         }
 
         /// <summary>

@@ -171,7 +171,7 @@ namespace Silhouette.Api.Admin.Role
         /// </summary>
         private static void CheckHomeUserRights(RoleDto roleDto, List<OperationError> errors)
         {
-            if (roleDto.Type != UserType.Home)
+            if (roleDto.Type != UserType.HomeUser)
             {
                 return;
             }

@@ -212,7 +212,7 @@ namespace Silhouette.Api.Admin.User
             var userInfo = userRepository.GetUserInfo(user.StaffUserId);
             var roles = roleRepository.GetByUser(user.StaffUserId);
             
-            if (user.Type == UserType.Home)
+            if (user.Type == UserType.HomeUser)
             {
                 var homeUserRecord = new HomeUserRecordCsv
                 {
@@ -276,7 +276,7 @@ namespace Silhouette.Api.Admin.User
 
         private static void WriteCsvHeader(UserType userType, CsvWriter csvWriter)
         {
-            if (userType == UserType.Home)
+            if (userType == UserType.HomeUser)
             {
                 csvWriter.WriteHeader<HomeUserRecordCsv>();
             }
@@ -436,7 +436,7 @@ namespace Silhouette.Api.Admin.User
             }
 
             // Home user cannot have any medical credentials
-            if (existingUser.Type == UserType.Home)
+            if (existingUser.Type == UserType.HomeUser)
             {
                 return OperationResult<UserDto>.Error(OperationStatus.Unauthenticated,
                     new OperationError("Home user", $"User does not have rights to update the medical credentials."));

@@ -47,7 +47,7 @@ namespace Silhouette.Api.Admin.User
         /// </summary>
         public IReadOnlyList<OperationError> CanCreateHomeUser(HomeUserDto user)
         {
-            var errors = ValidateUserCreate(user, UserType.Home);
+            var errors = ValidateUserCreate(user, UserType.HomeUser);
             if (user == null)
             {
                 return errors;
@@ -232,13 +232,13 @@ namespace Silhouette.Api.Admin.User
             }
 
             // Home users must keep an email on update, matching the create rule.
-            if (existingUser.Type == UserType.Home && string.IsNullOrWhiteSpace(user.Email))
+            if (existingUser.Type == UserType.HomeUser && string.IsNullOrWhiteSpace(user.Email))
             {
                 return new List<OperationError>
                     {new OperationError(nameof(user.Email), "An email address is required.")};
             }
             
-            if (existingUser.Type == UserType.Home && user.MedicalCredentials != null)
+            if (existingUser.Type == UserType.HomeUser && user.MedicalCredentials != null)
             {
                 return new List<OperationError>
                     {new OperationError(nameof(user.MedicalCredentials), "Medical credentials cannot be added for home user.")};
@@ -263,7 +263,7 @@ namespace Silhouette.Api.Admin.User
                 return accessGroupsResults;
             
             // Permitted to edit role and access groups for Home Users
-            if (existingUser.Type == UserType.Home)
+            if (existingUser.Type == UserType.HomeUser)
             {
                 return Array.Empty<OperationError>();
             }
