@@ -32,7 +32,7 @@ namespace Silhouette.Reports.Tests
     /// One patient with one wound assessment, held in the in-memory database, and the services the report classes are
     /// built from.
     /// </summary>
-    internal sealed class ReportWorld : IDisposable
+    internal sealed partial class ReportWorld : IDisposable
     {
         public static readonly DateTimeZone Zone = DateTimeZoneProviders.Tzdb["Europe/London"];
 
@@ -111,16 +111,18 @@ namespace Silhouette.Reports.Tests
 
         public IPatientNoteRepository PatientNotes => Stub.Of<IPatientNoteRepository>(("GetByPatientAndAssessmentType", a => PatientNote.Load(new PatientNote_rowdata { patientFk = PatientRow.id, assessmentTypeVersionFk = VersionRow.id })));
 
-        public ReportNoteDataAccess Notes => new ReportNoteDataAccess(
+        public ReportNoteDataAccess Notes => NotesWith(Calculator);
+
+        public ReportNoteDataAccess NotesWith(IMeasurementCalculator calculator) => new ReportNoteDataAccess(
             Stub.Of<IPatientToPatientAttributeMapper>(("MapPatientToAttributes", a => new List<PatientAttribute_rowdata>())),
             Stub.Of<IWoundRepository>(),
             Stub.Of<IOrderRepository>(),
             Stub.Of<IEncounterRepository>(),
-            Calculator,
+            calculator,
             Stub.Of<IAssessmentRepository>(("GetAssessmentSignature", a => null), ("GetCurrentOrActivePatientNoteAssessmentTypeVersions", a => new List<AssessmentTypeVersion>())),
             Loader,
             Stub.Of<IAnatomyRepository>(),
-            Stub.Of<IAttributeExpressionMapper>(("Add", a => { ((Dictionary<string, object>)a[0])[((AttributeType)a[1]).VariableName] = a[2]; return null; })));
+            Stub.Of<IAttributeExpressionMapper>(("Add", a => { ((Dictionary<string, object>)a[0])[((AttributeType)a[1]).VariableName] = a[2]; return null; }), ("AddImageCapture", a => { ((Dictionary<string, object>)a[0])[((AttributeType)a[1]).VariableName] = a[2]; return null; })));
 
         public void Dispose() => Db.Dispose();
     }
