@@ -35,7 +35,7 @@ namespace Silhouette.Reports.SingleAssessment {
                 false,
                 false,
                 true,
-                RulerDrawMode.Horizontal,
+                RulerDrawMode.InRulerColour,
                 OrganisationSettings.Instance.ShowAxes);
 
             // An image that already matches ImageSize is returned as is, and the caller owns it.
