@@ -25,10 +25,12 @@ namespace sharpPDF.Fonts
         };
 
         private readonly string[] faces;
+        private readonly bool[] found;
 
-        private SystemFontResolver(string[] faces)
+        private SystemFontResolver(string[] faces, bool[] found)
         {
             this.faces = faces;
+            this.found = found;
         }
 
         internal static void Register()
@@ -42,14 +44,15 @@ namespace sharpPDF.Fonts
 
                 if (GlobalFontSettings.FontResolver == null)
                 {
-                    GlobalFontSettings.FontResolver = new SystemFontResolver(FindFaces());
+                    string[] faces = FindFaces(out bool[] found);
+                    GlobalFontSettings.FontResolver = new SystemFontResolver(faces, found);
                 }
 
                 registered = true;
             }
         }
 
-        private static string[] FindFaces()
+        private static string[] FindFaces(out bool[] found)
         {
             Dictionary<string, string> files = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             foreach (string dir in FontDirectories().Where(Directory.Exists))
@@ -68,7 +71,8 @@ namespace sharpPDF.Fonts
             {
                 if (files.TryGetValue(family[0], out string regular))
                 {
-                    // A missing style falls back to the regular face.
+                    // A missing style falls back to the regular face, made bold or slanted by PDFsharp.
+                    found = family.Select(f => files.ContainsKey(f)).ToArray();
                     return family.Select(f => files.TryGetValue(f, out string path) ? path : regular).ToArray();
                 }
             }
@@ -100,7 +104,12 @@ namespace sharpPDF.Fonts
         public FontResolverInfo ResolveTypeface(string familyName, bool isBold, bool isItalic)
         {
             int index = (isBold ? 1 : 0) + (isItalic ? 2 : 0);
-            return new FontResolverInfo("face" + index);
+            if (found[index])
+            {
+                return new FontResolverInfo("face" + index);
+            }
+
+            return new FontResolverInfo("face0", isBold, isItalic);
         }
 
         public byte[] GetFont(string faceName)
