@@ -28,7 +28,7 @@ namespace Silhouette.Connect.Authentication
 
             // Layout: 16 entropy bytes in reversed order, then the ciphertext. Reading reverses
             // them back.
-            this.secureStorageProvider.Write(entropy.Reverse().Concat(encryptedTokens).ToArray()); // Prefix the data with the entropy - it's not a secret
+            this.secureStorageProvider.Write(Enumerable.Reverse(entropy).Concat(encryptedTokens).ToArray()); // Prefix the data with the entropy - it's not a secret
         }
 
         public PersistedTokens ReadPersistedTokens()
