@@ -792,34 +792,34 @@ namespace Silhouette.Api.Patient
         public async Task<IOperationResult<Guid>> MergePatients(MergePatientRequest request)
         {
             using var transaction = new DatabaseTransaction();
-            var potentialReintegratedPatient = patientRepository.Get(request.PatientIdToMerge, ignoreMerged: false);
+            var potentialReintegratedPatient = patientRepository.Get(request.SourcePatientId, ignoreMerged: false);
 
             if (potentialReintegratedPatient == null)
             {
-                throw new KeyNotFoundException($"Patient does not exist with Id '{request.PatientIdToMerge}'");
+                throw new KeyNotFoundException($"Patient does not exist with Id '{request.SourcePatientId}'");
             }
 
             if (!potentialReintegratedPatient.IsMerged)
             {
-                throw new ArgumentException($"Cannot 'reintegrate' patientId {request.PatientIdToMerge} as they are not merged.");
+                throw new ArgumentException($"Cannot 'reintegrate' patientId {request.SourcePatientId} as they are not merged.");
             }
             // The target is loaded with ignoreMerged: true, while the patient being reintegrated
             // is loaded with ignoreMerged: false. That second load is needed because that patient
             // is expected to be merged.
-            var potentialReintegratingPatient = patientRepository.Get(request.PatientIdToMergeWith, ignoreMerged: true);
+            var potentialReintegratingPatient = patientRepository.Get(request.TargetPatientId, ignoreMerged: true);
             if (potentialReintegratingPatient == null)
             {
-                throw new KeyNotFoundException($"Patient does not exist with Id '{request.PatientIdToMergeWith}'");
+                throw new KeyNotFoundException($"Patient does not exist with Id '{request.TargetPatientId}'");
             }
             // A null mergedWithFk becomes Guid.Empty here. The request passes only when the merged
-            // patient points at exactly the patient named in PatientIdToMergeWith.
+            // patient points at exactly the patient named in TargetPatientId.
             if (potentialReintegratedPatient.mergedWithFk.GetValueOrDefault() != potentialReintegratingPatient.Id)
             {
-                throw new ArgumentException($"Cannot 'reintegrate' patientId {request.PatientIdToMerge} as they are not merged with to patientId {request.PatientIdToMergeWith}.");
+                throw new ArgumentException($"Cannot 'reintegrate' patientId {request.SourcePatientId} as they are not merged with to patientId {request.TargetPatientId}.");
             }
 
             potentialReintegratedPatient.mergedWithFk = null;
-            Log.Debug($"Unmerging/Reintegrating patient '{request.PatientIdToMerge}' and patient '{request.PatientIdToMergeWith}'");
+            Log.Debug($"Unmerging/Reintegrating patient '{request.SourcePatientId}' and patient '{request.TargetPatientId}'");
             // Clearing mergedWithFk is the whole reintegration. A concurrency failure is reported
             // as Conflict so the client can refresh and retry. Any other failed save becomes a
             // generic Error.
