@@ -48,7 +48,7 @@ namespace Silhouette.Api.Account
 
                 using var _ = new UserHistoryContext(
                     staffUser.Id,
-                    claimsPrincipalProvider.GetPrincipal().GetUser().Id.Value);
+                    claimsPrincipalProvider.CurrentClaimsPrincipal.GetStaffUserId().Value);
 
                 if (!staffUser.ActiveAccountExpired && !ValidateExistingPassword(staffUser, password.ExistingPassword))
                 {

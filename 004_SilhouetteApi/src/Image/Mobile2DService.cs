@@ -179,7 +179,7 @@ namespace Silhouette.Api.Image
                 if (newDefaultFiducialTypeId.HasValue)
                 {
                     // Try to set the user's default (preferred) fiducial type.
-                    var staffUser = staffUserRepository.Get(claimsPrincipalProvider.GetCurrentClaimsPrincipal().Identity.Name);
+                    var staffUser = staffUserRepository.Get(claimsPrincipalProvider.CurrentClaimsPrincipal.Identity.Name);
                     if (staffUser != null && newDefaultFiducialTypeId != staffUser.PreferredFiducialTypeId)
                     {
                         // Only the in-memory property is assigned here; nothing in this method
