@@ -8,6 +8,7 @@ namespace Silhouette.Api.StructureFromMotion
     {
         None,
         Connection,
-        Authentication
+        Authentication,
+        Credentials
     }
 }

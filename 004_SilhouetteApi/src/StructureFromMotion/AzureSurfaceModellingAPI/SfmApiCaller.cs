@@ -165,7 +165,7 @@ namespace Silhouette.Api.StructureFromMotion.AzureSurfaceModellingAPI
                 // A 401 from the identity service means the certificate was rejected; any other
                 // token failure is reported as a credentials problem.
                 var errorType = (e.InnerException as MsalServiceException)?.StatusCode == 401
-                    ? PingErrorType.Authorization
+                    ? PingErrorType.Authentication
                     : PingErrorType.Credentials;
                 Log.Error($"Error getting Azure token: {e.Message}, Ping error type: {errorType}");
                 return new PingResult()
