@@ -53,64 +53,64 @@ namespace Silhouette.DataAccess.Audit
 
             // Each metric type has to be paired with a calculator that accepts it; the login,
             // audit action and image helpers throw for any type they do not map.
-            AddIfRequired(UsageMetricType.UserLoginCountSilhouetteCentral, GetUserLoginCount);
-            AddIfRequired(UsageMetricType.UserLoginCountSilhouetteConnect, GetUserLoginCount);
-            AddIfRequired(UsageMetricType.UserLoginCountSilhouetteLite, GetUserLoginCount);
-            AddIfRequired(UsageMetricType.UserLoginCountSilhouetteLitePlus, GetUserLoginCount);
-            AddIfRequired(UsageMetricType.UserLoginCountSilhouetteMobile, GetUserLoginCount);
+            AddIfRequired(UsageMetricType.UserLoginsCentral, GetUserLoginCount);
+            AddIfRequired(UsageMetricType.UserLoginsConnect, GetUserLoginCount);
+            AddIfRequired(UsageMetricType.UserLoginsLite, GetUserLoginCount);
+            AddIfRequired(UsageMetricType.UserLoginsLitePlus, GetUserLoginCount);
+            AddIfRequired(UsageMetricType.UserLoginsSilhouetteMobile, GetUserLoginCount);
 
             // The type is passed on to the repository, which tells the three star variants apart.
-            AddIfRequired(UsageMetricType.AssessmentsWithImageTakenSilhouetteStandardStar, GetAssessmentsWithImagesCount);
-            AddIfRequired(UsageMetricType.AssessmentsWithImageTakenSilhouetteCentralStar, GetAssessmentsWithImagesCount);
-            AddIfRequired(UsageMetricType.AssessmentsWithImageTakenSilhouetteConnectStar, GetAssessmentsWithImagesCount);
+            AddIfRequired(UsageMetricType.AssessmentsWith3DImages, GetAssessmentsWithImagesCount);
+            AddIfRequired(UsageMetricType.AssessmentsWith2DImages, GetAssessmentsWithImagesCount);
+            AddIfRequired(UsageMetricType.AssessmentsWithReferenceImages, GetAssessmentsWithImagesCount);
 
-            AddIfRequired(UsageMetricType.AssessmentsWithImageTakenSilhouetteLitePlusStar, GetAssessmentsWithImagesCount);
+            AddIfRequired(UsageMetricType.AssessmentsWithNoImages, GetAssessmentsWithImagesCount);
 
-            AddIfRequired(UsageMetricType.Captures2DMobile, ObjectCount);
-            AddIfRequired(UsageMetricType.Captures2DMobileLite, ObjectCount);
-            AddIfRequired(UsageMetricType.Captures2DMobileLitePlus, ObjectCount);
-            AddIfRequired(UsageMetricType.Captures3DMobile, ObjectCount);
-            AddIfRequired(UsageMetricType.CapturesMobile3D, ObjectCount);
-            AddIfRequired(UsageMetricType.CapturesMobile2D, ObjectCount);
-            AddIfRequired(UsageMetricType.Captures2DDevice, ObjectCount);
-            AddIfRequired(UsageMetricType.Captures3DDevice, ObjectCount);
+            AddIfRequired(UsageMetricType.SilhouetteStarCaptures, ObjectCount);
+            AddIfRequired(UsageMetricType.LiteCaptures, ObjectCount);
+            AddIfRequired(UsageMetricType.LitePlusCaptures, ObjectCount);
+            AddIfRequired(UsageMetricType.SecureImageCaptures, ObjectCount);
+            AddIfRequired(UsageMetricType.SilhouetteCentral3DCaptures, ObjectCount);
+            AddIfRequired(UsageMetricType.SilhouetteCentral2DCaptures, ObjectCount);
+            AddIfRequired(UsageMetricType.Device2DCaptures, ObjectCount);
+            AddIfRequired(UsageMetricType.Device3DCaptures, ObjectCount);
             // Untraceable variants share an audit action with their base metric and differ only in
             // MetricImageType.Untraceable.
-            AddIfRequired(UsageMetricType.CapturesMobile2DWithUnTraceableImages, ObjectCountUntraceableImage);
-            AddIfRequired(UsageMetricType.CapturesMobile3DWithUnTraceableImages, ObjectCountUntraceableImage);
-            AddIfRequired(UsageMetricType.Captures2DMobileLitePlusWithUnTraceableImages, ObjectCountUntraceableImage);
-            AddIfRequired(UsageMetricType.Captures2DDeviceWithUnTraceableImages, ObjectCountUntraceableImage);
-            AddIfRequired(UsageMetricType.Captures3DDeviceWithUnTraceableImages, ObjectCountUntraceableImage);
-            AddIfRequired(UsageMetricType.AssessmentsCompleted, ObjectCount);
-            AddIfRequired(UsageMetricType.CapturesAssessmentReports, ObjectCount);
-            AddIfRequired(UsageMetricType.AssessmentsEmailed, ObjectCount);
-            AddIfRequired(UsageMetricType.WoundsTraced, ObjectCount);
+            AddIfRequired(UsageMetricType.UntraceableSilhouetteCentral2DCaptures, ObjectCountUntraceableImage);
+            AddIfRequired(UsageMetricType.UntraceableSilhouetteCentral3DCaptures, ObjectCountUntraceableImage);
+            AddIfRequired(UsageMetricType.UntraceableLitePlusCaptures, ObjectCountUntraceableImage);
+            AddIfRequired(UsageMetricType.UntraceableDevice2DCaptures, ObjectCountUntraceableImage);
+            AddIfRequired(UsageMetricType.UntraceableDevice3DCaptures, ObjectCountUntraceableImage);
+            AddIfRequired(UsageMetricType.AssessmentsCreated, ObjectCount);
+            AddIfRequired(UsageMetricType.AssessmentReportsGenerated, ObjectCount);
+            AddIfRequired(UsageMetricType.AssessmentEmailsQueued, ObjectCount);
+            AddIfRequired(UsageMetricType.ImagesTraced, ObjectCount);
 
             // User counts use the same audit actions as the object counts but count users instead,
             // through MetricKind.UserCount.
-            AddIfRequired(UsageMetricType.UsersAssessmentCompleted, UserCount);
-            AddIfRequired(UsageMetricType.UsersTraced, UserCount);
-            AddIfRequired(UsageMetricType.UsersCaptured2DMobile, UserCount);
-            AddIfRequired(UsageMetricType.UsersCaptured2DMobileLite, UserCount);
-            AddIfRequired(UsageMetricType.UsersCaptured2DMobileLitePlus, UserCount);
-            AddIfRequired(UsageMetricType.UsersCapturedMobile2D, UserCount);
-            AddIfRequired(UsageMetricType.UsersCapturedMobile3D, UserCount);
-            AddIfRequired(UsageMetricType.UsersCaptured2DDevice, UserCount);
-            AddIfRequired(UsageMetricType.UsersCaptured3DDevice, UserCount);
-            AddIfRequired(UsageMetricType.UsersCaptured3DMobile, UserCount);
-            AddIfRequired(UsageMetricType.UsersCapturedMobile2DWithUnTraceableImages, UserCountUntraceableImage);
-            AddIfRequired(UsageMetricType.UsersCapturedMobile3DWithUnTraceableImages, UserCountUntraceableImage);
-            AddIfRequired(UsageMetricType.UsersCaptured2DMobileLitePlusWithUnTraceableImages, UserCountUntraceableImage);
-            AddIfRequired(UsageMetricType.UsersCaptured2DDeviceWithUnTraceableImages, UserCountUntraceableImage);
-            AddIfRequired(UsageMetricType.UsersCaptured3DDeviceWithUnTraceableImages, UserCountUntraceableImage);
+            AddIfRequired(UsageMetricType.UsersWhoCreatedAnAssessment, UserCount);
+            AddIfRequired(UsageMetricType.UsersWhoTracedAnImage, UserCount);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedStarImage, UserCount);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedLiteImage, UserCount);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedLitePlusImage, UserCount);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedSilhouetteCentral2DImage, UserCount);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedSilhouetteCentral3DImage, UserCount);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedDevice2DImage, UserCount);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedDevice3DImage, UserCount);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedSecureImageImage, UserCount);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedUntraceableSilhouetteCentral2DImage, UserCountUntraceableImage);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedUntraceableSilhouetteCentral3DImage, UserCountUntraceableImage);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedUntraceableLitePlusImage, UserCountUntraceableImage);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedUntraceableDevice2DImage, UserCountUntraceableImage);
+            AddIfRequired(UsageMetricType.UsersWhoCapturedUntraceableDevice3DImage, UserCountUntraceableImage);
 
             // This does not pass the metric type, so the count depends only on the period.
-            AddIfRequired(UsageMetricType.AssessmentsWithFilesPlacedOnThem, GetAssessmentsWithFilesCount);
+            AddIfRequired(UsageMetricType.AssessmentsWithFiles, GetAssessmentsWithFilesCount);
 
-            AddIfRequired(UsageMetricType.AudioFileUploads, ObjectCount);
-            AddIfRequired(UsageMetricType.ImageFileUploads, ObjectCount);
-            AddIfRequired(UsageMetricType.PdfFileUploads, ObjectCount);
-            AddIfRequired(UsageMetricType.VideoFileUploads, ObjectCount);
+            AddIfRequired(UsageMetricType.AudioFileAttachments, ObjectCount);
+            AddIfRequired(UsageMetricType.ImageFileAttachments, ObjectCount);
+            AddIfRequired(UsageMetricType.PdfFileAttachments, ObjectCount);
+            AddIfRequired(UsageMetricType.VideoFileAttachments, ObjectCount);
 
             return metrics;
         }
@@ -149,19 +149,19 @@ namespace Silhouette.DataAccess.Audit
         {
             switch (metricType)
             {
-                case UsageMetricType.UserLoginCountSilhouetteCentral:
+                case UsageMetricType.UserLoginsCentral:
                     return "silhouette_central";
 
-                case UsageMetricType.UserLoginCountSilhouetteConnect:
+                case UsageMetricType.UserLoginsConnect:
                     return "silhouette_connect";
 
-                case UsageMetricType.UserLoginCountSilhouetteLite:
+                case UsageMetricType.UserLoginsLite:
                     return "silhouette_lite";
 
-                case UsageMetricType.UserLoginCountSilhouetteLitePlus:
+                case UsageMetricType.UserLoginsLitePlus:
                     return "silhouette_lite_plus";
 
-                case UsageMetricType.UserLoginCountSilhouetteMobile:
+                case UsageMetricType.UserLoginsSilhouetteMobile:
                     return "silhouette_mobile";
 
                 default:
@@ -207,59 +207,59 @@ namespace Silhouette.DataAccess.Audit
         {
             switch (metricType)
             {
-                case UsageMetricType.Captures2DMobile:
-                case UsageMetricType.UsersCaptured2DMobile:
+                case UsageMetricType.SilhouetteStarCaptures:
+                case UsageMetricType.UsersWhoCapturedStarImage:
                     return AuditAction.ImageCaptureStar;
-                case UsageMetricType.Captures2DMobileLite:
-                case UsageMetricType.UsersCaptured2DMobileLite:
+                case UsageMetricType.LiteCaptures:
+                case UsageMetricType.UsersWhoCapturedLiteImage:
                     return AuditAction.ImageCaptureLite;
-                case UsageMetricType.Captures2DMobileLitePlus:
-                case UsageMetricType.Captures2DMobileLitePlusWithUnTraceableImages:
-                case UsageMetricType.UsersCaptured2DMobileLitePlus:
-                case UsageMetricType.UsersCaptured2DMobileLitePlusWithUnTraceableImages:
+                case UsageMetricType.LitePlusCaptures:
+                case UsageMetricType.UntraceableLitePlusCaptures:
+                case UsageMetricType.UsersWhoCapturedLitePlusImage:
+                case UsageMetricType.UsersWhoCapturedUntraceableLitePlusImage:
                     return AuditAction.ImageCaptureLitePlus;
-                case UsageMetricType.Captures3DMobile:
-                case UsageMetricType.UsersCaptured3DMobile:
-                    // Captures3DMobile maps to ImageCaptureImage, not to ImageCaptureMobile3D,
-                    // which CapturesMobile3D uses.
+                case UsageMetricType.SecureImageCaptures:
+                case UsageMetricType.UsersWhoCapturedSecureImageImage:
+                    // SecureImageCaptures maps to ImageCaptureImage, not to ImageCaptureMobile3D,
+                    // which SilhouetteCentral3DCaptures uses.
                     return AuditAction.ImageCaptureImage;
-                case UsageMetricType.CapturesMobile3D:
-                case UsageMetricType.CapturesMobile3DWithUnTraceableImages:
-                case UsageMetricType.UsersCapturedMobile3D:
-                case UsageMetricType.UsersCapturedMobile3DWithUnTraceableImages:
+                case UsageMetricType.SilhouetteCentral3DCaptures:
+                case UsageMetricType.UntraceableSilhouetteCentral3DCaptures:
+                case UsageMetricType.UsersWhoCapturedSilhouetteCentral3DImage:
+                case UsageMetricType.UsersWhoCapturedUntraceableSilhouetteCentral3DImage:
                     return AuditAction.ImageCaptureMobile3D;
-                case UsageMetricType.CapturesMobile2D:
-                case UsageMetricType.CapturesMobile2DWithUnTraceableImages:
-                case UsageMetricType.UsersCapturedMobile2D:
-                case UsageMetricType.UsersCapturedMobile2DWithUnTraceableImages:
+                case UsageMetricType.SilhouetteCentral2DCaptures:
+                case UsageMetricType.UntraceableSilhouetteCentral2DCaptures:
+                case UsageMetricType.UsersWhoCapturedSilhouetteCentral2DImage:
+                case UsageMetricType.UsersWhoCapturedUntraceableSilhouetteCentral2DImage:
                     return AuditAction.ImageCaptureMobile2D;
-                case UsageMetricType.Captures2DDevice:
-                case UsageMetricType.Captures2DDeviceWithUnTraceableImages:
-                case UsageMetricType.UsersCaptured2DDevice:
-                case UsageMetricType.UsersCaptured2DDeviceWithUnTraceableImages:
+                case UsageMetricType.Device2DCaptures:
+                case UsageMetricType.UntraceableDevice2DCaptures:
+                case UsageMetricType.UsersWhoCapturedDevice2DImage:
+                case UsageMetricType.UsersWhoCapturedUntraceableDevice2DImage:
                     return AuditAction.ImageCaptureDevice2D;
-                case UsageMetricType.Captures3DDevice:
-                case UsageMetricType.Captures3DDeviceWithUnTraceableImages:
-                case UsageMetricType.UsersCaptured3DDevice:
-                case UsageMetricType.UsersCaptured3DDeviceWithUnTraceableImages:
+                case UsageMetricType.Device3DCaptures:
+                case UsageMetricType.UntraceableDevice3DCaptures:
+                case UsageMetricType.UsersWhoCapturedDevice3DImage:
+                case UsageMetricType.UsersWhoCapturedUntraceableDevice3DImage:
                     return AuditAction.ImageCaptureDevice3D;
-                case UsageMetricType.AssessmentsCompleted:
-                case UsageMetricType.UsersAssessmentCompleted:
+                case UsageMetricType.AssessmentsCreated:
+                case UsageMetricType.UsersWhoCreatedAnAssessment:
                     return AuditAction.CreateAssessment;
-                case UsageMetricType.CapturesAssessmentReports:
+                case UsageMetricType.AssessmentReportsGenerated:
                     return AuditAction.CreateAssessmentReport;
-                case UsageMetricType.AssessmentsEmailed:
+                case UsageMetricType.AssessmentEmailsQueued:
                     return AuditAction.AssessmentEmailQueued;
-                case UsageMetricType.WoundsTraced:
-                case UsageMetricType.UsersTraced:
+                case UsageMetricType.ImagesTraced:
+                case UsageMetricType.UsersWhoTracedAnImage:
                     return AuditAction.ImageTraced;
-                case UsageMetricType.AudioFileUploads:
+                case UsageMetricType.AudioFileAttachments:
                     return AuditAction.UploadAudioFile;
-                case UsageMetricType.ImageFileUploads:
+                case UsageMetricType.ImageFileAttachments:
                     return AuditAction.UploadImageFile;
-                case UsageMetricType.PdfFileUploads:
+                case UsageMetricType.PdfFileAttachments:
                     return AuditAction.UploadPdfFile;
-                case UsageMetricType.VideoFileUploads:
+                case UsageMetricType.VideoFileAttachments:
                     return AuditAction.UploadVideoFile;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(metricType), metricType, null);

@@ -122,7 +122,7 @@ namespace Silhouette.DataAccess.Domain
         {
             // This metric is answered by a single dedicated query and does not use the
             // include/exclude lists below.
-            if (metricType == UsageMetricType.LiteNoImageAssessmentLimit)
+            if (metricType == UsageMetricType.AssessmentsWithNoImages)
                 return Database.Instance.AuditLogAction.CountAssessmentsCreatedWithNoImages(startDate, endDate);
 
             // Order matters: every include set is unioned before any exclude set is subtracted,
@@ -159,7 +159,7 @@ namespace Silhouette.DataAccess.Domain
         {
             switch (metricType)
             {
-                case UsageMetricType.PremiumPlusImageAssessmentLimit:
+                case UsageMetricType.AssessmentsWith3DImages:
                     return new[]
                     {
                         new AssessmentsCreatedQueryData(AuditAction.ImageCaptureStar, MetricImageType.Traceable, true),
@@ -170,7 +170,7 @@ namespace Silhouette.DataAccess.Domain
                 // Includes 2D traceable captures, then subtracts any assessment that also has a 3D
                 // traceable capture, so an assessment counts toward this limit only when it has no
                 // 3D traceable capture.
-                case UsageMetricType.EssentialPlusImageAssessmentLimit:
+                case UsageMetricType.AssessmentsWith2DImages:
                     return new[]
                     {
                         new AssessmentsCreatedQueryData(AuditAction.ImageCaptureLitePlus, MetricImageType.Traceable, true),
@@ -185,7 +185,7 @@ namespace Silhouette.DataAccess.Domain
                 // and ImageCaptureImage. It then subtracts any assessment that also has a
                 // traceable capture from any source, so mixed assessments count under the
                 // traceable limits instead.
-                case UsageMetricType.EssentialPlusNoImageAssessmentLimit:
+                case UsageMetricType.AssessmentsWithReferenceImages:
                     return new[]
                     {
                         new AssessmentsCreatedQueryData(AuditAction.ImageCaptureLite, MetricImageType.All, true),

@@ -63,7 +63,7 @@ namespace Silhouette.DataAccess.Framework
                 string[] databaseTables = DatabaseCleanup.DeleteAllData(expressDbConnection);
                 migrationStopwatch.LogElapsedTime("Delete all data from SQL Express");
 
-                BulkCopyData(ceConnection, expressDbConnection, databaseTables.Reverse());
+                BulkCopyData(ceConnection, expressDbConnection, Enumerable.Reverse(databaseTables));
 
                 migrationStopwatch.LogElapsedTime("Copy data from SQL-CE to SQL Express");
             }

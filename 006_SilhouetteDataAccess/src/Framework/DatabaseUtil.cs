@@ -74,7 +74,7 @@ namespace Silhouette.DataAccess.Framework
             return list;
         }
 
-        public static IReadOnlyList<string> GetTableNames(IDbConnection connection)
+        public static IReadOnlyList<string> GetTableNames(this IDbConnection connection)
         {
             if (connection == null)
             {
@@ -148,7 +148,7 @@ namespace Silhouette.DataAccess.Framework
             }
         }
 
-        public static HashSet<Guid> GetPrimaryKeys(IDbConnection connection, string tableName)
+        public static HashSet<Guid> GetPrimaryKeys(this IDbConnection connection, string tableName)
         {
             if (connection == null)
             {

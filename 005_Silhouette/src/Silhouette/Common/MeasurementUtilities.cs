@@ -96,7 +96,7 @@ namespace Silhouette.Common
         /// <param name="roundToPresentationNumberOfDecimalPlaces">true if the result should be rounded to the
         /// number of decimal places that the destination should be presented at; false to get the exact result.</param>
         /// <returns>the new value with its unit type</returns>
-        public static double? ConvertUnits(double? value, MeasurementUnit unitFrom, MeasurementUnit unitTo, bool roundToPresentationNumberOfDecimalPlaces)
+        public static double? ConvertUnits(this double? value, MeasurementUnit unitFrom, MeasurementUnit unitTo, bool roundToPresentationNumberOfDecimalPlaces)
         {
             if (!MeasurementIsValid(value))
             {
