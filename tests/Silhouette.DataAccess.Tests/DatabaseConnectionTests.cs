@@ -1,0 +1,32 @@
+using System.Data.SqlClient;
+using System.IO;
+using Silhouette.DataAccess.Framework;
+using Xunit;
+
+namespace Silhouette.DataAccess.Tests
+{
+    /// <summary>
+    /// SQL Server can't be had here: the jobs are joined up to it and end in the connection error.
+    /// Port 1 on this machine refuses connections.
+    /// </summary>
+    public class DatabaseConnectionTests
+    {
+        private const string ConnectionString = "Data Source=127.0.0.1,1;Initial Catalog=Silhouette;User ID=test;Password=test;Connect Timeout=3;Pooling=false";
+
+        [Fact]
+        public void InitialiseClientDatabase_without_a_server_fails_to_connect_and_stays_uninitialised()
+        {
+            Assert.ThrowsAny<SqlException>(() =>
+                DatabaseInitialiser.InitialiseClientDatabase(ConnectionString, Path.GetTempPath(), Path.GetTempPath(), false));
+
+            Assert.False(DatabaseInitialiser.Initialised);
+        }
+
+        [Fact]
+        public void DatabaseUpgrader_NeedsUpgrade_without_a_server_fails_to_connect()
+        {
+            Assert.ThrowsAny<SqlException>(() =>
+                DatabaseUpgrader.NeedsUpgrade(ConnectionString, DatabaseUpgraderType.SilhouetteCentral));
+        }
+    }
+}
