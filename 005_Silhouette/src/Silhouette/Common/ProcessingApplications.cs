@@ -4,6 +4,7 @@ namespace Silhouette.Common
     public enum ProcessingApplications
     {
         None = 0,
+        ServerProcessor = 1,
         DicomClientTask = 2,
         HL7DispatcherTask = 3,
         AssessmentEmailAndReportGeneratorTask = 7,

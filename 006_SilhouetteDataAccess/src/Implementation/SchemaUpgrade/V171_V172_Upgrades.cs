@@ -215,7 +215,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             ctx.ExecuteNonQuery("ALTER TABLE Patient ALTER COLUMN firstName NVARCHAR(128) NULL");
             ctx.ExecuteNonQuery("ALTER TABLE Patient ALTER COLUMN lastName NVARCHAR(128) NULL");
 
-            ctx.ExecuteNonQuery(string.Format("INSERT INTO AssessmentType (id, name, description, type, orderIndex) VALUES ('{0}', 'Details', 'Patient Details', {1}, 0);", patientAssessmentTypeId, (int)AssessmentTypeSummary.AssessmentContextTypeSummary.PATIENT));
+            ctx.ExecuteNonQuery(string.Format("INSERT INTO AssessmentType (id, name, description, type, orderIndex) VALUES ('{0}', 'Details', 'Patient Details', {1}, 0);", patientAssessmentTypeId, (int)Domain.AssessmentType.Type.Patient));
 
             //Add the extra attribute sets for the patient data
             ctx.ExecuteNonQuery("INSERT INTO AttributeSet (id, name) VALUES ('32DFA864-1171-4BCD-95B3-B194102EA4C3', @heading)", new Dictionary<string, object> { { "@heading", GetDemographicsStringFromXml("DetailsGroupHeading", "Name", "Details") } });
@@ -227,26 +227,26 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             ctx.ExecuteNonQuery("INSERT INTO AttributeSetAssessmentType (id, attributeSetFk, assessmentTypeFk, orderIndex) VALUES ('983EEE81-4893-4317-B7F9-4AED994BE4EB', '7C266765-E651-4ABE-A4CA-817B4E71969A', '0B482D93-8013-4D78-A521-CBC2D8E8DED7', 2)");
 
             //Add the new attributeTypes from the patient table and the old attributesets
-            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 0, new System.Guid("0A2C24C3-2D4B-412E-AB9A-60428E6F8FFF"), "PatientId", "Patient ID", true, true, "details_patient_id", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2);
-            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 2, new System.Guid("7996E6FC-CB07-4472-999D-A02979EC3BE2"), "Unit", "Unit", true, true, "details_unit", (int)Silhouette.DataType.DataTypes.LOOKUP, 2);
-            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 2, new System.Guid("3D0AEF97-E856-47C4-A733-BA88E4DCDDAB"), "LastName", "Last Name", true, true, "details_last_name", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2, 128);
-            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 3, new System.Guid("0B532097-80AC-4918-BDAB-B40F51B16188"), "FirstName", "First Name", true, true, "details_first_name", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2, 128);
-            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 4, new System.Guid("5EEB1366-52A0-41A6-9BFB-555D560D9844"), "MiddleName", "Middle Name", false, true, "details_middle_name", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2, 128);
-            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 5, new System.Guid("602CD327-38B9-4B37-BC67-10D2AC8046EA"), "DateOfBirth", "Date of Birth", true, true, "details_date_of_birth", (int)Silhouette.DataType.DataTypes.DATE, 2);
-            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 6, new System.Guid("24166B5D-7130-4439-A8DE-BAFAAF31EE39"), "Gender", "Gender", true, true, "details_is_female", (int)Silhouette.DataType.DataTypes.MULTIPLE_CHOICE, 2);
+            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 0, new System.Guid("0A2C24C3-2D4B-412E-AB9A-60428E6F8FFF"), "PatientId", "Patient ID", true, true, "details_patient_id", (int)DataTypes.AttributeTypeDataType.Text, 2);
+            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 2, new System.Guid("7996E6FC-CB07-4472-999D-A02979EC3BE2"), "Unit", "Unit", true, true, "details_unit", (int)DataTypes.AttributeTypeDataType.SingleSelectList, 2);
+            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 2, new System.Guid("3D0AEF97-E856-47C4-A733-BA88E4DCDDAB"), "LastName", "Last Name", true, true, "details_last_name", (int)DataTypes.AttributeTypeDataType.Text, 2, 128);
+            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 3, new System.Guid("0B532097-80AC-4918-BDAB-B40F51B16188"), "FirstName", "First Name", true, true, "details_first_name", (int)DataTypes.AttributeTypeDataType.Text, 2, 128);
+            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 4, new System.Guid("5EEB1366-52A0-41A6-9BFB-555D560D9844"), "MiddleName", "Middle Name", false, true, "details_middle_name", (int)DataTypes.AttributeTypeDataType.Text, 2, 128);
+            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 5, new System.Guid("602CD327-38B9-4B37-BC67-10D2AC8046EA"), "DateOfBirth", "Date of Birth", true, true, "details_date_of_birth", (int)DataTypes.AttributeTypeDataType.Date, 2);
+            AddPatientDemographicNoteField(new System.Guid("32DFA864-1171-4BCD-95B3-B194102EA4C3"), 6, new System.Guid("24166B5D-7130-4439-A8DE-BAFAAF31EE39"), "Gender", "Gender", true, true, "details_is_female", (int)DataTypes.AttributeTypeDataType.MultiSelectList, 2);
             // The lookup rows hang off the Gender attribute type just inserted, so they must come
             // after it. orderIndex 0 and 1 set their display order.
             ctx.ExecuteNonQuery("INSERT INTO  AttributeLookup (id, attributeTypeFk, text, orderIndex) VALUES ('327D043F-98EE-4AD8-9AA5-BEE8440D2B9D', '24166B5D-7130-4439-A8DE-BAFAAF31EE39', 'Male', 0)");
             ctx.ExecuteNonQuery("INSERT INTO  AttributeLookup (id, attributeTypeFk, text, orderIndex)  VALUES ('A7906D0C-9424-4F3F-8083-31A7A02043E7', '24166B5D-7130-4439-A8DE-BAFAAF31EE39', 'Female', 1)");
-            AddPatientDemographicNoteField(new System.Guid("CAB5DE81-ED58-4646-8E70-45314A3E561F"), 0, new System.Guid("5B12B58F-3FAE-4A86-99A9-7E380850C155"), "StreetAddress", "Street", false, true, "address_street", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2, 255);
-            AddPatientDemographicNoteField(new System.Guid("CAB5DE81-ED58-4646-8E70-45314A3E561F"), 1, new System.Guid("3BF96B00-3DED-4280-976E-F055863DCF61"), "Suburb", "Suburb", false, true, "address_suburb", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2, 255);
-            AddPatientDemographicNoteField(new System.Guid("CAB5DE81-ED58-4646-8E70-45314A3E561F"), 2, new System.Guid("20B81185-B21C-4131-B511-C864404B1F7B"), "City", "City", false, true, "address_city", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2, 255);
-            AddPatientDemographicNoteField(new System.Guid("CAB5DE81-ED58-4646-8E70-45314A3E561F"), 3, new System.Guid("EFF5DF6F-E469-4F6C-AE6E-566217C850DE"), "State", "State", false, true, "address_state", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2, 255);
-            AddPatientDemographicNoteField(new System.Guid("CAB5DE81-ED58-4646-8E70-45314A3E561F"), 4, new System.Guid("71DB4E37-9A55-48C8-A465-F8F8B745300A"), "Postcode", "Postcode", false, true, "address_postcode", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2, 50);
-            AddPatientDemographicNoteField(new System.Guid("CAB5DE81-ED58-4646-8E70-45314A3E561F"), 4, new System.Guid("AF4CF6EA-4FFF-4B23-9B8D-D453EC66397B"), "Country", "Country", false, true, "address_country", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2, 255);
-            AddPatientDemographicNoteField(new System.Guid("7C266765-E651-4ABE-A4CA-817B4E71969A"), 0, new System.Guid("1A5CD84F-DAB5-48C9-88C7-10C5C505CA2D"), "HomePhone", "Home Phone", false, true, "contact_home_phone", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2, 50);
-            AddPatientDemographicNoteField(new System.Guid("7C266765-E651-4ABE-A4CA-817B4E71969A"), 1, new System.Guid("D4DD281F-6875-4EE7-81BA-B4B0F764CF38"), "MobilePhone", "Mobile Phone", false, true, "contact_mobile_phone", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2, 50);
-            AddPatientDemographicNoteField(new System.Guid("7C266765-E651-4ABE-A4CA-817B4E71969A"), 2, new System.Guid("ECFB8100-63B5-4507-86A9-031506619CFC"), "WorkPhone", "Work Phone", false, true, "contact_work_phone", (int)Silhouette.DataType.DataTypes.SINGLE_LINE, 2, 50);
+            AddPatientDemographicNoteField(new System.Guid("CAB5DE81-ED58-4646-8E70-45314A3E561F"), 0, new System.Guid("5B12B58F-3FAE-4A86-99A9-7E380850C155"), "StreetAddress", "Street", false, true, "address_street", (int)DataTypes.AttributeTypeDataType.Text, 2, 255);
+            AddPatientDemographicNoteField(new System.Guid("CAB5DE81-ED58-4646-8E70-45314A3E561F"), 1, new System.Guid("3BF96B00-3DED-4280-976E-F055863DCF61"), "Suburb", "Suburb", false, true, "address_suburb", (int)DataTypes.AttributeTypeDataType.Text, 2, 255);
+            AddPatientDemographicNoteField(new System.Guid("CAB5DE81-ED58-4646-8E70-45314A3E561F"), 2, new System.Guid("20B81185-B21C-4131-B511-C864404B1F7B"), "City", "City", false, true, "address_city", (int)DataTypes.AttributeTypeDataType.Text, 2, 255);
+            AddPatientDemographicNoteField(new System.Guid("CAB5DE81-ED58-4646-8E70-45314A3E561F"), 3, new System.Guid("EFF5DF6F-E469-4F6C-AE6E-566217C850DE"), "State", "State", false, true, "address_state", (int)DataTypes.AttributeTypeDataType.Text, 2, 255);
+            AddPatientDemographicNoteField(new System.Guid("CAB5DE81-ED58-4646-8E70-45314A3E561F"), 4, new System.Guid("71DB4E37-9A55-48C8-A465-F8F8B745300A"), "Postcode", "Postcode", false, true, "address_postcode", (int)DataTypes.AttributeTypeDataType.Text, 2, 50);
+            AddPatientDemographicNoteField(new System.Guid("CAB5DE81-ED58-4646-8E70-45314A3E561F"), 4, new System.Guid("AF4CF6EA-4FFF-4B23-9B8D-D453EC66397B"), "Country", "Country", false, true, "address_country", (int)DataTypes.AttributeTypeDataType.Text, 2, 255);
+            AddPatientDemographicNoteField(new System.Guid("7C266765-E651-4ABE-A4CA-817B4E71969A"), 0, new System.Guid("1A5CD84F-DAB5-48C9-88C7-10C5C505CA2D"), "HomePhone", "Home Phone", false, true, "contact_home_phone", (int)DataTypes.AttributeTypeDataType.Text, 2, 50);
+            AddPatientDemographicNoteField(new System.Guid("7C266765-E651-4ABE-A4CA-817B4E71969A"), 1, new System.Guid("D4DD281F-6875-4EE7-81BA-B4B0F764CF38"), "MobilePhone", "Mobile Phone", false, true, "contact_mobile_phone", (int)DataTypes.AttributeTypeDataType.Text, 2, 50);
+            AddPatientDemographicNoteField(new System.Guid("7C266765-E651-4ABE-A4CA-817B4E71969A"), 2, new System.Guid("ECFB8100-63B5-4507-86A9-031506619CFC"), "WorkPhone", "Work Phone", false, true, "contact_work_phone", (int)DataTypes.AttributeTypeDataType.Text, 2, 50);
         }
 
         /// <summary>
@@ -437,7 +437,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             {
                 // Remove duplicate GUID.  This GUID is used in live environments, but not in the default database.
                 ctx.ExecuteNonQuery("DELETE FROM AttributeType WHERE id = 'dc17d4dd-7ca6-129c-4905-266670e9d176';");
-                ctx.ExecuteNonQuery("INSERT INTO AttributeType (id, name, dataType, attributeSetFk, isRequired, isVisible, orderIndex, variableName) VALUES ('DB278D84-D117-4D3C-95EF-D32E6AABC623', 'Wound Images', " + (int)Silhouette.DataType.DataTypes.CMS_IMAGE + ", '0a60a192-ff74-34b2-44d8-5ec9b9bd93e1', 0, 1, 0, 'images_wound_images')");
+                ctx.ExecuteNonQuery("INSERT INTO AttributeType (id, name, dataType, attributeSetFk, isRequired, isVisible, orderIndex, variableName) VALUES ('DB278D84-D117-4D3C-95EF-D32E6AABC623', 'Wound Images', " + (int)DataTypes.AttributeTypeDataType.ImageCapture + ", '0a60a192-ff74-34b2-44d8-5ec9b9bd93e1', 0, 1, 0, 'images_wound_images')");
             }
         }
 
@@ -563,7 +563,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
                         "@description", name
                     },
                     {
-                        "@type", (int)AssessmentTypeSummary.AssessmentContextTypeSummary.PATIENT
+                        "@type", (int)Domain.AssessmentType.Type.Patient
                     },
                     {
                         "@orderIndex", 1
@@ -698,9 +698,9 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
 
         private void AddAssessmentTypesToTable()
         {
-            ctx.ExecuteNonQuery(string.Format("INSERT INTO AssessmentType (id, name, description, type) VALUES ('9e6f123e-9f1a-7e86-4073-63619b089ae8', 'Visit Assessment', 'Visit Assessment', {0});", (int)AssessmentTypeSummary.AssessmentContextTypeSummary.SERIES));
+            ctx.ExecuteNonQuery(string.Format("INSERT INTO AssessmentType (id, name, description, type) VALUES ('9e6f123e-9f1a-7e86-4073-63619b089ae8', 'Visit Assessment', 'Visit Assessment', {0});", (int)Domain.AssessmentType.Type.WoundState));
 
-            ctx.ExecuteNonQuery(string.Format("INSERT INTO AssessmentType (id, name, description, type) VALUES ('952a706d-aa8b-adbd-4e57-ef6ba5b20b65', 'Wound Assessment', 'Wound Assessment', {0});", (int)AssessmentTypeSummary.AssessmentContextTypeSummary.WOUND));
+            ctx.ExecuteNonQuery(string.Format("INSERT INTO AssessmentType (id, name, description, type) VALUES ('952a706d-aa8b-adbd-4e57-ef6ba5b20b65', 'Wound Assessment', 'Wound Assessment', {0});", (int)Domain.AssessmentType.Type.Wound));
         }
 
         /// <summary>
@@ -960,7 +960,7 @@ ADD [fieldWidth] [int] NOT NULL CONSTRAINT [DF_AttributeType_fieldWidth] DEFAULT
         "update AttributeType set fieldWidth=0 where id='A5C574B2-B741-491F-A59C-A30066D5B07E' and AttributeSetFk='061C6EC7-F58D-466C-83FF-F6408C741689'",
         "update AttributeType set fieldWidth=1 where AttributeSetFk='5F451A47-1A56-4C24-96C5-E1B38BE27459'", // Note
         "update AttributeType set fieldWidth=1 where AttributeSetFk='AE7BD7FA-C09D-4893-BE91-2AC8A411373D'", // Note
-        "update AttributeType set fieldWidth=0 where dataType="+ (int)Silhouette.DataType.DataTypes.MULTI_LINE+" and isMultiLine=1" // any standard multi-line (override any errors in config data)
+        "update AttributeType set fieldWidth=0 where dataType="+ (int)DataTypes.AttributeTypeDataType.Text+" and isMultiLine=1" // any standard multi-line (override any errors in config data)
             };
 
             fieldWidthQueries.ForEach(s => ctx.ExecuteQuery(s));

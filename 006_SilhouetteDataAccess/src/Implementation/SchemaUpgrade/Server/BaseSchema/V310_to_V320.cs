@@ -625,13 +625,13 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
       var update2D = string.Format(
         @"UPDATE dbo.ImageFormat SET [description] = '{0}' WHERE format = {1}",
         "SilhouetteCentral 2D",
-        (int) ImageFormat.ScaledImage);
+        (int) ImageType.ScaledImage);
       ExecuteNonQuery(update2D);
 
       var update3D = string.Format(
         @"UPDATE dbo.ImageFormat SET [description] = '{0}' WHERE format = {1}",
         "SilhouetteCentral 3D",
-        (int) ImageFormat.StructureFromMotion);
+        (int) ImageType.Central3D);
       ExecuteNonQuery(update3D);
     }
 
@@ -651,14 +651,14 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
       Dictionary<string, object> arguments2D = new Dictionary<string, object>
                                                  {
                                                    {"id", device2DFormatId},
-                                                   {"format", (int) ImageFormat.ScaledDevice2DImage},
+                                                   {"format", (int) ImageType.Device2D},
                                                    {"description", "Device 2D"}
                                                  };
 
       var arguments3D = new Dictionary<string, object>
                           {
                             {"id", device3DFormatId},
-                            {"format", (int) ImageFormat.Device3DMesh},
+                            {"format", (int) ImageType.Device3D},
                             {"description", "Device 3D"}
                           };
 
@@ -787,23 +787,23 @@ VALUES ( @id, @format, 1, 0, 0, @description )";
         // the attribute set type directly.
         if (assessmentTypeId == WoundStateAssessmentTypeId)
         {
-          ExecuteNonQuery(string.Format("update AttributeSet set type = {0} where id = '{1}'", (int)AttributeSetType.WoundStateVisit, assessmentSetId));
+          ExecuteNonQuery(string.Format("update AttributeSet set type = {0} where id = '{1}'", (int)Domain.AttributeSetType.WoundState, assessmentSetId));
           continue;
         }
         if (assessmentTypeId == OrderAssessmentTypeId)
         {
-          ExecuteNonQuery(string.Format("update AttributeSet set type = {0} where id = '{1}'", (int)AttributeSetType.Order, assessmentSetId));
+          ExecuteNonQuery(string.Format("update AttributeSet set type = {0} where id = '{1}'", (int)Domain.AttributeSetType.Order, assessmentSetId));
           continue;
         }
         if (assessmentTypeId == EncounterAssessmentTypeId)
         {
-          ExecuteNonQuery(string.Format("update AttributeSet set type = {0} where id = '{1}'", (int)AttributeSetType.Encounter, assessmentSetId));
+          ExecuteNonQuery(string.Format("update AttributeSet set type = {0} where id = '{1}'", (int)Domain.AttributeSetType.Encounter, assessmentSetId));
           continue;
         }
 
         // Values up to Time map one to one onto AttributeSetType. The shared set identified by
         // that key is left for the fixed-type branches.
-        if (assessmentTypeType <= (int)AssessmentTypeType.Time)
+        if (assessmentTypeType <= (int)Domain.AssessmentType.Type.WoundState)
         {
           //attribute sets with id '31FD9717-B264-A8D5-9B0D-1B31007BAD98' can be linked to multiple assessment types
           //make sure we only update these attribute sets to where an order/encounter is not linked
@@ -1532,7 +1532,7 @@ VALUES ( @id, @format, 1, 0, 0, @description )";
       var attributeSetRow = rows[0];
       var newAttributeSetId = CreateNewId(activeAttributeSetId, cloneType);
       SetColumnValue("id", columns, attributeSetRow, newAttributeSetId);
-      var versionType = cloneType == CloneType.Draft ? (int) IndustryStandardVersionType.Draft : (int) IndustryStandardVersionType.CurrentSchema;
+      var versionType = cloneType == CloneType.Draft ? (int) Domain.AttributeSetVersionType.DraftNotModified : (int) Domain.AttributeSetVersionType.Published;
       SetColumnValue("versionType", columns, attributeSetRow, versionType);
 
       InsertRow("AttributeSet", columns, attributeSetRow);

@@ -427,7 +427,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
                     new Dictionary<string, object>
                     {
                         { "@attributeTypeId", id },
-                        { "@datatype", isMultiLookup ? (int)DataType.MultiLookup : (int)DataType.SingleLookup }
+                        { "@datatype", isMultiLookup ? (int)DataTypes.AttributeTypeDataType.MultiSelectList : (int)DataTypes.AttributeTypeDataType.SingleSelectList }
                     });
             }
 
@@ -695,7 +695,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
                         {
                             { "@id", HelperMethods.GeneratePseudoGuid(log[0].ToString()) },
                             { "@auditLogFk", (Guid)log[0] },
-                            { "@processingApplication", (int)Application.ServerProcessor }
+                            { "@processingApplication", (int)ProcessingApplications.ServerProcessor }
                         });
             }
         }
