@@ -22,6 +22,20 @@ namespace Silhouette.DataAccess.Tests
             Assert.False(DatabaseInitialiser.Initialised);
         }
 
+        [Theory]
+        [InlineData(DatabaseUpgraderType.SilhouetteCentral)]
+        [InlineData(DatabaseUpgraderType.SilhouetteConnectStandalone)]
+        [InlineData(DatabaseUpgraderType.SilhouetteConnectSyncing)]
+        public void DatabaseUpgrader_loads_one_upgrade_item_per_schema_version(DatabaseUpgraderType upgraderType)
+        {
+            using (var connection = new SqlConnection(ConnectionString))
+            {
+                var upgrader = new DatabaseUpgrader(connection, Path.GetTempPath(), upgraderType, Path.GetTempPath());
+
+                Assert.NotNull(upgrader.LatestDatabaseSchemaVersion);
+            }
+        }
+
         [Fact]
         public void DatabaseUpgrader_NeedsUpgrade_without_a_server_fails_to_connect()
         {

@@ -73,7 +73,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
         CreateTimelineSummaryForLowerLimbAssessment();
         CreateTimelineSummaryForVisitAssessment();
         CreateTimelineSummaryForWoundAssessment();
-        if (UpgradeType == DatabaseUpgradeType.Upgrade)
+        if (UpgradeType == DatabaseUpgraderType.SilhouetteCentral)
         {
           CreateTimelineSummaryForHomeWoundAssessment();
           CreateTimelineSummaryForSilhouetteLiteAssessment();
