@@ -42,5 +42,16 @@ namespace Silhouette.DataAccess.Tests
             Assert.ThrowsAny<SqlException>(() =>
                 DatabaseUpgrader.NeedsUpgrade(ConnectionString, DatabaseUpgraderType.SilhouetteCentral));
         }
+
+        [Fact]
+        public void ClientDatabaseMaintenance_reports_an_unreachable_instance_as_not_connectable()
+        {
+            var maintenance = new ClientDatabaseMaintenance(ConnectionString, Path.GetTempPath());
+
+            Assert.Equal("Silhouette", maintenance.DatabaseName);
+            Assert.False(maintenance.SqlInstanceIsConnectable());
+            Assert.Equal(string.Empty, maintenance.SqlServerInstanceVersion());
+            Assert.Throws<System.ArgumentException>(() => new ClientDatabaseMaintenance(ConnectionString.Replace("Initial Catalog=Silhouette", "Initial Catalog=master"), Path.GetTempPath()));
+        }
     }
 }
