@@ -179,7 +179,7 @@ namespace Silhouette.Api.Image
                 if (newDefaultFiducialTypeId.HasValue)
                 {
                     // Try to set the user's default (preferred) fiducial type.
-                    var staffUser = staffUserRepository.Get(claimsPrincipalProvider.CurrentClaimsPrincipal.Identity.Name);
+                    var staffUser = staffUserRepository.GetLocalUser(claimsPrincipalProvider.CurrentClaimsPrincipal.Identity.Name);
                     if (staffUser != null && newDefaultFiducialTypeId != staffUser.PreferredFiducialTypeId)
                     {
                         // Only the in-memory property is assigned here; nothing in this method
@@ -248,7 +248,7 @@ namespace Silhouette.Api.Image
 
             if (imageData.ImageCaptureId != null)
             {
-                var imageCapture = imageCaptureRepository.Get(imageData.ImageCaptureId.Value, forUpdate: false);
+                var imageCapture = imageCaptureRepository.Get(imageData.ImageCaptureId.Value);
 
                 if (imageCapture != null)
                 {
