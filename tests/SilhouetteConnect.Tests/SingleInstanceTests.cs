@@ -1,4 +1,3 @@
-// Pending: needs 005's Silhouette.Common.Util.DirectoryUtil (SingleApplicationInstanceVerifier logs through Log, which uses DirectoryManager). Rename to .cs when it lands; it passes with it.
 using Silhouette.Connect.Infrastructure;
 using Xunit;
 
