@@ -30,7 +30,7 @@ namespace Silhouette.Connect.Sync.Old
                 // The first pass sends retry as false, and later passes send true only after the
                 // user chose Retry. A RetryDataMissing repeat passes false because
                 // HandleSyncResult leaves retry false for that result.
-                result = parent.Shell.ShowLightbox(new SyncView(patientIds, downloadRemovedPatients, retry), LightboxStyle.Task);
+                result = parent.Shell.ShowLightbox<SyncResult>(new SyncView(patientIds, downloadRemovedPatients, retry), LightboxStyle.Task);
                 retry = HandleSyncResult(result);
             }
             while (retry || result.SyncStepResult == SyncStepResult.RetryDataMissing);

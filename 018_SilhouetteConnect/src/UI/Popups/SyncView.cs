@@ -6,11 +6,7 @@ using Silhouette.Connect.Sync;
 using Silhouette.Connect.UI.Views;
 using Castle.MicroKernel.Lifestyle;
 using Silhouette.Connect.Properties;
-using Silhouette.Gs1Barcode.Fhir;
-using Silhouette.Shared.Fhir;
 using Silhouette.Shared.Security;
-using Silhouette.Reports.Points;
-using Silhouette.Reports.Summaries;
 
 namespace Silhouette.Connect.UI.Popups
 {
@@ -76,7 +72,7 @@ namespace Silhouette.Connect.UI.Popups
                 }
 
                 var result = await synchronisationService.Synchronise(progressReporter, patientIds, downloadRemovedPatients);
-                if (result.SyncStepResult == SyncStepResult.Successful)
+                if (result.SyncStepResult == SyncStepResult.Succeeded)
                 {
                     // Reset attribute type cache so eConnect changes to the Note Types that may have been
                     // downloaded by sync get picked up
