@@ -273,8 +273,8 @@ namespace Silhouette.Connect
 				{
 					// The anonymous property names must match the constructor parameter names for
 					// Windsor to pass them.
-					StartupView startupView = WindsorContainer.Resolve<StartupView>(new { forceModeSelection = runMode == RunMode.Setup });
-					mainForm = WindsorContainer.Resolve<ShellForm>(new { initialView = startupView });
+					StartupView startupView = WindsorContainer.Resolve<StartupView>(Castle.MicroKernel.Arguments.FromProperties(new { forceModeSelection = runMode == RunMode.Setup }));
+					mainForm = WindsorContainer.Resolve<ShellForm>(Castle.MicroKernel.Arguments.FromProperties(new { initialView = startupView }));
 
 					Application.Run(mainForm);
 				}

@@ -191,7 +191,7 @@ namespace Silhouette.Connect.UI.Components
                 return (bool)parent.Invoke(new Func<bool>(() => ((IAsyncProcessProgressMonitor)this).ShowErrorPrompt(title, message)));
             }
 
-            return Components.FormExtensions.QuestionPromptMessageBox(parent, message, title, "Yes", "No");
+            return FormExtensions.QuestionPromptMessageBox(parent, message, title, "Yes", "No");
         }
 
         void IAsyncProcessProgressMonitor.ShowErrorMessage(string title, string message)
@@ -201,7 +201,7 @@ namespace Silhouette.Connect.UI.Components
                 parent.Invoke(new Action(() => ((IAsyncProcessProgressMonitor)this).ShowErrorMessage(title, message)));
                 return;
             }
-            Components.FormExtensions.ErrorMessageBox(parent, message, title);
+            FormExtensions.ErrorMessageBox(parent, message, title);
         }
 #endregion
 
