@@ -121,7 +121,7 @@ namespace Silhouette.Connect.UI.Views.ApplicationStartup
             }
 
             // Disable the Save button until a valid option is selected
-            this.btnSave.Style = this.selectedOption != null ? ButtonStyle.Blue : ButtonStyle.DisabledBlue;
+            this.btnSave.Style = this.selectedOption != null ? ButtonStyle.Blue : ButtonStyle.Disabled;
 
             // Make sure all error indicators and tooltip text are being updated
             this.ValidateSyncUrl();
@@ -179,7 +179,7 @@ namespace Silhouette.Connect.UI.Views.ApplicationStartup
             }
 
             // Standalone and DeleteData carry no server or proxy address.
-            var result = new ModeSelectionResult(this.selectedOption.Value, syncUrl: null, syncProxyUrl: null);
+            var result = new ModeSelectionResult(this.selectedOption.Value, syncUrl: null, proxyUrl: null);
             this.SaveResult(result);
         }
 
