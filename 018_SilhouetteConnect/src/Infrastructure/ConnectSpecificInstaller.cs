@@ -343,7 +343,7 @@ namespace Silhouette.Connect.Infrastructure
 
             container.Register(
                 Component.For<IWindowsIdentityProvider>()
-                    .ImplementedBy<Authentication.Standalone.WindowsIdentityProvider>());
+                    .ImplementedBy<WindowsIdentityProvider>());
 
             // Two components implement IAuthenticationManager. Windsor returns the first
             // registered unless the AuthenticationManagerSelector added below picks the other.
@@ -362,7 +362,7 @@ namespace Silhouette.Connect.Infrastructure
                     .AsFactory());
 
             container.Register(Component.For<IAuthorizationUpdateHandler>()
-                .ImplementedBy<AuthorizationUpdateHandler>()
+                .ImplementedBy<NoAuthorizationUpdatesHandler>()
                 .LifestyleSingleton());
 
             // Handler selectors are consulted at resolve time, so this applies to every
