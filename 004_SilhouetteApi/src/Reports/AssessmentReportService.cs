@@ -63,7 +63,7 @@ namespace Silhouette.Api.Reports
 
             // Only successful exports are audited, and the audit is recorded under the
             // assessment's patient. Failed creation returns before this point.
-            this.auditService.RecordAuditAction(AuditAction.ReportPdfExportSuccess, series.Id, AuditActionUnit.ForPatient(series.PatientId));
+            this.auditService.RecordAuditAction(AuditAction.CreateAssessmentReport, series.Id, AuditActionUnit.ForPatient(series.PatientId));
 
             Log.InfoFormat("Wound Assessment Report {0} Generated for assessment {1}", result.FileName, series.Id);
 

@@ -113,7 +113,7 @@ namespace Silhouette.Api.Admin.Configuration
 
         [HttpPut]
         [Route("mobile3d")]
-        [AuthorizeSilhouetteRights(OrganizationRights.EditSettings)]
+        [AuthorizeSilhouetteRights(OrganizationRights.ManageSettings)]
         [ResponseType(typeof(Mobile3DConfiguration))]
         public IHttpActionResult PutMobile3DConfiguration([FromBody] Mobile3DConfiguration configuration)
         {
@@ -142,14 +142,14 @@ namespace Silhouette.Api.Admin.Configuration
         }
         
         /// <summary>
-        /// Requires both the EditSettings right and the SilhouetteCentral 3D licence. The
+        /// Requires both the ManageSettings right and the 3D imaging licence. The
         /// certificate is issued for the ClientId already stored in the 3D configuration, not for
         /// one sent in the request.
         /// </summary>
         [HttpPost]
         [Route("mobile3d/certificate")]
-        [AuthorizeSilhouetteRights(OrganizationRights.EditSettings)]
-        [AuthorizeLicensedResource(LicensedFeature.SilhouetteCentral3D)]
+        [AuthorizeSilhouetteRights(OrganizationRights.ManageSettings)]
+        [AuthorizeLicensedResource(LicensedFeature.Imaging3D)]
         public IHttpActionResult GenerateAuthenticationCertificate()
         {
             var configResult = configurationService.GetMobile3DConfiguration();
@@ -168,8 +168,8 @@ namespace Silhouette.Api.Admin.Configuration
         
         [HttpGet]
         [Route("mobile3d/certificate/{id:guid}")]
-        [AuthorizeSilhouetteRights(OrganizationRights.EditSettings)]
-        [AuthorizeLicensedResource(LicensedFeature.SilhouetteCentral3D)]
+        [AuthorizeSilhouetteRights(OrganizationRights.ManageSettings)]
+        [AuthorizeLicensedResource(LicensedFeature.Imaging3D)]
         public HttpResponseMessage GetAuthenticationCertificate(Guid id)
         {
             var t = authenticationCertificateService.GetCertificateData(id);
@@ -193,7 +193,7 @@ namespace Silhouette.Api.Admin.Configuration
         /// </summary>
         [HttpPut]
         [Route("")]
-        [AuthorizeSilhouetteRights(OrganizationRights.EditSettings)]
+        [AuthorizeSilhouetteRights(OrganizationRights.ManageSettings)]
         [ResponseType(typeof(IList<ConfigurationDto>))]
         public IHttpActionResult Put([FromBody] ConfigurationDto configuration)
         {
@@ -214,7 +214,7 @@ namespace Silhouette.Api.Admin.Configuration
         /// </summary>
         [HttpPut]
         [Route("reset-integration-engine-secret")]
-        [AuthorizeSilhouetteRights(OrganizationRights.EditSettings)]
+        [AuthorizeSilhouetteRights(OrganizationRights.ManageSettings)]
         [ResponseType(typeof(string))]
         public IHttpActionResult Put()
         {
