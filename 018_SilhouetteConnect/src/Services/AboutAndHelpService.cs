@@ -9,7 +9,6 @@ namespace Silhouette.Connect.Services
     using System.Text;
     using RazorEngine.Templating;
     using Silhouette.Api.Admin.Configuration;
-    using Silhouette.Api.Admin.Configuration.EntityConfiguration;
     using Silhouette.Common;
     using Silhouette.Common.OperationHandling;
     using Silhouette.Common.Settings;
