@@ -1,4 +1,3 @@
-// Pending: needs SDR from 012 (IStar1CentralNetwork, Star1CentralNetwork). Rename to .cs when it lands; it passes with it.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,3 @@
-// Pending: needs SDR_RawTexture and Frame from 012. Rename to .cs when they land.
 using System.IO;
 using Silhouette.Processing.ScanDataRecord;
 

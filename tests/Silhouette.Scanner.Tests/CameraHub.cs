@@ -1,4 +1,3 @@
-// Pending: the camera hub of part 010 for SignalRConnectionTests; needs the test project's ProjectReferences to 010_SilhouetteM2Api, stubs/Microsoft.Owin.Hosting and stubs/System.Web.Http.Owin. Rename to .cs with SignalRConnectionTests.
 using System;
 using System.Collections.Generic;
 using System.Net;

@@ -1,4 +1,3 @@
-// Pending: needs SDR and CalibrationRecord from 012 (ISilhouetteScanner, Star1CableScanner, ConnectionManager). Rename to .cs when they land; it passes with them.
 using System;
 using System.Collections.Generic;
 using System.Linq;

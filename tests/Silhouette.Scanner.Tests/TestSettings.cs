@@ -1,4 +1,3 @@
-// Pending: used by the pending tests. Rename to .cs with them.
 using System.Collections.Generic;
 using Galtetec.Scanner;
 

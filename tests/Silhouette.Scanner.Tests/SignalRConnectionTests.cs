@@ -1,4 +1,3 @@
-// Pending: needs SDR from 012 (ISilhouetteScanner, SignalRConnection) and, in the test project, ProjectReferences to 010_SilhouetteM2Api and stubs Microsoft.Owin.Hosting and System.Web.Http.Owin (see CameraHub). Rename to .cs when it lands; it passes with them.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

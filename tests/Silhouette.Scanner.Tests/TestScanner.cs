@@ -1,4 +1,3 @@
-// Pending: needs SDR from 012 (ISilhouetteScanner). Rename to .cs when it lands.
 using System;
 using System.Drawing;
 using System.Windows.Forms;
