@@ -55,5 +55,18 @@ namespace Silhouette.Shared.Util
             char[] invalid = Path.GetInvalidFileNameChars();
             return new string(text.Select(c => invalid.Contains(c) ? '_' : c).ToArray());
         }
+
+        /// <summary>
+        /// Cuts text longer than maxLength so that, with the suffix added, it is maxLength long.
+        /// </summary>
+        public static string TruncateWithSuffix(string text, int maxLength, string suffix)
+        {
+            if (text == null || text.Length <= maxLength)
+            {
+                return text;
+            }
+
+            return text.Substring(0, maxLength - suffix.Length) + suffix;
+        }
     }
 }
