@@ -186,7 +186,8 @@ namespace Silhouette.DataAccess
         {
             None = 0,
             Argon = 1,
-            MachineLearningOutlining = 2
+            MachineLearningOutlining = 2,
+            Simple = 3
         }
 
         /// <summary>
@@ -196,6 +197,50 @@ namespace Silhouette.DataAccess
         {
             None = 0,
             Basic = 1
+        }
+
+        /// <summary>
+        /// The names the admin configuration service reads settings under: the keys above, some
+        /// under a second name.
+        /// </summary>
+        public class ConfigurationName : ConfigurationConstants
+        {
+            public const string AboutShowDatabaseVersion = ShowDatabaseVersionEnabled;
+            public const string AllowCapturesFromNonMobileBrowsers = MobileCaptureAllowNonMobileBrowsers;
+            public const string AllowExternalUsersSignNotes = ESignatureAllowExternalUsers;
+            public const string AlwaysDownloadBaselineImages = SyncImageLimitBaselineImages;
+            public const string DaysForDownloadNonPinnedPatientImages = SyncImageLimitDaysForNonPinnedPatients;
+            public const string DaysForDownloadPinnedPatientImages = SyncImageLimitDaysForPinnedPatients;
+            public const string DownloadImagesForInactiveWounds = SyncImageLimitInactiveWounds;
+            public const string ExternalUsersSignNotesInfoDescription = ESignatureInfoDescription;
+            public const string ExternalUsersSignNotesInfoTitle = ESignatureInfoTitle;
+            public const string ImageSdrClientMinPixels = ImageSdrClientResizeMinSize;
+            public const string ImageSdrPerformClientResize = ImageSdrClientResize;
+            public const string LoginCentralIdleSessionTimeoutMinutes = CentralIdleSessionTimeoutMinutes;
+            public const string LoginConnectMaximumOfflineTime = SilhouetteConnectMaximumOfflineTime;
+            public const string LoginProductIdentification = LoginScreenProductIdentification;
+            public const string Mobile2DFiducialDetectionLimitUvMax = Mobile2DFiducialDetectionLimitUVMax;
+            public const string Mobile2DFiducialDetectionLimitUvMin = Mobile2DFiducialDetectionLimitUVMin;
+            public const string Mobile2DUploadImageResizeClientSizeThreshold = Mobile2DUploadResizeClientSizeThreshold;
+            public const string Mobile2DUploadImageResizeMaxPixelCount = Mobile2DUploadResizeImage;
+            public const string Mobile3DCleanupJpegEnabled = Mobile3DJpegFileRemovalEnabled;
+            public const string Mobile3DCleanupJpegRemovalDays = Mobile3DJpegFileRemovalDays;
+            public const string Mobile3DCleanupOutputEnabled = Mobile3DOutputFileRemovalEnabled;
+            public const string Mobile3DCleanupOutputRemovalDays = Mobile3DOutputFileRemovalDays;
+            public const string Mobile3DProcessingServiceAuthorityUrl = Mobile3DAuthorityUrl;
+            public const string Mobile3DProcessingServiceBaseUrl = Mobile3DServiceUrl;
+            public const string Mobile3DProcessingServiceClientId = Mobile3DCentralClientId;
+            public const string Mobile3DProcessingServiceTokenScope = Mobile3DTokenScope;
+            public const string Mobile3DUploadImageResizeClientSizeThreshold = Mobile3DUploadResizeClientSizeThreshold;
+            public const string Mobile3DUploadImageResizePrimaryMaxPixelCount = Mobile3DUploadResizeImagePrimary;
+            public const string Mobile3DUploadImageResizeSecondaryMaxPixelCount = Mobile3DUploadResizeImageSecondary;
+            public const string MobileFiducialDetectionLimitUvMax = SilhouetteMobileFiducialDetectionLimitUVMax;
+            public const string MobileFiducialDetectionLimitUvMin = SilhouetteMobileFiducialDetectionLimitUVMin;
+            public const string MobileUpload2DImageResizeMaxPixelCount = SilhouetteMobileUpload2DImageResizeMaxPixelCount;
+            public const string MobileUpload2DJpegQuality = SilhouetteMobileUpload2DJpegQuality;
+            public const string MobileUploadReferenceImageResizeMaxPixelCount = SilhouetteMobileUploadReferenceImageResizeMaxPixelCount;
+            public const string RegularExpression = BarcodeRegularExpression;
+            public const string RegularExpressionReplacement = BarcodeRegularExpressionReplacement;
         }
     }
 }

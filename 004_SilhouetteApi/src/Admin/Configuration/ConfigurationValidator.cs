@@ -102,7 +102,7 @@ namespace Silhouette.Api.Admin.Configuration
                 const string message = "The value indicated for display hiding timout is invalid. " +
                     "Valid range: 1 - 30 minutes. Provided value: {0}";
                 var error = string.Format(message, configuration.PatternHiding.TimeoutMinutes);
-                errors.Add(new OperationError(nameof(PatternHidingDto.TimeoutMinutes), error));
+                errors.Add(new OperationError(nameof(PatternHidingConfiguration.TimeoutMinutes), error));
             }
 
             // Login validation
@@ -118,21 +118,21 @@ namespace Silhouette.Api.Admin.Configuration
 
                     var error = string.Format(message, configuration.Login.SilhouetteConnectMaximumOfflineTime);
 
-                    errors.Add(new OperationError(nameof(LoginDto.SilhouetteConnectMaximumOfflineTime), error));
+                    errors.Add(new OperationError(nameof(LoginConfiguration.SilhouetteConnectMaximumOfflineTime), error));
                 }
 
                 if (configuration.Login.CentralIdleSessionTimeoutMinutes != 0
                     && configuration.Login.CentralIdleSessionTimeoutMinutes is < 5 or > 120)
                 {
                     errors.Add(new OperationError(
-                        nameof(LoginDto.CentralIdleSessionTimeoutMinutes),
+                        nameof(LoginConfiguration.CentralIdleSessionTimeoutMinutes),
                         "The idle session timeout for SilhouetteCentral must be between 5 and 120 minutes (2 hours)."));
                 }
 
                 if (string.IsNullOrWhiteSpace(configuration.Login.ProductIdentification))
                 {
                     errors.Add(new OperationError(
-                        nameof(LoginDto.ProductIdentification), "The product identification is required."));
+                        nameof(LoginConfiguration.ProductIdentification), "The product identification is required."));
                 }
             }
 
@@ -149,7 +149,7 @@ namespace Silhouette.Api.Admin.Configuration
                     || configuration.Synchronization.DaysForDownloadNonPinnedPatientImages > 10_000)
                 {
                     errors.Add(new OperationError(
-                        nameof(SynchronizationDto.DaysForDownloadNonPinnedPatientImages),
+                        nameof(SynchronizationConfiguration.DaysForDownloadNonPinnedPatientImages),
                         "The value for Download Images for Non-Pinned Patients Days must be between 1 and 10,000 days"
                     ));
                 }
@@ -158,7 +158,7 @@ namespace Silhouette.Api.Admin.Configuration
                     || configuration.Synchronization.DaysForDownloadPinnedPatientImages > 10_000)
                 {
                     errors.Add(new OperationError(
-                        nameof(SynchronizationDto.DaysForDownloadPinnedPatientImages),
+                        nameof(SynchronizationConfiguration.DaysForDownloadPinnedPatientImages),
                         "The value for Download Images for Pinned Patients Days must be between 1 and 10,000 days"
                     ));
                 }
@@ -186,8 +186,7 @@ namespace Silhouette.Api.Admin.Configuration
                     "when certificate reminder emails are enabled."));
             }
 
-            if (configuration.EditGroup is MobileIntegration.Configuration
-                .Mobile3DConfigurationEditGroup.CaptureApiOnly)
+            if (configuration.EditGroup is Mobile2d3dEditGroup.General)
             {
                 return errors;
             }
