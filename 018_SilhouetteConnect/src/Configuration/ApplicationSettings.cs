@@ -72,7 +72,7 @@ namespace Silhouette.Connect.Configuration
         /// Sync enabled means this install acts as a client of the central server; otherwise it
         /// runs standalone as Connect.
         /// </summary>
-        public SilhouetteApplication ApplicationMode => MachineSettings.Instance.SyncEnabled ? SilhouetteApplication.Client : SilhouetteApplication.Connect;
+        public SilhouetteApplication ApplicationMode => MachineSettings.Instance.SyncEnabled ? SilhouetteApplication.SilhouetteConnectSyncing : SilhouetteApplication.SilhouetteConnectStandalone;
 
         public int MaximumAgeOfExportedDataInDays => MachineSettings.Instance.MaximumAgeOfExportedDataInDays;
 

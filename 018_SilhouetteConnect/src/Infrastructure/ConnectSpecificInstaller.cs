@@ -285,14 +285,10 @@ namespace Silhouette.Connect.Infrastructure
             container.Register(
                 Component.For<ConnectHub>()
                     .LifestyleTransient());
-            container.Register(
-                Component.For<IClinicalExportTaskScheduler>()
-                    .ImplementedBy<ClinicalExportTaskScheduler>());
-
             // Singleton, so every caller queues exports on the same scheduler.
             container.Register(
-                Component.For<IClinicalExportTaskSchedulerAsync>()
-                    .ImplementedBy<ClinicalExportTaskSchedulerAsync>()
+                Component.For<IClinicalExportTaskScheduler>()
+                    .ImplementedBy<ClinicalExportTaskScheduler>()
                     .LifestyleSingleton());
 
             container.Register(Component.For<IActivateSilhouetteConnectWindow>()

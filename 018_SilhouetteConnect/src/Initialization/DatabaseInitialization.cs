@@ -197,7 +197,7 @@ namespace Silhouette.Connect.Initialization
                 return PrepareDatabaseResult.ContinueWithInitialisation;
             }
 
-            if (status == DatabaseStatus.NotExists)
+            if (status == DatabaseStatus.DoesNotExist)
             {
                 return HandleDatabaseDoesNotExist();
             }
