@@ -22,6 +22,7 @@ using System.Windows.Forms;
 
 namespace Silhouette.Connect.UI.Views
 {
+    using Configuration = Silhouette.DataAccess.Domain.Configuration;
 
 	/// <summary>
 	/// UI to select patients ready to be synced between Silhouette Connect &lt;--&gt; Central
@@ -95,7 +96,7 @@ namespace Silhouette.Connect.UI.Views
 
 			// This runs on a background thread, so MoveToPreviousView below marshals itself back
 			// to the UI thread.
-			if (!ClaimsPrincipal.Current.HasRights(ProductRights.ManagePatients))
+			if (!ClaimsPrincipal.Current.HasRights(ProductRights.CanManagePatients))
 			{
 				this.MessageBox(Properties.Resources.InsufficientManagePatientsRights, Properties.Resources.MessageBoxTitleError, MessageBoxIcon.Error);
 				MoveToPreviousView();
@@ -125,7 +126,7 @@ namespace Silhouette.Connect.UI.Views
 				List<PatientDetailsEx> patientsToDisplay = new List<PatientDetailsEx>();
 				foreach (PatientDetails patientDetails in responseMessage.PatientList)
 				{
-					PatientDetailsEx patientDetailsEx = new PatientDetailsEx(patientDetails, ClaimsPrincipal.Current.HasRights(ProductRights.ManagePatients));
+					PatientDetailsEx patientDetailsEx = new PatientDetailsEx(patientDetails, ClaimsPrincipal.Current.HasRights(ProductRights.CanManagePatients));
 					// A patient already on the device is left out so that it never shows in both
 					// lists.
 					if (!pfOnThisDevice.Patients.Contains(patientDetailsEx))
@@ -242,7 +243,7 @@ namespace Silhouette.Connect.UI.Views
 			foreach (Patient_rowdata patientData in Patient.SelectAllVisibleToCurrentUser())
 			{
 				Patient patient = Patient.Load(patientData);
-				PatientDetailsEx patientDetails = new PatientDetailsEx(patient, unitNames, ClaimsPrincipal.Current.HasRights(ProductRights.ManagePatients));
+				PatientDetailsEx patientDetails = new PatientDetailsEx(patient, unitNames, ClaimsPrincipal.Current.HasRights(ProductRights.CanManagePatients));
 				patientList.Add(patientDetails);
 			}
 
