@@ -18,5 +18,7 @@ public enum SyncStepResult
     SilhouetteCentralUnlicensed,
     SilhouetteCentralUnreachable,
     GenericError,
-    RetryDataMissing
+    RetryDataMissing,
+    RestoreFailedKeptCurrent,
+    RestoreFailedCurrentLost
 }
