@@ -233,7 +233,7 @@ namespace Silhouette.Connect.Sync
             try
             {
                 ImageCaptureState state = result == SynchronisationWebClient.DownloadFilesResult.Success
-                    ? ImageCaptureState.Available
+                    ? ImageCaptureState.AvailableLocally
                     : ImageCaptureState.Missing;
 
                 imageCaptureStatusRepository.SetImageCaptureState(file.Id.Value, state);
@@ -406,7 +406,7 @@ namespace Silhouette.Connect.Sync
                 DeviceType = DeviceType.LIQUIDAUDITOR,
                 DeviceId = syncRequest.DeviceId,
                 DeviceIdentifier = syncRequest.DeviceIdentifier,
-                DownloadOnly = uploadedDatabase.HasDatabase ? Silhouette.Synchronisation.DataTypes.BOOL.NO : Silhouette.Synchronisation.DataTypes.BOOL.YES,
+                DownloadOnly = uploadedDatabase.HasDatabase ? new Silhouette.Synchronisation.DataTypes.BOOL(false) : new Silhouette.Synchronisation.DataTypes.BOOL(true),
                 DownloadRemovedPatients = syncRequest.DownloadRemovedPatients
             };
             return soapService.Process(connectionDetails, requestMessage, cancellationToken);
