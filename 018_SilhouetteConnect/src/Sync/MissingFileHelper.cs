@@ -72,8 +72,8 @@ namespace Silhouette.Connect.Sync
 
             var syncImageLimitParameters = new SyncImageLimitParameters
             {
-                IncludeInactiveWounds = sychImageLimitConfigGroup.GetConfigurationValue("sync-image-limit.include-inactive-wounds", "false").FromBooleanDbValue(),
-                AlwaysDownloadBaselineImages = sychImageLimitConfigGroup.GetConfigurationValue("sync-image-limit.always-download-baseline-images", "true").FromBooleanDbValue(),
+                IncludeInactiveWounds = ConfigurationConstants.FromBooleanDbValue(sychImageLimitConfigGroup.GetConfigurationValue("sync-image-limit.include-inactive-wounds", "false")),
+                AlwaysDownloadBaselineImages = ConfigurationConstants.FromBooleanDbValue(sychImageLimitConfigGroup.GetConfigurationValue("sync-image-limit.always-download-baseline-images", "true")),
                 DaysPinnedPatients = sychImageLimitConfigGroup.GetConfigurationValue<int>("sync-image-limit.days-for-pinned-patients", 0),
                 DaysUnpinnedPatients = sychImageLimitConfigGroup.GetConfigurationValue<int>("sync-image-limit.days-for-non-pinned-patients", 0)
             };
