@@ -55,6 +55,21 @@ namespace Silhouette.Api
       return string.Empty;
     }
 
+    /// <summary>
+    /// A successful operation is answered by the result the caller builds from its data; any
+    /// other status is answered as in the overloads above.
+    /// </summary>
+    protected IHttpActionResult GenerateActionResult<T>(IOperationResult<T> operation,
+      Func<T, IHttpActionResult> successResult)
+    {
+      if (operation.Status == OperationStatus.Success)
+      {
+        return successResult(operation.Result);
+      }
+
+      return GetHttpActionResult(operation, operation.Result, null, operation.ETag);
+    }
+
     protected IHttpActionResult GenerateActionResult(IOperationResult operation)
     {
       if (operation.Status == OperationStatus.Success)

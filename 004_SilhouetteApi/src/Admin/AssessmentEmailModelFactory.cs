@@ -21,6 +21,8 @@ using System.Linq;
 namespace Silhouette.Api.Admin
 {
     using Order = Silhouette.DataAccess.Domain.Order;
+    using Email = Silhouette.Email;
+    using AssessmentType = Silhouette.DataAccess.Domain.AssessmentType;
 
     using Note = Silhouette.Email.Template.Models.Note;
     using NoteGroup = Silhouette.Email.Template.Models.NoteGroup;
@@ -416,7 +418,7 @@ namespace Silhouette.Api.Admin
                 return noteGroups;
             }
 
-            IReadOnlyList<AttributeSet> attributeSets = data.GetAttributeSetsExcludingWoundState();
+            IReadOnlyList<AttributeSet> attributeSets = data.GetAttributeSetsExcludingWoundState().ToList();
 
             foreach (AttributeSet set in attributeSets)
             {

@@ -5,5 +5,5 @@ namespace Silhouette.Api.Admin;
 
 public interface IAssessmentEmailModelFactory
 {
-    Assessment Create(Guid assessmentTypeVersionId, Guid? assessmentId = null, Guid? patientId = null);
+    Silhouette.Email.Template.Models.Assessment Create(Guid assessmentTypeVersionId, Guid? assessmentId = null, Guid? patientId = null);
 }

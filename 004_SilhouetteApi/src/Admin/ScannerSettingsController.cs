@@ -8,6 +8,7 @@ using Silhouette.Api.Admin.Dtos;
 using Silhouette.Api.Security.Authorization;
 using Silhouette.Common;
 using Silhouette.Common.OperationHandling;
+using OperationHandling = Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.Domain;
 
 namespace Silhouette.Api.Admin;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Silhouette.Api.Admin.Dtos;
 using Silhouette.Common.OperationHandling;
@@ -58,6 +59,23 @@ namespace Silhouette.Api.Admin
             var unitDto = this.Map(unit);
 
             return OperationResult<UnitDto>.Ok(unitDto);
+        }
+
+        /// <summary>
+        /// All active units with whether each is in use, or only the units the current user can
+        /// see clinically.
+        /// </summary>
+        public IOperationResult<IReadOnlyList<UnitDto>> Get(UnitListFilter filter)
+        {
+            if (filter == UnitListFilter.ClinicallyVisible)
+            {
+                var user = this.claimsPrincipalProvider.CurrentClaimsPrincipal.GetUserInfo();
+                var visible = this.unitRepository.GetClinicallyVisibleToUser(user);
+                return OperationResult<IReadOnlyList<UnitDto>>.Ok(visible.Select(this.MapWithoutCheckingDataExists).ToList());
+            }
+
+            var units = this.unitRepository.GetAll();
+            return OperationResult<IReadOnlyList<UnitDto>>.Ok(units.Select(this.Map).ToList());
         }
 
         public IOperationResult<int> Count()

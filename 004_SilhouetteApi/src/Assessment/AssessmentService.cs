@@ -160,6 +160,22 @@ namespace Silhouette.Api.Assessment
             return OperationResult<AssessmentDto[]>.Ok(assessments);
         }
 
+        /// <summary>
+        /// The assessments linked to the order; an unknown order gives NotFound.
+        /// </summary>
+        public IOperationResult<AssessmentDto[]> GetByOrder(Guid orderId)
+        {
+            var order = orderRepository.Get(orderId);
+            if (order == null)
+            {
+                return OperationResult<AssessmentDto[]>.Error(OperationStatus.NotFound);
+            }
+
+            var assessments = assessmentRepository.GetByOrder(orderId);
+
+            return OperationResult<AssessmentDto[]>.Ok(assessments.Select(assessmentMapper.ToDto).ToArray());
+        }
+
         public IOperationResult<CursorPagedDatasetResponse<AssessmentDto>> GetByWound(Guid woundId, CursorPagedRequest<AssessmentCursor> cursorPagedRequest, TimelineFilter timelineFilter = null)
         {
             var wound = woundRepository.Get(woundId, includeDeleted: false);

@@ -65,7 +65,7 @@ public interface IAssessmentService
     /// Returns a tuple of the total and completed counts for the patient; woundId is optional and
     /// can narrow the count to one wound.
     /// </summary>
-    IOperationResult<(int total, int completed)> GetAssessmentCount(Guid patientId, Guid? woundId);
+    IOperationResult<(int total, int signed)> GetAssessmentCount(Guid patientId, Guid? woundId);
 
     List<WoundAttribute> GetWoundAttributes(Guid seriesId);
 

@@ -14,6 +14,7 @@ using Silhouette.Api.Wound;
 using Silhouette.Common.OperationHandling;
 using Silhouette.Api.AssessmentType;
 using Silhouette.DataAccess;
+using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;
 using Silhouette.Shared;
 using Silhouette.Shared.Security;

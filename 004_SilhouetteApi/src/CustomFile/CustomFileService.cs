@@ -13,9 +13,12 @@ using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;
 using Silhouette.Shared;
+using ImageFormat = System.Drawing.Imaging.ImageFormat;
 
 namespace Silhouette.Api.CustomFile
 {
+	using Image = System.Drawing.Image;
+
 	/// <summary>
 	/// Serves, replaces and deletes the customer logo, and imports other PNG or JPEG images as
 	/// custom files. Only the "customerlogo" key can be updated or deleted here; other keys can

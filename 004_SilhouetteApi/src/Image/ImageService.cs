@@ -432,6 +432,65 @@ namespace Silhouette.Api.Image
         }
 
         /// <summary>
+        /// Makes Count copies of the image's records and links each back to the source, as the
+        /// Replicate move does; a failed copy removes the copies already made.
+        /// </summary>
+        public IOperationResult<ImageReplicationResponse> ReplicateImage(Guid id, ImageReplicationRequest replicationDto)
+        {
+            if (replicationDto.Count < MinReplicationCount || replicationDto.Count > MaxReplicationCount)
+            {
+                return OperationResult<ImageReplicationResponse>.Error(OperationStatus.ErrorValidation,
+                    new OperationError(nameof(replicationDto.Count), $"Invalid replication count: {replicationDto.Count}. Must be between {MinReplicationCount} and {MaxReplicationCount}."));
+            }
+
+            var sourceImage = imageCaptureRepository.Get(id);
+            if (sourceImage == null)
+            {
+                return OperationResult<ImageReplicationResponse>.Error(OperationStatus.NoDataExists, $"ImageId not found: {id}");
+            }
+
+            var currentUserId = claimsPrincipalProvider.CurrentClaimsPrincipal.GetStaffUserId() ?? Guid.Empty;
+
+            var replicatedIds = new List<Guid>();
+            using (var transaction = new DatabaseTransaction())
+            {
+                for (int i = 0; i < replicationDto.Count; i++)
+                {
+                    try
+                    {
+                        replicatedIds.Add(ReplicateDatabaseRecords(sourceImage, currentUserId));
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error($"Error duplicating SDR for imageId: {id}", ex);
+
+                        CleanFiles(replicatedIds);
+                        return OperationResult<ImageReplicationResponse>.Error(OperationStatus.Exception, ex.Message);
+                    }
+                }
+
+                foreach (var replicatedId in replicatedIds)
+                {
+                    imageCaptureRepository.MoveImageCapture(currentUserId, sourceImage.Id, replicatedId);
+                    auditService.RecordAction(AuditAction.MoveImageCapture, replicatedId, $"Replicated {id} to {replicatedId}");
+                }
+
+                transaction.Commit();
+            }
+
+            foreach (var replicatedId in replicatedIds)
+            {
+                NotifyImageArrival(imageCaptureRepository.Get(replicatedId));
+            }
+
+            return OperationResult<ImageReplicationResponse>.Ok(new ImageReplicationResponse
+            {
+                SourceImageId = sourceImage.Id,
+                ReplicatedImageIds = replicatedIds
+            });
+        }
+
+        /// <summary>
         /// Length i comes from measurements[i], so measurements must follow the order of
         /// image.Rulers and hold at least that many entries.
         /// </summary>

@@ -28,6 +28,6 @@ namespace Silhouette.Api.ProgressNote
         /// Pages through search results; the user limits which notes are returned.
         /// </summary>
         IOperationResult<PaginatedDatasetResponse<ProgressNoteSearchResultDto>> SearchProgressNote(string searchText, SortDirection sortDirection, ProgressNoteSortFieldType sortField, int pageNumber, int pageSize, SilhouetteUserInfo user);
-        (IOperationResult<Stream> response, string assessmentName) GetProgressNoteReport(Guid id, int revision);
+        (IOperationResult<Stream> results, string downloadFileName) GetProgressNoteReport(Guid id, int revision);
     }
 }

@@ -7,6 +7,8 @@ using Silhouette.Api.ProgressNote.Dtos;
 using Silhouette.Api.Signing;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
+using Silhouette.DataAccess.DataTypes;
+using Silhouette.Shared.Security;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Framework;
 using Silhouette.DataAccess.Repositories;
@@ -394,6 +396,51 @@ namespace Silhouette.Api.ProgressNote
                 .ToArray();
 
             return OperationResult<ProgressNoteDto[]>.Ok(dtos);
+        }
+
+        /// <summary>
+        /// One page of the progress notes the user can see that match the search text.
+        /// </summary>
+        public IOperationResult<PaginatedDatasetResponse<ProgressNoteSearchResultDto>> SearchProgressNote(string searchText, SortDirection sortDirection, ProgressNoteSortFieldType sortField, int pageNumber, int pageSize, SilhouetteUserInfo user)
+        {
+            if (user is null)
+            {
+                throw new ArgumentNullException(nameof(user));
+            }
+
+            var sortExpression = new ProgressNoteSortExpression
+            {
+                FieldType = sortField,
+                SortDirection = sortDirection
+            };
+
+            var fetchOffset = PaginationHelper.GetFetchOffSet(pageNumber, pageSize);
+
+            var rows = progressNoteRepository.SearchProgressNote(searchText, fetchOffset.Offset, fetchOffset.Fetch, sortExpression, user);
+
+            var dtos = rows.Dataset
+                .Select(row => new ProgressNoteSearchResultDto
+                {
+                    PatientId = row.PatientId,
+                    DomainId = row.DomainId,
+                    FirstName = row.FirstName,
+                    LastName = row.LastName,
+                    ProgressNoteId = row.ProgressNoteId,
+                    FileName = row.FileName,
+                    Revision = row.Revision,
+                    SignedByName = row.SignedByName,
+                    GeneratedDate = row.GeneratedDate,
+                    TimeZoneId = row.TimeZoneId
+                })
+                .ToList();
+
+            var response = new PaginatedDatasetResponse<ProgressNoteSearchResultDto>(
+                dtos,
+                fetchOffset.PageNumber,
+                fetchOffset.Fetch,
+                rows.TotalCount);
+
+            return OperationResult<PaginatedDatasetResponse<ProgressNoteSearchResultDto>>.Ok(response);
         }
 
         public IOperationResult<ProgressNoteDto> GetLatest(Guid progressNoteId)

@@ -106,6 +106,30 @@ namespace Silhouette.Api.StructureFromMotion
             return OperationResult<SurfaceModelImageSetDto>.Ok(imageSetDto);
         }
 
+        /// <summary>
+        /// A new set starts in the repository's first state, under the current surface model
+        /// version and the system default fiducial type.
+        /// </summary>
+        public IOperationResult<SurfaceModelImageSetDto> CreateImageSet()
+        {
+            var surfaceModelVersion = surfaceModelVersionRepository.GetCurrentVersion();
+            if (surfaceModelVersion == null)
+            {
+                return OperationResult<SurfaceModelImageSetDto>.Error(OperationStatus.NotFound, new OperationError("surfaceModelVersion", "No current surface model version has been found"));
+            }
+
+            var fiducialType = fiducialTypeRepository.GetAll().FirstOrDefault(f => f.IsSystemDefault && f.Enabled && !f.IsDeleted);
+            if (fiducialType == null)
+            {
+                return OperationResult<SurfaceModelImageSetDto>.Error(OperationStatus.NotFound, new OperationError("fiducialType", "No default fiducial type has been found"));
+            }
+
+            var imageSet = surfaceModelImageSetRepository.Create(fiducialType.Id, surfaceModelVersion.Id);
+
+            Log.Debug($"Image set {imageSet.Id} created");
+            return OperationResult<SurfaceModelImageSetDto>.Ok(mapper.Map<SurfaceModelImageSetDto>(imageSet));
+        }
+
         public IOperationResult CancelImageSet(Guid id)
         {
             var imageSet = surfaceModelImageSetRepository.Get(id);

@@ -59,7 +59,7 @@ public class EmailTemplateController: GaltetecApiController
     [Route("template/{id}")]
     public async Task<HttpResponseMessage> GetEmailTemplate(Guid id)
     {
-        var result = await this.emailTemplateService.GetEmailTemplate(id);
+        var result = await this.emailTemplateService.GetEmailTemplateStreamAsync(id);
         if (!result.Success)
         {
             return this.Request.CreateResponse(HttpStatusCode.InternalServerError, result.Errors.ToArray());
@@ -73,18 +73,18 @@ public class EmailTemplateController: GaltetecApiController
         try
         {
             var response = this.Request.CreateResponse(HttpStatusCode.OK);
-            response.Content = new StreamContent(result.Result.EmailTemplateStream);
+            response.Content = new StreamContent(result.Result.Template);
             response.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
             response.Content.Headers.ContentDisposition = new ContentDispositionHeaderValue("attachment")
             {
-                FileName = HttpUtility.UrlEncode(result.Result.EmailTemplateFilename)
+                FileName = HttpUtility.UrlEncode(result.Result.FileName)
             };
 
             return response;
         }
         catch
         {
-            result.Result.EmailTemplateStream.Dispose();
+            result.Result.Template.Dispose();
             throw;
         }
     }

@@ -95,6 +95,22 @@ namespace Silhouette.Api.Admin.Role
             return OperationResult<IList<RoleDto>>.Ok(groupDtos);
         }
 
+        /// <summary>
+        /// The clinical roles that the current user's roles may assign to others.
+        /// </summary>
+        public IOperationResult<IList<RoleDto>> GetAssignableRoles()
+        {
+            Guid? staffUserId = this.claimsPrincipalProvider.CurrentClaimsPrincipal.GetStaffUserId();
+            if (!staffUserId.HasValue)
+            {
+                return OperationResult<IList<RoleDto>>.Error(OperationStatus.Unauthorized);
+            }
+
+            var roles = this.roleRepository.GetAssignableClinicalRolesByUser(staffUserId.Value);
+
+            return OperationResult<IList<RoleDto>>.Ok(roles.Select(this.Map).ToList());
+        }
+
         public async Task<IOperationResult> GetCsv(Stream stream, UserType userType)
         {
             // Reads every role in one page (offset 0, fetch Int32.MaxValue) and filters by type in
@@ -194,7 +210,7 @@ namespace Silhouette.Api.Admin.Role
                     miscParams.AssignableRoleNames, miscParams.UsableDashboardNames);
                 csvWriter.WriteRecord(csvRow);
             }
-            else if (role.Type == UserType.ReadOnly)
+            else if (role.Type == UserType.HomeUser)
             {
                 HomeUserRoleRecordCsv csvRow = new HomeUserRoleRecordCsv()
                 {

@@ -337,7 +337,7 @@ namespace Silhouette.Api.Admin.Role
             {
                 if (provider.Key?.Length > MaxExternalAuthenticationProviderKey)
                 {
-                    errors.Add(new OperationError(nameof(roleDto.ExternalAuthenticationProviderId), $"Authentication Provider Claim cannot be longer than {MaxExternalAuthenticationProviderKey} characters."));
+                    errors.Add(new OperationError("ExternalAuthenticationProviderId", $"Authentication Provider Claim cannot be longer than {MaxExternalAuthenticationProviderKey} characters."));
                 }
             }
         }

@@ -58,7 +58,7 @@ namespace Silhouette.Api.Admin.User
             var result = this.homeUserService.SearchHomeUsers(
                 searchParameters.Name?.Trim() ?? string.Empty,
                 searchParameters.GroupId,
-                patientIdNotAssociated: id,
+                destinationPatientId: id,
                 searchParameters.Page,
                 searchParameters.PageSize);
 

@@ -200,6 +200,19 @@ namespace Silhouette.Api.Admin.User
         }
 
         /// <summary>
+        /// One page of home users matching the name and role, leaving out those already
+        /// associated with the destination patient.
+        /// </summary>
+        public IOperationResult<PaginatedDatasetResponse<HomeUserDto>> SearchHomeUsers(string nameQuery, Guid? roleId, Guid? destinationPatientId, int pageNumber, int pageSize)
+        {
+            var pagination = PaginationHelper.GetFetchOffSet(pageNumber, pageSize);
+            var users = this.userRepository.SearchHomeUsers(nameQuery, roleId, destinationPatientId, pagination.Fetch, pagination.Offset);
+            var userDtos = users.Dataset.Select(user => this.mapper.Map<HomeUserDto>(user)).ToList();
+
+            return OperationResult<PaginatedDatasetResponse<HomeUserDto>>.Ok(new PaginatedDatasetResponse<HomeUserDto>(userDtos, pageNumber, pageSize, users.TotalCount));
+        }
+
+        /// <summary>
         /// Lists the associated patients that are returned, plus how many associated patients are
         /// left out.
         /// </summary>
