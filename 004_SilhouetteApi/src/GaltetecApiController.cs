@@ -81,6 +81,16 @@ namespace Silhouette.Api
     }
 
     /// <summary>
+    /// The response message for a failed operation, for actions that return HttpResponseMessage;
+    /// the status is chosen as in GenerateActionResult.
+    /// </summary>
+    protected HttpResponseMessage CreateHttpResponseMessage(IOperationResult operation)
+    {
+      return GetHttpActionResult<object>(operation)
+        .ExecuteAsync(System.Threading.CancellationToken.None).GetAwaiter().GetResult();
+    }
+
+    /// <summary>
     /// Callers must handle Success themselves. NotModified requires a non-null eTag, otherwise
     /// NotModified throws. Any unlisted status throws.
     /// </summary>

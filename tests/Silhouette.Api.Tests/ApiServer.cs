@@ -16,6 +16,8 @@ using Castle.MicroKernel.Resolvers.SpecializedResolvers;
 using Castle.Windsor;
 using Silhouette.Api.Config;
 using Silhouette.Api.Infrastructure;
+using Silhouette.DataAccess.Domain;
+using Silhouette.DataAccess.Framework;
 using Silhouette.M2.Api.Infrastructure;
 using Silhouette.M2.Models;
 using Silhouette.Shared;
@@ -36,7 +38,12 @@ namespace Silhouette.Api.Tests
     {
         public const string OpenIdConnectAuthority = "http://127.0.0.1:5001/";
 
+        /// <summary>SQL Server on this machine, at a port where none listens.</summary>
+        public const string ConnectionString = "Data Source=127.0.0.1,1;Initial Catalog=Silhouette;User ID=test;Password=test;Connect Timeout=3;Pooling=false";
+
         private readonly HttpServer server;
+        private readonly Database database;
+        private readonly Database.DatabaseInstance previousDatabase;
 
         public ApiServer()
         {
@@ -53,6 +60,13 @@ namespace Silhouette.Api.Tests
             Container.Register(Component.For<IBackgroundJobRunner>().Instance(JobRunner));
             Container.Register(Component.For<System.IO.Abstractions.IFileSystem>().ImplementedBy<System.IO.Abstractions.FileSystem>());
             Container.Register(Component.For<IDirectoryManager>().Instance(new TestDirectoryManager(DataDirectory)));
+
+            // The program's database, built as the program builds it, on SQL Server at a port of
+            // this machine where none listens: a job that reaches the data access ends in SQL
+            // Server's connection error.
+            previousDatabase = Database.DatabaseInstanceRetriever;
+            database = ServerDatabaseFactory.Create(ConnectionString, Path.Combine(DataDirectory, "images"), () => false);
+            Database.DatabaseInstanceRetriever = () => database;
 
             var configuration = new HttpConfiguration();
             configuration.Services.Add(typeof(IExceptionLogger), new UnhandledExceptionLogger());
@@ -92,6 +106,8 @@ namespace Silhouette.Api.Tests
             Http.Dispose();
             server.Dispose();
             Container.Dispose();
+            Database.DatabaseInstanceRetriever = previousDatabase;
+            database.Dispose();
             Directory.Delete(DataDirectory, true);
         }
 

@@ -64,7 +64,7 @@ namespace Silhouette.Api.Assessment
         [AuthorizeSilhouetteResource(ResourceType.Assessment)]
         public IHttpActionResult Get(Guid id)
         {
-            var result = assessmentService.Get(id, validateAccess: false);
+            var result = assessmentService.Get(id);
             if (result == null)
             {
                 return NotFound();
@@ -247,7 +247,7 @@ namespace Silhouette.Api.Assessment
             }
 
             AssessmentType currentAssessmentType =
-                    AssessmentType.Load(assessment.AssessmentTypeId, fetch: true);
+                    AssessmentType.Load(assessment.AssessmentTypeId);
             if (currentAssessmentType == null)
             {
                 return BadRequest("No assessment type.");
@@ -378,7 +378,7 @@ namespace Silhouette.Api.Assessment
         [AuthorizeSilhouetteRights(AssessmentRights.Sign)]
         public async Task<IHttpActionResult> Post([FromUri]Guid id, [FromBody]SignAssessmentDto dto)
         {
-            var result = await assessmentService.SignAssessment(id, dto);
+            var result = await assessmentService.SignAssessment(new SignAssessmentRequest { AssessmentId = id, Password = dto?.Password });
             return GenerateActionResult(result);
         }
     }

@@ -121,7 +121,7 @@ public class AssessmentMapper : IAssessmentMapper
                         NoteDto dto = new NoteDto
                         {
                             AttributeTypeId = attributeType.Id,
-                            Value = NoteValue.CreateFromDatabase(attributeType.DataType, attributeType.Id, attributeLookup.Row.text)
+                            Value = NoteValue.CreateFromDatabase(attributeType.DataType, attributeType.Id, attributeLookup.Row.text, assessmentTypeData.AssessmentTypeVersion.AssessmentTypeType)
                         };
                         notes.Add(dto);
                     }
@@ -211,7 +211,7 @@ public class AssessmentMapper : IAssessmentMapper
     {
         if (assessmentTypeData.TryGetAttributeType(note.attributeTypeFk, out AttributeType attributeType))
         {
-            return NoteService.Map(note, attributeType.Row);
+            return NoteService.Map(note, attributeType.Row, assessmentTypeData.AssessmentTypeVersion.AssessmentTypeType);
         }
 
         Log.WarnFormat(
@@ -225,7 +225,7 @@ public class AssessmentMapper : IAssessmentMapper
     {
         if (assessmentTypeData.TryGetAttributeType(note.attributeTypeFk, out AttributeType attributeType))
         {
-            return NoteService.Map(note, attributeType.Row);
+            return NoteService.Map(note, attributeType.Row, assessmentTypeData.AssessmentTypeVersion.AssessmentTypeType);
         }
 
         Log.WarnFormat(

@@ -41,7 +41,7 @@ namespace Silhouette.Api.Assessment
                 return;
             }
 
-            this.ValidateRequired(noteValue, attributeType);
+            ValidateRequired(noteValue, attributeType);
 
             // Image attributes return here and never reach the numeric, list, unit or text checks.
             if (attributeType.DataType == AttributeTypeDataType.PatientImageCapture)
@@ -284,7 +284,7 @@ namespace Silhouette.Api.Assessment
             // A short text is measured by its length, so minValue and maxValue act as character
             // limits. Images and documents are measured by count. Any other string type becomes
             // zero.
-            decimal valueToValidate = noteValue.Match(
+            decimal valueToValidate = Convert.ToDecimal(noteValue.Match(
             (s, t) =>
                 {
                     switch (t)
@@ -310,7 +310,7 @@ namespace Silhouette.Api.Assessment
                 (images, t) => images.Length,
                 (documents, t) => documents.Length,
                 NotSupported,
-                NotSupported);
+                NotSupported));
 
             // The three branches below exclude one another, so at most one of them sets the
             // message.

@@ -44,12 +44,12 @@ namespace Silhouette.Api.AssessmentDefinitions
                 {
                     var assessmentTypeVersionId = new AssessmentTypeVersionId(id, definitionVersion.Value);
                     var couldGetAssessmentTypeData = assessmentTypeDataLoader.TryGet(assessmentTypeVersionId);
-                    if (!couldGetAssessmentTypeData.couldGetResult)
+                    if (!couldGetAssessmentTypeData.Item1)
                     {
                         return BadRequest();
                     }
 
-                    assessmentTypeData = couldGetAssessmentTypeData.data;
+                    assessmentTypeData = couldGetAssessmentTypeData.Item2;
                 }
                 else
                 {
@@ -89,7 +89,7 @@ namespace Silhouette.Api.AssessmentDefinitions
                 }
 
                 var result = OperationResult<AssessmentDefinitionDto>.Ok(assessmentDefinitionDto);
-                return GenerateActionResult(result, cacheFor: null, eTag: eTag);
+                return GenerateActionResult(result, maxAge: null, eTag: eTag);
             }
             catch (Exception ex)
             {

@@ -93,12 +93,12 @@ namespace Silhouette.Api.AssessmentDefinitions
             var validationMessage = attType.Row.validationErrorMessage;
             if (string.IsNullOrEmpty(validationMessage))
             {
-                if (attType.DataType == Silhouette.DataAccess.DataTypes.SilhouetteDataType.ImageAttribute)
+                if (attType.DataType == Silhouette.DataAccess.DataTypes.AttributeTypeDataType.ImageCapture)
                 {
                     validationMessage = "Images do not meet validation rule(s)";
                 }
 
-                if (attType.DataType == Silhouette.DataAccess.DataTypes.SilhouetteDataType.DateTime)
+                if (attType.DataType == Silhouette.DataAccess.DataTypes.AttributeTypeDataType.DateTime)
                 {
                     validationMessage = "Field does not meet validation rule";
                 }
@@ -108,7 +108,7 @@ namespace Silhouette.Api.AssessmentDefinitions
             var lookupFilter = new Func<AttributeLookup, bool>(_ => true);
             // Only lookup fields filter their lookups, to the units the current user can
             // clinically see. Every other data type keeps all of its lookups.
-            if (attType.DataType == Silhouette.DataAccess.DataTypes.SilhouetteDataType.AttributeLookup)
+            if (attType.DataType == Silhouette.DataAccess.DataTypes.AttributeTypeDataType.SourceList)
             {
                 // The hash set is built once per attribute, so each lookup is checked in constant
                 // time.

@@ -9,6 +9,8 @@ using Silhouette.Shared.Settings;
 
 namespace Silhouette.Api.ClinicalExport
 {
+    using Wound = Silhouette.DataAccess.Domain.Wound;
+
     /// <summary>
     /// Supplies the columns for assessment exports. Column order here is the CSV column order, so
     /// inserting or moving a column shifts every later column in the file.

@@ -21,6 +21,8 @@ using WoundStateConstants = Silhouette.DataAccess.WoundStateConstants;
 
 namespace Silhouette.Api.ClinicalExport
 {
+    using Patient = Silhouette.DataAccess.Domain.Patient;
+
     /// <summary>
     /// Validates and records export requests, schedules them as background jobs, and serves results
     /// only to the staff user who requested them.

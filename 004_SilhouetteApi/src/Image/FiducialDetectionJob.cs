@@ -117,7 +117,7 @@ namespace Silhouette.Api.Image
                 {
                     // Scale is the known fiducial diameter over its measured size in pixels, e.g.
                     // a 20 diameter over a 400 pixel major axis gives 0.05 per pixel.
-                    mobile2DImageData.ImageScale = fiducialType.Diameter / fiducial.MajorAxis;
+                    mobile2DImageData.ImageScale = (double)fiducialType.Diameter / fiducial.MajorAxis;
                     mobile2DImageData.Status = Mobile2DImageStatus.Completed;
                     mobile2DImageData.Save();
                     var detectedFiducial = DetectedFiducial.CreateNew(imageCaptureId, fiducial);

@@ -8,6 +8,7 @@ using Silhouette.DataAccess.DataTypes;
 using Silhouette.DataAccess.Domain;
 using Silhouette.M2.Api.Dtos;
 using ImageType = Silhouette.Common.Util.ImageType;
+using IcPoint = Silhouette.Api.Image.Dtos.IcPoint;
 
 namespace Silhouette.Api.Image
 {

@@ -1,6 +1,7 @@
 using log4net;
 using Silhouette.Api.Assessment;
 using Silhouette.Api.Image;
+using Silhouette.Api.Image.Dtos;
 using Silhouette.Common.Expression;
 using Silhouette.DataAccess.DataTypes;
 using Silhouette.DataAccess.Domain;
@@ -102,7 +103,7 @@ namespace Silhouette.Api.Note
             {
                 // Any group expression that is false stops validation with its own message; the
                 // remaining rules are not evaluated.
-                var valid = validation.ValidationExpression.Evaluate<bool>(variables);
+                var valid = Expression.Evaluate<bool>(validation.ValidationExpression, variables);
                 if (!valid)
                 {
                     throw new ValidationException(validation.ValidationErrorMessage);
@@ -166,7 +167,7 @@ namespace Silhouette.Api.Note
 
             try
             {
-                return note.AttributeType.VisibilityExpression.Evaluate<bool>(variables);
+                return Expression.Evaluate<bool>(note.AttributeType.VisibilityExpression, variables);
             }
             catch (Exception e)
             {
@@ -242,9 +243,9 @@ namespace Silhouette.Api.Note
             var results = new List<ImageMeasurementResult>();
             foreach (var image in images)
             {
-                // Only images in the valid state are measured and counted; others are skipped
-                // silently.
-                if (image.State == SignatureState.Valid)
+                // Only images still in the assessment are measured and counted; deleted or
+                // portfolio images are skipped silently.
+                if (image.State == AssessmentImageState.Assessment)
                 {
                     var result = measurementService.MeasureImage(image.Id, image.Outlines, image.Rulers);
                     if (!result.Success)

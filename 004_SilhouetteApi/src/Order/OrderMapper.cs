@@ -114,7 +114,7 @@ public class OrderMapper: IOrderMapper
                 AttributeType attributeType = attributeTypes[note.AttributeTypeId];
                 // Image notes need a real note id to build their value, and search rows do not
                 // carry one, so they cannot be mapped here.
-                if (attributeType.DataType == AttributeDataType.ImageFileId)
+                if (attributeType.DataType == DataAccess.DataTypes.AttributeTypeDataType.ImageCapture)
                 {
                     throw new NotSupportedException("Note fields of type Image Capture need a note ID");
                 }

@@ -132,7 +132,7 @@ namespace Silhouette.Api.Patient
 
                 // We only wan to apply this logic to clinical users. Back off users are not part of the same data model (the patient is deleted and recreated on every sync).
                 // These requests are triggered at the point of assignment to a study and do not contain the full logic support required by this action.
-                var silhouetteUserInfo = AuthenticationService.GetSilhouetteUserInfo(claimsPrincipalProvider.CurrentClaimsPrincipal);
+                var silhouetteUserInfo = claimsPrincipalProvider.CurrentClaimsPrincipal.GetUserInfo();
                 // Only clinical users go through the study block-change step. Other users fall
                 // straight through to the delete and the case-closed event.
                 if (silhouetteUserInfo.IsClinicalUser)
@@ -187,7 +187,7 @@ namespace Silhouette.Api.Patient
                             }
                             else
                             {
-                                var userInfo = AuthenticationService.GetSilhouetteUserInfo(claimsPrincipalProvider.CurrentClaimsPrincipal);
+                                var userInfo = claimsPrincipalProvider.CurrentClaimsPrincipal.GetUserInfo();
                                 auditService.Info(AuditTarget.Patient, $"Patient Studies Refresh for {patient.Id}. Triggered from : Swift - Delete Patient function.",
                                     userInfo.SilhouetteUserId, batch: result.Data);
                             }
@@ -843,7 +843,7 @@ namespace Silhouette.Api.Patient
             // The audit entry is written only after the commit, so a failed save never logs a
             // reintegration. The early returns leave the using block without a commit.
             transaction.Commit();
-            var userInfo = AuthenticationService.GetSilhouetteUserInfo(claimsPrincipalProvider.CurrentClaimsPrincipal);
+            var userInfo = claimsPrincipalProvider.CurrentClaimsPrincipal.GetUserInfo();
             auditService.Info(AuditTarget.Patient, $"Reintegrated patient ({potentialReintegratedPatient.Id}) with patient ({potentialReintegratingPatient.Id})", userInfo.SilhouetteUserId);
 
 

@@ -212,7 +212,7 @@ namespace Silhouette.Api.ProgressNote
 
                     // The event references the revision id, so it has to be created after the
                     // revision is saved.
-                    var systemEvent = SystemEvent.CreateNew(SilhouetteSystemEvent.ProgressReportSigned, null, progressNoteRevision.Id);
+                    var systemEvent = SystemEvent.CreateNew(SilhouetteSystemEvent.ProgressNoteSigned, null, progressNoteRevision.Id);
                     
                     systemEvent.Save(true);
 

@@ -9,7 +9,7 @@ namespace Silhouette.Api.StructureFromMotion
 	{
 		public X509Certificate2 Generate(string clientCode, Uri host, Guid clientId)
 		{
-			var dcSegment = string.Join(", ", host.Host.Split(".".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).Reverse().Select(s => String.Concat("DC=", s)));
+			var dcSegment = string.Join(", ", host.Host.Split(".".ToCharArray(), StringSplitOptions.RemoveEmptyEntries).AsEnumerable().Reverse().Select(s => String.Concat("DC=", s)));
 
 			var subjectName = $"CN={clientCode}, CN={clientId}, {dcSegment}";
 
