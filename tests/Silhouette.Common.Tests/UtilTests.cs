@@ -71,6 +71,21 @@ namespace Silhouette.Common.Tests
         }
 
         [Fact]
+        public void Star2Util_hashes_the_file_contents_as_lowercase_md5_hex()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cab");
+            File.WriteAllText(file, "abc");
+            try
+            {
+                Assert.Equal("900150983cd24fb0d6963f7d28e17f72", Star2Util.CalculateMd5HashOfFileContents(file));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void Emailer_is_joined_up_to_the_smtp_server_and_reports_when_none_answers()
         {
             var message = Emailer.CreateMailMessage("from@example.com", new[] { "to@example.com" }, "subject");

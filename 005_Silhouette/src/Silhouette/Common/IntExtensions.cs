@@ -9,5 +9,13 @@ namespace Silhouette.Common
                 return min;
             return value > max ? max : value;
         }
+
+        /// <summary> Limits the value to the range min..max. </summary>
+        public static uint Clamp(this uint value, uint min, uint max)
+        {
+            if (value < min)
+                return min;
+            return value > max ? max : value;
+        }
     }
 }

@@ -56,7 +56,7 @@ namespace Silhouette.Common
         /// <param name="superscript">Should the units use superscript display format</param>
         /// <param name="displayForNoValue">the string that should be displayed if the value is NaN or null</param>
         /// <returns>A unit appropriate string containing the measurement with units</returns>
-        public static string ConvertAndFormatMeasurement(double? value, MeasurementUnit unitFrom, MeasurementUnit unitTo, bool superscript, string displayForNoValue = "-")
+        public static string ConvertAndFormatMeasurement(double? value, MeasurementUnit unitFrom, MeasurementUnit unitTo, bool superscript = false, string displayForNoValue = "-")
         {
             if (!MeasurementIsValid(value))
             {
@@ -96,7 +96,7 @@ namespace Silhouette.Common
         /// <param name="roundToPresentationNumberOfDecimalPlaces">true if the result should be rounded to the
         /// number of decimal places that the destination should be presented at; false to get the exact result.</param>
         /// <returns>the new value with its unit type</returns>
-        public static double? ConvertUnits(this double? value, MeasurementUnit unitFrom, MeasurementUnit unitTo, bool roundToPresentationNumberOfDecimalPlaces)
+        public static double? ConvertUnits(this double? value, MeasurementUnit unitFrom, MeasurementUnit unitTo, bool roundToPresentationNumberOfDecimalPlaces = false)
         {
             if (!MeasurementIsValid(value))
             {
@@ -120,7 +120,7 @@ namespace Silhouette.Common
         /// <summary>
         /// Returns an empty string for units without a label.
         /// </summary>
-        public static string MeasurementUnitString(MeasurementUnit unit, bool superscript)
+        public static string MeasurementUnitString(MeasurementUnit unit, bool superscript = false)
         {
             switch (unit)
             {

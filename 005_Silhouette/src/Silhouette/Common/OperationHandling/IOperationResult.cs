@@ -13,6 +13,11 @@ namespace Silhouette.Common.OperationHandling
         bool Success { get; }
 
         /// <summary>
+        /// True if the operation was not successful.
+        /// </summary>
+        bool IsNotOk { get; }
+
+        /// <summary>
         /// The status that was returned by the operation. This roughly corresponds to a HTTP status code.
         /// </summary>
         OperationStatus Status { get; }

@@ -22,6 +22,11 @@ namespace Silhouette.Common.OperationHandling
             get { return this.Status == OperationStatus.Success; }
         }
 
+        public bool IsNotOk
+        {
+            get { return !this.Success; }
+        }
+
         public OperationStatus Status { get; }
 
         public string Message { get; }
