@@ -18,6 +18,15 @@ namespace Silhouette.Common.OperationHandling
         }
 
         /// <summary>
+        /// An error that concerns no field, with the status a result made from it carries.
+        /// </summary>
+        public OperationError(OperationStatus errorCode, string message)
+            : this(null, message, null)
+        {
+            this.ErrorCode = errorCode;
+        }
+
+        /// <summary>
         /// The name of the field or input the error concerns. May be empty.
         /// </summary>
         public string Field { get; }
@@ -31,5 +40,18 @@ namespace Silhouette.Common.OperationHandling
         /// The offending value, if any.
         /// </summary>
         public object Data { get; }
+
+        /// <summary>
+        /// The status the error stands for, if it was made with one.
+        /// </summary>
+        public OperationStatus? ErrorCode { get; }
+
+        /// <summary>
+        /// A failed result that carries this error, with its status (an error made without one gives a server error).
+        /// </summary>
+        public OperationResult ToResult()
+        {
+            return OperationResult.Error(this.ErrorCode ?? OperationStatus.ServerError, this);
+        }
     }
 }
