@@ -13,6 +13,18 @@ namespace Silhouette.DataAccess
         Imaging2D = 5,
         DashboardFeature = 6,
         SourceListFeature = 7,
-        PatientBarcodeFeature = 8
+        PatientBarcodeFeature = 8,
+
+        // Other names the callers use for the features above.
+        PatientEmailAction = AssessmentEmailActions,
+        Accounting = ClinicalDataExport,
+        HomeModule = HomeUser,
+        SurfaceModelling = Imaging3D,
+        StarCapture = Imaging2D,
+        LookupList = SourceListFeature,
+
+        M2Api = 9,
+        Documentation = 10,
+        Analysis = 11
     }
 }
