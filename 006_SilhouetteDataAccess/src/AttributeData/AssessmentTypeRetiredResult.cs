@@ -7,6 +7,7 @@ namespace Silhouette.DataAccess.AttributeData
     {
         Success,
         NotFound,
-        NoActiveVersion
+        NoActiveVersion,
+        NoActiveDefinition = NoActiveVersion
     }
 }

@@ -10,6 +10,9 @@ namespace Silhouette.DataAccess.DataTypes
         ClinicalUser = 2,
         PasswordReset = 3,
         SurfaceModelingServiceCertificateExpiring = 4,
-        SurfaceModelingServiceCertificateExpired = 5
+        SurfaceModelingServiceCertificateExpired = 5,
+
+        /// <summary>The assessment action service's name for <see cref="Assessment"/>.</summary>
+        Default = Assessment
     }
 }

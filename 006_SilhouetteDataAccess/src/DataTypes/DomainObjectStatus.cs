@@ -8,6 +8,15 @@ namespace Silhouette.DataAccess.DataTypes
         NotFound = 0,
         Active = 1,
         Inactive = 2,
-        Merged = 3
+        Merged = 3,
+
+        // Names the API uses for the states above.
+        None = NotFound,
+        Unknown = NotFound,
+        NotExists = NotFound,
+        ExistingMissing = NotFound,
+        Deleted = Inactive,
+        ExistingDeleted = Inactive,
+        ExistingMerged = Merged
     }
 }

@@ -44,6 +44,28 @@ namespace Silhouette.DataAccess.DataTypes
         /// Negative codes sit outside the numbered module ranges.
         /// </summary>
         Unknown = -1,
-        ErrorRetrievingToken = -2
+        ErrorRetrievingToken = -2,
+
+        // The surface modelling job's names for the results above.
+        FailedToRetrieveToken = ErrorRetrievingToken,
+        TokenRetrievalFailure = ErrorRetrievingToken,
+        BadRequest = BadArguments,
+        ErrorInExtractingFeature = ErrorColmapFeatureExtraction,
+        ErrorInMatchingFeature = ErrorColmapMatcher,
+
+        // Results the job names that stand apart from every result above, in their groups.
+        NotFound = 106,
+        NotAcceptable = 107,
+        InvalidPayload = 108,
+        FiducialError = 205,
+        ErrorInTriangulatingFeatures = 309,
+        ErrorInRemovingOutliers = 310,
+        ErrorInMeshing = 311,
+        ErrorInStoring = 312,
+        FeatureMatchingFailed = 402,
+        CouldNotRegisterImages = 403,
+        FeatureOutlierMismatch = 404,
+        MultipleObjects = 405,
+        IncrementalFailed = 406
     }
 }

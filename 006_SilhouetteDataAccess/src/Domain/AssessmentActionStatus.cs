@@ -7,6 +7,7 @@ namespace Silhouette.DataAccess.Domain
     {
         Enabled = 1,
         Disabled = 2,
-        DisabledEnableOnNextPublish = 3
+        DisabledEnableOnNextPublish = 3,
+        Archived = 4
     }
 }

@@ -39,7 +39,11 @@ namespace Silhouette.DataAccess.Domain
       SilhouetteLitePlus = 4,
       SilhouetteMobile = 8,
 
-      All = SilhouetteCentral | SilhouetteLite | SilhouetteLitePlus | SilhouetteMobile
+      All = SilhouetteCentral | SilhouetteLite | SilhouetteLitePlus | SilhouetteMobile,
+
+      // The client-id mapping's names for the central and mobile bits.
+      Silhouette = SilhouetteCentral,
+      Galtetec = SilhouetteMobile
     }
 
     /// <summary>
@@ -54,7 +58,29 @@ namespace Silhouette.DataAccess.Domain
       WoundState,
       Order,
       Encounter,
-      Message
+      Message,
+
+      // Names the API uses for the kinds above: one stored value each.
+      Note = PatientNotes,
+      PatientNote = PatientNotes,
+      Assessment = Patient,
+      PatientAssessment = Patient,
+      Standard = Patient,
+      WoundAssessment = Wound,
+      W = Wound,
+      StatusChange = WoundState,
+      AttributeOnlyAssessment = WoundState,
+      Series = WoundState,
+      OrderNotes = Order,
+
+      // Kinds the API names that stand apart from every kind above.
+      Skin = 7,
+      Inspection = 8,
+      Analytic = 9,
+      Dressing = 10,
+      Examination = 11,
+      Surgery = 12,
+      Treatment = 13
     };
 
     public Type AssessmentTypeType

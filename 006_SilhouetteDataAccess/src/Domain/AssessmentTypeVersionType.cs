@@ -7,6 +7,9 @@ namespace Silhouette.DataAccess.Domain
     {
         Previous = 1,
         Active = 2,
-        Draft = 3
+        Draft = 3,
+        Published = Active,
+        /// <summary>A version shown for preview only.</summary>
+        Preview = 4
     }
 }

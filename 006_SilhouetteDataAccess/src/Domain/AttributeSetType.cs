@@ -11,6 +11,11 @@ namespace Silhouette.DataAccess.Domain
         WoundState = 3,
         Order = 4,
         Encounter = 5,
-        Message = 6
+        Message = 6,
+
+        // The assessment type import's names for the sets of an assessment.
+        Assessment = Patient,
+        Secondary = Wound,
+        StaticAssessment = WoundState
     }
 }

@@ -7,6 +7,7 @@ namespace Silhouette.DataAccess.Domain
     {
         Published = 2,
         DraftNotModified = 3,
-        DraftModified = 4
+        DraftModified = 4,
+        Draft = DraftModified
     }
 }

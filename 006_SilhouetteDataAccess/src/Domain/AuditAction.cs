@@ -173,6 +173,55 @@ namespace Silhouette.DataAccess.Domain
         /// <summary>
         /// An uploaded an video file.  ObjectId: AttachmentId, 
         /// </summary>
-        UploadVideoFile = 1403
+        UploadVideoFile = 1403,
+
+        // Names the API uses for the actions above: one stored value each.
+        WoundStateDelete = DataCorrectionDeleteWound,
+        DeletePatient = DataCorrectionDeletePatient,
+        MergePatients = DataCorrectionMergePatient,
+        MoveAssessment = DataCorrectionMoveAssessment,
+        DeleteAssessment = DataCorrectionDeleteAssessment,
+        ChangeAssessmentDate = DataCorrectionUpdateAssessmentDate,
+        AddAssetToPortfolio = DataCorrectionReturnImageToPortfolio,
+        MoveImageCapture = DataCorrectionMovePatientImage,
+        DeleteWoundState = DataCorrectionDeleteWoundStateWithoutAssessment,
+        AssessmentCreated = CreateAssessment,
+        AssessmentUpdated = UpdateAssessment,
+        EditAssessment = UpdateAssessment,
+        DeleteAssessmentSignature = UnsignAssessment,
+        AddedSilhouetteRecord = ImageCaptureStar,
+        AddedImage = ImageCaptureImage,
+        AddedMobile3D = ImageCaptureMobile3D,
+        AddedMobile2D = ImageCaptureMobile2D,
+        TracingSave = ImageTraced,
+        AttributeFileAudioUpload = UploadAudioFile,
+        AttributeFileImageUpload = UploadImageFile,
+        AttributeFilePdfUpload = UploadPdfFile,
+        AttributeFileVideoUpload = UploadVideoFile,
+
+        /// <summary>
+        /// The deletion of an assessment was requested.  ObjectId: WoundStateId, 
+        /// </summary>
+        RequestDeleteAssessment = 1106,
+
+        /// <summary>
+        /// An image was captured with a structure sensor.  ObjectId: ImageCaptureDataId, 
+        /// </summary>
+        AddedStructure = 1308,
+
+        /// <summary>
+        /// An image was captured with a TrueDepth camera.  ObjectId: ImageCaptureDataId, 
+        /// </summary>
+        AddedTrueDepth = 1309,
+
+        /// <summary>
+        /// A scaled image was added.  ObjectId: ImageCaptureDataId, 
+        /// </summary>
+        AddedScaledImage = 1310,
+
+        /// <summary>
+        /// An anonymised image was added.  ObjectId: ImageCaptureDataId, 
+        /// </summary>
+        AddedAnonymised = 1311
     }
 }

@@ -6,6 +6,7 @@ namespace Silhouette.DataAccess.Domain
     public enum CertificateState : short
     {
         Pending = 0, 
-        Active = 1
+        Active = 1,
+        InUse = Active
     }
 }

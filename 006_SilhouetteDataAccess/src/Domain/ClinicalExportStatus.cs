@@ -9,6 +9,8 @@ namespace Silhouette.DataAccess.Domain
         Running = 1,
         Failed = 2,
         Cancelled = 3,
-        Completed = 4
+        Completed = 4,
+        Error = Failed,
+        Complete = Completed
     }
 }

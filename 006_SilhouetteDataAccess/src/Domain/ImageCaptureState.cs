@@ -10,5 +10,17 @@ namespace Silhouette.DataAccess.Domain
         Missing,
         AvailableRemotely,
         DownloadRequested,
+
+        /// <summary>No image capture has the id asked for.</summary>
+        NotFound,
+
+        /// <summary>The image capture was deleted.</summary>
+        Deleted,
+
+        // The image export's names for the states above.
+        Valid = AvailableLocally,
+        Success = AvailableLocally,
+        Downloaded = AvailableLocally,
+        NotYetUploaded = Missing,
     }
 }

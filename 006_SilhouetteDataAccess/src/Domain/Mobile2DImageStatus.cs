@@ -14,5 +14,7 @@ namespace Silhouette.DataAccess.Domain
         Completed = 2,
         Cancelled = 3,
         FiducialNotDetected = 11,
+        Confirmed = Completed,
+        InvalidFiducial = FiducialNotDetected,
     }
 }

@@ -10,5 +10,7 @@ namespace Silhouette.DataAccess.Domain
         /// </summary>
         AllRevisions = 0,
         CurrentOnly = 1,
+        Revisions = AllRevisions,
+        Latest = CurrentOnly,
     }
 }

@@ -30,5 +30,7 @@ namespace Silhouette.DataAccess.Domain
         OrderStatusChanged = 1 << 17,
         MessageCreated = 1 << 18,
         MessageAcknowledged = 1 << 19,
+        ProgressReportSigned = ProgressNoteSigned,
+        MessageReceived = MessageCreated,
     }
 }

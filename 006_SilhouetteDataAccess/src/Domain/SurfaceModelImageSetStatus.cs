@@ -16,5 +16,26 @@ namespace Silhouette.DataAccess.Domain
         Error = 4,
         Retrying = 5,
         UploadError = 6,
+
+        // The surface modelling service's and job's names for the states above.
+        Pending = Capturing,
+        NotSubmitted = Processing,
+        Done = Completed,
+        Success = Completed,
+        ProcessedSuccessfully = Completed,
+        ProcessingFailedNotRecoverable = Error,
+        ProcessingFailedWillRetry = Retrying,
+
+        /// <summary>The user confirmed the set; the next upload starts processing.</summary>
+        Confirmed = 7,
+
+        /// <summary>The set waits to be issued to the surface modelling service.</summary>
+        PendingIssueToSfm = 8,
+
+        /// <summary>The surface model was deleted.</summary>
+        SurfaceDeleted = 9,
+
+        /// <summary>An image that has no surface model set.</summary>
+        NotSurfaceModeled = 10,
     }
 }

@@ -14,5 +14,17 @@ namespace Silhouette.DataAccess.Domain
         Cancelled = 3,
         Error = 4,
         Retrying = 5,
+
+        // The surface modelling service's and job's names for the states above.
+        Pending = Captured,
+        NotSubmitted = Captured,
+        Submitted = Processing,
+        Processed = Completed,
+        ProcessedSuccessfully = Completed,
+        ErrorNotRecoverable = Error,
+        ErrorRetryUpload = Retrying,
+
+        /// <summary>The image waits to be issued to the surface modelling service.</summary>
+        PendingIssueToSfm = 6,
     }
 }

@@ -10,5 +10,6 @@ namespace Silhouette.DataAccess.Domain
         /// </summary>
         ViewPatient = 0,
         ExportPatient = 1,
+        Patient = ViewPatient,
     }
 }

@@ -7,6 +7,9 @@ namespace Silhouette.DataAccess.Export
     public enum ClinicalExportType
     {
         Assessment,
-        Wound
+        Wound,
+        AssessmentType = Assessment,
+        AssessmentNote = Assessment,
+        WoundState = Wound
     }
 }

@@ -17,6 +17,12 @@ namespace Silhouette.DataAccess.Framework
         Fiducial = 4,
         Camera = 5,
         PointCloud = 6,
-        XmlZipHeader = 7
+        XmlZipHeader = 7,
+
+        // The surface modelling helper's names for the auxiliary files above.
+        SfmFeatures = Database,
+        FiducialJson = Fiducial,
+        CameraJson = Camera,
+        SfmPointcloud = PointCloud
     }
 }

@@ -20,6 +20,7 @@ namespace Silhouette.DataAccess.Measurements
         /// <summary>
         /// Differs from NoBaselineData: here the current assessment has no area, not the baseline.
         /// </summary>
-        AssessmentHasNoArea   // This assessment has all null area measurements.
+        AssessmentHasNoArea,  // This assessment has all null area measurements.
+        Traced = Baseline     // The clinical export's name for the baseline value.
     }
 }

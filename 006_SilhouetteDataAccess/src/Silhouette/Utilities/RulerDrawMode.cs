@@ -13,6 +13,7 @@ namespace Silhouette.Utilities
         // This mode can only be used when caller is doing block-based drawing.
         InWoundColour,
 
-        InRulerColour // Draw the tick marks and outline of the ruler in the same colour as their position in the ruler.
+        InRulerColour, // Draw the tick marks and outline of the ruler in the same colour as their position in the ruler.
+        CentimetersOnly // Draw the rulers in the default colour, as the image export asks.
     }
 }
