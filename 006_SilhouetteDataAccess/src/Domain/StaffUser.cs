@@ -27,6 +27,13 @@ using Silhouette.AuditLog;
         private StaffUserPassword currentStaffUserPassword;
 
         /// <summary>
+        /// How many earlier passwords a new password may not repeat.
+        /// </summary>
+        private const int PasswordHistoryCount = 5;
+
+        private IReadOnlyList<PasswordHistory> staffUserPasswordHistoryList;
+
+        /// <summary>
         /// The requested value of the user's password change at next login flag.
         /// </summary>
         /// <remarks>
@@ -158,6 +165,34 @@ using Silhouette.AuditLog;
         public bool ForcePasswordChange => CurrentStaffUserPassword?.RequirePasswordChange ?? false;
 
         public bool IsExternalUser => ExternalAuthenticationProviderId.HasValue;
+
+        /// <summary>
+        /// The user's credentials in the token service, which keys a local user's password by the
+        /// staff user id (as SetPassword does). An external user signs in elsewhere and has none.
+        /// </summary>
+        public Guid? PortalCredentialsId => IsLocalUser ? Id : (Guid?)null;
+
+        /// <summary>
+        /// An enabled account whose password has been expired (a change is forced at next login),
+        /// so the user may set a new password without giving the old one.
+        /// </summary>
+        public bool ActiveAccountExpired => Status == StaffUserStatus.Enabled && ForcePasswordChange;
+
+        /// <summary>
+        /// The user's five most recent passwords, the current one included, newest first; read once
+        /// per loaded user.
+        /// </summary>
+        public IReadOnlyList<PasswordHistory> StaffUserPasswordHistoryList =>
+            staffUserPasswordHistoryList ?? (staffUserPasswordHistoryList = PasswordHistory.SelectMostRecent(Id, PasswordHistoryCount));
+
+        /// <summary>
+        /// The fiducial type the user last chose, kept in the user's settings.
+        /// </summary>
+        public Guid? PreferredFiducialTypeId
+        {
+            get => Settings?.DefaultFiducialTypeFk;
+            set => Settings.DefaultFiducialTypeFk = value;
+        }
 
         #endregion
 

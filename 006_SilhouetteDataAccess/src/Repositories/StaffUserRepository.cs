@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Domain.Interfaces;
 using Silhouette.DataAccess.Framework;
@@ -33,6 +34,16 @@ namespace Silhouette.DataAccess.Repositories
         /// users in the query.
         /// </param>
         StaffUser Get(Guid id, bool includeDeleted = false);
+
+        /// <summary>
+        /// Loads the user, with its settings, for building a DTO or changing the account.
+        /// </summary>
+        Task<StaffUser> GetForDtoAsync(Guid id);
+
+        /// <summary>
+        /// Sets the user's password and records it in the password history.
+        /// </summary>
+        Task UpdatePasswordAsync(Guid id, string newPassword);
 
         /// <summary>
         /// Get a local staff user by their login name.
@@ -312,6 +323,40 @@ namespace Silhouette.DataAccess.Repositories
             }
 
             return StaffUser.Load(id, includeDeleted);
+        }
+
+        public Task<StaffUser> GetForDtoAsync(Guid id)
+        {
+            // Get throws for Guid.Empty, the same as a direct load.
+            return Task.FromResult(this.Get(id));
+        }
+
+        /// <summary>
+        /// The password is stored trimmed, as the password checks trim what they are given. The
+        /// user has now chosen the password, so a forced change is no longer pending. The user row,
+        /// the password and its history entry are written in one transaction.
+        /// </summary>
+        public Task UpdatePasswordAsync(Guid id, string newPassword)
+        {
+            StaffUser staffUser = this.Get(id);
+
+            if (staffUser is null)
+            {
+                throw new InvalidOperationException($"Unable to find a User record with the Id {id}");
+            }
+
+            using (DatabaseTransaction transaction = new DatabaseTransaction())
+            {
+                staffUser.NewPassword = newPassword.Trim();
+                staffUser.SetForcePasswordChangeOnNextLoginStatus(false);
+                staffUser.Save(true);
+
+                PasswordHistory.Add(staffUser.Id, staffUser.CurrentStaffUserPassword.Password);
+
+                transaction.Commit();
+            }
+
+            return Task.CompletedTask;
         }
 
         public StaffUser GetLocalUser(string userName)
