@@ -187,7 +187,11 @@ namespace Silhouette.DataAccess
             None = 0,
             Argon = 1,
             MachineLearningOutlining = 2,
-            Simple = 3
+            Simple = 3,
+
+            // The boundary detection service's names: Argon is the DFU detector's method.
+            DFU = Argon,
+            MachineLearning = MachineLearningOutlining
         }
 
         /// <summary>

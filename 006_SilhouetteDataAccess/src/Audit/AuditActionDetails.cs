@@ -18,6 +18,14 @@ namespace Silhouette.DataAccess.Audit
         public AuditActionUnit AuditActionUnit { get; set; }
         public string Description { get; set; }
         /// <summary>
+        /// The reason a user gives for a data correction; it is stored as the description.
+        /// </summary>
+        public string Reason
+        {
+            get => Description;
+            set => Description = value;
+        }
+        /// <summary>
         /// When null, BeginAuditScope takes the user from the current claims principal.
         /// </summary>
         public AuditLogUser User { get; set; }

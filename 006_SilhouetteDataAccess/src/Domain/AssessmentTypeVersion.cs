@@ -30,6 +30,9 @@ namespace Silhouette.DataAccess.Domain
         /// </summary>
         public const int DraftDefinitionVersion = -1;
 
+        /// <summary>The import's and export's name for <see cref="DraftDefinitionVersion"/>.</summary>
+        public const int DraftVersion = DraftDefinitionVersion;
+
         /// <summary>
         /// Represents the row being operated on.
         /// </summary>

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Security.Claims;
+using CsvHelper.Configuration;
 using CsvHelper.Configuration.Attributes;
 
 namespace Silhouette.DataAccess.Domain
@@ -19,12 +20,63 @@ namespace Silhouette.DataAccess.Domain
     /// </summary>
     public class LookupItemRecordCsv
     {
+        /// <summary>
+        /// A leading caret is the label prefix a spreadsheet may put in front of a text cell; it is
+        /// not part of the value.
+        /// </summary>
+        private const char ExcelCaret = '^';
+
+        /// <summary>
+        /// Reads the file with the invariant culture, so it does not depend on the server's locale.
+        /// </summary>
+        public static CsvConfiguration CsvConfiguration { get; } = new CsvConfiguration(CultureInfo.InvariantCulture);
+
         public string Code { get; set; }
 
         public string Description { get; set; }
 
         [Name("Search Pattern")]
         public string SearchPattern { get; set; }
+
+        /// <summary>
+        /// A code may not start with a caret: it could not be told apart from the prefix.
+        /// </summary>
+        public bool ContainsDisallowedExcelCaretChar()
+        {
+            return StartsWithCaret(Code);
+        }
+
+        /// <summary>
+        /// True when the description or the search pattern carries the caret prefix.
+        /// </summary>
+        public bool ContainsExcelCaret()
+        {
+            return StartsWithCaret(Description) || StartsWithCaret(SearchPattern);
+        }
+
+        /// <summary>
+        /// A copy with one leading caret taken off the description and the search pattern; the
+        /// code is copied as it is.
+        /// </summary>
+        public LookupItemRecordCsv ExcelCaretDecode()
+        {
+            return new LookupItemRecordCsv
+            {
+                Code = Code,
+                Description = RemoveCaret(Description),
+                SearchPattern = RemoveCaret(SearchPattern)
+            };
+        }
+
+        private static bool StartsWithCaret(string value)
+        {
+            return !string.IsNullOrEmpty(value) && value[0] == ExcelCaret;
+        }
+
+        private static string RemoveCaret(string value)
+        {
+            return StartsWithCaret(value) ? value.Substring(1) : value;
+        }
     }
 
     public class LookupItem

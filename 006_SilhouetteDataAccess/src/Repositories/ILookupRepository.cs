@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
 using Silhouette.DataAccess.Domain;
 
 namespace Silhouette.DataAccess.Repositories
@@ -48,5 +49,11 @@ namespace Silhouette.DataAccess.Repositories
         /// Gets all lookup items for the given lookup type, ordered by the item code.
         /// </summary>
         IReadOnlyList<LookupItemRecordCsv> GetLookupItems(Guid lookupTypeId);
+
+        /// <summary>
+        /// Replaces the lookup type's items with the rows of the table (columns named as in the
+        /// LookupItem table) and records the new count.
+        /// </summary>
+        LookupType UploadCsv(Guid id, DataTable lookupItems);
     }
 }

@@ -1,10 +1,12 @@
 using Dapper;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Framework;
+using Silhouette.Shared.Security;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Security.Claims;
 
 namespace Silhouette.DataAccess.Repositories
 {
@@ -127,6 +129,31 @@ namespace Silhouette.DataAccess.Repositories
             }
         }
 
+        /// <inheritdoc />
+        public LookupType UploadCsv(Guid id, DataTable lookupItems)
+        {
+            // The old items go, the new ones are copied in and the count is stamped in one
+            // transaction, so a failed copy leaves the list as it was.
+            using (var transaction = new DatabaseTransaction())
+            {
+                DeleteLookupItemsCorrespondingToLookupType(id);
 
+                using (var connectionWrapper = Database.Instance.GetConnection())
+                {
+                    DatabaseUtil.PerformBulkCopy(
+                        connectionWrapper.Connection,
+                        "LookupItem",
+                        lookupItems,
+                        lookupItems.Columns.Cast<DataColumn>().Select(column => column.ColumnName),
+                        externalTransaction: connectionWrapper.Transaction);
+                }
+
+                var lookupType = UpdateLookupType(id, lookupItems.Rows.Count, ClaimsPrincipal.Current?.GetStaffUserId());
+
+                transaction.Commit();
+
+                return lookupType;
+            }
+        }
     }
 }

@@ -68,5 +68,13 @@ namespace Silhouette.Shared.Util
 
             return text.Substring(0, maxLength - suffix.Length) + suffix;
         }
+
+        /// <summary>
+        /// Cuts text longer than maxLength to its first maxLength characters.
+        /// </summary>
+        public static string Truncate(this string text, int maxLength)
+        {
+            return TruncateWithSuffix(text, maxLength, string.Empty);
+        }
     }
 }
