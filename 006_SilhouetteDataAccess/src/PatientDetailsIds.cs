@@ -12,6 +12,11 @@ namespace Silhouette.DataAccess
     public static readonly Guid DetailsAssessmentTypeId = new Guid("0B482D93-8013-4D78-A521-CBC2D8E8DED7");
 
     /// <summary>
+    /// Patient details are used by every application (the 3.3 upgrade sets them to 15).
+    /// </summary>
+    public const Domain.AssessmentType.ApplicationRights PatientDetailsAssessmentTypeApplicationRights = Domain.AssessmentType.ApplicationRights.All;
+
+    /// <summary>
     /// Attribute set keys for the details, address and contact groups of the default patient
     /// details template.
     /// </summary>

@@ -176,6 +176,7 @@ namespace Silhouette.DataAccess.Domain
         UploadVideoFile = 1403,
 
         // Names the API uses for the actions above: one stored value each.
+        WoundAddState = CreateWound,
         WoundStateDelete = DataCorrectionDeleteWound,
         DeletePatient = DataCorrectionDeletePatient,
         MergePatients = DataCorrectionMergePatient,

@@ -124,7 +124,7 @@ public class SurfaceModelImage : IDomainObject, ISoftDeletableDomainObject, IVer
     /// <summary>
     /// Passes the optional state filter through to the database layer unchanged.
     /// </summary>
-    public static int CountBySet(Guid surfaceModelImageSetId, SurfaceModelImageStatus? state)
+    public static int CountBySet(Guid surfaceModelImageSetId, SurfaceModelImageStatus? state = null)
     {
         return Database.Instance.SurfaceModelImage.CountBySet(surfaceModelImageSetId, state);
     }

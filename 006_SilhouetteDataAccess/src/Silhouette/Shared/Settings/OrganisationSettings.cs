@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml.Serialization;
 using Silhouette.Common;
 using Silhouette.Common.Settings;
+using Silhouette.Processing.BoundaryDetection;
 
 namespace Silhouette.Shared.Settings
 {
@@ -136,6 +137,12 @@ namespace Silhouette.Shared.Settings
 
         public FlickerFrequency FlickerFrequency { get; set; } = FlickerFrequency.Auto;
         public bool CorrectHotPixels { get; set; }
+
+        /// <summary>
+        /// The organisation's tuning of the automatic (DFU) boundary detection; null when none is
+        /// configured, and the detector's defaults apply.
+        /// </summary>
+        public DFUSettings AutomaticBoundaryDetectionSettings { get; set; }
 
         /// <summary>
         /// The .NET date format string for DateTimeFormatSettings.
