@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using NodaTime;
 using Silhouette.Shared.Settings;
 
 namespace Silhouette.Shared.Util
@@ -43,6 +44,30 @@ namespace Silhouette.Shared.Util
             string dateFormat = OrganisationSettings.Instance.DateFormat;
             string timeFormat = OrganisationSettings.Instance.DateTimeFormat.Substring(dateFormat.Length).Trim();
             return date.ToString(timeFormat, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The wall-clock date in the value's own time zone, in the organisation's date format.
+        /// </summary>
+        public static string ToOrganisationDateString(this ZonedDateTime date)
+        {
+            return date.ToDateTimeUnspecified().ToOrganisationDateString();
+        }
+
+        /// <summary>
+        /// The wall-clock date and time in the value's own time zone.
+        /// </summary>
+        public static string ToOrganisationDateTimeString(this ZonedDateTime date)
+        {
+            return date.ToDateTimeUnspecified().ToOrganisationDateTimeString();
+        }
+
+        /// <summary>
+        /// The wall-clock time in the value's own time zone.
+        /// </summary>
+        public static string ToOrganisationTimeString(this ZonedDateTime date)
+        {
+            return date.ToDateTimeUnspecified().ToOrganisationTimeString();
         }
 
         /// <summary>
