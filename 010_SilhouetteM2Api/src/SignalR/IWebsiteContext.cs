@@ -25,7 +25,7 @@ namespace Silhouette.M2.Api.SignalR
 
         Task NotifyImageSetCaptureCompleted(Guid patientId, Guid imageSetId);
 
-        object AllClients { get; }
+        dynamic AllClients { get; }
 
         Task<bool> CameraPaired(string sessionId, M2.Models.CameraPairedDto cameraPairedDto);
 

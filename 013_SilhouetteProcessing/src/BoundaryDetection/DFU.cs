@@ -661,7 +661,10 @@ namespace Silhouette.Processing.BoundaryDetection
 
         public enum IntermediateImage { CroppingMask, ConvertedColour, EdgeMask, EdgeMaskCleaned }
 
-        public enum Outline { Clipping, ConvexHull, Snapped, Smoothed, Resampled, UserAssisted }
+        /// <summary>
+        /// Filled is the name the API gives the finished outline: the smoothed one.
+        /// </summary>
+        public enum Outline { Clipping, ConvexHull, Snapped, Smoothed, Resampled, UserAssisted, Filled = Smoothed }
 
         // Boundary detection diagnostic container, internal debugging only
         private class DebugHistogram

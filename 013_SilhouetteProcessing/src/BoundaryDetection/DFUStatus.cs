@@ -56,6 +56,19 @@ namespace Silhouette.Processing.BoundaryDetection {
             OK_NoUserEdits = 8,
             OK_ConfidenceGood = 9,
             OK_ConfidencePoor = 10,
+
+            // The names the API's messages use, one for each value above. Only 7 to 9 give an
+            // outline there, so a poor confidence counts among the boundaries not found.
+            NotProcessed = Unprocessed,
+            InvalidRegionOfInterest = Fail_InvalidClippingOutline,
+            BoundaryNotUnique = Fail_ContrastLow,
+            NotFound = Fail_NoEdgesFound,
+            BoundaryNotSolid = Fail_LowEdgeDensity,
+            BoundaryMultipleEdge = Fail_TooManyEdges,
+            NotChecked = OK,
+            NearBorder = OK_NoUserEdits,
+            Found = OK_ConfidenceGood,
+            BoundaryOnMultipleSurfaces = OK_ConfidencePoor,
         }
     }
 }

@@ -216,10 +216,15 @@ namespace Silhouette.Processing.BoundaryDetection {
 
         private static readonly Logging.ILog Logger = Logging.LogProvider.For<MLOutline>();
 
+        /// <summary>
+        /// Mask is the name the API gives the outline of the wound mask: the smoothed one, the only
+        /// outline turned back to the source image's orientation.
+        /// </summary>
         public enum Outline {
             Snapped,
             Smoothed,
             Resampled,
+            Mask = Smoothed,
         }
     }
 }

@@ -28,6 +28,7 @@ namespace Silhouette.Processing.BoundaryDetection {
             Fail_ModelError = 2,
             Fail_NoBoundaryDetected = 3,
             OK = 4,
+            MLOutlineStatus_Ok = OK,
         }
     }
 }
