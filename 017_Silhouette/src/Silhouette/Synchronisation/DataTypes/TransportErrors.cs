@@ -41,7 +41,21 @@ namespace Silhouette.Synchronisation.DataTypes
 			InsufficientPriviledges,
 			AccountDisabled,
 			AccountDoesNotHaveSyncPermissions,
-			AccountLocked
+			AccountLocked,
+
+			// Names the sync client reads: the same codes as above, and the newer codes at the end.
+			Success = Ok,
+			AuthenticationFailed = IncorrectLogin,
+			DatabaseUnavailable = DatabaseUnreachable,
+			LicensingFailure = SilhouetteCentralUnlicensed,
+			UserDisabled = AccountDisabled,
+			SynchronizationNotSupported = AccountDoesNotHaveSyncPermissions,
+			UserLockedOutException = AccountLocked,
+			InvalidRequest = 12,
+			ConcurrencyException,
+			CentralFailure,
+			UserDoesNotHaveClinicAccess,
+			IncompatiblePatientsDetected
 		};
 
 		/// <summary>
