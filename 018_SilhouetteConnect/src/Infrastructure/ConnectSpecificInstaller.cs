@@ -122,6 +122,12 @@ namespace Silhouette.Connect.Infrastructure
             container.Register(Component.For<IApplicationSettings>()
                 .ImplementedBy<ApplicationSettings>());
 
+            // The scan data records in the client database's image folder, as ConnectDatabaseCreator's database
+            // keeps them; built from the folder, since the views that need one are made before any database is open.
+            container.Register(Component.For<Silhouette.DataAccess.Framework.IScanDataRecordRepository>()
+                .UsingFactoryMethod(kernel => new Silhouette.DataAccess.Framework.FileSystemImageAccess(kernel.Resolve<IConnectDirectoryManager>().GetClinicalImagesDirectory()).ScanDataRecord)
+                .LifestyleTransient());
+
             container.Register(Component.For<IReportCreator>()
                 .ImplementedBy<ReportCreator>()
                 .LifestyleTransient());
@@ -359,6 +365,7 @@ namespace Silhouette.Connect.Infrastructure
 
             container.Register(Component.For<IAuthorizationUpdateHandler>()
                 .ImplementedBy<NoAuthorizationUpdatesHandler>()
+                .Named("Connect." + nameof(NoAuthorizationUpdatesHandler))
                 .LifestyleSingleton());
 
             // Handler selectors are consulted at resolve time, so this applies to every
