@@ -14,6 +14,7 @@ using System.Web.Http.ExceptionHandling;
 using Castle.MicroKernel.Registration;
 using Castle.MicroKernel.Resolvers.SpecializedResolvers;
 using Castle.Windsor;
+using Microsoft.Extensions.DependencyInjection;
 using Silhouette.Api.Config;
 using Silhouette.Api.Infrastructure;
 using Silhouette.DataAccess.Domain;
@@ -60,6 +61,11 @@ namespace Silhouette.Api.Tests
             Container.Register(Component.For<IBackgroundJobRunner>().Instance(JobRunner));
             Container.Register(Component.For<System.IO.Abstractions.IFileSystem>().ImplementedBy<System.IO.Abstractions.FileSystem>());
             Container.Register(Component.For<IDirectoryManager>().Instance(new TestDirectoryManager(DataDirectory)));
+            Container.Register(Component.For<Silhouette.DataAccess.Framework.IScanDataRecordRepository>().Instance(new FileSystemImageAccess(DataDirectory).ScanDataRecord));
+            Container.Register(Component.For<Silhouette.Api.Authorization.IAuthorizationUpdateHandler>().ImplementedBy<Silhouette.Api.Authorization.NoAuthorizationUpdatesHandler>().Named("Test." + nameof(Silhouette.Api.Authorization.NoAuthorizationUpdatesHandler)));
+            Container.Register(Component.For<System.Net.Http.IHttpClientFactory>().Instance(new ServiceCollection().AddHttpClient().BuildServiceProvider().GetService<System.Net.Http.IHttpClientFactory>()));
+            Container.Register(Component.For<Silhouette.DataAccess.Audit.IAuditLogActionClientDetails>().Instance(new NoClientDetails()));
+            Container.Register(Component.For<Silhouette.Api.Reports.IReportCreator>().Instance(new NoReports()));
 
             // The program's database, built as the program builds it, on SQL Server at a port of
             // this machine where none listens: a job that reaches the data access ends in SQL
@@ -177,6 +183,21 @@ namespace Silhouette.Api.Tests
             public string DateFormat => "yyyy-MM-dd";
             public int JpegQuality => 90;
         }
+    }
+
+    /// <summary>The program's audit client details (its host name and user) are not part of these jobs.</summary>
+    internal sealed class NoClientDetails : Silhouette.DataAccess.Audit.IAuditLogActionClientDetails
+    {
+        public void SetClientDetails(Silhouette.DataAccess.Domain.AuditLogAction action)
+        {
+        }
+    }
+
+    /// <summary>The program's report creator (018) is not part of these jobs.</summary>
+    internal sealed class NoReports : Silhouette.Api.Reports.IReportCreator
+    {
+        public Silhouette.Api.Reports.PdfReportDto Create(Silhouette.DataAccess.Domain.Series series) => throw new NotSupportedException();
+        public Silhouette.Api.Reports.PdfReportDto Create(Guid seriesId) => throw new NotSupportedException();
     }
 
     public sealed class RecordingJobRunner : IBackgroundJobRunner

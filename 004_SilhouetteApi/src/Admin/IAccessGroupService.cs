@@ -12,7 +12,6 @@ using Silhouette.DataAccess.Repositories;
 using Silhouette.Security.Cryptography;
 using Silhouette.Shared;
 using Silhouette.Shared.Security;
-using Permission = Silhouette.DataAccess.Domain.Permission;
 using AccessGroupDto = Silhouette.Api.Admin.Dtos.AccessGroupDto;
 
 namespace Silhouette.Api.Admin;

@@ -1,7 +1,6 @@
 using Silhouette.Api.Email;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;
-using Unit = Silhouette.DataAccess.Domain.MobileIntegration.Unit;
 
 namespace Silhouette.Api.Admin;
 

@@ -5,7 +5,6 @@ using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;
-using ModuleType = Silhouette.DataAccess.Domain.MobileIntegration.ModuleType;
 
 namespace Silhouette.Api.Admin;
 

@@ -5,6 +5,7 @@ using Silhouette.Common.OperationHandling;
 using Silhouette.Api.Admin.Configuration;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.Domain;
+using Silhouette.DataAccess.Repositories;
 
 namespace Silhouette.Api.Admin;
 

@@ -8,7 +8,6 @@ using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.AttributeData;
 using Silhouette.DataAccess.Domain;
 using static Silhouette.DataAccess.Domain.AssessmentType;
-using Silhouette.DataAccess.Queries.AssessmentType;
 using System;
 using System.IO;
 using System.Net.Http;

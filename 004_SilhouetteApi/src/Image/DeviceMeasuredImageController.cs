@@ -9,7 +9,6 @@ using log4net;
 using Silhouette.Api.Image.Dtos;
 using Silhouette.Api.Infrastructure;
 using Silhouette.Common.OperationHandling;
-using Silhouette.DataAccess.Request;
 
 namespace Silhouette.Api.Image
 {

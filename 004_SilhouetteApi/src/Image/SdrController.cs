@@ -4,7 +4,6 @@ using Silhouette.Api.Authorization;
 using Silhouette.Api.Image.Dtos;
 using Silhouette.Api.Infrastructure;
 using Silhouette.Api.Security.Authorization;
-using Silhouette.Common.Images;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.Repositories;
 

@@ -62,6 +62,11 @@ namespace Silhouette.Api.Infrastructure
                     .For<IClock>()
                     .Instance(SystemClock.Instance));
 
+            container.Register(
+                Component
+                    .For<IDateTimeZoneProvider>()
+                    .Instance(DateTimeZoneProviders.Tzdb));
+
             // The settings last read from the organisation's settings file; transient, so a reload
             // of the file is seen by the next request.
             container.Register(
@@ -81,13 +86,14 @@ namespace Silhouette.Api.Infrastructure
                     .LifestyleTransient());
 
             // What the API is built on, each class by its matching interface: the data access
-            // (repositories, services, mappers; not the domain objects), the token service's data,
+            // (repositories, services, mappers; of the domain namespace only the services that
+            // have their own interface, such as PatientDemographicService), the token service's data,
             // the e-mail templates and the reports. As fallbacks, so that the program's own
             // registrations (such as its IWoundLabeler) win.
             container.Register(
                 Classes
                     .FromAssemblyNamed("Silhouette.DataAccess")
-                    .Where(type => type.Namespace == null || !type.Namespace.StartsWith("Silhouette.DataAccess.Domain"))
+                    .Where(type => type.Namespace == null || !type.Namespace.StartsWith("Silhouette.DataAccess.Domain") || type.GetInterface("I" + type.Name) != null)
                     .WithService.DefaultInterfaces()
                     .Configure(component => component.IsFallback())
                     .LifestyleTransient());

@@ -3,7 +3,6 @@ using Silhouette.Api.Assessment;
 using Silhouette.Api.Assessment.Dtos;
 using Silhouette.Api.Authorization;
 using Silhouette.Api.Note;
-using Silhouette.Common.Constants;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess.AttributeData;
 using Silhouette.DataAccess.Audit;

@@ -9,7 +9,6 @@ using AutoMapper;
 using Silhouette.Common.OperationHandling;
 using Silhouette.Api.Image;
 using Silhouette.Shared.Security;
-using Silhouette.DataAccess.Domain.Security;
 using Silhouette.DataAccess.Repositories;
 
 namespace Silhouette.Api.StructureFromMotion

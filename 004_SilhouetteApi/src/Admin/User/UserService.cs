@@ -12,6 +12,7 @@ using Silhouette.Api.Infrastructure;
 using Silhouette.Api.Note;
 using Silhouette.Api.Patient.Dtos;
 using Silhouette.Common.OperationHandling;
+using Silhouette.DataAccess;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;
 using Silhouette.Shared;
