@@ -62,7 +62,7 @@ namespace Silhouette.Api.Admin
 
             // A single group is mapped with its units, unlike the list where units are left out
             // and only counted.
-            var accessGroupDto = accessGroupMapper.Map(group, includeUnits: true);
+            var accessGroupDto = accessGroupMapper.Map(group, loadNavigationProperties: true);
             return OperationResult<AccessGroupDto>.Ok(accessGroupDto);
         }
         public IOperationResult<IReadOnlyList<AccessGroupDto>> Get()
@@ -125,7 +125,7 @@ namespace Silhouette.Api.Admin
 
             // The mapping is deferred, so it runs while the CSV rows are written, and units are
             // included so each row can list unit names.
-            var accessGroupDtos = accessGroups.Select(c => accessGroupMapper.Map(c, includeUnits: true));
+            var accessGroupDtos = accessGroups.Select(c => accessGroupMapper.Map(c, loadNavigationProperties: true));
 
             await ConvertToCsv(stream, accessGroupDtos);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Silhouette.Api.Admin.Dtos;
 using Silhouette.Common.OperationHandling;
 using Silhouette.Api.Admin.Configuration;

@@ -102,7 +102,7 @@ namespace Silhouette.Api.Admin.User
                 .Select(UserListStaffUserDto.Create)
                 .OrderBy(user => user.Name)
                 .ToList();
-            return OperationResult.Ok(results);
+            return OperationResult<List<UserListStaffUserDto>>.Ok(results);
         }
         
         /// <summary>
