@@ -40,7 +40,7 @@ namespace Silhouette.Api.Tests
         public const string OpenIdConnectAuthority = "http://127.0.0.1:5001/";
 
         /// <summary>SQL Server on this machine, at a port where none listens.</summary>
-        public const string ConnectionString = "Data Source=127.0.0.1,1;Initial Catalog=Silhouette;User ID=test;Password=test;Connect Timeout=3;Pooling=false";
+        public const string ConnectionString = "Data Source=127.0.0.1,1;Initial Catalog=Silhouette;User ID=test;Password=test;Connect Timeout=1;Pooling=false";
 
         private readonly HttpServer server;
         private readonly Database database;
@@ -73,6 +73,11 @@ namespace Silhouette.Api.Tests
             previousDatabase = Database.DatabaseInstanceRetriever;
             database = ServerDatabaseFactory.Create(ConnectionString, Path.Combine(DataDirectory, "images"), () => false);
             Database.DatabaseInstanceRetriever = () => database;
+
+            // The program's static hooks, as its ContainerInitialization sets them.
+            Silhouette.Api.Security.Authorization.AuthorizeLicensedResource.GetLicenseService = () => Container.Resolve<Silhouette.DataAccess.ILicenseService>();
+            Silhouette.Api.Authorization.AuthorizationService.GetAuthorizationService = () => Container.Resolve<Silhouette.Api.Authorization.IAuthorizationService>();
+            Silhouette.Api.ClinicalExport.ClinicalExportDeleteFileAttribute.GetClinicalExportService = () => Container.Resolve<Silhouette.Api.ClinicalExport.IClinicalExportService>();
 
             var configuration = new HttpConfiguration();
             configuration.Services.Add(typeof(IExceptionLogger), new UnhandledExceptionLogger());
@@ -149,9 +154,9 @@ namespace Silhouette.Api.Tests
             public string GetSettingsDirectory() => root;
             public string GetSdrPath(string filename) => throw new NotSupportedException();
             public string GetCustomerLogoPath() => throw new NotSupportedException();
-            public string GetCustomFilePath(string filename) => throw new NotSupportedException();
+            public string GetCustomFilePath(string filename) => Path.Combine(root, filename);
             public string GetCabInstallPath(string cabName) => throw new NotSupportedException();
-            public string GetImagePath(string imageFullName) => throw new NotSupportedException();
+            public string GetImagePath(string imageFullName) => Path.Combine(root, imageFullName);
             public string GetEmailTemplatePath(string fileName) => throw new NotSupportedException();
             public string GetAssessmentReportTemplatePath(Guid reportTemplateId) => throw new NotSupportedException();
             public string GetCustomCoverTemplatePath() => throw new NotSupportedException();

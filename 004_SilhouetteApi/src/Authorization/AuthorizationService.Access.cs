@@ -14,6 +14,16 @@ namespace Silhouette.Api.Authorization
         /// </summary>
         public bool HasRights<T>(T requiredRights) where T : Enum
         {
+            // The authorization attributes hold their rights as Enum; the claim is named after the
+            // value's own rights enum, so the check runs on that type.
+            if (typeof(T) == typeof(Enum))
+            {
+                return (bool)typeof(ClaimsPrincipalExtensions)
+                    .GetMethod(nameof(ClaimsPrincipalExtensions.HasRights))
+                    .MakeGenericMethod(requiredRights.GetType())
+                    .Invoke(null, new object[] { claimsPrincipalProvider.CurrentClaimsPrincipal, requiredRights });
+            }
+
             return claimsPrincipalProvider.CurrentClaimsPrincipal.HasRights(requiredRights);
         }
 

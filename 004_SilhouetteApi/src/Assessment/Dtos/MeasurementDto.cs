@@ -26,46 +26,46 @@ namespace Silhouette.Api.Assessment.Dtos
             // formatted with a unit suffix.
             Area = MeasurementUtilities.ConvertAndFormatMeasurement(
                 measurements.Area, MeasurementStorageUnits.Area,
-                settings.AreaUnits, addSuffix: true);
+                settings.AreaUnits);
 
             IslandArea = MeasurementUtilities.ConvertAndFormatMeasurement(
                 measurements.IslandArea, MeasurementStorageUnits.Area,
-                settings.AreaUnits, addSuffix: true);
+                settings.AreaUnits);
 
             Perimeter = MeasurementUtilities.ConvertAndFormatMeasurement(
                 measurements.Perimeter, MeasurementStorageUnits.Perimeter,
-                settings.LengthUnits, addSuffix: true);
+                settings.LengthUnits);
 
             MeanDepth = MeasurementUtilities.ConvertAndFormatMeasurement(
                 measurements.AverageDepth, MeasurementStorageUnits.Depth,
-                settings.DepthUnits, addSuffix: true);
+                settings.DepthUnits);
 
             MaxDepth = MeasurementUtilities.ConvertAndFormatMeasurement(
                 measurements.MaximumDepth, MeasurementStorageUnits.Depth,
-                settings.DepthUnits, addSuffix: true);
+                settings.DepthUnits);
 
             Volume = MeasurementUtilities.ConvertAndFormatMeasurement(
                 measurements.Volume, MeasurementStorageUnits.Volume,
-                settings.VolumeUnits, addSuffix: true);
+                settings.VolumeUnits);
             // A zero measurement forces length and width to a formatted zero, taking precedence
             // over any axes present.
             if (measurements.ZeroMeasurement)
             {
                 Length = MeasurementUtilities.ConvertAndFormatMeasurement(0, MeasurementStorageUnits.Ruler,
-                    settings.LengthUnits, addSuffix: true);
+                    settings.LengthUnits);
 
                 Width = MeasurementUtilities.ConvertAndFormatMeasurement(0, MeasurementStorageUnits.Ruler,
-                    settings.LengthUnits, addSuffix: true);
+                    settings.LengthUnits);
             }
             else if (measurements.Axes?.Length == 1)
             {
                 Length = MeasurementUtilities.ConvertAndFormatMeasurement(
                     measurements.Axes[0].Length, MeasurementStorageUnits.Ruler,
-                    settings.LengthUnits, addSuffix: true);
+                    settings.LengthUnits);
 
                 Width = MeasurementUtilities.ConvertAndFormatMeasurement(
                     measurements.Axes[0].Width, MeasurementStorageUnits.Ruler,
-                    settings.LengthUnits, addSuffix: true);
+                    settings.LengthUnits);
             }
 
             // Likewise the ruler value is filled only when exactly one ruler exists.
@@ -73,7 +73,7 @@ namespace Silhouette.Api.Assessment.Dtos
             {
                 Ruler = MeasurementUtilities.ConvertAndFormatMeasurement(
                     measurements.Rulers[0].Length, MeasurementStorageUnits.Ruler,
-                    settings.LengthUnits, addSuffix: true);
+                    settings.LengthUnits);
             }
         }
 
