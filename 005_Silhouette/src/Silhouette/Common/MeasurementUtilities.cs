@@ -55,8 +55,9 @@ namespace Silhouette.Common
         /// <param name="unitTo">The unit we wish to convert to</param>
         /// <param name="superscript">Should the units use superscript display format</param>
         /// <param name="displayForNoValue">the string that should be displayed if the value is NaN or null</param>
+        /// <param name="addSuffix">Should the unit follow the number</param>
         /// <returns>A unit appropriate string containing the measurement with units</returns>
-        public static string ConvertAndFormatMeasurement(double? value, MeasurementUnit unitFrom, MeasurementUnit unitTo, bool superscript = false, string displayForNoValue = "-")
+        public static string ConvertAndFormatMeasurement(double? value, MeasurementUnit unitFrom, MeasurementUnit unitTo, bool superscript = false, string displayForNoValue = "-", bool addSuffix = true)
         {
             if (!MeasurementIsValid(value))
             {
@@ -69,7 +70,7 @@ namespace Silhouette.Common
 
             var formatString = GetFormatString(unitTo);
 
-            return value.Value.ToString(formatString) + MeasurementUnitString(unitTo, superscript);
+            return value.Value.ToString(formatString) + (addSuffix ? MeasurementUnitString(unitTo, superscript) : string.Empty);
         }
 
         /// <summary>
@@ -93,10 +94,10 @@ namespace Silhouette.Common
         /// <param name="value">the value to transform</param>
         /// <param name="unitFrom">the units that it currently has</param>
         /// <param name="unitTo">the units that you would like it to have</param>
-        /// <param name="roundToPresentationNumberOfDecimalPlaces">true if the result should be rounded to the
+        /// <param name="roundToOutputDisplayUnits">true if the result should be rounded to the
         /// number of decimal places that the destination should be presented at; false to get the exact result.</param>
         /// <returns>the new value with its unit type</returns>
-        public static double? ConvertUnits(this double? value, MeasurementUnit unitFrom, MeasurementUnit unitTo, bool roundToPresentationNumberOfDecimalPlaces = false)
+        public static double? ConvertUnits(this double? value, MeasurementUnit unitFrom, MeasurementUnit unitTo, bool roundToOutputDisplayUnits = false)
         {
             if (!MeasurementIsValid(value))
             {
@@ -107,7 +108,7 @@ namespace Silhouette.Common
             double conversionFactor = ConversionFactor(unitFrom, unitTo);
             value = value * conversionFactor;
 
-            if (roundToPresentationNumberOfDecimalPlaces)
+            if (roundToOutputDisplayUnits)
             {
                 // For example 2.345 cm to mm gives 23.45, rounded to 0 places gives 23.
                 int decimalPlaces = ConversionDecimalPlaces(unitTo);
