@@ -216,7 +216,7 @@ namespace Galtetec.Scanner
 			get { return GetGPIO_Bank1(16) == 16; }
 			set { SetGPIO_Bank1(value, 16); }
 		}
-		public override CameraModel Model => CameraModel.CompositeAllXP;
+		public override CameraModel Model => CameraModel.SilhouetteStar3MP;
 
 		public int Handle => this.driver.Handle;
 
@@ -1011,7 +1011,7 @@ namespace Galtetec.Scanner
 				// frames.
 				byte[] laserMasks = new byte[] { 1, 2, 4 };
 
-				if (Model == CameraModel.CompositeAllStar)
+				if (Model == CameraModel.SilhouetteStar5MP)
 				{
 					textureInitialExposure = 75;
 					laserInitialExposure = 1.5;
@@ -1334,7 +1334,7 @@ namespace Galtetec.Scanner
 
 				var calibration = new CalibrationRecord_Star();
 				calibration.setInternalCameraInfo(InternalCameraModelNumber, InternalCameraRevisionNumber, InternalCameraSerialNumber);
-				calibration = CalibrationRecord_Star.GetDesignValues(CameraModel.CompositeAllXP);
+				calibration = CalibrationRecord_Star.GetDesignValues(CameraModel.SilhouetteStar3MP);
 				calibration.ModelNumber = (int)Model;
 				calibration.CalibrationTargetVersion = 2;
 				calibration.LeftLEDStrength = leftLedStrength;

@@ -225,7 +225,7 @@ namespace Galtetec.Scanner
 
         public int Handle => driver.Handle;
 
-        public override ScanDataRecord.CameraModel Model => ScanDataRecord.CameraModel.uEye_5MP;
+        public override ScanDataRecord.CameraModel Model => ScanDataRecord.CameraModel.SilhouetteStar5MP;
 
         public override bool Enabled
         {
@@ -509,7 +509,7 @@ namespace Galtetec.Scanner
         {
             try
             {
-                log.InfoFormat("UESO: Entered (5MP), scanner version = {0}, driver version {1}", ScanDataRecord.Version, DriverVersion.ToString());
+                log.InfoFormat("UESO: Entered (5MP), scanner version = {0}, driver version {1}", typeof(ScanDataRecord.SDR).Assembly.GetName().Version, DriverVersion.ToString());
 
                 // An already-open handle is closed first so initialisation starts from a known
                 // state.
@@ -902,7 +902,7 @@ namespace Galtetec.Scanner
 
                 byte[] laserAE_targetRedMax = { 1, 2, 4 };      // can be different for each laser
 
-                if (Model == ScanDataRecord.CameraModel.uEye_5MP)
+                if (Model == ScanDataRecord.CameraModel.SilhouetteStar5MP)
                 {
                     textureExposureStart = 75;
                     laserExposureStart = 1.5;
@@ -1318,7 +1318,7 @@ namespace Galtetec.Scanner
                 var cal = new CalibrationRecord_Star();
 
                 cal.setInternalCameraInfo(InternalCameraModelNumber, InternalCameraRevisionNumber, InternalCameraSerialNumber);
-                cal = CalibrationRecord_Star.GetDesignValues(ScanDataRecord.CameraModel.uEye_2MP);
+                cal = CalibrationRecord_Star.GetDesignValues(ScanDataRecord.CameraModel.SilhouetteStar3MP);
 
                 cal.ModelNumber = (int)Model;
                 cal.CalibrationTargetVersion = 2;

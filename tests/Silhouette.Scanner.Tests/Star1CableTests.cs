@@ -1,4 +1,3 @@
-// Pending: needs SilhouetteScannerMonitor, which needs the uEye scanners (012's SDR, Frame, CalibrationRecord_Star and the CameraModel, ScanDataRecord.Version and DecimationType names they use). Rename to .cs when they land; it passes with them.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,4 +1,3 @@
-// Pending: needs the uEye scanners (see Star1CableTests) and 012's embedded Silhouette.Processing.Resources (ScannerInfo.CameraModelToString); the test project must copy an xunit.runner.json with {"shadowCopy": false} to its output so that Mono finds the uEye stand-in's driver library beside Silhouette.Scanner.dll. Rename to .cs when they land; it passes with them.
 using System;
 using System.Collections.Generic;
 using System.Drawing;

@@ -1,4 +1,3 @@
-// Pending: needs 012's SDR_AllStar, Frame and CalibrationRecord_Star, and a byte count on PixelArray for CableSdrConverter (it copies array.Size bytes). Rename to .cs when they land; it passes with them.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;

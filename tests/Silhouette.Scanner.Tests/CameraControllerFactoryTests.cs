@@ -1,4 +1,3 @@
-// Pending: needs CameraController, SilhouetteScannerMonitor and CableSdrConverter (see Star1CableTests and CableSdrConverterTests). Rename to .cs when they compile; it passes with them.
 using System;
 using Galtetec.Scanner;
 using Silhouette.Common.EventAggregation;
