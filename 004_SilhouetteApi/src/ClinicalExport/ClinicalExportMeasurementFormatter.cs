@@ -240,7 +240,7 @@ namespace Silhouette.Api.ClinicalExport
             // Rounding here happens during conversion to the unit's display precision, so the
             // format string only pads or trims digits to match what users see on screen.
             double? measurementInCorrectUnits =
-                MeasurementUtilities.ConvertUnits(value, storageUnit, outputUnit, roundToPresentationNumberOfDecimalPlaces: true);
+                MeasurementUtilities.ConvertUnits(value, storageUnit, outputUnit, roundToOutputDisplayUnits: true);
 
             string formatString = MeasurementUtilities.GetFormatString(outputUnit);
 
@@ -262,7 +262,7 @@ namespace Silhouette.Api.ClinicalExport
             // No rounding is done during conversion, so the only rounding is the decimal place
             // count chosen for the output unit.
             double? measurementInCorrectUnits =
-                MeasurementUtilities.ConvertUnits(value, storageUnit, outputUnit, roundToPresentationNumberOfDecimalPlaces: false);
+                MeasurementUtilities.ConvertUnits(value, storageUnit, outputUnit, roundToOutputDisplayUnits: false);
 
             if (!measurementInCorrectUnits.HasValue)
             {

@@ -26,46 +26,46 @@ namespace Silhouette.Api.Assessment.Dtos
             // formatted with a unit suffix.
             Area = MeasurementUtilities.ConvertAndFormatMeasurement(
                 measurements.Area, MeasurementStorageUnits.Area,
-                settings.AreaUnits);
+                settings.AreaUnits, addSuffix: true);
 
             IslandArea = MeasurementUtilities.ConvertAndFormatMeasurement(
                 measurements.IslandArea, MeasurementStorageUnits.Area,
-                settings.AreaUnits);
+                settings.AreaUnits, addSuffix: true);
 
             Perimeter = MeasurementUtilities.ConvertAndFormatMeasurement(
                 measurements.Perimeter, MeasurementStorageUnits.Perimeter,
-                settings.LengthUnits);
+                settings.LengthUnits, addSuffix: true);
 
             MeanDepth = MeasurementUtilities.ConvertAndFormatMeasurement(
                 measurements.AverageDepth, MeasurementStorageUnits.Depth,
-                settings.DepthUnits);
+                settings.DepthUnits, addSuffix: true);
 
             MaxDepth = MeasurementUtilities.ConvertAndFormatMeasurement(
                 measurements.MaximumDepth, MeasurementStorageUnits.Depth,
-                settings.DepthUnits);
+                settings.DepthUnits, addSuffix: true);
 
             Volume = MeasurementUtilities.ConvertAndFormatMeasurement(
                 measurements.Volume, MeasurementStorageUnits.Volume,
-                settings.VolumeUnits);
+                settings.VolumeUnits, addSuffix: true);
             // A zero measurement forces length and width to a formatted zero, taking precedence
             // over any axes present.
             if (measurements.ZeroMeasurement)
             {
                 Length = MeasurementUtilities.ConvertAndFormatMeasurement(0, MeasurementStorageUnits.Ruler,
-                    settings.LengthUnits);
+                    settings.LengthUnits, addSuffix: true);
 
                 Width = MeasurementUtilities.ConvertAndFormatMeasurement(0, MeasurementStorageUnits.Ruler,
-                    settings.LengthUnits);
+                    settings.LengthUnits, addSuffix: true);
             }
             else if (measurements.Axes?.Length == 1)
             {
                 Length = MeasurementUtilities.ConvertAndFormatMeasurement(
                     measurements.Axes[0].Length, MeasurementStorageUnits.Ruler,
-                    settings.LengthUnits);
+                    settings.LengthUnits, addSuffix: true);
 
                 Width = MeasurementUtilities.ConvertAndFormatMeasurement(
                     measurements.Axes[0].Width, MeasurementStorageUnits.Ruler,
-                    settings.LengthUnits);
+                    settings.LengthUnits, addSuffix: true);
             }
 
             // Likewise the ruler value is filled only when exactly one ruler exists.
@@ -73,7 +73,7 @@ namespace Silhouette.Api.Assessment.Dtos
             {
                 Ruler = MeasurementUtilities.ConvertAndFormatMeasurement(
                     measurements.Rulers[0].Length, MeasurementStorageUnits.Ruler,
-                    settings.LengthUnits);
+                    settings.LengthUnits, addSuffix: true);
             }
         }
 
