@@ -204,7 +204,7 @@ namespace Silhouette.Api.ClinicalExport
                 .Distinct(new AttributeTypeKeyEqualityComparer())
                 .OrderBy(at => at.OrderIndex)
                 .SelectMany(at => this.CreateExportColumns(at, assessmentTypeType, retired: true))
-                .Where(column => column.HasData(this.clinicalExportDataRepository, isWoundState: assessmentTypeVersion.AssessmentTypeVersion.AssessmentTypeId == WoundStateConstants.WoundStateAssessmentTypeId))
+                .Where(column => column.HasData(this.clinicalExportDataRepository, woundExport: assessmentTypeVersion.AssessmentTypeVersion.AssessmentTypeId == WoundStateConstants.WoundStateAssessmentTypeId))
                 .ToList();
 
             return new ExportedColumnsResult(standardColumns, copiedColumns);

@@ -348,7 +348,7 @@ namespace Silhouette.Api.DataArchive
         {
             var progressNoteErrors = new List<string>();
 
-            var latestRevisions = progressNoteRepository.GetByPatient(patient.Id);
+            var latestRevisions = progressNoteRepository.GetByPatient(patient.Id, ProgressNoteFilter.CurrentOnly);
             if (latestRevisions.Any())
             {
                 var progressNotesDirectory = fileSystem.Path.Combine(patientDirectory, "ProgressNotes");

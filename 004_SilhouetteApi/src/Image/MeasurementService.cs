@@ -140,13 +140,13 @@ namespace Silhouette.Api.Image
                 case BoundaryError.None:
                     return string.Empty;
 
-                case BoundaryError.SelfIntersects:
+                case BoundaryError.SelfIntersection:
                     return "Outlines must not cross over themselves.";
 
-                case BoundaryError.BorderIntersects:
+                case BoundaryError.NeighbourIntersection:
                     return "Outlines must not cross over each other.";
 
-                case BoundaryError.IslandsEncompassingIslands:
+                case BoundaryError.NestingLevelExceeded:
                     return "Islands must not lie within islands.";
 
                 default:

@@ -200,7 +200,7 @@ public class IntegrationDefinitionService : IIntegrationDefinitionService
 
     private byte[] Serialise<T>(T model) where T : IntegrationModelBase
     {
-        var content = model.Serialize();
+        var content = model.Serialize<T>();
         // Entries are encoded as UTF-16 (Encoding.Unicode) with no byte order mark, not UTF-8.
         return Encoding.Unicode.GetBytes(content);
     }

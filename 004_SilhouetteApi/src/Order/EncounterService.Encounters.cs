@@ -2,6 +2,7 @@ using Silhouette.Api.Authorization;
 using Silhouette.Common.OperationHandling;
 using Silhouette.DataAccess;
 using Silhouette.DataAccess.AttributeData;
+using Silhouette.DataAccess.Domain;
 using System;
 
 namespace Silhouette.Api.Order

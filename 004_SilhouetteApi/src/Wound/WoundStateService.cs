@@ -399,7 +399,7 @@ namespace Silhouette.Api.Wound
             // newest state for the wound and is kept from deletion. Every earlier state of that
             // wound can then be deleted. This differs from MapWoundStateToDto, which protects the
             // earliest state instead.
-            foreach (var dto in dtos.FastReverse())
+            foreach (var dto in Enumerable.Reverse(dtos))
             {
                 // A dto without a wound id is also marked as not deletable, since there is no
                 // wound to group it under.
