@@ -55,6 +55,21 @@ namespace Silhouette.Api.Tests
             await AssertEndsInSqlServersConnectionError(response);
         }
 
+        [Theory]
+        [InlineData("v4.0/wound?patientId=5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
+        [InlineData("v4.0/wound-baseline?patientId=5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
+        [InlineData("v4.0/anatomy")]
+        [InlineData("v4.0/encounter/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
+        [InlineData("v4.0/message/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
+        [InlineData("v4.0/attributeset/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
+        [InlineData("v4.0/timelinesummary/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1?definitionVersion=1")]
+        public async Task A_clinical_read_reaches_SQL_Server(string uri)
+        {
+            var response = await api.Http.SendAsync(ApiServer.Request(HttpMethod.Get, uri, AllRights.Concat(new[] { StaffUser, Clinical }).ToArray()));
+
+            await AssertEndsInSqlServersConnectionError(response);
+        }
+
         [Fact]
         public async Task E_mail_recipients_are_refused_while_no_licence_grants_the_feature()
         {

@@ -23,7 +23,7 @@ namespace Silhouette.Api.Message
         private readonly IMessageMapper messageMapper;
         private readonly ISystemEventRepository systemEventRepository;
 
-        private static readonly ILog Log = LogManager.GetLogger(typeof(OrderService));
+        private static readonly ILog Log = LogManager.GetLogger(typeof(MessageService));
         public MessageService(
             IPatientRepository patientRepository,
             IAuthorizationService authorizationService,
