@@ -96,7 +96,7 @@ namespace Silhouette.Api.AttributeFile
 
             }
 
-            var attributeType = attributeRepository.GetAttributeType(attributeTypeId, loadUsageData: false);
+            var attributeType = attributeRepository.GetAttributeType(attributeTypeId);
             if (attributeType == null)
             {
                 return OperationResult<AttributeFileDto>.Error(OperationStatus.Validation,
