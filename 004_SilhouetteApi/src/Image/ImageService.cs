@@ -18,7 +18,6 @@ using Silhouette.DataAccess.Repositories;
 using Silhouette.Processing.SurfaceModelling;
 using Silhouette.Shared.Security;
 
-using ImageData = Silhouette.Api.Image.Dtos.ImageData;
 
 namespace Silhouette.Api.Image
 {
@@ -280,12 +279,12 @@ namespace Silhouette.Api.Image
 
             // The current user id is passed to the repository move, restore and replicate calls
             // and to each replica's creation.
-            var currentUserId = claimsPrincipalProvider.Principal.UserId();
+            var currentUserId = claimsPrincipalProvider.CurrentClaimsPrincipal.GetStaffUserId() ?? Guid.Empty;
 
             var sourceImage = imageCaptureRepository.Get(imageId);
             if (sourceImage == null)
             {
-                return new OperationError(IcErrorCode.NoDataExists, $"ImageId not found: {imageId}").ToResult();
+                return new OperationError(OperationStatus.NoDataExists, $"ImageId not found: {imageId}").ToResult();
             }
 
             //We must use a transaction here to prevent partial imageState changes in the event this
@@ -304,7 +303,7 @@ namespace Silhouette.Api.Image
                     var destinationImage = imageCaptureRepository.Get(imageMove.DestinationImageId.Value);
                     if (destinationImage == null)
                     {
-                        return new OperationError(IcErrorCode.NoDataExists, $"ImageId not found: {imageMove.DestinationImageId.Value}").ToResult();
+                        return new OperationError(OperationStatus.NoDataExists, $"ImageId not found: {imageMove.DestinationImageId.Value}").ToResult();
                     }
 
                     try
@@ -317,7 +316,7 @@ namespace Silhouette.Api.Image
                            $"Error moving image from {sourceImage.Id} to {destinationImage}",
                            ex);
 
-                        return new OperationError(IcErrorCode.Exception, ex.Message).ToResult();
+                        return new OperationError(OperationStatus.Exception, ex.Message).ToResult();
                     }
 
                     // The destination image is the one reported to clients and audited, not the
@@ -342,7 +341,7 @@ namespace Silhouette.Api.Image
                             Log.Error(
                                 $"There has been an error restoring image with id: {imageId} with error: {ex.Message}",
                                 ex);
-                            return new OperationError(IcErrorCode.Exception, ex.Message).ToResult();
+                            return new OperationError(OperationStatus.Exception, ex.Message).ToResult();
                         }
                     }
 
@@ -357,7 +356,7 @@ namespace Silhouette.Api.Image
                     if (imageMove.ReplicateCount < MinReplicationCount || imageMove.ReplicateCount > MaxReplicationCount)
                     {
                         return new OperationError(
-                            IcErrorCode.Exception,
+                            OperationStatus.Exception,
                             string.Format($"Invalid replication count: {imageMove.ReplicateCount}. Must be between {MinReplicationCount} and {MaxReplicationCount}."))
                             .ToResult();
                     }
@@ -380,7 +379,7 @@ namespace Silhouette.Api.Image
                                 ex);
 
                             CleanFiles(replicatedDomains.Select(r => r.Id));
-                            return new OperationError(IcErrorCode.Exception, ex.Message).ToResult();
+                            return new OperationError(OperationStatus.Exception, ex.Message).ToResult();
                         }
                     }
 
@@ -405,8 +404,7 @@ namespace Silhouette.Api.Image
             {
                 // The removal needs delete permission on patients. Without it, the step is skipped
                 // and the call still succeeds.
-                var actionPermissionResult = await authorizationService.CheckActionPermission(Operations.Delete, Models.Application.PATIENT);
-                if (actionPermissionResult.Allowed)
+                if (authorizationService.HasRights(PatientRights.Delete))
                 {
                     // This runs after the outer commit. A failure here returns an error while the
                     // move or copies stay committed, and no arrival notifications are sent.
@@ -417,7 +415,7 @@ namespace Silhouette.Api.Image
                     catch (Exception ex)
                     {
                         Log.Error($"There has been an error deleting source patient: {sourceImage.PatientId} with error: {ex.Message}", ex);
-                        return new OperationError(IcErrorCode.Exception, ex.Message).ToResult();
+                        return new OperationError(OperationStatus.Exception, ex.Message).ToResult();
                     }
                 }
             }

@@ -74,14 +74,14 @@ public class SdrService : ISdrService
             return OperationResult<ImageDto>.Error(OperationStatus.BadRequest, "Invalid image.");
         }
 
-        var claims = claimsPrincipalProvider.GetAuthenticatedClaimsPrincipal();
+        var claims = claimsPrincipalProvider.CurrentClaimsPrincipal;
         var sdrDto = new SdrDto
         {
-            SdrId = sdrId ?? SequentialGuid.NewGuid(),
+            SdrId = sdrId ?? GuidSequential.NewGuid(),
             CreationDate = DateTime.UtcNow,
             ImageType = ImageType.Image,
             PatientId = patient,
-            StaffUserId = claims?.UserId ?? Guid.Empty,
+            StaffUserId = claims?.GetStaffUserId() ?? Guid.Empty,
         };
         var imageMetaData = CreateImageSdrMetaData(sdrDto);
         using var sdr = CreateImageSdr(imageMetaData, image);
@@ -134,14 +134,14 @@ public class SdrService : ISdrService
             return OperationResult<ImageDto>.Error(OperationStatus.BadRequest, "Invalid image.");
         }
 
-        var claims = claimsPrincipalProvider.GetAuthenticatedClaimsPrincipal();
+        var claims = claimsPrincipalProvider.CurrentClaimsPrincipal;
         var sdrDto = new SdrDto
         {
             SdrId = imageSetId,
             CreationDate = DateTime.UtcNow,
             ImageType = ImageType.Structure,
             PatientId = patientId,
-            StaffUserId = claims?.UserId ?? Guid.Empty,
+            StaffUserId = claims?.GetStaffUserId() ?? Guid.Empty,
         };
         var imageMetaData = CreateSfmSdrMetaData(sdrDto);
         using var sdr = CreateSfmSdr(imageMetaData, image);
@@ -167,7 +167,7 @@ public class SdrService : ISdrService
 
         using var resizedToFitStream = SfmImageToStream(image);
 
-        await surfaceModelImageSetRepository.SaveImage(imageSetId, imageIndex, resizedToFitStream);
+        await scanDataRecordRepository.WriteSfmImageFileAsync(imageSetId, imageIndex, resizedToFitStream);
         return OperationResult.Ok();
     }
 
@@ -204,14 +204,14 @@ public class SdrService : ISdrService
     /// <returns>A Result containing the saved image id</returns>
     public async Task<IOperationResult<ImageDto>> SaveMobile2DSdr(Guid patientId, byte[] imageData)
     {
-        var claimsPrincipal = claimsPrincipalProvider.GetAuthenticatedClaimsPrincipal();
+        var claimsPrincipal = claimsPrincipalProvider.CurrentClaimsPrincipal;
         var sdrDto = new SdrDto
         {
-            SdrId = SequentialGuid.NewGuid(),
+            SdrId = GuidSequential.NewGuid(),
             CreationDate = DateTime.UtcNow,
             ImageType = ImageType.ScaledImage,
             PatientId = patientId,
-            StaffUserId = claimsPrincipal?.UserId ?? Guid.Empty,
+            StaffUserId = claimsPrincipal?.GetStaffUserId() ?? Guid.Empty,
         };
 
         return await Save2DSdr(imageData, sdrDto);
