@@ -66,6 +66,7 @@ namespace Silhouette.Api.Tests
             Container.Register(Component.For<System.Net.Http.IHttpClientFactory>().Instance(new ServiceCollection().AddHttpClient().BuildServiceProvider().GetService<System.Net.Http.IHttpClientFactory>()));
             Container.Register(Component.For<Silhouette.DataAccess.Audit.IAuditLogActionClientDetails>().Instance(new NoClientDetails()));
             Container.Register(Component.For<Silhouette.Api.Reports.IReportCreator>().Instance(new NoReports()));
+            Container.Register(Component.For<IConnectSettings>().Instance(new NoSync()));
 
             // The program's database, built as the program builds it, on SQL Server at a port of
             // this machine where none listens: a job that reaches the data access ends in SQL
@@ -196,6 +197,13 @@ namespace Silhouette.Api.Tests
         public void SetClientDetails(Silhouette.DataAccess.Domain.AuditLogAction action)
         {
         }
+    }
+
+    /// <summary>The program's machine settings, with synchronisation off.</summary>
+    internal sealed class NoSync : IConnectSettings
+    {
+        public bool SyncEnabled => false;
+        public string SyncUrl => null;
     }
 
     /// <summary>The program's report creator (018) is not part of these jobs.</summary>

@@ -47,6 +47,7 @@ namespace Silhouette.Api.Tests
         [InlineData("v4.0/emailstatistics?from=2024-01-01&to=2024-02-01")]
         [InlineData("v4.0/reporttemplate")]
         [InlineData("v4.0/customfile/report-cover")]
+        [InlineData("v4.0/applicationconfig")]
         [InlineData("v4.0/viewlog?objectId=5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         public async Task An_admin_read_reaches_SQL_Server(string uri)
         {

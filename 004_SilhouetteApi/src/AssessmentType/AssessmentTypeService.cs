@@ -267,7 +267,7 @@ namespace Silhouette.Api.AssessmentType
                     assessmentType.CanIncludeInProgressNote = assessmentType.Id == PatientDetailsIds.DetailsAssessmentTypeId
                             || assessmentTypeDto.CanIncludeInProgressNote;
                     assessmentType.IsAllNotesIncluded = assessmentTypeDto.IsAllNotesIncluded;
-                    assessmentType.Save(forceUpdate: true);
+                    assessmentType.Save(logChanges: true);
                 }
 
                 // The standard template is stored as null. A caller sending
@@ -276,7 +276,7 @@ namespace Silhouette.Api.AssessmentType
                         null : assessmentTypeDto.ReportTemplateId;
                 assessmentTypeVersion.ReportNameTemplate = assessmentTypeDto.ReportNameTemplate;
                 
-                assessmentTypeVersion.Save(forceUpdate: true);  
+                assessmentTypeVersion.Save(logChanges: true);  
                 
                 // This runs after the version is saved and inside the same transaction, so
                 // timeline summary rows for attributes no longer on the version are deleted along
@@ -379,20 +379,20 @@ namespace Silhouette.Api.AssessmentType
                         if (!attributeSet.PatientNoteAssessmentTypeId.HasValue)
                         {
                             attributeSet.PatientNoteAssessmentTypeId = assessmentTypeVersion.AssessmentTypeId;
-                            attributeSet.Save(forceUpdate: true);
+                            attributeSet.Save(logChanges: true);
                         }
                     }
 
                     // A newly linked set is created at index i, so the reorder check below finds
                     // it already in place and does not save it twice.
                     attributeSetAssessmentTypeVersion = AttributeSetAssessmentTypeVersion.CreateNew(assessmentTypeVersion.Id, attributeSetDto.Id!.Value, i);
-                    attributeSetAssessmentTypeVersion.Save(forceUpdate: true);
+                    attributeSetAssessmentTypeVersion.Save(logChanges: true);
                 }
 
                 if (i != attributeSetAssessmentTypeVersion.Row.orderIndex)
                 {
                     attributeSetAssessmentTypeVersion.Row.orderIndex = i;
-                    attributeSetAssessmentTypeVersion.Save(forceUpdate: true);
+                    attributeSetAssessmentTypeVersion.Save(logChanges: true);
                 }
             }
 
@@ -432,19 +432,19 @@ namespace Silhouette.Api.AssessmentType
                 assessmentType.OrderIndex = nextOrderIndex;
                 assessmentType.CanIncludeInProgressNote = assessmentTypeDto.CanIncludeInProgressNote;
                 assessmentType.IsAllNotesIncluded = assessmentTypeDto.IsAllNotesIncluded;
-                assessmentType.Save(forceUpdate: true);
+                assessmentType.Save(logChanges: true);
 
                
                 assessmentTypeVersion = AssessmentTypeVersion.CreateNew(
                     assessmentType.Id,
-                    definitionVersion: -1,
+                    version: -1,
                     AssessmentTypeVersionType.Draft,
                     assessmentTypeDto.Name,
                     assessmentTypeDto.Description);
                 assessmentTypeVersion.ReportNameTemplate = assessmentTypeDto.ReportNameTemplate;
                 assessmentTypeVersion.ReportTemplateId = assessmentTypeDto.ReportTemplateId == ReportTemplateService.StandardReportTemplateId ?
                         null : assessmentTypeDto.ReportTemplateId;
-                assessmentTypeVersion.Save(forceUpdate: true);
+                assessmentTypeVersion.Save(logChanges: true);
 
                 // Wound types are linked to the draft wound state set at orderIndex 1. Single
                 // throws unless exactly one draft set has that key, and the throw happens before
@@ -459,7 +459,7 @@ namespace Silhouette.Api.AssessmentType
                         assessmentTypeVersion.Id,
                         mainWoundStateSetAttribute.Id,
                         1);
-                    attributeSetAssessmentTypeVersion.Save(forceUpdate: true);
+                    attributeSetAssessmentTypeVersion.Save(logChanges: true);
                 }
 
                 transaction.Commit();
@@ -518,7 +518,7 @@ namespace Silhouette.Api.AssessmentType
                 {
                     foreach (var roleAssessmentType in roleAssessmentTypes)
                     {
-                        roleAssessmentType.Delete(forceDelete: true);
+                        roleAssessmentType.Delete(hardDelete: true);
                     }
                 }
 
@@ -528,15 +528,15 @@ namespace Silhouette.Api.AssessmentType
                 {
                     foreach (var attributeSetAssessmentTypeVersion in attributeSetAssessmentTypeVersions)
                     {
-                        attributeSetAssessmentTypeVersion.Delete(forceDelete: true);
+                        attributeSetAssessmentTypeVersion.Delete(hardDelete: true);
                     }
                 }
                 
-                draftAssessmentTypeVersion.Delete(forceDelete: true);
+                draftAssessmentTypeVersion.Delete(hardDelete: true);
                 // The true argument is passed through unchanged. Actions are deleted before the
                 // type row that they reference.
                 assessmentActionService.DeleteByAssessmentType(oldAssessmentType.Id, true);
-                oldAssessmentType.Delete(forceDelete: true);
+                oldAssessmentType.Delete(hardDelete: true);
                 transaction.Commit();
             }
 
@@ -638,7 +638,7 @@ namespace Silhouette.Api.AssessmentType
                     if (assessmentType.OrderIndex != orderIndex)
                     {
                         assessmentType.OrderIndex = orderIndex;
-                        assessmentType.Save(forceUpdate: true);
+                        assessmentType.Save(logChanges: true);
                     }
 
                     orderIndex++;
