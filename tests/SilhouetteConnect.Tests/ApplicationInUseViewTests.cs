@@ -1,3 +1,4 @@
+using System;
 using System.Windows.Forms;
 using Silhouette.Connect.Outgoing;
 using Xunit;
@@ -14,20 +15,23 @@ namespace Silhouette.Connect.Tests
         public void In_use_view_is_built_from_the_resources_and_its_only_button_exits()
         {
             var shell = new RecordingShell();
-            using (var view = new ApplicationInUseView())
+            UiThread.Run(() =>
             {
-                view.Shell = shell;
+                using (var view = new ApplicationInUseView())
+                {
+                    view.Shell = shell;
 
-                Assert.Equal("SilhouetteConnect", view.Title);
-                Assert.False(view.RequiresExitConfirmation);
-                Assert.Same(view.AcceptButton, view.CancelButton);
-                var exit = Assert.IsAssignableFrom<Button>(view.AcceptButton);
-                Assert.NotNull(exit.Image);
+                    Assert.Equal("SilhouetteConnect", view.Title);
+                    Assert.False(view.RequiresExitConfirmation);
+                    Assert.Same(view.AcceptButton, view.CancelButton);
+                    var exit = Assert.IsAssignableFrom<Button>(view.AcceptButton);
+                    Assert.NotNull(exit.Image);
 
-                view.AcceptButton.PerformClick();
+                    view.AcceptButton.PerformClick();
+                }
+            }, TimeSpan.FromSeconds(20));
 
-                Assert.Equal(1, shell.ExitCount);
-            }
+            Assert.Equal(1, shell.ExitCount);
         }
     }
 }
