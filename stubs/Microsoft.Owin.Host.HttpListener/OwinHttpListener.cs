@@ -16,8 +16,9 @@ namespace Microsoft.Owin.Host.HttpListener
     {
         /// <summary>
         /// The Windows error ERROR_ALREADY_EXISTS, which HttpListener reports on Windows when another
-        /// listener holds the address. Mono reports the same conflict as "Prefix already in use" or
-        /// as a SocketException; the host reports both with this code, as on Windows.
+        /// listener holds the address. Mono reports the same conflict as "Prefix already in use", as
+        /// "There's another listener" (a second listener in this process) or as a SocketException; the
+        /// host reports each with this code, as on Windows.
         /// </summary>
         private const int ErrorAlreadyExists = 183;
 
@@ -45,7 +46,8 @@ namespace Microsoft.Owin.Host.HttpListener
             {
                 listener.Start();
             }
-            catch (HttpListenerException e) when (e.Message.IndexOf("in use", StringComparison.OrdinalIgnoreCase) >= 0)
+            catch (HttpListenerException e) when (e.Message.IndexOf("in use", StringComparison.OrdinalIgnoreCase) >= 0
+                || e.Message.IndexOf("another listener", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 Close();
                 throw new HttpListenerException(ErrorAlreadyExists, e.Message);

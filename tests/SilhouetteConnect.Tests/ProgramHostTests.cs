@@ -110,6 +110,15 @@ namespace Silhouette.Connect.Tests
         }
 
         [Fact]
+        public void A_second_start_on_the_port_in_use_fails_as_Program_reads_a_port_conflict()
+        {
+            // Program.RunApplication turns exactly this into its port conflict, which shows the in-use view.
+            var failure = Assert.Throws<TargetInvocationException>(() => WebApp.Start<Startup>(host.BaseAddress));
+
+            Assert.Equal(183, Assert.IsType<HttpListenerException>(failure.InnerException).ErrorCode);
+        }
+
+        [Fact]
         public async Task SignalR_endpoint_takes_connections_to_the_camera_hub()
         {
             using (var connection = new HubConnection(host.BaseAddress + "signalr"))
