@@ -12,7 +12,7 @@ namespace Silhouette.Api
         /// <summary>
         /// Field and Data identify which input failed and with what value.
         /// </summary>
-        public ValidationException(string field, string message, object data):base(message)
+        public ValidationException(string field, string message, object data = null):base(message)
         {
             Field = field;
             Data = data;

@@ -373,7 +373,7 @@ namespace Silhouette.Api.Assessment
 
                 // A new assessment is saved at once so child rows can reference it. This is also
                 // why the later save is skipped for new, non-deleted assessments.
-                dbAssessment.Save(isTouching: true);
+                dbAssessment.Save(logChanges: true);
             }
             else
             {
@@ -762,9 +762,8 @@ namespace Silhouette.Api.Assessment
         }
 
         /// <summary>
-        /// Within the patient's current unit, the assessment and its attributes, order and
-        /// encounter links, shifts and images are deleted in one transaction. From another unit,
-        /// only a delete request is created for authorization.
+        /// The assessment and its attributes, order and encounter links and images are deleted in
+        /// one transaction, under an audit action that carries the reason.
         /// </summary>
         public async System.Threading.Tasks.Task<IOperationResult> DeleteAssessment(Guid assessmentId, string reason)
         {
@@ -775,81 +774,19 @@ namespace Silhouette.Api.Assessment
                 return OperationResult.NotFound();
             }
 
-            var patient = patientRepository.Get(assessment.PatientId, false);
-
-            // patient is loaded without deleted rows, so it is null if the patient is deleted.
-            // Dereferencing UnitId then throws.
-            if (patient.UnitId == claimsPrincipalProvider.Principal.CurrentUnitId)
+            // The assessment and what hangs off it (attributes, order and encounter links,
+            // images) are deleted by the repository under the delete's audit action.
+            using (var transaction = new DatabaseTransaction())
+            using (auditService.BeginAuditScope(new AuditActionDetails
             {
-                using var transaction = new DatabaseTransaction();
-
-                using var deleteAuditScope = auditService.BeginAuditScope(new AuditActionDetails
-                {
-                    Action = AuditAction.DeleteAssessment,
-                    ObjectId = assessment.Id,
-                    Reason = reason,
-                    AuditActionUnit = AuditActionUnit.ForPatient(assessment.PatientId),
-                    ActionDate = assessment.Date.ToInstant()
-                });
-
-                assessment.Row.isDeleted = true;
-                assessment.Save();
-
-                var attributes = assessmentRepository.GetWoundAttributesBySeriesId(assessmentId);
-
-                foreach (var attribute in attributes)
-                {
-                    attribute.Delete();
-                }
-
-                var orderAssessments = await orderRepository.GetOrderAssessmentsForAssessment(assessmentId);
-                foreach (var orderAssessment in orderAssessments)
-                {
-                    orderAssessment.Delete();
-                }
-
-                var encouterAssessments = encounterRepository.GetEncounterAssessmentsForAssessment(assessmentId);
-                foreach (var encounterAssessment in encouterAssessments)
-                {
-                    encounterAssessment.Delete();
-                }
-
-                var shifts = await authorizationService.ListShiftsForAssessment(assessmentId);
-                foreach (var shiftDto in shifts)
-                {
-                    authorizationService.DeleteShift(shiftDto.Id);
-                }
-
-                var images = ImageCapture.SelectBySeries(assessmentId);
-
-                foreach (var image in images)
-                {
-                    ImageCapture.Load(image).Delete();
-                }
-
-                transaction.Commit();
-            }
-            else
+                Action = AuditAction.DeleteAssessment,
+                ObjectId = assessment.Id,
+                Reason = reason,
+                AuditActionUnit = AuditActionUnit.ForPatient(assessment.PatientId),
+                ActionDate = assessment.Date.ToInstant()
+            }))
             {
-                using var transaction = new DatabaseTransaction(IsolationLevel.RepeatableRead, false);
-
-                using var authorizationScope = auditService.BeginAuditScope(new AuditActionDetails
-                {
-                    Action = AuditAction.RequestDeleteAssessment,
-                    ObjectId = assessment.Id,
-                    Reason = reason,
-                    AuditActionUnit = AuditActionUnit.ForPatient(assessment.PatientId),
-                    ActionDate = assessment.Date.ToInstant(),
-                });
-
-                authorizationService.CreateDeleteAssessmentRequest(new AssessmentRequestDto
-                {
-                    AssessmentId = assessmentId,
-                    AssessmentDateTime = assessment.Date.ToOffsetDateTime(),
-                    ExpiryDateTime = default,
-                    StaffUserId = claimsPrincipalProvider.Principal.CurrentUserId,
-                    Reason = reason,
-                });
+                await assessmentRepository.Delete(assessmentId, AuditContext.Current.AuditAction.AuditLogActionId);
 
                 transaction.Commit();
             }
@@ -1031,37 +968,36 @@ namespace Silhouette.Api.Assessment
                 return OperationResult.Error(OperationStatus.ValidationError, "MoveAssessment is required.");
             }
 
-            using var transaction = new DatabaseTransaction(IsolationLevel.RepeatableRead, false);
+            using var transaction = new DatabaseTransaction(IsolationLevel.RepeatableRead);
 
             using var auditScope = auditService.BeginAuditScope(new AuditActionDetails
             {
                 Action = AuditAction.MoveAssessment,
                 ObjectId = assessmentId,
                 Reason = moveAssessment.Reason,
-                AuditActionUnit = AuditActionUnit.ForPatient(moveAssessment.PatientId),
-                ActionDate = moveAssessment.Date.ToInstant()
+                AuditActionUnit = AuditActionUnit.ForPatient(moveAssessment.DestinationPatientId)
             });
 
-            var existingAssessment = await assessmentRepository.GetAsync(assessmentId, false);
+            var existingAssessment = assessmentRepository.Get(assessmentId, false);
 
             if (existingAssessment is null)
             {
                 return OperationResult.Error(OperationStatus.NotFound, "Assessment not found.");
             }
 
-            if (existingAssessment.Row.patientFk == moveAssessment.PatientId)
+            if (existingAssessment.Row.patientFk == moveAssessment.DestinationPatientId)
             {
                 return OperationResult.Error(OperationStatus.ValidationError, "Unable to move assessment to the same patient.");
             }
 
-            var toPatient = patientRepository.Get(moveAssessment.PatientId, false);
+            var toPatient = patientRepository.Get(moveAssessment.DestinationPatientId, false);
             
             if (toPatient is null)
             {
-                return OperationResult.Error(OperationStatus.ValidationError, $"No patient exists with the ID: {moveAssessment.PatientId}");
+                return OperationResult.Error(OperationStatus.ValidationError, $"No patient exists with the ID: {moveAssessment.DestinationPatientId}");
             }
 
-            if (moveAssessment.WoundId is { } woundId)
+            if (moveAssessment.DestinationWoundId is { } woundId)
             {
                 var toWound = woundRepository.Get(woundId, false);
                 
@@ -1076,16 +1012,13 @@ namespace Silhouette.Api.Assessment
                 }
             }
 
-            if (existingAssessment.HasWound && moveAssessment.WoundId == null)
+            if (existingAssessment.HasWound && moveAssessment.DestinationWoundId == null)
             {
                 return OperationResult.Error(OperationStatus.ValidationError, "WoundId is required.");
             }
 
-            existingAssessment.Row.patientFk = moveAssessment.PatientId;
-            // woundFk is overwritten even when null, so a patient assessment keeps having no
-            // wound.
-            existingAssessment.Row.woundFk = moveAssessment.WoundId;
-            existingAssessment.Save();
+            // The wound is set even when null, so a patient assessment keeps having no wound.
+            await assessmentRepository.Move(assessmentId, moveAssessment.DestinationPatientId, moveAssessment.DestinationWoundId, AuditContext.Current.AuditAction.AuditLogActionId);
 
             transaction.Commit();
 
@@ -1101,16 +1034,16 @@ namespace Silhouette.Api.Assessment
 
             // One hour of leeway is allowed past the server clock, to tolerate clock skew. For
             // example, a date 59 minutes ahead passes and one 61 minutes ahead fails.
-            if (dateChange.NewDate.ToInstant() > SystemClock.Instance.GetCurrentInstant() + Duration.FromHours(1))
+            if (dateChange.Date.ToInstant() > SystemClock.Instance.GetCurrentInstant() + Duration.FromHours(1))
             {
                 return OperationResult.Error(OperationStatus.ValidationError, "Assessment date cannot be in the future");
             }
 
-            var newDateValue = dateChange.NewDate;
+            var newDateValue = dateChange.Date;
 
-            using var transaction = new DatabaseTransaction(IsolationLevel.RepeatableRead, false);
+            using var transaction = new DatabaseTransaction(IsolationLevel.RepeatableRead);
 
-            var existingAssessment = await assessmentRepository.GetAsync(assessmentId, false);
+            var existingAssessment = assessmentRepository.Get(assessmentId, false);
 
             if (existingAssessment is null)
             {
@@ -1136,19 +1069,7 @@ namespace Silhouette.Api.Assessment
 
             // The new instant is kept in the assessment's original zone, so only the moment
             // changes, not the time zone.
-            existingAssessment.Date = new ZonedDateTime(newDateValue.ToInstant(), existingAssessment.Date.Zone);
-            existingAssessment.Save();
-
-            existingAssessment.LogAction(AuditAction.ChangeAssessmentDate, null, new[]
-            {
-                new AuditDetailItem
-                {
-                    OldValue = oldDateValue.ToString(),
-                    NewValue = newDateValue.ToString(),
-                    FID = null,
-                    FN = "Assessment date",
-                }
-            });
+            await assessmentRepository.ChangeDate(assessmentId, new ZonedDateTime(newDateValue.ToInstant(), existingAssessment.Date.Zone), AuditContext.Current.AuditAction.AuditLogActionId);
 
             transaction.Commit();
 
@@ -1161,7 +1082,7 @@ namespace Silhouette.Api.Assessment
 
             if (signature is not null)
             {
-                signature.Delete(auditBlacklist: false);
+                signature.Delete(hardDelete: false);
 
                 auditService.RecordChildAction(AuditAction.DeleteAssessmentSignature, objectId: assessmentId);
             }
