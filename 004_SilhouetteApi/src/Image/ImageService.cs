@@ -277,161 +277,36 @@ namespace Silhouette.Api.Image
         {
             const AuditAction moveAction = AuditAction.MoveImageCapture;
 
-            // The current user id is passed to the repository move, restore and replicate calls
-            // and to each replica's creation.
-            var currentUserId = claimsPrincipalProvider.CurrentClaimsPrincipal.GetStaffUserId() ?? Guid.Empty;
-
             var sourceImage = imageCaptureRepository.Get(imageId);
             if (sourceImage == null)
             {
                 return new OperationError(OperationStatus.NoDataExists, $"ImageId not found: {imageId}").ToResult();
             }
 
-            //We must use a transaction here to prevent partial imageState changes in the event this
-            //call is made in parallel by Clinic and SyStemCheck. When this issue is resolved properly,
-            //the transaction scope can be removed.
-            List<ImageCapture> movedImages = new List<ImageCapture>();
-            // Every return inside this block leaves before Commit, so a failed branch commits none
-            // of its changes.
+            // The image moves to the destination patient under the move's audit action, which
+            // carries the reason.
             using (var transaction = new DatabaseTransaction())
+            using (auditService.BeginAuditScope(new AuditActionDetails
             {
-                //Move scenario
-                if (imageMove.MoveImageType == MoveImageType.Move)
-                {
-                    // For a Move, DestinationImageId must be set. Calling Value on a null id
-                    // throws instead of returning an error result.
-                    var destinationImage = imageCaptureRepository.Get(imageMove.DestinationImageId.Value);
-                    if (destinationImage == null)
-                    {
-                        return new OperationError(OperationStatus.NoDataExists, $"ImageId not found: {imageMove.DestinationImageId.Value}").ToResult();
-                    }
-
-                    try
-                    {
-                        imageCaptureRepository.MoveImageCapture(currentUserId, sourceImage.Id, destinationImage.Id);
-                    }
-                    catch (Exception ex)
-                    {
-                        Log.Error(
-                           $"Error moving image from {sourceImage.Id} to {destinationImage}",
-                           ex);
-
-                        return new OperationError(OperationStatus.Exception, ex.Message).ToResult();
-                    }
-
-                    // The destination image is the one reported to clients and audited, not the
-                    // source.
-                    movedImages.Add(destinationImage);
-                    auditService.RecordAction(moveAction, destinationImage.Id, $"Moved {imageId} to {destinationImage.Id}");
-                }
-                //Restore scenario
-                else if (imageMove.MoveImageType == MoveImageType.Restore)
-                {
-                    // The restore runs in its own transaction nested inside the outer one. The
-                    // outer Commit still runs after this branch.
-                    using (var transactionScope = new DatabaseTransaction())
-                    {
-                        try
-                        {
-                            imageCaptureRepository.RestoreImageCapture(currentUserId, sourceImage.Id);
-                            transactionScope.Commit();
-                        }
-                        catch (Exception ex)
-                        {
-                            Log.Error(
-                                $"There has been an error restoring image with id: {imageId} with error: {ex.Message}",
-                                ex);
-                            return new OperationError(OperationStatus.Exception, ex.Message).ToResult();
-                        }
-                    }
-
-                    movedImages.Add(sourceImage);
-                    auditService.RecordAction(moveAction, sourceImage.Id, $"Restored image {sourceImage.Id}");
-                }
-                //Replicate scenario
-                else if (imageMove.MoveImageType == MoveImageType.Replicate)
-                {
-                    // Both bounds are inclusive, so 1 to 20 copies are allowed. Out-of-range
-                    // values are rejected before any record is created.
-                    if (imageMove.ReplicateCount < MinReplicationCount || imageMove.ReplicateCount > MaxReplicationCount)
-                    {
-                        return new OperationError(
-                            OperationStatus.Exception,
-                            string.Format($"Invalid replication count: {imageMove.ReplicateCount}. Must be between {MinReplicationCount} and {MaxReplicationCount}."))
-                            .ToResult();
-                    }
-
-                    var replicatedDomains = new List<ImageCapture>();
-                    for (int i = 0; i < imageMove.ReplicateCount; i++)
-                    {
-                        try
-                        {
-                            // Each copy gets new database records. If copy k fails, the k-1 copies
-                            // already made have their scan data records removed, and the request
-                            // stops with an error.
-                            var replicatedId = ReplicateDatabaseRecords(sourceImage, currentUserId);
-                            replicatedDomains.Add(imageCaptureRepository.Get(replicatedId));
-                        }
-                        catch (Exception ex)
-                        {
-                            Log.Error(
-                                $"Error duplicating SDR for imageId: {imageId}",
-                                ex);
-
-                            CleanFiles(replicatedDomains.Select(r => r.Id));
-                            return new OperationError(OperationStatus.Exception, ex.Message).ToResult();
-                        }
-                    }
-
-                    // Copies are linked back to the source only after all of them have been
-                    // created, so a failed run never links a partial set.
-                    foreach (var replicated in replicatedDomains)
-                    {
-                        imageCaptureRepository.MoveImageCapture(currentUserId, sourceImage.Id, replicated.Id);
-                        movedImages.Add(replicated);
-                        auditService.RecordAction(moveAction, replicated.Id, $"Replicated {imageId} to {replicated.Id}");
-                    }
-                }
-
+                Action = moveAction,
+                ObjectId = imageId,
+                Reason = imageMove.Reason,
+                AuditActionUnit = AuditActionUnit.ForPatient(sourceImage.PatientId)
+            }))
+            {
+                await imageCaptureRepository.MoveImage(imageId, imageMove.DestinationPatientId, AuditContext.Current.AuditAction.AuditLogActionId);
                 transaction.Commit();
             }
 
-            //If the source image was moved(has a dest id)
-            //Delete the source patient
-            var shouldDeleteSourcePatient = imageMove.MoveImageType == MoveImageType.Move
-                || imageMove.MoveImageType == MoveImageType.Replicate;
-            if (shouldDeleteSourcePatient)
-            {
-                // The removal needs delete permission on patients. Without it, the step is skipped
-                // and the call still succeeds.
-                if (authorizationService.HasRights(PatientRights.Delete))
-                {
-                    // This runs after the outer commit. A failure here returns an error while the
-                    // move or copies stay committed, and no arrival notifications are sent.
-                    try
-                    {
-                        var resultCode = patientRepository.RemovePatientById(sourceImage.PatientId);
-                    }
-                    catch (Exception ex)
-                    {
-                        Log.Error($"There has been an error deleting source patient: {sourceImage.PatientId} with error: {ex.Message}", ex);
-                        return new OperationError(OperationStatus.Exception, ex.Message).ToResult();
-                    }
-                }
-            }
-
             //Notification
-            foreach (var image in movedImages)
-            {
-                NotifyImageArrival(image);
-            }
+            NotifyImageArrival(imageCaptureRepository.Get(imageId));
 
             return OperationResult.Ok();
         }
 
         /// <summary>
-        /// Makes Count copies of the image's records and links each back to the source, as the
-        /// Replicate move does; a failed copy removes the copies already made.
+        /// Makes Count copies of the image's records, each created with the source as its source
+        /// image; a failed copy removes the copies already made.
         /// </summary>
         public IOperationResult<ImageReplicationResponse> ReplicateImage(Guid id, ImageReplicationRequest replicationDto)
         {
@@ -467,11 +342,6 @@ namespace Silhouette.Api.Image
                     }
                 }
 
-                foreach (var replicatedId in replicatedIds)
-                {
-                    imageCaptureRepository.MoveImageCapture(currentUserId, sourceImage.Id, replicatedId);
-                    auditService.RecordAction(AuditAction.MoveImageCapture, replicatedId, $"Replicated {id} to {replicatedId}");
-                }
 
                 transaction.Commit();
             }
@@ -737,7 +607,7 @@ namespace Silhouette.Api.Image
                     // overwrites Points and clears isDeleted. A soft-deleted outline that comes
                     // back in the request counts as changed, so it is revived and saved.
                     var dtoChanged = domainOutline.IsNew
-                        || !points.Equal(domainOutline.Points)
+                        || !PointFListComparer.Equal(points, domainOutline.Points)
                         || domainOutline.Row.isDeleted;
 
                     InitialiseOutlineFromModel(domainOutline, outlineResult, points);
@@ -787,7 +657,7 @@ namespace Silhouette.Api.Image
                     // This check is evaluated before the points and flags below overwrite the
                     // compared values.
                     var dtoChanged = domainRuler.IsNew
-                        || !points.Equal(domainRuler.Points)
+                        || !PointFListComparer.Equal(points, domainRuler.Points)
                         || domainRuler.Row.isDeleted;
 
                     domainRuler.Points = points;
