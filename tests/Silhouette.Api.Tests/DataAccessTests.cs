@@ -44,6 +44,7 @@ namespace Silhouette.Api.Tests
         [InlineData("v4.0/cameranetwork")]
         [InlineData("v4.0/star2timers")]
         [InlineData("v4.0/emailconfiguration")]
+        [InlineData("v4.0/emailtemplate")]
         [InlineData("v4.0/emailstatistics?from=2024-01-01&to=2024-02-01")]
         [InlineData("v4.0/reporttemplate")]
         [InlineData("v4.0/customfile/report-cover")]
@@ -63,12 +64,23 @@ namespace Silhouette.Api.Tests
         [InlineData("v4.0/encounter/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/message/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/attributeset/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
+        [InlineData("v4.0/assessment/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
+        [InlineData("v4.0/assessmentreport/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
+        [InlineData("v4.0/progressnote?patientId=5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/timelinesummary/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1?definitionVersion=1")]
         public async Task A_clinical_read_reaches_SQL_Server(string uri)
         {
             var response = await api.Http.SendAsync(ApiServer.Request(HttpMethod.Get, uri, AllRights.Concat(new[] { StaffUser, Clinical }).ToArray()));
 
             await AssertEndsInSqlServersConnectionError(response);
+        }
+
+        [Fact]
+        public async Task Assessment_definitions_answer_400_when_the_data_access_fails()
+        {
+            var response = await api.Http.SendAsync(ApiServer.Request(HttpMethod.Get, "v4.0/assessmentdefinitions/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1", AllRights.Concat(new[] { StaffUser, Clinical }).ToArray()));
+
+            Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         }
 
         [Fact]
