@@ -62,6 +62,8 @@ namespace Silhouette.Api.Tests
         [InlineData("v4.0/wound-baseline?patientId=5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/anatomy")]
         [InlineData("v4.0/encounter/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
+        [InlineData("v4.0/order/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
+        [InlineData("v4.0/order?filterType=Patient&patientId=5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/message/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/attributeset/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/assessment/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]

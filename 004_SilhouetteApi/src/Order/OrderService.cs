@@ -65,59 +65,35 @@ namespace Silhouette.Api.Order
         }
 
         /// <summary>
-        /// Audits and soft-deletes everything hanging off the order inside one read-committed
-        /// transaction, so a failure before Commit leaves nothing half-deleted. Assessments are
-        /// audited first, then encounters, then the order itself.
+        /// Deletes the order, its encounters' links and its assessment links inside one
+        /// read-committed transaction, under the delete's audit action, which carries the
+        /// caller's reason.
         /// </summary>
         public async Task<IOperationResult> DeleteOrder(Guid orderId, string reason)
         {
-            var user = claimsPrincipalProvider.GetSilhouetteUser();
-
-            using var transaction = new DatabaseTransaction(IsolationLevel.ReadCommitted);
-
-            // Each assessment gets its own audit record, and the handle is stored on the row
-            // before saving so the deleted data can be traced back to that audit entry.
-            var assessments = assessmentRepository.GetByOrder(orderId);
-            foreach (var assessment in assessments)
-            {
-                var assessmentData = assessmentTypeDataLoader.Get(assessment.AssessmentTypeVersionId);
-                // The caption lookup uses the assessment's own type version, so attribute names in
-                // the audit match the version the assessment was recorded with.
-                var auditResult = await this.auditService.AuditAssessmentDelete(assessment.RowValue, m => assessmentData.AttributeTypeFromId(m).Caption, assessment);
-
-                assessment.AuditFk = auditResult.Handle;
-                assessment.Save();
-            }
-
-            var encounters = encounterRepository.GetByOrderId(orderId);
-            foreach (var encounter in encounters)
-            {
-                // The patient is loaded per encounter because the encounter audit records which
-                // patient the encounter belonged to.
-                var patient = patientRepository.Load(encounter.PatientId);
-
-                var auditResult = await this.auditService.AuditEncounterDeleted(encounter.Encounter, orderId, patient);
-
-                // Encounters are marked obsolete with the audit handle and the acting user rather
-                // than removed.
-                encounter.Encounter.MarkObsolete(auditResult.Handle, user);
-                encounter.Encounter.Save();
-            }
-
-            // The status is set to Deleted and the audit handle attached before Delete runs, so
-            // whatever Delete persists already carries both.
             var order = orderRepository.Get(orderId, true);
-            order.Status = OrderStatus.Deleted;
-            // The caller's reason is recorded only in the order audit, not on the assessments or
-            // encounters.
-            var orderAuditResult = await auditService.AuditOrderDeleted(order, reason);
-            order.AuditFk = orderAuditResult.Handle;
+            if (order == null)
+            {
+                return OperationResult.Error(OperationStatus.NotFound);
+            }
 
-            orderRepository.Delete(order);
+            var encounter = encounterRepository.Get(order.EncounterId);
 
-            // Without Commit, disposing the transaction at the end of the method leaves none of
-            // the changes above in place.
-            transaction.Commit();
+            using (var transaction = new DatabaseTransaction(IsolationLevel.ReadCommitted))
+            using (auditService.BeginAuditScope(new AuditActionDetails
+            {
+                Action = AuditAction.DataCorrectionDeleteOrder,
+                ObjectId = orderId,
+                Reason = reason,
+                AuditActionUnit = encounter == null ? null : AuditActionUnit.ForPatient(encounter.PatientId)
+            }))
+            {
+                await orderRepository.DeleteOrder(orderId, AuditContext.Current.AuditAction.AuditLogActionId);
+
+                // Without Commit, disposing the transaction at the end of the method leaves none
+                // of the changes above in place.
+                transaction.Commit();
+            }
 
             return OperationResult.Ok();
         }
@@ -470,8 +446,7 @@ namespace Silhouette.Api.Order
         public void SaveOrderNotes(Guid orderId, NoteDto[] orderNotes, Guid assessmentTypeVersionId)
         {
             var assessmentTypeData = assessmentTypeDataLoader.Get(assessmentTypeVersionId);
-            // Caching is turned off so the comparison is made against values currently stored.
-            var orderAttributes = orderRepository.GetAttributes(orderId, allowCache: false);
+            var orderAttributes = orderRepository.GetAttributes(orderId);
 
             foreach (var note in orderNotes)
             {
