@@ -62,35 +62,29 @@ namespace Silhouette.Api.ClinicalExport
         [ClinicalExportDeleteFile]
         public async Task<HttpResponseMessage> GetClinicalExport(Guid id)
         {
-            // Gracefully handle if this fails somehow
-            var claims = claimsPrincipalProvider.GetClaimsPrincipal();
-            // Returns a 500 when no principal is available, because the clinic and user IDs needed
-            // for the lookup come only from the claims.
-            if (claims == null)
+            // The export belongs to the signed-in staff user, whose id comes from the claims.
+            var staffUserId = claimsPrincipalProvider.CurrentClaimsPrincipal.GetStaffUserId();
+            if (staffUserId == null)
             {
                 return Request.CreateResponse(HttpStatusCode.InternalServerError);
             }
 
-            IOperationResult<ClinicalExportFileResponse> result = await clinicalExportService.GetClinicalExportFileAsync(claims.ClinicId, claims.UserId, id);
-            // This covers three failure cases: an operation failure, missing data, and a file
-            // response that reports it did not succeed. All three return 400.
-            if (result.IsFailure || result.Data == null || !result.Data.Succeeded)
+            IOperationResult<ClinicalExportFileResponse> result = await clinicalExportService.GetExportedData(staffUserId.Value, id);
+            // A failed operation or missing data returns 400. An unknown export answers with its
+            // own message; any other failure joins every error message into one response.
+            if (!result.Success || result.Result == null)
             {
-                if (result.IsFailure)
+                if (!result.Success)
                 {
-                    // Only the first error is checked for not-found. If it is not-found, its
-                    // message is returned on its own. Otherwise every error message is joined into
-                    // one response.
-                    OperationError failureMessage = result.FailureDetails.Errors[0];
                     string responseFailureMessage;
 
-                    if (failureMessage.ErrorCode == CommonErrors.General.ResourceNotFound.Code)
+                    if (result.Status == OperationStatus.RecordNotFound)
                     {
-                        responseFailureMessage = failureMessage.Message;
+                        responseFailureMessage = result.Message ?? result.Errors.FirstOrDefault()?.Message;
                     }
                     else
                     {
-                        responseFailureMessage = "Export was a failure. Error Details: " + string.Join(", ", result.FailureDetails.Errors.Select(error => error.Message));
+                        responseFailureMessage = "Export was a failure. Error Details: " + string.Join(", ", new[] { result.Message }.Concat(result.Errors.Select(error => error.Message)).Where(message => !string.IsNullOrEmpty(message)));
                     }
 
                     return Request.CreateErrorResponse(HttpStatusCode.BadRequest, responseFailureMessage);
@@ -99,13 +93,12 @@ namespace Silhouette.Api.ClinicalExport
                 return Request.CreateErrorResponse(HttpStatusCode.BadRequest, "Export was a failure.");
             }
 
-            string zipFilePath = result.Data.ReportLocationUrl;
-            string outputFilename = Path.GetFileName(zipFilePath);
+            string outputFilename = result.Result.FileName;
 
             HttpResponseMessage response = Request.CreateResponse(HttpStatusCode.OK);
             // The stream is passed to the response and is disposed with it after sending.
             // ClinicalExportDeleteFile runs around the action.
-            response.Content = new StreamContent(new FileStream(zipFilePath, FileMode.Open, FileAccess.Read));
+            response.Content = new StreamContent(result.Result.FileStream);
             response.Content.Headers.ContentType = new MediaTypeHeaderValue("application/zip");
             // FileNameStar sends the filename in RFC 5987 encoding, so non-ASCII names survive the
             // download.
