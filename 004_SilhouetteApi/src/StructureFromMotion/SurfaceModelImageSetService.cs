@@ -112,7 +112,7 @@ namespace Silhouette.Api.StructureFromMotion
         /// </summary>
         public IOperationResult<SurfaceModelImageSetDto> CreateImageSet()
         {
-            var surfaceModelVersion = surfaceModelVersionRepository.GetCurrentVersion();
+            var surfaceModelVersion = surfaceModelVersionRepository.GetLatest();
             if (surfaceModelVersion == null)
             {
                 return OperationResult<SurfaceModelImageSetDto>.Error(OperationStatus.NotFound, new OperationError("surfaceModelVersion", "No current surface model version has been found"));
@@ -209,7 +209,7 @@ namespace Silhouette.Api.StructureFromMotion
                 return OperationResult<SurfaceModelImageDto>.Error(OperationStatus.NotValid, new OperationError("id", "The image set is deleted"));
             }
 
-            var surfaceModelVersion = surfaceModelVersionRepository.GetCurrentVersion();
+            var surfaceModelVersion = surfaceModelVersionRepository.GetLatest();
             // If no current version exists, the set's own version is used as well. The file path
             // always follows the version the set was created under.
             if (surfaceModelVersion == null || surfaceModelVersion.Id != imageSet.SurfaceModelVersionId)
