@@ -33,6 +33,11 @@ namespace Silhouette.Api.Integration
         /// <param name="patientIdentifier">The patient identifier to match</param>
         /// <returns>The list of matching patients</returns>
         List<DataAccess.Domain.Patient> FindPatients(IntegrationPatientIdentifier patientIdentifier);
+
+        /// <summary>
+        /// The one patient the identifier matches; none or several is an error.
+        /// </summary>
+        DataAccess.Domain.Patient FindSinglePatient(IntegrationPatientIdentifier patientIdentifier);
         
     }
 }

@@ -72,6 +72,21 @@ namespace Silhouette.Api.Integration
                 ?? new List<Encounter>();
         }
 
+        /// <summary>
+        /// Unlike a merge, which answers an error result, a missing or ambiguous patient here
+        /// throws, naming the matches.
+        /// </summary>
+        public Patient FindSinglePatient(IntegrationPatientIdentifier patientIdentifier)
+        {
+            List<Patient> patients = FindPatients(patientIdentifier);
+            if (patients.Count != 1)
+            {
+                throw new InvalidOperationException($"The patient identifier matched {patients.Count} patients: {string.Join(",", patients.Select(p => p.Id))}");
+            }
+
+            return patients[0];
+        }
+
         public List<Patient> FindPatients(IntegrationPatientIdentifier patientIdentifier)
         {
             if (patientIdentifier == null)

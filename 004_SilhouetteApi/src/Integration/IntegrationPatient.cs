@@ -7,5 +7,10 @@ namespace Silhouette.Api.Integration
     /// </summary>
     public class IntegrationPatient : IntegrationModelBase {
         public IntegrationPatientNote[] PatientNotes { get; set; }  
+
+        /// <summary>
+        /// Identifies the patient a delete is for, as an encounter identifies its patient.
+        /// </summary>
+        public IntegrationPatientIdentifier PatientIdentifier { get; set; }
     }
 }

@@ -95,7 +95,7 @@ namespace Silhouette.Api.Integration
                 {
                     // The audit action id is only available inside the audit scope. That is why
                     // the scope is opened inside the transaction and the call is made within it.
-                    await patientRepository.Delete(patient, AuditContext.Current.AuditAction.AuditLogActionId);
+                    await patientRepository.Delete(patient.Id, AuditContext.Current.AuditAction.AuditLogActionId);
 
                     transaction.Commit();
                 }
