@@ -153,11 +153,11 @@ namespace Silhouette.Api.StructureFromMotion
                 imageSet.State = SurfaceModelImageSetStatus.Cancelled;
                 // The set is marked Cancelled first, in the same transaction as the capture delete
                 // and the image updates, so either all of them commit or none do.
-                imageSet.Save(saveInstantly: true);
+                imageSet.Save(logChanges: true);
 
                 if (imageCapture != null)
                 {
-                    imageCapture.Delete(saveInstantly: false); // Delete the entire capture. If some images were successfully uploaded - system-cleanup process will clear them out later
+                    imageCapture.Delete(hardDelete: false); // Delete the entire capture. If some images were successfully uploaded - system-cleanup process will clear them out later
                 }
 
                 foreach (var surfaceModelImage in images)
@@ -167,7 +167,7 @@ namespace Silhouette.Api.StructureFromMotion
                     if (surfaceModelImage.State == SurfaceModelImageStatus.Pending)
                     {
                         surfaceModelImage.State = SurfaceModelImageStatus.Cancelled;
-                        surfaceModelImage.Save(saveInstantly: true);
+                        surfaceModelImage.Save(logChanges: true);
                     }
                 }
 
@@ -224,62 +224,33 @@ namespace Silhouette.Api.StructureFromMotion
 
             Log.Debug($"CreateImage: Patient {patientId} - Image index: {imageIndex}");
 
-            var clientId = GetClientId();
-            // The checksum and the stored image origin both come from the compressed output, not
-            // from the raw JPEG that was uploaded.
-            var compressResult = await sdrService.CompressImage(clientId, patientId, ImageFileType.Jpg, jpgData);
-            if (compressResult.Status != OperationStatus.OK)
+            // Only one image may exist for each index in a set.
+            if (surfaceModelImageRepository.GetBySetAndIndex(imageSetId, imageIndex) != null)
             {
-                Log.Error($"Failed to upload image because stardent could not compress the image (imageSetId: {imageSetId}, imageIndex: {imageIndex})");
-                return OperationResult<SurfaceModelImageDto>.Error(OperationStatus.Error);
+                return OperationResult<SurfaceModelImageDto>.Error(OperationStatus.NotValid, new OperationError("imageIndex", "An equivalent image already exists"));
             }
 
-            // Identical compressed bytes always give the same hex digest, so a photo uploaded
-            // twice is caught even if it arrives under a different index.
-            string imageChecksum = new Sha256Digest(compressResult.Data).ToHex();
-
-            using (new DatabaseTransaction(IsolationLevel.ReadCommitted))
+            // The photo is stored with the set's files (resized to fit) before its row is made,
+            // so a row never points at a missing file.
+            var saveResult = await sdrService.SaveSfmImageFile(imageSetId, imageIndex, jpgData);
+            if (!saveResult.Success)
             {
-                // The duplicate photo check applies only until the user accepts the set. After
-                // confirmation, re-uploading an equivalent photo is allowed.
-                if (!imageSet.AcceptedByUser && imageSet.ContainsImageWith(imageChecksum))
-                {
-                    return OperationResult<SurfaceModelImageDto>.Error(OperationStatus.NotValid, new OperationError("imageAlreadyExists", "An equivalent image already exists"));
-                }
+                Log.Error($"Failed to upload image (imageSetId: {imageSetId}, imageIndex: {imageIndex})");
+                return OperationResult<SurfaceModelImageDto>.Error(saveResult.Status, saveResult.Errors.ToArray());
+            }
 
-                // Only one image may exist for each index in a set, whatever the checksum.
-                if (surfaceModelImageRepository.ImageExists(imageSetId, imageIndex))
-                {
-                    return OperationResult<SurfaceModelImageDto>.Error(OperationStatus.NotValid, new OperationError("imageIndex", "An equivalent image already exists"));
-                }
-
-                var image = new SurfaceModelImage
-                {
-                    SurfaceModelImageSetId = imageSetId,
-                    Checksum = imageChecksum,
-                    State = SurfaceModelImageStatus.Pending,
-                    PxImageOrigX = compressResult.VirtualPxImageOriginX,
-                    PxImageOrigY = compressResult.VirtualPxImageOriginY,
-                    SurfaceModelVersionId = imageSet.SurfaceModelVersionId
-                };
-
-                image.SaveNew();
+            using (var transaction = new DatabaseTransaction(IsolationLevel.ReadCommitted))
+            {
+                var image = surfaceModelImageRepository.Create(imageSetId, imageIndex);
 
                 // An upload that arrives after confirmation moves the set straight to Processing.
                 // Any other upload sets it back to Pending, including one made on a set in Error
                 // or Done.
                 imageSet.State = imageSet.State == SurfaceModelImageSetStatus.Confirmed ? SurfaceModelImageSetStatus.Processing : SurfaceModelImageSetStatus.Pending;
-                imageSet.Save();
-                // The commit happens before the job is queued, so the background job never runs
-                // for image or set rows that were rolled back.
-                DatabaseTransaction.GetCurrent().Commit();
+                imageSet.Save(logChanges: true);
+                transaction.Commit();
 
-                // ImageIndex is never set on the new image, so the log shows 0 unless saving
-                // assigns an index.
-                Log.DebugFormat("Queueing image '{0}' as '{1}' for image set '{2}'", image.Id, image.ImageIndex ?? 0, imageSet.Id);
-
-                // Queue a job to save the data to disk, doing this async after the files have all been saved.
-                jobRunner.Enqueue(() => sfmIoHelper.SaveImageFile(imageSet.Id, image.Id, surfaceModelVersion.Id, compressResult));
+                Log.DebugFormat("Stored image '{0}' as '{1}' for image set '{2}' (surface model version {3})", image.Id, image.ImageIndex, imageSet.Id, surfaceModelVersion?.Id);
 
                 var dto = mapper.Map<SurfaceModelImageDto>(image);
 
@@ -315,7 +286,7 @@ namespace Silhouette.Api.StructureFromMotion
 
             // The save happens before the notification, so clients that re-read the set see the
             // new state.
-            imageSet.Save(saveInstantly: true);
+            imageSet.Save(logChanges: true);
 
             if (imageSet.MainImageId.HasValue)
             {
