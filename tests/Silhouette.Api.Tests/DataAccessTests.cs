@@ -58,6 +58,7 @@ namespace Silhouette.Api.Tests
         }
 
         [Theory]
+        [InlineData("v4.0/patient/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/wound?patientId=5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/wound-baseline?patientId=5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/anatomy")]

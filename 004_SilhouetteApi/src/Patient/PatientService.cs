@@ -130,76 +130,18 @@ namespace Silhouette.Api.Patient
                     return OperationResult.Ok(); // hit when the second request goes through
                 }
 
-                // We only wan to apply this logic to clinical users. Back off users are not part of the same data model (the patient is deleted and recreated on every sync).
-                // These requests are triggered at the point of assignment to a study and do not contain the full logic support required by this action.
-                var silhouetteUserInfo = claimsPrincipalProvider.CurrentClaimsPrincipal.GetUserInfo();
-                // Only clinical users go through the study block-change step. Other users fall
-                // straight through to the delete and the case-closed event.
-                if (silhouetteUserInfo.IsClinicalUser)
+                // The patient and what hangs off it are deleted by the repository under the
+                // delete's audit action, which carries the reason.
+                using (auditService.BeginAuditScope(new AuditActionDetails
                 {
-                    var study = StudyRepository.GetStudyByPatientId(patientId);
-                    //If a patient is part of a study we need to delete them and issue block changes
-
-                    if (study != null)
-                    {
-                        var sendBlockChanges = false;
-                        var blockChanges = new List<BlockChangeDto>();
-
-                        var wounds = Domain.Wound.SelectByPatient(patientId);
-                        foreach (var wound in wounds)
-                        {
-                            // Only wounds that already have a measurement in this study get a
-                            // block change. If no wound qualifies, the patient is deleted without
-                            // contacting the measurement repository.
-                            var woundHasStudyMeasurement = new WoundMeasurementRepository().DoesExistForWoundInStudy(wound.Id, study.Id);
-                            if (woundHasStudyMeasurement)
-                            {
-                                sendBlockChanges = true;
-                                var dto = new BlockChangeDto() { StudyId = study.Id, WoundId = wound.Id };
-                                blockChanges.Add(dto);
-                            }
-                        }
-
-                        if (sendBlockChanges)
-                        {
-                            // If it's not contained in the study then remove from study. Remove also triggers an all measurements recalc on unblind.
-                            var result = new WoundMeasurementRepository()
-                                .UpdateWoundMeasurementBlocksByIds(blockChanges, silhouetteUserInfo.StaffUserId);
-
-                            if (!result.Success)
-                            {
-                                // A failure whose errors include "MeasurementLocked" is logged at
-                                // Info. Any other failure, including one with no errors, is logged
-                                // at Error. Both paths roll back and return Conflict, so the
-                                // patient is not deleted.
-                                if (result.Errors.Length == 0 || result.Errors.All(e => e.ErrorMessage != "MeasurementLocked") == true)
-                                {
-                                    Log.Error($"Failed to set block change while trying to delete patient : ({patient.Id}) while in a study : ({study.Id}) patient refusal. Rolling back patient deletion Reason ({result.Status}: {string.Join(", ", result.Errors.Select(e => $"{e.Field}={e.ErrorMessage}"))})");
-                                }
-                                else if (result.Errors.Any(e => e.ErrorMessage == "MeasurementLocked") == true)
-                                {
-                                    // Extra logging for issue SIL-7953
-                                    Log.Info($"Failed to set block change while trying to delete patient : ({patient.Id}) while in a study : ({study.Id}) patient refusal. Rolling back patient deletion Reason ({result.Status}: {string.Join(", ", result.Errors.Select(e => $"{e.Field}={e.ErrorMessage}"))})");
-                                }
-                                
-                                transaction.Rollback();
-                                return OperationResult.Error(OperationStatus.Conflict);
-                            }
-                            else
-                            {
-                                var userInfo = claimsPrincipalProvider.CurrentClaimsPrincipal.GetUserInfo();
-                                auditService.Info(AuditTarget.Patient, $"Patient Studies Refresh for {patient.Id}. Triggered from : Swift - Delete Patient function.",
-                                    userInfo.SilhouetteUserId, batch: result.Data);
-                            }
-                        }
-                    }
+                    Action = AuditAction.DeletePatient,
+                    ObjectId = patient.Id,
+                    Reason = reason,
+                    AuditActionUnit = AuditActionUnit.ForUnit(patient.UnitId)
+                }))
+                {
+                    await patientRepository.Delete(patientId, AuditContext.Current.AuditAction.AuditLogActionId);
                 }
-
-                // The delete and the PatientCaseClosed event are committed together, so an event
-                // is never recorded without the delete.
-                patientRepository.Delete(patientId);
-
-                patientRepository.CreateSystemEvent(patient.Row.unitFk, new PatientCaseClosed(patient.Id, reason), clock.GetCurrentInstant());
 
                 transaction.Commit();
             }
@@ -234,7 +176,7 @@ namespace Silhouette.Api.Patient
             // An empty PatientId means the server assigns a new Id. A non-empty Id that already
             // exists returns that patient with Ok, so a repeated create is idempotent and does not
             // update anything.
-            var patient = patientNote.PatientId != Guid.Empty ? patientRepository.Get(patientNote.PatientId, ignoreMerged: true) : null;
+            var patient = patientNote.PatientId != Guid.Empty ? patientRepository.Get(patientNote.PatientId) : null;
             if (patient != null)
             {
                 Log.Warn($"Patient '{patientNote.PatientId}' already exists and will not be created again.");
@@ -288,7 +230,7 @@ namespace Silhouette.Api.Patient
                 return OperationResult<Guid>.Error(OperationStatus.BadRequest, "Cannot save data using a draft assessment definition.");
             }
 
-            var patient = patientRepository.Get(patientNote.PatientId, ignoreMerged: true);
+            var patient = patientRepository.Get(patientNote.PatientId);
             if (patient == null)
             {
                 return OperationResult<Guid>.Error(OperationStatus.NotFound);
@@ -370,7 +312,7 @@ namespace Silhouette.Api.Patient
                     // with it already set.
                     GenerateIdForDomainId(patient, assessmentTypeData1);
 
-                    patientRepository.Save(patient);
+                    patientRepository.Save(patient, true);
                 }
 
                 var hasPatientChanges = false;
@@ -398,7 +340,7 @@ namespace Silhouette.Api.Patient
                 {
                     if (hasPatientChanges || patient.IsDirty)
                     {
-                        patientRepository.Save(patient);
+                        patientRepository.Save(patient, true);
                     }
                 }
 
@@ -435,7 +377,7 @@ namespace Silhouette.Api.Patient
                 {
                     // The PatientId attribute is skipped because it was handled by
                     // GenerateIdForDomainId on the patient row.
-                    if (attributeType.IsIdAutoGenerated && attributeType.AttributeTypeKey is not PatientAttributeTypes.PatientId)
+                    if (attributeType.IsIdAutoGenerated && attributeType.AttributeTypeKey != PatientAttributeTypes.PatientId)
                     {
                         patientNote = patientNote ?? patientNoteRepository.CreatePatientNote(patient.Id, assessmentTypeVersion.Id);
                         var attribute = Domain.PatientAttribute.SelectByPatientNote(patientNote.Id).Where(pa => pa.attributeTypeFk == attributeType.Id).FirstOrDefault();
@@ -447,7 +389,7 @@ namespace Silhouette.Api.Patient
                             // its value is left empty rather than generated.
                             newPatientAttribute.value = !ApiSettings.IsConnect ? attributeRepository.GetAttributeTypeGeneratedId(attributeType.Id) : string.Empty;
                             patientAttributeWasCreated = true;
-                            newPatientAttribute.Save();
+                            newPatientAttribute.Save(true);
                         }
                     }
                 }
@@ -547,7 +489,7 @@ namespace Silhouette.Api.Patient
             {
                 attributeFile.Delete();
                 // The association row and the stored AttributeFile are both deleted.
-                attributeFileService.Delete(attributeFile.AttributeFileId);
+                attributeFileService.Delete(attributeFile.AttributeFileId, deleteFromFileSystem: true);
             }
 
             // Ensure all rows exist and are up-to-date
@@ -696,7 +638,7 @@ namespace Silhouette.Api.Patient
                     if (existingAttribute.IsDirty)
                     {
                         modified = true;
-                        existingAttribute.Save();
+                        existingAttribute.Save(true);
                     }
                 }
                 else
@@ -704,7 +646,7 @@ namespace Silhouette.Api.Patient
                     modified = true;
                     var newRow = Domain.PatientAttribute.CreateNew(patientNote.Id, note.AttributeTypeId);
                     newRow.value = noteValue;
-                    newRow.Save();
+                    newRow.Save(true);
                     attributeMap.Add(note.AttributeTypeId, newRow.Id);
                 }
             }
@@ -714,7 +656,7 @@ namespace Silhouette.Api.Patient
             foreach (var attr in attributesToDelete)
             {
                 modified = true;
-                attr.Delete();
+                attr.Delete(false);
                 // Deleted attributes are added to the map so the file and user-list passes still
                 // reconcile their child rows. Those passes then clear the children because the
                 // value is empty.
@@ -750,7 +692,7 @@ namespace Silhouette.Api.Patient
                         }
                     }
                 }
-                existingAttribute.Delete();
+                existingAttribute.Delete(false);
             }
         }
 
@@ -792,62 +734,36 @@ namespace Silhouette.Api.Patient
         public async Task<IOperationResult<Guid>> MergePatients(MergePatientRequest request)
         {
             using var transaction = new DatabaseTransaction();
-            var potentialReintegratedPatient = patientRepository.Get(request.SourcePatientId, ignoreMerged: false);
+            var source = patientRepository.Get(request.SourcePatientId);
 
-            if (potentialReintegratedPatient == null)
+            if (source == null)
             {
                 throw new KeyNotFoundException($"Patient does not exist with Id '{request.SourcePatientId}'");
             }
 
-            if (!potentialReintegratedPatient.IsMerged)
-            {
-                throw new ArgumentException($"Cannot 'reintegrate' patientId {request.SourcePatientId} as they are not merged.");
-            }
-            // The target is loaded with ignoreMerged: true, while the patient being reintegrated
-            // is loaded with ignoreMerged: false. That second load is needed because that patient
-            // is expected to be merged.
-            var potentialReintegratingPatient = patientRepository.Get(request.TargetPatientId, ignoreMerged: true);
-            if (potentialReintegratingPatient == null)
+            var target = patientRepository.Get(request.TargetPatientId);
+            if (target == null)
             {
                 throw new KeyNotFoundException($"Patient does not exist with Id '{request.TargetPatientId}'");
             }
-            // A null mergedWithFk becomes Guid.Empty here. The request passes only when the merged
-            // patient points at exactly the patient named in TargetPatientId.
-            if (potentialReintegratedPatient.mergedWithFk.GetValueOrDefault() != potentialReintegratingPatient.Id)
+
+            Log.Debug($"Merging patient '{request.SourcePatientId}' into patient '{request.TargetPatientId}'");
+            // The audit entry is recorded against the target, the record that survives and whose
+            // id is returned.
+            using (auditService.BeginAuditScope(new AuditActionDetails
             {
-                throw new ArgumentException($"Cannot 'reintegrate' patientId {request.SourcePatientId} as they are not merged with to patientId {request.TargetPatientId}.");
+                Action = AuditAction.MergePatients,
+                ObjectId = target.Id,
+                Reason = request.Reason,
+                AuditActionUnit = AuditActionUnit.ForUnit(target.UnitId)
+            }))
+            {
+                await patientRepository.Merge(source, target, AuditContext.Current.AuditAction.AuditLogActionId);
+
+                transaction.Commit();
             }
 
-            potentialReintegratedPatient.mergedWithFk = null;
-            Log.Debug($"Unmerging/Reintegrating patient '{request.SourcePatientId}' and patient '{request.TargetPatientId}'");
-            // Clearing mergedWithFk is the whole reintegration. A concurrency failure is reported
-            // as Conflict so the client can refresh and retry. Any other failed save becomes a
-            // generic Error.
-            var saveResult = potentialReintegratedPatient.Save();
-            if (saveResult == DataAccessResult.ConcurrencyFailure)
-            {
-                Log.Error($"{nameof(Domain.Patient.Save)} failed {DataAccessResult.ConcurrencyFailure} for patient {potentialReintegratedPatient.Id}.");
-                return OperationResult<Guid>.Error(OperationStatus.Conflict, new OperationError("", "One or more wound(s) could not be unmerged due to a concurrency failure. Refresh the list and retry."));
-            }
-            if (saveResult != DataAccessResult.Success)
-            {
-                Log.Error($"{nameof(Domain.Patient.Save)} failed {saveResult} for patient {potentialReintegratedPatient.Id}.");
-                return OperationResult<Guid>.Error(OperationStatus.Error, new OperationError("", "One or more wound(s) could not be unmerged. Refresh the list and retry."));
-            }
-
-            var systemEvent = systemEventRepository.CreatePatientMergeEvent(potentialReintegratedPatient.Row.unitFk, potentialReintegratedPatient.Id, potentialReintegratingPatient.Id, clock.GetCurrentInstant());
-            // The returned task is discarded, so this call does not wait for the job trigger. Any
-            // exception it raises is not observed here.
-            _ = systemEventRepository.TriggerHomeSiteActionProcessingJobPostActionCommit(systemEvent);
-
-            // The audit entry is written only after the commit, so a failed save never logs a
-            // reintegration. The early returns leave the using block without a commit.
-            transaction.Commit();
-            var userInfo = claimsPrincipalProvider.CurrentClaimsPrincipal.GetUserInfo();
-            auditService.Info(AuditTarget.Patient, $"Reintegrated patient ({potentialReintegratedPatient.Id}) with patient ({potentialReintegratingPatient.Id})", userInfo.SilhouetteUserId);
-
-
-            return OperationResult<Guid>.Ok(potentialReintegratedPatient.Id);
+            return OperationResult<Guid>.Ok(target.Id);
         }
 
         public string GetAccessCode(Guid patientId)
