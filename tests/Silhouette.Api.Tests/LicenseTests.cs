@@ -34,6 +34,12 @@ namespace Silhouette.Api.Tests
         public LicenseTests(ApiServer api)
         {
             this.api = api;
+            RegisterProgramLicensing(api);
+        }
+
+        /// <summary>The licence service's host, as the program gives it; registered once per server.</summary>
+        internal static void RegisterProgramLicensing(ApiServer api)
+        {
             if (!api.Container.Kernel.HasComponent(typeof(ILicenseProviderServiceHost)))
             {
                 api.Container.Register(

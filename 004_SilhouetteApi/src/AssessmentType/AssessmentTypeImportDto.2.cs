@@ -15,7 +15,7 @@ namespace Silhouette.Api.AssessmentType
     /// they are set when X was present. This keeps a missing limit apart from a real zero.
     /// </summary>
     [XmlRoot("attributeType")]
-    public class AttributeTypeImportDto
+    public partial class AttributeTypeImportDto
     {
         /// <summary>
         ///     The unique Id for the Attribute Type (UUID).

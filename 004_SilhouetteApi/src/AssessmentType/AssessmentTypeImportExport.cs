@@ -89,9 +89,9 @@ namespace Silhouette.Api.AssessmentType
 
             var exportData = new AssessmentTypeImportExportFileContent();
             var assessmentActions = assessmentActionImportExport.Export(assessmentTypeVersionId.AssessmentTypeId);
-            exportData.AssessmentTypeImportDto = PopulateAssessmentTypeImportDto(assessmentTypeData, assessmentActions.Actions);
+            exportData.AssessmentTypeImportDto = PopulateAssessmentTypeImportDto(assessmentTypeData, assessmentActions.actions);
             exportData.ReportTemplate = PopulateReportTemplate(assessmentTypeData);
-            exportData.EmailTemplates = assessmentActions.NotificationTemplates;
+            exportData.EmailTemplates = assessmentActions.templates;
             return exportData;
         }
 
@@ -331,10 +331,10 @@ namespace Silhouette.Api.AssessmentType
         private void ImportTimelineSummary(AssessmentTypeImportDto dto, AssessmentTypeVersion draftAssessmentTypeVersion)
         {
             // Remove existing time lines
-            var existingTimelineSummaries = TimelineSummary.SelectByAssessmentTypeVersion(draftAssessmentTypeVersion.Id);
+            var existingTimelineSummaries = DataAccess.Domain.TimelineSummary.SelectByAssessmentTypeVersion(draftAssessmentTypeVersion.Id);
             foreach (var timelineSummary in existingTimelineSummaries)
             {
-                timelineSummary.Delete(logChanges: logChanges);
+                timelineSummary.Delete(hardDelete: false, logChanges: logChanges);
             }
 
             // Only the draft's attribute types whose keys are listed in the imported summaries are
@@ -345,7 +345,7 @@ namespace Silhouette.Api.AssessmentType
             var order = 0;
             foreach (var timelineSummaryDto in dto.TimelineSummaries)
             {
-                var newTimelineSummary = TimelineSummary.CreateNew(draftAssessmentTypeVersion.Id,
+                var newTimelineSummary = DataAccess.Domain.TimelineSummary.CreateNew(draftAssessmentTypeVersion.Id,
                                                                    allAttributeTypesForAssessmentType.First(i => i.AttributeTypeKey == timelineSummaryDto.AttributeTypeKey).Id,
                                                                    timelineSummaryDto.Label,
                                                                    order++);
