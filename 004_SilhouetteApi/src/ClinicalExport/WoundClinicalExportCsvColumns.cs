@@ -8,6 +8,8 @@ using Silhouette.Shared.Settings;
 
 namespace Silhouette.Api.ClinicalExport
 {
+    using Wound = Silhouette.DataAccess.Domain.Wound;
+
     public partial class WoundClinicalExportCsvColumns : IClinicalExportCsvColumns
     {
         private readonly OrganisationSettings organisationSettings;
