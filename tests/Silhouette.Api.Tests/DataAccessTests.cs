@@ -40,6 +40,7 @@ namespace Silhouette.Api.Tests
         [InlineData("v4.0/staffgroup")]
         [InlineData("v4.0/accessgroup")]
         [InlineData("v4.0/externalauthenticationprovider")]
+        [InlineData("v4.0/configuration")]
         [InlineData("v4.0/patientshortlistcriteria/default")]
         [InlineData("v4.0/cameranetwork")]
         [InlineData("v4.0/star2timers")]

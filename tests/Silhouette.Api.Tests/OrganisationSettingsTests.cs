@@ -1,4 +1,9 @@
 using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using System.Linq;
 using System.Xml.Linq;
 using Silhouette.Api.Admin.OrganizationSettings;
@@ -15,6 +20,8 @@ namespace Silhouette.Api.Tests
     [Collection(ApiCollection.Name)]
     public class OrganisationSettingsTests
     {
+        private const string StaffUser = "sub=6f1c2a4e-2b7d-4c55-9d7e-0c1f6b1a7e21";
+
         private readonly ApiServer api;
         private readonly string settingsFile;
 
@@ -26,23 +33,32 @@ namespace Silhouette.Api.Tests
         }
 
         [Fact]
-        public void An_update_is_saved_to_the_settings_file_and_read_back()
+        public async Task An_update_through_the_API_is_saved_to_the_settings_file_and_read_back()
         {
-            var service = api.Container.Resolve<IOrganizationSettingsService>();
-            var settings = service.Get().Result;
-            settings.ShowArea = false;
-            settings.KeepDailyBackupsForDays = 9;
-            settings.SupportText = "Ring the clinical lead.";
+            var get = await api.Http.SendAsync(ApiServer.Request(HttpMethod.Get, "v4.0/organizationsettings", StaffUser));
+            Assert.Equal(HttpStatusCode.OK, get.StatusCode);
+            var settings = JObject.Parse(await get.Content.ReadAsStringAsync());
+            Set(settings, "ShowArea", false);
+            Set(settings, "KeepDailyBackupsForDays", 9);
+            Set(settings, "SupportText", "Ring the clinical lead.");
 
-            var result = service.Update(settings);
+            var put = ApiServer.Request(HttpMethod.Put, "v4.0/organizationsettings", StaffUser, "OrganizationRights=-1");
+            put.Content = new StringContent(settings.ToString(), Encoding.UTF8, "application/json");
+            var response = await api.Http.SendAsync(put);
 
-            Assert.Equal(OperationStatus.Success, result.Status);
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             var saved = XDocument.Load(settingsFile).Root;
             Assert.Equal("false", saved.Element("ShowArea").Value);
             Assert.Equal("9", saved.Element("KeepDailyBackupsForDays").Value);
             Assert.Equal("Ring the clinical lead.", File.ReadAllText(Path.Combine(api.DataDirectory, "SupportStatement.txt")));
             OrganisationSettings.Reload();
             Assert.False(api.Container.Resolve<IOrganizationSettingsService>().Get().Result.ShowArea);
+        }
+
+        private static void Set(JObject settings, string name, JToken value)
+        {
+            var property = settings.Properties().Single(p => string.Equals(p.Name, name, System.StringComparison.OrdinalIgnoreCase));
+            property.Value = value;
         }
 
         [Fact]
