@@ -70,6 +70,8 @@ namespace Silhouette.Api.Tests
         [InlineData("v4.0/attributeset/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/assessment/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/assessmenttype")]
+        [InlineData("v4.0/attributefile/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
+        [InlineData("v4.0/dataarchive")]
         [InlineData("v4.0/assessmentreport/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
         [InlineData("v4.0/image/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1/details")]
         [InlineData("v4.0/progressnote?patientId=5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1")]
