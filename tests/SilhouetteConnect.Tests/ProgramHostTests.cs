@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -10,9 +11,12 @@ using Castle.Windsor;
 using Microsoft.AspNet.SignalR.Client;
 using Microsoft.AspNet.SignalR.Client.Transports;
 using Microsoft.Owin.Hosting;
+using Newtonsoft.Json.Linq;
 using Silhouette.Connect.Configuration;
 using Silhouette.Connect.Infrastructure;
 using Silhouette.Connect.Initialization;
+using Silhouette.M2.Api.SignalR;
+using Silhouette.M2.Models;
 using Xunit;
 
 namespace Silhouette.Connect.Tests
@@ -110,6 +114,26 @@ namespace Silhouette.Connect.Tests
         }
 
         [Fact]
+        public async Task Camera_api_requests_under_api_reach_the_camera_controllers()
+        {
+            // The program's camera link is the USB cable: a camera is answered once the web page is open, that is
+            // connected to the website hub under the wired session.
+            using (var page = new HubConnection(host.BaseAddress, new Dictionary<string, string> { { "s", WiredSessionId.Value } }))
+            {
+                page.CreateHubProxy("central");
+                await StartWithin(page, TimeSpan.FromSeconds(20));
+
+                using (var ping = await host.Http.GetAsync("api/Ping"))
+                {
+                    Assert.Equal(HttpStatusCode.OK, ping.StatusCode);
+                    Assert.Equal((int)ApplicationType.Connect, (int)JObject.Parse(await ping.Content.ReadAsStringAsync())["applicationType"]);
+                }
+
+                page.Stop(TimeSpan.FromSeconds(10));
+            }
+        }
+
+        [Fact]
         public void A_second_start_on_the_port_in_use_fails_as_Program_reads_a_port_conflict()
         {
             // Program.RunApplication turns exactly this into its port conflict, which shows the in-use view.
@@ -124,13 +148,18 @@ namespace Silhouette.Connect.Tests
             using (var connection = new HubConnection(host.BaseAddress + "signalr"))
             {
                 connection.CreateHubProxy("WirelessStarHub");
-                var start = connection.Start(new ServerSentEventsTransport());
-                Assert.Same(start, await Task.WhenAny(start, Task.Delay(TimeSpan.FromSeconds(20))));
-                await start;
+                await StartWithin(connection, TimeSpan.FromSeconds(20), new ServerSentEventsTransport());
 
                 Assert.Equal(ConnectionState.Connected, connection.State);
                 connection.Stop(TimeSpan.FromSeconds(10));
             }
+        }
+
+        private static async Task StartWithin(HubConnection connection, TimeSpan timeout, IClientTransport transport = null)
+        {
+            var start = transport == null ? connection.Start() : connection.Start(transport);
+            Assert.Same(start, await Task.WhenAny(start, Task.Delay(timeout)));
+            await start;
         }
     }
 }
