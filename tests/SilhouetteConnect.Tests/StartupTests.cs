@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -58,38 +59,55 @@ namespace Silhouette.Connect.Tests
         {
             MachineSettings.Instance.SyncEnabled = false;
             var chosen = false;
+            var archivesBefore = Archives();
 
-            RunShell(forceModeSelection: false, step: (shell, views) =>
+            try
             {
-                var modeSelection = Find<ModeSelectionView>(shell);
-                if (!chosen && modeSelection != null)
+                RunShell(forceModeSelection: false, step: (shell, views) =>
                 {
-                    chosen = true;
-                    ((RadioButton)FindNamed(modeSelection, "btnStandalone")).Checked = true;
-                    // Clicked after this tick, as a user's click would come.
-                    shell.BeginInvoke((Action)(() => ((IButtonControl)FindNamed(modeSelection, "btnSave")).PerformClick()));
-                    return false;
-                }
+                    var modeSelection = Find<ModeSelectionView>(shell);
+                    if (!chosen && modeSelection != null)
+                    {
+                        chosen = true;
+                        ((RadioButton)FindNamed(modeSelection, "btnStandalone")).Checked = true;
+                        // Clicked after this tick, as a user's click would come.
+                        shell.BeginInvoke((Action)(() => ((IButtonControl)FindNamed(modeSelection, "btnSave")).PerformClick()));
+                        return false;
+                    }
 
-                // The message box is a lightbox over the shell's view; its OK ends it, and the program then exits.
-                var text = FindText(shell, SqlInstanceUnavailable);
-                if (text == null)
+                    // The message box is a lightbox over the shell's view; its OK ends it, and the program then exits.
+                    var text = FindText(shell, SqlInstanceUnavailable);
+                    if (text == null)
+                    {
+                        return false;
+                    }
+
+                    var box = text.Parent;
+                    while (!(box is ShellView))
+                    {
+                        box = box.Parent;
+                    }
+
+                    shell.BeginInvoke((Action)(() => ((IButtonControl)All(box).Single(control => control is IButtonControl && control.Text == "OK")).PerformClick()));
+                    return true;
+                }, timeout: TimeSpan.FromSeconds(45), exitsByItself: true);
+            }
+            finally
+            {
+                // Standalone first archives the clinical data folder; the archives this run made go again.
+                foreach (var archive in Archives().Except(archivesBefore))
                 {
-                    return false;
+                    Directory.Delete(archive, true);
                 }
-
-                var box = text.Parent;
-                while (!(box is ShellView))
-                {
-                    box = box.Parent;
-                }
-
-                shell.BeginInvoke((Action)(() => ((IButtonControl)All(box).Single(control => control is IButtonControl && control.Text == "OK")).PerformClick()));
-                return true;
-            }, timeout: TimeSpan.FromSeconds(45), exitsByItself: true);
+            }
 
             Assert.True(chosen);
             Assert.False(MachineSettings.Instance.SyncEnabled);
+        }
+
+        private static string[] Archives()
+        {
+            return Directory.GetDirectories(DirectoryManager.CommonProgramDataFolder, "Data_*");
         }
 
         /// <summary>
