@@ -131,7 +131,7 @@ namespace Silhouette.Api
             // AllClients is dynamic, so the method name is bound at run time and sent as the
             // client-side handler name; a misspelling here compiles but reaches no browser
             // handler, so renames must match the browser script exactly.
-            await ((dynamic)this.browsersHub.AllClients).notifyFeatureExtractionCompleted(feNotification);
+            await this.browsersHub.AllClients.notifyFeatureExtractionCompleted(feNotification);
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace Silhouette.Api
                 Accepted = accepted
             };
 
-            await ((dynamic)this.browsersHub.AllClients).notifyFeatureMatchingCompleted(fmNotification);
+            await this.browsersHub.AllClients.notifyFeatureMatchingCompleted(fmNotification);
         }
 
         /// <summary>
@@ -167,7 +167,7 @@ namespace Silhouette.Api
         {
             // Cancellation sends the two IDs as separate arguments rather than a DTO, so the
             // browser handler takes two parameters in this order.
-            await ((dynamic)this.browsersHub.AllClients).notifyFeatureMatchingCancelled(patientId, imageSetId);
+            await this.browsersHub.AllClients.notifyFeatureMatchingCancelled(patientId, imageSetId);
         }
 
         /// <summary>
@@ -185,7 +185,7 @@ namespace Silhouette.Api
                 ImageCaptureId = imageCaptureId, PatientId = patientId, ImageDataId = imageDataId
             };
 
-            await ((dynamic)this.browsersHub.AllClients).notifyImageMobile2DImageAccepted(notification);
+            await this.browsersHub.AllClients.notifyImageMobile2DImageAccepted(notification);
         }
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace Silhouette.Api
                 ImageCaptureId = imageCaptureId, ImageDataId = imageDataId, PatientId = patientId, Status = status, Accepted = accepted
             };
 
-            await ((dynamic)this.browsersHub.AllClients).notifyFiducialDetectionCompleted(notification);
+            await this.browsersHub.AllClients.notifyFiducialDetectionCompleted(notification);
         }
 
         /// <summary>
@@ -216,7 +216,7 @@ namespace Silhouette.Api
         {
             // The assessment type is passed through without a null check; a null value would be
             // broadcast as is.
-            await ((dynamic)this.browsersHub.AllClients).notifyAssessmentDefinitionPublished(activeAssessmentType);
+            await this.browsersHub.AllClients.notifyAssessmentDefinitionPublished(activeAssessmentType);
         }
 
         /// <summary>
@@ -227,7 +227,7 @@ namespace Silhouette.Api
         {
             // Only the ID is sent on retirement, so browsers must already hold the definition to
             // know which one to drop.
-            await ((dynamic)this.browsersHub.AllClients).notifyAssessmentDefinitionRetired(assessmentTypeId);
+            await this.browsersHub.AllClients.notifyAssessmentDefinitionRetired(assessmentTypeId);
         }
 
         /// <summary>
@@ -249,7 +249,7 @@ namespace Silhouette.Api
             };
 
             // The result is awaited so a failed send reaches the caller instead of being lost.
-            await ((dynamic)this.browsersHub.AllClients).notifyImageCaptureStateUpdated(eventData);
+            await this.browsersHub.AllClients.notifyImageCaptureStateUpdated(eventData);
         }
     }
 }
