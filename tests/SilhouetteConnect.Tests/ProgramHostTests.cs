@@ -56,7 +56,7 @@ namespace Silhouette.Connect.Tests
             Container.Dispose();
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

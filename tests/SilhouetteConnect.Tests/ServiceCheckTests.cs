@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Silhouette.Synchronisation;
@@ -38,7 +37,7 @@ namespace Silhouette.Connect.Tests
         public void Failed_connection_checks_tell_why()
         {
             // Nothing listens on the port.
-            var unreachable = new ServiceCheck($"http://127.0.0.1:{FreePort()}/ServiceView.asmx", null);
+            var unreachable = new ServiceCheck($"http://127.0.0.1:{ProgramHost.FreePort()}/ServiceView.asmx", null);
             Assert.Equal(PingResult.UnableToEstablishConnection, unreachable.Ping(null));
             Assert.IsType<WebException>(unreachable.GetLastException());
 
@@ -57,15 +56,6 @@ namespace Silhouette.Connect.Tests
             }
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
         /// Answers the first request with the given status and body.
         /// </summary>
@@ -76,7 +66,7 @@ namespace Silhouette.Connect.Tests
 
             public OneShotServer(int status, string contentType, string body)
             {
-                Url = $"http://127.0.0.1:{FreePort()}/";
+                Url = $"http://127.0.0.1:{ProgramHost.FreePort()}/";
                 listener.Prefixes.Add(Url);
                 listener.Start();
                 serving = Task.Run(async () =>
