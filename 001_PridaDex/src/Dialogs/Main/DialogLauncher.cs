@@ -54,19 +54,19 @@ namespace PridaDex.Dialogs.Main
             threadExceptData = exceptData;
 
             if (RunOnSeparatedThread()) {
-                sendThread = new Thread(new ThreadStart(EntireSends));
+                sendThread = new Thread(new ThreadStart(() => EntireSends(exceptData)));
                 // STA is set before Start because the apartment state cannot change once the
                 // thread runs; the send may use COM or the clipboard.
                 sendThread.SetApartmentState(ApartmentState.STA);
                 sendThread.Start();
             } else {
-                EntireSends();
+                EntireSends(exceptData);
             }
         }
 
-        private static void EntireSends()
+        private static void EntireSends(ExceptionData exceptData)
         {
-            SendHandler SendH = new SendHandler(threadExceptData);
+            SendHandler SendH = new SendHandler(exceptData);
             SendH.SendMessage();
         }
 
