@@ -92,14 +92,16 @@ namespace PridaDex
             catch (System.Net.Sockets.SocketException ex)
             {
                 ProcessError("Connection error: \"{0}\"", ex.Message);
+                return;
             }
             catch (ProxyException ex)
             {
                 ProcessError("{0}", ex.Message);
+                return;
             }
 
-            // After a reported error this line is reached only when QuietErrors is set, because
-            // otherwise ProcessError throws.
+            // After a reported error this line is not reached: ProcessError throws, or the catch
+            // returns when QuietErrors is set.
             connected = true;
 
             log = string.Format("Connected to {0} port {1}\r\n",
@@ -148,6 +150,8 @@ namespace PridaDex
                     sent += sentSize;
                     done += sentSize;
                     RaiseDataSentEvent(sent, text.Length);
+                    if (sentSize == 0)
+                        break;
                 }
             } while (size > 0);
 
