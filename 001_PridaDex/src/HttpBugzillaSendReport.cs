@@ -186,7 +186,10 @@ namespace PridaDex
                                             // A Reopen option on the page means the bug is closed,
                                             // so it is reported as BugClosed instead of being
                                             // changed.
-                                            bool isClosed = response.Html.ToLower().IndexOf("value=\"reopen\"") != -1 || (response.Html.ToLower().IndexOf("value=\"reopened\"") != -1);
+                                            connection.AddFieldByDefaultList("bug_status");
+                                            bool isReopened = connection.Fields.ContainsKey("bug_status") && string.Equals(connection.Fields["bug_status"], "reopened", StringComparison.OrdinalIgnoreCase);
+                                            connection.Fields.Remove("bug_status");
+                                            bool isClosed = response.Html.ToLower().IndexOf("value=\"reopen\"") != -1 || (!isReopened && response.Html.ToLower().IndexOf("value=\"reopened\"") != -1);
                                             if (isClosed)
                                             {
                                                 result = SendResult.BugClosed;
