@@ -452,8 +452,7 @@ namespace PridaDex
                 return;
             }
 
-            // This counter is never increased, so the limit only decides between adding every key
-            // and adding none.
+            // Counts the keys added so far, so no more than the maximum are added.
             int I = 0;
             // Max item that could be saved
             // 4 items are already used:
@@ -470,6 +469,7 @@ namespace PridaDex
                 {
                     // Add field
                     AddField(key, customFields[key]);
+                    I++;
                 }
                 else
                 {
@@ -703,9 +703,11 @@ namespace PridaDex
                             (webResponse.StatusCode == HttpStatusCode.TemporaryRedirect);
                         if (redirected)
                         {
-                            // Location is put after the current base path, then split again to get
-                            // the new base and reply page.
-                            Path = basePath + webResponse.Headers["Location"];
+                            // A relative Location is put after the current base path, while an
+                            // absolute or root-relative one is used as is; it is then split again
+                            // to get the new base and reply page.
+                            string location = webResponse.Headers["Location"];
+                            Path = ((location != null) && (location.StartsWith("/") || Uri.IsWellFormedUriString(location, UriKind.Absolute))) ? location : basePath + location;
                             WebTools.ElaborateWebPage(Path, ref newBasePath, ref requestResponse.ReplyPage, ref parameters);
                             if (newBasePath != "")
                             {
