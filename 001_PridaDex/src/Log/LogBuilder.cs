@@ -465,7 +465,7 @@ namespace PridaDex.Log
                 current = 0;
                 foreach (Process process in processes)
                 {
-                    processesData[current] = new string[8];
+                    processesData[current] = new[] { "", "", "", "", "", "", "", "" };
 
                     processesData[current][0] = process.Id.ToString();
                     processesData[current][1] = process.ProcessName;
@@ -497,7 +497,7 @@ namespace PridaDex.Log
                         processesData[current][3] = "";
                     }
 
-                    // If MainModule was null, cell 3 was never assigned and is null here.
+                    // If MainModule was null, cell 3 keeps its empty default here.
                     if (processesData[current][3].Contains("("))
                     {
                         processesData[current][3] = Regex.Match(processesData[current][3], @"(.+) \(").Groups[1].Value;
