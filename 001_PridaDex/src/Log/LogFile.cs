@@ -78,7 +78,7 @@ namespace PridaDex.Log
                 // Removes enough of the oldest reports that, once the new one is added, no more
                 // than maxNum remain; -1 means there is no limit. For example, with 10 stored and
                 // maxNum 5, 6 are removed and 5 remain. A maxNum of 0 still keeps the new report.
-                _items.RemoveRange(0, Math.Max(_items.Count - maxNum + 1, 0));
+                _items.RemoveRange(0, Math.Min(Math.Max(_items.Count - maxNum + 1, 0), _items.Count));
             }
 
             _items.Add(log);
