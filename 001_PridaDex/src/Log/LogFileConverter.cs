@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Security;
 
 namespace PridaDex.Log
 {
@@ -107,7 +108,7 @@ namespace PridaDex.Log
 			if (s != "") id = s.Substring(0, s.IndexOf("."));
 
 			// write group
-			sw.WriteLine(string.Format("\t\t<Group ID=\"{0}\" Label=\"{1}\">", id, label));
+			sw.WriteLine(string.Format("\t\t<Group ID=\"{0}\" Label=\"{1}\">", SecurityElement.Escape(id), SecurityElement.Escape(label)));
 			{
 				// A group ends at the first blank line or at the end of the data.
 				while (lines.Count > 0 && lines.Peek().Trim() != "")
@@ -129,17 +130,17 @@ namespace PridaDex.Log
 			int index2 = item.IndexOf(" ");
 			string id = item.Substring(0, index2).Trim();
 			string label = item.Substring(index2).Trim();
-			string value = line.Substring(index1 + 1).Trim();
+			string value = SecurityElement.Escape(line.Substring(index1 + 1).Trim());
 
 			while (lines.Count > 0 && IsValuePart(lines.Peek()))
 			{
 				// Continuation lines are joined with XML references for CR and LF so the attribute
 				// keeps its line breaks.
-				value += "&#013;&#010;" + lines.Dequeue().Trim();
+				value += "&#013;&#010;" + SecurityElement.Escape(lines.Dequeue().Trim());
 			}
 
 			// write group item
-			sw.WriteLine(string.Format("\t\t\t<Line ID=\"{0}\" Label=\"{1}\" Value=\"{2}\"/>", id, label, value));
+			sw.WriteLine(string.Format("\t\t\t<Line ID=\"{0}\" Label=\"{1}\" Value=\"{2}\"/>", SecurityElement.Escape(id), SecurityElement.Escape(label), value));
 		}
 
 		private static bool IsValuePart(string line)
