@@ -25,7 +25,7 @@ namespace PridaDex {
 			for (int i = 0; i < dnsList.Count && mxRecords.Length == 0; i++) {
 				int attempt = 0;
 				do {
-					using (Socket sock = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
+					using (Socket sock = new Socket(dnsList[i].AddressFamily, SocketType.Dgram, ProtocolType.Udp)) {
 						sock.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, timeout + attempt * 100);
 						IPEndPoint dnsEndPoint = new IPEndPoint(dnsList[i], 53);
 						byte[] mxQuery = this.CreateMXQuery(domainName);
@@ -137,14 +137,17 @@ namespace PridaDex {
 		}
 		private string GetDomain(byte[] response, ref int idx) {
 			string result = "";
+			int start = idx;
 			while (response[idx] != 0) {
 				// Compression technique used - top 2 bits are set
 				if ((response[idx] & 0xC0) == 0xC0) {
 					// Pointer to elsewhere in packet
 					// Next byte holds the pointer, so have to take 0x3F because the 
 					// top 2 bits of the preceding byte are flags
-					// Note: possible circular reference!
+					// Note: the pointer must refer to a position before this name
 					int idx2 = (response[idx] * 256 + response[idx + 1]) & 0x3FFF;
+					if (idx2 >= start)
+						throw new InvalidDataException();
 					idx += 2;
 					return result + (result == "" ? "" : ".") + this.GetDomain(response, ref idx2);
 				} else {
