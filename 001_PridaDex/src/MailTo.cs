@@ -12,7 +12,7 @@ namespace PridaDex {
 
 			try {
 				MailAddress mail = new MailAddress(mailToAddress);
-				if (mail.DisplayName == null)
+				if (string.IsNullOrEmpty(mail.DisplayName))
 					mailToAddress = string.Format("{0}@{1}", mail.User, mail.Host);
 				else
 					mailToAddress = string.Format("{0}<{1}@{2}>", HttpUtility.UrlEncode(mail.DisplayName.Trim()), mail.User, mail.Host);
@@ -20,7 +20,7 @@ namespace PridaDex {
 				throw new ArgumentException("Invalid email address", ex);
 			}
 
-			string url = string.Format("mailto:{0}?Subject={1}&Body={2}", mailToAddress, HttpUtility.UrlEncode(MailTo.Utility.ExpandEnvVars(subject)), HttpUtility.UrlEncode(MailTo.Utility.ExpandEnvVars(messageText)));
+			string url = string.Format("mailto:{0}?Subject={1}&Body={2}", mailToAddress, HttpUtility.UrlEncode(MailTo.Utility.ExpandEnvVars(subject)).Replace("+", "%20"), HttpUtility.UrlEncode(MailTo.Utility.ExpandEnvVars(messageText)).Replace("+", "%20"));
 			using (Process process = new Process()) {
 				process.StartInfo.WindowStyle = ProcessWindowStyle.Maximized;
 				process.StartInfo.FileName = url;
