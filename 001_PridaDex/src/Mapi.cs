@@ -22,7 +22,7 @@ namespace PridaDex {
 		[DllImport("MAPI32.DLL", CharSet = CharSet.Ansi, SetLastError = true, EntryPoint = "MAPIResolveName")]
 		private static extern uint ResolveName(IntPtr lhSession, IntPtr ulUIParam, string lpszName, uint flFlags, uint ulReserved, out IntPtr lppRecips);
 
-		[DllImport("mapi32.dll", CharSet = CharSet.Auto, SetLastError = true, EntryPoint = "MAPISendMail")]
+		[DllImport("mapi32.dll", CharSet = CharSet.Ansi, SetLastError = true, ExactSpelling = true, EntryPoint = "MAPISendMail")]
 		private static extern uint SendMail(IntPtr lhSession, IntPtr ulUIParam, MapiMessage lpMessage, uint flFlags, uint ulReserved);
 
 		[DllImport("mapi32.dll", CharSet = CharSet.Ansi, SetLastError = true, EntryPoint = "MAPILogoff")]
