@@ -94,12 +94,12 @@ namespace PridaDex.Debugging
                     }
                     // The right and bottom caps use the working area of the screen that holds the
                     // form being processed.
-                    if (right > Screen.FromControl((Control)frm).WorkingArea.Right)
+                    if (right > Screen.FromControl((Control)frm).WorkingArea.Right && right == frm.Right)
                     {
                         Rectangle _r = Screen.FromControl((Control)frm).WorkingArea;
                         right = _r.Right;
                     }
-                    if (bottom > Screen.FromControl((Control)frm).WorkingArea.Bottom)
+                    if (bottom > Screen.FromControl((Control)frm).WorkingArea.Bottom && bottom == frm.Bottom)
                         bottom = Screen.FromControl((Control)frm).WorkingArea.Bottom;
                     rectangles.Add(new Rectangle(frm.Left, frm.Top, frm.Width - newLeft, frm.Height - newTop));
                 }
@@ -232,12 +232,14 @@ namespace PridaDex.Debugging
         {
             int mntWidth = 0;
             int mntHeight = 0;
+            Rectangle mntBounds = Rectangle.Empty;
 
             foreach (Screen scrMnt in Screen.AllScreens)
             {
-                mntWidth += scrMnt.Bounds.Width;
-                mntHeight += scrMnt.Bounds.Height;
+                mntBounds = Rectangle.Union(mntBounds, scrMnt.Bounds);
             }
+            mntWidth = mntBounds.Width;
+            mntHeight = mntBounds.Height;
 
             Size area = new Size(mntWidth, mntHeight);
 
@@ -245,8 +247,8 @@ namespace PridaDex.Debugging
 
             gfxScreenshot = Graphics.FromImage(bmpScreenshot);
 
-            gfxScreenshot.CopyFromScreen(Screen.PrimaryScreen.Bounds.X,
-                                            Screen.PrimaryScreen.Bounds.Y, 0, 0, area,
+            gfxScreenshot.CopyFromScreen(mntBounds.X,
+                                            mntBounds.Y, 0, 0, area,
                                             CopyPixelOperation.SourceCopy);
 
             // The full-screen capture has no masking step, so every copied pixel is quantized.
