@@ -189,8 +189,8 @@ namespace PridaDex
 				    {
                         //EHLO (extended HELO) is being used when authenticating, as it is required for some reason by servers like Gmail. 
                         //However, there are a lot of SMTP servers out there which do not support EHLO (and return error 500), 
-                        //thus an attempt to use HELO command is made if previous one has failed.
-                        if (smtpClient.SendCommand("HELO " + Dns.GetHostName(), 250))
+                        //thus an attempt to use HELO command is made if previous one has failed and TLS is not required.
+                        if (!useSsl && smtpClient.SendCommand("HELO " + Dns.GetHostName(), 250))
                             result = smtpClient.SendCommand("RSET", 250);
                         else
                             result = false;
@@ -229,7 +229,7 @@ namespace PridaDex
 				    if (!result)
 				        return false;
 
-				    if (!smtpClient.SendCommand("MAIL FROM:<" + from + ">", 250))
+				    if (!smtpClient.SendCommand("MAIL FROM:<" + mailAddress.Address + ">", 250))
 				        return false;
 
                     // The trailing "." ends the DATA block; plainText already ends in CRLF, so the
@@ -244,7 +244,7 @@ namespace PridaDex
                         "\r\n" +
                         "\r\n{6}.",
                         DateTime.UtcNow, from, Utility.OneString(subject), Utility.OneString(mailTo), mimeOptions,
-                        Environment.TickCount, plainText);
+                        Environment.TickCount, plainText.Replace("\n.", "\n.."));
 
                     // 251 (user not local, will forward) counts as accepted.
                     if (!smtpClient.SendCommand("RCPT TO:<" + mailTo + ">", 250, 251) || !smtpClient.SendCommand("DATA", 354))
@@ -295,7 +295,7 @@ namespace PridaDex
 		}
 
         /// <summary>
-        /// Reads each whole file into memory and base64-encodes it as one unbroken line.
+        /// Reads each whole file into memory and base64-encodes it in lines of 76 characters.
         /// </summary>
         private string GetAttachmentFile(string fileName)
         {
@@ -316,7 +316,7 @@ namespace PridaDex
             string content = string.Format(
                 "\r\n--{0}\r\nContent-Type: {1};\r\n        name=\"{2}\"\r\nContent-Transfer-Encoding: " +
                     "base64\r\nContent-Disposition: attachment;\r\n        filename=\"{2}\"\r\n\r\n{3}\r\n", limiter, mimeType,
-                name, Convert.ToBase64String(File.ReadAllBytes(fileName)));
+                name, Convert.ToBase64String(File.ReadAllBytes(fileName), Base64FormattingOptions.InsertLineBreaks));
 
             return content;
         }
