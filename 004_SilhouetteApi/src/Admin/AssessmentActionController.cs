@@ -89,7 +89,7 @@ namespace Silhouette.Api.Admin
             );
 
             // Filter based on licensing.
-            IEnumerable<AssessmentActionDto> resultList = result.Result;
+            IEnumerable<AssessmentActionDto> resultList = result.Result ?? Enumerable.Empty<AssessmentActionDto>();
             // Report actions are hidden without the M2Api feature, and email actions are hidden
             // without PatientEmailAction. The filter is lazy and only runs when the list is
             // enumerated.
@@ -112,7 +112,7 @@ namespace Silhouette.Api.Admin
             }
 
             // If result was OK then paginate it.
-            var resultData = this.PagedOk(resultList, page, pageSize, result.Result.Count);
+            var resultData = this.PagedOk(resultList, page, pageSize, resultList.Count());
 
             return resultData;
         }
