@@ -238,7 +238,7 @@ namespace Silhouette.Api.Admin
                     // template is left out of the zip, so importing it will fail the
                     // single-template check.
                     var path = directoryManager.GetEmailTemplatePath(assessmentActionImport.OutputEmail.EmailTemplate.FileName);
-                    if (fileSystem.File.Exists(path))
+                    if (fileSystem.File.Exists(path) && !templates.Any(template => template.Name == Path.GetFileName(path)))
                     {
                         templates.Add(new AssessmentTypeImportExportFileContent.TemplateContent
                         {
