@@ -189,7 +189,11 @@ namespace Silhouette.Api.Admin
             {
                 foreach (var entity in entitiesToDelete)
                 {
-                    Delete(entity.Id, logChanges);
+                    var result = Delete(entity.Id, logChanges);
+                    if (!result.Success)
+                    {
+                        return result;
+                    }
                 }
 
                 transaction.Commit();
