@@ -89,6 +89,13 @@ public class CameraNetworkController : GaltetecApiController
             return GenerateActionResult(operationError);
         }
 
+        if (cameraNetwork.Id.Value != id)
+        {
+            var operationError = OperationHandling.OperationResult.Error(OperationStatus.Invalid,
+                new OperationError(nameof(CameraNetworkDto.Id), $"The Id in the body must match the Id in the route."));
+            return GenerateActionResult(operationError);
+        }
+
         var result = cameraNetworkService.Update(cameraNetwork);
         return this.GenerateActionResult(result);
     }
