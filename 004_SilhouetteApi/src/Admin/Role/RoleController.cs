@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Description;
@@ -88,6 +89,13 @@ namespace Silhouette.Api.Admin.Role
             // here.
             var stream = new MemoryStream();
             var operationResult = await this.roleService.GetCsv(stream, userType);
+
+            // A failed export is mapped to the standard error response instead of a file.
+            if (!operationResult.Success)
+            {
+                stream.Dispose();
+                return await GenerateActionResult(operationResult).ExecuteAsync(CancellationToken.None);
+            }
 
             // Any user type other than Clinical is named as the home export, so adding a new
             // UserType value would still produce "HomeUserRoles.csv".
