@@ -268,6 +268,12 @@ namespace Silhouette.Api.Admin.Role
                 }
             }
 
+            if (!Enum.IsDefined(typeof(UserType), roleDto.Type))
+            {
+                validationErrors.Add(new OperationError(nameof(roleDto.Type), "Invalid Role Type provided."));
+                return validationErrors;
+            }
+
             // Can the user grant the permissions specified?
             CheckCanExportRights(roleDto, validationErrors);
             CheckCanManageClinicalUsersRights(roleDto, validationErrors);
