@@ -52,7 +52,7 @@ namespace Silhouette.Api.Admin
         [HttpPost]
         [ResponseType(typeof(UnitDto))]
         [Route("")]
-        [AuthorizeSilhouetteRights(UnitRights.View)]
+        [AuthorizeSilhouetteRights(UnitRights.CanManage)]
         public IHttpActionResult Post([FromBody] UnitDto unit)
         {
             if (unit == null)
@@ -77,7 +77,7 @@ namespace Silhouette.Api.Admin
         [HttpPut]
         [ResponseType(typeof(UnitDto))]
         [Route("{id}")]
-        [AuthorizeSilhouetteRights(UnitRights.View)]
+        [AuthorizeSilhouetteRights(UnitRights.CanManage)]
         public IHttpActionResult Put(Guid id, [FromBody] UnitDto unit)
         {
             if (unit == null)
@@ -100,7 +100,7 @@ namespace Silhouette.Api.Admin
 
         [HttpDelete]
         [Route("{id}")]
-        [AuthorizeSilhouetteRights(UnitRights.View)]
+        [AuthorizeSilhouetteRights(UnitRights.CanManage)]
         public IHttpActionResult Delete(Guid id)
         {
             var result = unitService.Delete(id);
