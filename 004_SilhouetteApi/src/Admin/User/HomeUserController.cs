@@ -53,6 +53,8 @@ namespace Silhouette.Api.Admin.User
         [HttpGet]
         public IHttpActionResult GetAvailableHomeUsersForPatient(Guid id, [FromUri] UserSearchParameters searchParameters)
         {
+            searchParameters = searchParameters ?? new UserSearchParameters();
+
             // A missing name becomes an empty string, and surrounding spaces are trimmed before
             // the search.
             var result = this.homeUserService.SearchHomeUsers(
