@@ -203,7 +203,7 @@ namespace Silhouette.Api.Admin.User
 		/// </summary>
 		/// <param name="id">The id of the user to delete.</param>
 		/// <returns></returns>
-		[AuthorizeSilhouetteRights(RequireRights.Any, UserRights.ManageUser, UserRights.ViewUser)]
+		[AuthorizeSilhouetteRights(UserRights.ManageUser)]
 		[Route("{id}")]
 		[HttpDelete]
 		public IHttpActionResult Delete(Guid id)
