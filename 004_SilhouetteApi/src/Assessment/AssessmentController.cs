@@ -268,7 +268,7 @@ namespace Silhouette.Api.Assessment
         [AuthorizeSilhouetteRights(AssessmentRights.DeleteAssessment)]
         public async Task<IHttpActionResult> Delete(Guid id, [FromBody] DeleteAssessmentRequest request)
         {
-            var result = await assessmentService.DeleteAssessment(id, request.Reason);
+            var result = await assessmentService.DeleteAssessment(id, request?.Reason);
             return GenerateActionResult(result);
         }
 
