@@ -201,7 +201,7 @@ namespace Silhouette.Api.AttributeFile
             }
 
 
-            return OperationResult<Stream>.Ok(fileSystem.File.Open(filePath, FileMode.Open, FileAccess.ReadWrite));
+            return OperationResult<Stream>.Ok(fileSystem.File.Open(filePath, FileMode.Open, FileAccess.Read, FileShare.Read));
 
 
         }
@@ -348,9 +348,11 @@ namespace Silhouette.Api.AttributeFile
 
             // For example, "photo.png" becomes "photo_thumbnail.jpg" in the same folder.
             var thumbnailFilePath = filePath.Replace(Path.GetExtension(filePath), "_thumbnail.jpg");
-            var image = GenerateThumbnailImage(type, filePath);
-            // Quality comes from the application settings.
-            JPEGUtil.SaveJPEG(image, thumbnailFilePath, applicationSettings.JpegQuality);
+            using (var image = GenerateThumbnailImage(type, filePath))
+            {
+                // Quality comes from the application settings.
+                JPEGUtil.SaveJPEG(image, thumbnailFilePath, applicationSettings.JpegQuality);
+            }
 
             return true;
         }
