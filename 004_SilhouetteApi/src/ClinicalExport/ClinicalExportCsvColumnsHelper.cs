@@ -156,7 +156,7 @@ namespace Silhouette.Api.ClinicalExport
             // reduction shown.
             if (assessmentType == AssessmentType.Type.WoundState && this.organisationSettings.ShowAreaReduction)
             {
-                yield return ClinicalExportColumn.Measurement(attributeType, $"{exportColumnName} - Is Baseline Area Measurement", (m) => ClinicalExportColumn.Convert.Boolean(m.AreaReduction?.Type == AreaReductionType.Traced));
+                yield return ClinicalExportColumn.Measurement(attributeType, $"{exportColumnName} - Is Baseline Area Measurement", (m) => ClinicalExportColumn.Convert.Boolean(m.AreaReduction?.Type == AreaReductionType.Baseline));
                 // Null baseline or null date gives an empty value instead of a conversion failure.
                 yield return ClinicalExportColumn.Measurement(attributeType, $"{exportColumnName} - Baseline Area Measurement Date", (m) => m.Baseline?.AssessmentDateTimeOffset == null ? null : ClinicalExportColumn.Convert.OffsetDateTime(OffsetDateTime.FromDateTimeOffset(m.Baseline.AssessmentDateTimeOffset.Value)));
                 yield return ClinicalExportColumn.Measurement(attributeType, $"{exportColumnName} - Baseline Area Timezone", (m) => m.Baseline?.AssessmentTimeZone);
