@@ -79,10 +79,16 @@ namespace Silhouette.Api.ClinicalExport
             }
             finally
             {
-                // Cleanup gets the same token, so a cancelled export can also cancel cleanup and
-                // leave generated data behind.
-                await this.dataRepository.CleanupAsync(cancellationToken);
-                exportTimer.Dispose();
+                // Cleanup does not take the export token, so a cancelled export still removes
+                // generated data.
+                try
+                {
+                    await this.dataRepository.CleanupAsync(CancellationToken.None);
+                }
+                finally
+                {
+                    exportTimer.Dispose();
+                }
             }
         }
 
