@@ -24,8 +24,8 @@ namespace Silhouette.Api
 
         public Task<HttpResponseMessage> ExecuteAsync(CancellationToken cancellationToken)
         {
-            // A successful file is sent back with 202 Accepted, not 200.
-            var response = new HttpResponseMessage(HttpStatusCode.Accepted)
+            // A successful file is sent back with 200 OK.
+            var response = new HttpResponseMessage(HttpStatusCode.OK)
             {
                 Content = new ByteArrayContent(data.Data)
             };
