@@ -145,6 +145,8 @@ namespace Silhouette.Api.Image.BoundaryDetection
                 Log.Error($"Unable to detect boundary for image: '{imageId}', status: {modelProcessingStatus}");
             }
 
+            bitmap.Dispose();
+
             var response = CreateBoundaryDetectionResponse(
                 modelProcessingStatus == MLOutlineStatus.ProcessingStatus.MLOutlineStatus_Ok,
                 modelProcessingStatus != MLOutlineStatus.ProcessingStatus.MLOutlineStatus_Ok ? "Could not detect wound boundary" : string.Empty,
