@@ -113,7 +113,7 @@ namespace Silhouette.Api.Image
                 mobile2DImageData = this.mobile2DImageDataRepository.GetWithExclusiveLock(mobile2DImageData.Id);
                 var fiducialType = this.fiducialTypeRepository.Get(mobile2DImageData.FiducialTypeId);
 
-                if (fiducialDetected)
+                if (fiducialDetected && mobile2DImageData.Status != Mobile2DImageStatus.Cancelled)
                 {
                     // Scale is the known fiducial diameter over its measured size in pixels, e.g.
                     // a 20 diameter over a 400 pixel major axis gives 0.05 per pixel.
