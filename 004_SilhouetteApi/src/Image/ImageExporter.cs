@@ -165,6 +165,7 @@ namespace Silhouette.Api.Image
                         g.DrawImage(image, x, y);
                     }
 
+                    image.Dispose();
                     image = imageNew;
                 }
 
