@@ -222,21 +222,26 @@ namespace Silhouette.Api.Image
                 if (imageCapture.ImageType == ImageType.RGB || imageCapture.ImageType == ImageType.RGBW)
                 {
                     var surfaceModelImageSet = surfaceModelImageSetRepository.GetByMainImage(imageCapture.Id);
-                    var surfaceModelMatchingResults = surfaceModelImageSetRepository.GetMatchingResults(surfaceModelImageSet.Id);
+                    var surfaceModelMatchingResults = surfaceModelImageSet == null
+                        ? null
+                        : surfaceModelImageSetRepository.GetMatchingResults(surfaceModelImageSet.Id);
 
                     surfaceModelMatchingResults?.Delete();
 
                     var detectedFiducial = detectedFiducialRepository.GetByImageCaptureId(imageCapture.Id);
                     detectedFiducial?.Delete();
 
-                    var surfaceModelImages = surfaceModelImageRepository.GetBySet(surfaceModelImageSet.Id);
-
-                    foreach (var surfaceModelImage in surfaceModelImages)
+                    if (surfaceModelImageSet != null)
                     {
-                        surfaceModelImage.Delete();
-                    }
+                        var surfaceModelImages = surfaceModelImageRepository.GetBySet(surfaceModelImageSet.Id);
 
-                    surfaceModelImageSet.Delete();
+                        foreach (var surfaceModelImage in surfaceModelImages)
+                        {
+                            surfaceModelImage.Delete();
+                        }
+
+                        surfaceModelImageSet.Delete();
+                    }
                 }
                 else if (imageCapture.ImageType == ImageType.Mobile2D || imageCapture.ImageType == ImageType.Mobile2DW)
                 {
