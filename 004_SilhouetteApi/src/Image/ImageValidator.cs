@@ -95,7 +95,7 @@ namespace Silhouette.Api.Image
         private static ZeroMeasurement GetIsZeroMeasurement(ImageDto image)
         {
             //If any outline request item has no points then it is a zero measurement request
-            if (!(image.Outlines?.Where(o => o.Points == null || o.Points.Length == 0).Any() == true))
+            if (!(image.Outlines?.Where(o => o != null && (o.Points == null || o.Points.Length == 0)).Any() == true))
             {
                 return image.Outlines?.Any() == true ? ZeroMeasurement.NotZeroMeasurement : ZeroMeasurement.NoMeasurements;
             }
