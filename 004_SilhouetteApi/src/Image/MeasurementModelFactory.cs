@@ -249,9 +249,9 @@ namespace Silhouette.Api.Image
 
         private IScanDataModel CreateLitePlusModel(Guid imageId)
         {
-            // Loaded without LoadSdrFile, so this SDR is not recorded for disposal by this
+            // Loaded through LoadSdrFile, so this SDR is recorded for disposal by this
             // factory.
-            var sdr = sdrRepository.Load(imageId);
+            var sdr = LoadSdrFile(imageId);
             if (sdr is IScanDataRecordLite litePlusSdr)
             {
                 return new ScanDataModelLite(litePlusSdr);
