@@ -42,9 +42,9 @@ namespace Silhouette.Api.Image
                 return OperationResult<ImageMeasurementResult>.Ok(new ImageMeasurementResult());
             }
 
-            // Assumes the single outline has a non-null points array; a null array here would
-            // throw before any model is loaded.
-            var isZeroMeasurement = outlines.Length == 1 && outlines[0].Points.Length == 0;
+            // A single outline whose points array is null or empty counts as a zero measurement,
+            // matching how outlines without points are handled later.
+            var isZeroMeasurement = outlines.Length == 1 && (outlines[0].Points?.Length ?? 0) == 0;
             // A lone zero measurement without rulers returns all-zero results without loading a
             // model, so it succeeds even when the image cannot be modelled.
             if (isZeroMeasurement && rulers.Length == 0)
