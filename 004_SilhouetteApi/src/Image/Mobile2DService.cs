@@ -182,9 +182,9 @@ namespace Silhouette.Api.Image
                     var staffUser = staffUserRepository.GetLocalUser(claimsPrincipalProvider.CurrentClaimsPrincipal.Identity.Name);
                     if (staffUser != null && newDefaultFiducialTypeId != staffUser.PreferredFiducialTypeId)
                     {
-                        // Only the in-memory property is assigned here; nothing in this method
-                        // saves the staff user.
+                        // The preference lives in the user's settings, so the settings are saved.
                         staffUser.PreferredFiducialTypeId = newDefaultFiducialTypeId;
+                        staffUser.Settings.Save(true);
                     }
                 }
             }
