@@ -86,6 +86,7 @@ namespace Silhouette.Api.Integration
             ReadWoundState(reader);
             ReadMeasurements(reader);
             Notes.ReadXml(reader);
+            reader.ReadEndElement();
         }
 
         private void ReadMeasurements(XmlReader reader)
@@ -96,12 +97,11 @@ namespace Silhouette.Api.Integration
             }
 
             var measurements = new List<Measurement>();
+            reader.ReadStartElement();
             do
             {
-                // Moves from the Measurements start tag, or from the end of the previous
-                // measurement, onto the next measurement element. Its name is the encoded
+                // The reader is on the next measurement element. Its name is the encoded
                 // attribute variable.
-                reader.ReadStartElement();
                 var name = XmlConvert.DecodeName(reader.Name);
                 var attributeTypeId = reader.GetAttribute("attributeTypeId");
                 var attributeTypeName = reader.GetAttribute("name");
@@ -188,8 +188,8 @@ namespace Silhouette.Api.Integration
 
             var linkedOrders = new List<LinkedOrder>();
             // ReadToDescendant leaves the reader on the first Order. When it returns false, the
-            // reader is left on the closing LinkedOrders tag, which the ReadEndElement below then
-            // consumes.
+            // reader is left on the closing LinkedOrders tag, or on the element itself if it is
+            // empty, and the code below then consumes it.
             if (reader.ReadToDescendant(OrderElementName))
             {
                 while (reader.Name == OrderElementName)
@@ -210,7 +210,14 @@ namespace Silhouette.Api.Integration
                 }
             }
             
-            reader.ReadEndElement();
+            if (reader.IsEmptyElement)
+            {
+                reader.Read();
+            }
+            else
+            {
+                reader.ReadEndElement();
+            }
 
             LinkedOrders = linkedOrders.ToArray();
         }
