@@ -104,12 +104,13 @@ namespace Silhouette.Api.Integration {
                     return OperationResult<Guid?>.Error(OperationStatus.NotFound, "AssessmentId not found.");
                 }
 
-                // For a deleted assessment nothing is saved and message stays null, so the
-                // Ok(message.Id) at the end throws.
-                if (!series.IsDeleted) {
-                    message = SaveMessage(integrationMessage, messageId, series.PatientId, series.Id, assessmentTypeData);
-                    Log.Debug($"Created message '{message.Id}' for assessment '{series.Id}'.");
+                // A deleted assessment is refused, so nothing is saved for it.
+                if (series.IsDeleted) {
+                    return OperationResult<Guid?>.Error(OperationStatus.NotFound, "Assessment deleted.");
                 }
+
+                message = SaveMessage(integrationMessage, messageId, series.PatientId, series.Id, assessmentTypeData);
+                Log.Debug($"Created message '{message.Id}' for assessment '{series.Id}'.");
             } else {
                 var patientId = integrationMessage.PatientId.Value;
                 var patient = Patient.Load(patientId, includeDeleted: true);
