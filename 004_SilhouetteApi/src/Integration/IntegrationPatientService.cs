@@ -333,6 +333,11 @@ namespace Silhouette.Api.Integration
             {
                 // Every note's definition must exist and be published before any data is mapped.
                 // Then one bad note rejects the whole request and nothing is saved.
+                if (!patientNote.AssessmentTypeId.HasValue)
+                {
+                    patientNote.AssessmentTypeId = PatientDetailsIds.DetailsAssessmentTypeId;
+                }
+
                 var assessmentTypeVersionId = patientNote.GetAssessmentTypeVersionId();
 
                 var (found, assessmentTypeData) = dataLoader.TryGet(assessmentTypeVersionId);
