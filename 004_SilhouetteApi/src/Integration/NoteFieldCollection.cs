@@ -95,14 +95,14 @@ namespace Silhouette.Api.Integration
                         if (typeName == AttributeTypeDataType.Lookup.ToString())
                         {
                             // Readn is used because of the string format "Lookup": {"Item: [{ attribute :... value,...}]}
-                            reader.ReadToDescendant(ItemElementName);
+                            var hasItems = reader.ReadToDescendant(ItemElementName);
                             var attributeLookup = new List<LookupItem>();
 
                             // Each Item element adds one lookup entry; the loop stops at the first
                             // node that is not named Item.
                             do
                             {
-                                if (reader.NodeType == XmlNodeType.Element)
+                                if (hasItems && reader.NodeType == XmlNodeType.Element)
                                 {
                                     var item = new LookupItem();
                                     while (reader.MoveToNextAttribute())
@@ -120,6 +120,11 @@ namespace Silhouette.Api.Integration
                                     attributeLookup.Add(item);
                                 }
                             } while (reader.Read() && reader.Name == ItemElementName);
+                            // After the items the reader is on the Value end tag, which is consumed here.
+                            if (hasItems)
+                            {
+                                reader.ReadEndElement();
+                            }
                             //We set the value as string because of CreateLookupEntity is already prepared to read in the correct way.
                             //That is where the NoteFieldCollection is convert it into objects.
                             noteField.Value = JsonConvert.SerializeObject(attributeLookup);
@@ -129,8 +134,11 @@ namespace Silhouette.Api.Integration
                             noteField.Value = reader.ReadElementContentAsString(ValueElementName, string.Empty);
                         }
                     }
-                    // Lookups are output only: they are skipped on read, and UnitId is not skipped
-                    // here.
+                    // UnitId and Lookups are output only: they are skipped on read.
+                    if (reader.Name == "UnitId")
+                    {
+                        reader.Skip();
+                    }
                     while (reader.Name == LookupsElementName || reader.Name == LookupElementName)
                     {
                         reader.Read();
