@@ -27,7 +27,6 @@ namespace Silhouette.Api.Message
         [HttpGet]
         [Route("")]
         [ResponseType(typeof(PaginatedDatasetResponse<MessageDto>))]
-        [ResponseType(typeof(MessageDto[]))]
         public IHttpActionResult Get([FromUri(Name = "")] MessageFilter filter)
         {
             if (filter == null)
