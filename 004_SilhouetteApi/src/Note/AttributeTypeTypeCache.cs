@@ -45,9 +45,13 @@ namespace Silhouette.Api.Note
 
         public AttributeTypeDataType GetDataType(Guid attributeTypeId)
         {
-            if (typeCache.Value.TryGetValue(attributeTypeId, out var dataType))
+            var cache = typeCache.Value;
+            lock (loadingLockObject)
             {
-                return dataType;
+                if (cache.TryGetValue(attributeTypeId, out var dataType))
+                {
+                    return dataType;
+                }
             }
             // Ids missing from the bulk load are fetched one at a time and added to the cache.
             return LoadAttributeTypeDataType(attributeTypeId);
@@ -55,8 +59,8 @@ namespace Silhouette.Api.Note
 
         AttributeTypeDataType LoadAttributeTypeDataType(Guid attributeTypeId)
         {
-            // The lock serialises these single-id loads with one another. Reads in GetDataType
-            // take no lock, so they can run at the same time as this write to a plain Dictionary.
+            // The lock serialises these single-id loads with one another and with the reads in
+            // GetDataType, which take the same lock.
             lock (loadingLockObject)
             {
                 var result = LoadAttributeTypeDataTypeImpl(attributeTypeId);
