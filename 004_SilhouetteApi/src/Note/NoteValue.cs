@@ -39,8 +39,8 @@ namespace Silhouette.Api.Note
                     return value is null 
                         ? new NoteValue(type) 
                         : new NoteValue(type, ((OffsetDateTime?) value)!.Value);
-                // Text is not a case in CreateFromDatabase, so a stored Text note hits the default
-                // there and throws.
+                // Text is read back in CreateFromDatabase the same way as the other string
+                // kinds.
                 case AttributeTypeDataType.String:
                 case AttributeTypeDataType.Text:
                 case AttributeTypeDataType.WoundAttributeBool:
@@ -92,6 +92,7 @@ namespace Silhouette.Api.Note
                     }
                     return new NoteValue(type);
                 case AttributeTypeDataType.String:
+                case AttributeTypeDataType.Text:
                 case AttributeTypeDataType.WoundAttributeBool:
                 case AttributeTypeDataType.LongString:
                 case AttributeTypeDataType.LongerString:
