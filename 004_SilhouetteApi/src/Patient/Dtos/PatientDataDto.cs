@@ -4,9 +4,9 @@ using System.Runtime.Serialization;
 namespace Silhouette.Api.Patient.Dtos
 {
     /// <summary>
-    /// Root of the patient export, serialized as a data-contract collection.
+    /// Root of the patient export, serialized as a data contract.
     /// </summary>
-    [CollectionDataContract]
+    [DataContract]
     public class PatientDataDto
     {
         [DataMember]
