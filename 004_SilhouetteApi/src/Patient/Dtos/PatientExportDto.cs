@@ -11,7 +11,7 @@ namespace Silhouette.Api.Patient.Dtos
     /// <summary>
     /// One exported patient with their wounds, assessments and images.
     /// </summary>
-    [CollectionDataContract]
+    [DataContract]
     public class PatientExportDto
     {
         [DataMember]
