@@ -219,7 +219,7 @@ namespace Silhouette.Api.Patient
                 string identifier = patient.DomainId;
                 // Identifiers of four characters or fewer are shown unchanged; longer ones keep
                 // the last four, so "12345678" becomes "...5678".
-                if (isFacilityStaff && identifier.Length > 4)
+                if (isFacilityStaff && identifier != null && identifier.Length > 4)
                 {
                     identifier = new string('.', 3) + identifier.Substring(identifier.Length - 4);
                 }
