@@ -37,6 +37,7 @@ namespace Silhouette.Api.ProgressNote
         [HttpGet]
         [Route("{id:guid}/revisions")]
         [ResponseType(typeof(ProgressNoteDto[]))]
+        [AuthorizeSilhouetteResource(ResourceType.ProgressNote)]
         public IHttpActionResult GetRevisions([FromUri] Guid id, [FromUri] bool excludeCurrent = false) {
             var output = this.progressNoteService.GetByProgressNote(id, excludeCurrent);
             return this.GenerateActionResult(output);
