@@ -474,7 +474,7 @@ namespace Silhouette.Api.ProgressNote
             if (fileSystem.File.Exists(path))
             {
                 // The stream is returned open, and the caller is responsible for disposing it.
-                var stream = fileSystem.File.Open(path, FileMode.Open);
+                var stream = fileSystem.File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
                 return (OperationResult<Stream>.Ok(stream), progressNote.FileName + ".pdf");
             }
 
