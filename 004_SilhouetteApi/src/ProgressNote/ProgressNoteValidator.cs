@@ -113,6 +113,10 @@ namespace Silhouette.Api.ProgressNote
 		private IReadOnlyList<OperationError> ValidateCanIncludeInProgressNote(IReadOnlyList<Series> series, Silhouette.DataAccess.Domain.ProgressNote existingProgressNote)
 		{
 			var errors = new List<OperationError>();
+			if (series == null)
+			{
+				return errors;
+			}
 			IReadOnlyList<Guid> existingAssessments = Array.Empty<Guid>();
 			if (existingProgressNote != null)
 			{
@@ -154,10 +158,10 @@ namespace Silhouette.Api.ProgressNote
 
 			foreach (var assessmentId in progressNoteDto.Assessments)
 			{
-				// An empty Guid ends the check, so ids after it are not validated.
+				// An empty Guid is skipped; ids after it are still validated.
 				if (assessmentId == Guid.Empty)
 				{
-					return errors;
+					continue;
 				}
 
 				var progressNoteAssessment = assessments.FirstOrDefault(x => x.Id == assessmentId);
