@@ -297,12 +297,16 @@ namespace Silhouette.Api.StructureFromMotion.AzureSurfaceModellingAPI
 
         private async Task<string> TryGetToken(string clientId, string authority, string[] scopes, AuthenticationCertificate certificate)
         {
-            var client = ConfidentialClientApplicationBuilder.Create(clientId)
-                .WithAuthority(new Uri(authority), true)
-                .WithCertificate(new X509Certificate2(certificate.Data))
-                .Build();
+            AuthenticationResult authenticationResult;
+            using (var x509Certificate = new X509Certificate2(certificate.Data))
+            {
+                var client = ConfidentialClientApplicationBuilder.Create(clientId)
+                    .WithAuthority(new Uri(authority), true)
+                    .WithCertificate(x509Certificate)
+                    .Build();
 
-            var authenticationResult = await client.AcquireTokenForClient(scopes).ExecuteAsync();
+                authenticationResult = await client.AcquireTokenForClient(scopes).ExecuteAsync();
+            }
 
             // A pending certificate that yields a token is promoted, so the next ordinary call can
             // use it.
