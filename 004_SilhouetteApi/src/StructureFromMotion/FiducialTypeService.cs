@@ -65,7 +65,7 @@ public class FiducialTypeService : IFiducialTypeService
         {
             return OperationResult<FiducialTypeDto>.Error(OperationStatus.Fail, "An id is required.");
         }
-        var fiducial = fiducialRepository.Get(id);
+        var fiducial = fiducialRepository.GetWithAdditionalProperties(id);
         if (fiducial is null)
         {
             return OperationResult<FiducialTypeDto>.Error(OperationStatus.NotFound);
