@@ -258,14 +258,14 @@ namespace Silhouette.Common.Export
 						}
 						break;
 					case ColumnDataType.Number:
-						cell = new XText(rawValue.ToString());
+						cell = new XText(System.Convert.ToString(rawValue, System.Globalization.CultureInfo.InvariantCulture));
 						break;
 					case ColumnDataType.Percentage:
 						var d = System.Convert.ToDouble(rawValue);
 						// Values arrive as whole percentages, and Excel's % format multiplies by
 						// 100. So 12.5 is stored as 0.125 and shown as 12.5% under Percentage_1.
 						d = (d / 100);
-						cell = new XText(d.ToString());
+						cell = new XText(d.ToString(System.Globalization.CultureInfo.InvariantCulture));
 						break;
 					case ColumnDataType.DateTime:
 						// Excel's DateTime cell type reads this fixed form. The style decides
