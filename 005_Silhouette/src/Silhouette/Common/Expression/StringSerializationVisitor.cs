@@ -125,9 +125,9 @@ namespace Silhouette.Common.Expression
                     Result.Append("& ");
                     break;
                 case BinaryExpressionType.BitwiseXOr:
-                    // Writes '~' for bitwise XOR, which is the same symbol the unary BitwiseNot
+                    // Writes '^' for bitwise XOR, distinct from the '~' the unary BitwiseNot
                     // below writes.
-                    Result.Append("~ ");
+                    Result.Append("^ ");
                     break;
                 case BinaryExpressionType.LeftShift:
                     Result.Append("<< ");
@@ -246,7 +246,7 @@ namespace Silhouette.Common.Expression
                 case ValueType.Float:
                     // Goes through decimal to avoid exponent notation. This relies on ToString and
                     // decimal.Parse agreeing on culture, and values outside decimal's range throw.
-                    Result.Append(decimal.Parse(expression.Value.ToString()).ToString(this.numberFormatInfo)).Append(" ");
+                    Result.Append(decimal.Parse(expression.Value.ToString(), NumberStyles.Float | NumberStyles.AllowThousands).ToString(this.numberFormatInfo)).Append(" ");
                     break;
 
                 case ValueType.Boolean:
