@@ -352,7 +352,9 @@ namespace Silhouette.Common
 
             while (File.Exists(path))
             {
-                path = Path.Combine(directory, CreateFileName(filename, "_" + iteration, extension));
+                path = Path.Combine(directory, string.IsNullOrEmpty(extension)
+                    ? ReplaceIllegalFilenameCharacters(filename + "_" + iteration)
+                    : CreateFileName(filename, "_" + iteration, extension));
                 iteration++;
             }
 
