@@ -34,10 +34,10 @@ namespace Silhouette.DataAccess.Domain
 
 			// Deleted rows are not excluded here, so their sortOrder still counts toward the
 			// maximum.
-			const string sql = @" select max(sortOrder) from anatomy where parentId = @parentId and level = @level ";
+			const string sql = @" select max(sortOrder) from anatomy where (parentId = @parentId or (parentId is null and @parentId is null)) and level = @level ";
 			using (var command = GetCommand(sql))
 			{
-				command.AddParameterWithValue("@parentId", DbType.Guid, anatomy.parentId);
+				command.AddParameterWithValue("@parentId", DbType.Guid, nullForNothing(anatomy.parentId));
 				command.AddParameterWithValue("@level", DbType.Int32, anatomy.level);
 
 				// MAX over no rows gives NULL. That becomes -1 here, so the first child gets 0.
