@@ -107,9 +107,9 @@
 					AttributeFile_rowdata row = new AttributeFile_rowdata(id, modSyncState, serverChangeDate);
 
 					// Optional fields, checking for nulls...					
-					row.fileName = reader.GetString(fileNameColumn);
+					if (!reader.IsDBNull(fileNameColumn)) row.fileName = reader.GetString(fileNameColumn);
 					row.fileType = reader.GetInt32(fileTypeColumn);
-					row.mimeType = reader.GetString(mimeTypeColumn);
+					if (!reader.IsDBNull(mimeTypeColumn)) row.mimeType = reader.GetString(mimeTypeColumn);
 					// uploadedDate is read through the UTC helper, so the stored value is taken as
 					// UTC.
 					row.uploadedDate = reader.GetDateTimeUtc(uploadedDateColumn);
