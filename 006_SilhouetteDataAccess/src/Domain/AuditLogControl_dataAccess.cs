@@ -109,13 +109,13 @@ namespace Silhouette.DataAccess.Domain {
 				var modSyncState = reader.GetInt32(modSyncStateOrdinal);
                 var serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(serverChangeDateOrdinal));
 
-                // All four text columns are read with GetString and no null check, so a NULL in
-                // any of them throws, although insert and update accept null values for them.
+                // All four text columns may hold NULL, since insert and update accept null values
+                // for them; a NULL is read back as null.
                 var row = new AuditLogControl_rowdata(id, modSyncState, serverChangeDate) {
-                    objectType = reader.GetString(objectTypeOrdinal),
-                    objectProperty = reader.GetString(objectPropertyOrdinal),
-                    displayType = reader.GetString(displayTypeOrdinal),
-                    displayProperty = reader.GetString(displayPropertyOrdinal),
+                    objectType = reader.IsDBNull(objectTypeOrdinal) ? null : reader.GetString(objectTypeOrdinal),
+                    objectProperty = reader.IsDBNull(objectPropertyOrdinal) ? null : reader.GetString(objectPropertyOrdinal),
+                    displayType = reader.IsDBNull(displayTypeOrdinal) ? null : reader.GetString(displayTypeOrdinal),
+                    displayProperty = reader.IsDBNull(displayPropertyOrdinal) ? null : reader.GetString(displayPropertyOrdinal),
                 };
                 result.Add(row);
             }
