@@ -25,14 +25,15 @@ namespace Silhouette.DataAccess.Domain
         }
 
         /// <summary>
-        /// The job starts in Waiting. IsNew is set after Row in the initializer, so the Row setter
-        /// still sees IsNew as false and takes a snapshot. As a result, the first Save audits this
-        /// job as a field diff rather than as a creation.
+        /// The job starts in Waiting. IsNew is set before Row in the initializer, so the Row setter
+        /// sees IsNew as true and takes no snapshot. As a result, the first Save audits this
+        /// job as a creation.
         /// </summary>
         public static BackgroundTableSync Create(string name, string tempName, string where, int order)
         {
             var item = new BackgroundTableSync()
             {
+                IsNew = true,
                 Row = new BackgroundTableSync_rowdata()
                 {
                     name = name,
@@ -40,8 +41,7 @@ namespace Silhouette.DataAccess.Domain
                     where = where,
                     state = (short)BackgroundTableSyncState.Waiting,
                     order = order
-                },
-                IsNew = true
+                }
             };
 
             return item;
