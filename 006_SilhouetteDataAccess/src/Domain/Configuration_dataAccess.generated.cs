@@ -69,7 +69,7 @@ namespace Silhouette.DataAccess.Domain
         }
 
         /// <summary>
-        /// name and value are read without a NULL check, so a NULL in either throws.
+        /// A NULL in name or value is read back as null.
         /// </summary>
         protected override List<Configuration_rowdata> ReadRows(IDataReader reader)
         {
@@ -92,8 +92,8 @@ namespace Silhouette.DataAccess.Domain
                 // fields are set after it.
                 Configuration_rowdata newRow = new Configuration_rowdata(newId, modSyncState, serverChangeDate)
                 {
-                    name = reader.GetString(ordinalName),
-                    value = reader.GetString(ordinalValue),
+                    name = reader.IsDBNull(ordinalName) ? null : reader.GetString(ordinalName),
+                    value = reader.IsDBNull(ordinalValue) ? null : reader.GetString(ordinalValue),
                     syncAllowed = reader.GetBoolean(ordinalSyncAllowed)
                 };
 
