@@ -89,8 +89,7 @@ namespace Silhouette.DataAccess.Domain
         }
 
         /// <summary>
-        /// key, etag, filename and mimeType are read without NULL checks, so a NULL in any of them
-        /// throws.
+        /// key, etag, filename and mimeType are read as null when the stored value is NULL.
         /// </summary>
         protected override List<CustomFile_rowdata> ReadRows(IDataReader reader)
         {
@@ -115,10 +114,10 @@ namespace Silhouette.DataAccess.Domain
                 // remaining fields are assigned afterwards.
                 CustomFile_rowdata newRow = new CustomFile_rowdata(newId, modSyncState, serverChangeDate)
                 {
-                    key = reader.GetString(ordinalKey),
-                    etag = reader.GetString(ordinalEtag),
-                    filename = reader.GetString(ordinalFilename),
-                    mimeType = reader.GetString(ordinalMimeType),
+                    key = reader.IsDBNull(ordinalKey) ? null : reader.GetString(ordinalKey),
+                    etag = reader.IsDBNull(ordinalEtag) ? null : reader.GetString(ordinalEtag),
+                    filename = reader.IsDBNull(ordinalFilename) ? null : reader.GetString(ordinalFilename),
+                    mimeType = reader.IsDBNull(ordinalMimeType) ? null : reader.GetString(ordinalMimeType),
                     isDeleted = reader.GetBoolean(ordinalIsDeleted)
                 };
 
