@@ -96,6 +96,8 @@ namespace Silhouette.DataAccess.Domain
         public static DetectedFiducial CreateNew(Guid imageCaptureId, Fiducial fiducial)
         {
             var points = new List<PointF>(fiducial.Outline.Length);
+            foreach (var p in fiducial.Outline)
+                points.Add(new PointF((float)p.X, (float)p.Y));
             return CreateNew(imageCaptureId, (fiducial.Center.X, fiducial.Center.Y), (fiducial.Edge1.X, fiducial.Edge1.Y), (fiducial.Edge2.X, fiducial.Edge2.Y), points);
         }
 
