@@ -82,9 +82,9 @@ namespace Silhouette.DataAccess.Domain {
 				var serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(serverChangeDate_colOrd));
 				var isDeleted = reader.GetBoolean(isDeleted_colOrd);
 				var row = new Device_rowdata(id, (int)modSyncState, serverChangeDate);
-				// GetString throws on a database null, so a row stored with a null deviceId cannot
-				// be read back by this method.
-				row.deviceId = reader.GetString(deviceId_colOrd);
+				// GetString throws on a database null, so a row stored with a null deviceId is
+				// read back with a null deviceId instead.
+				row.deviceId = reader.IsDBNull(deviceId_colOrd) ? null : reader.GetString(deviceId_colOrd);
 				row.isDeleted = reader.GetBoolean(isDeleted_colOrd);
 				results.Add(row);
 			}
