@@ -85,9 +85,10 @@ namespace Silhouette.DataAccess.Domain {
 				// ToDateTimeUtc, so the instant round-trips at centisecond precision.
 				Instant serverChangeDate = reader.GetDateTime(serverChangeDateOrdinal).ToInstantFromUtc();
 				SurfaceModelVersion_rowdata item = new SurfaceModelVersion_rowdata(id, modSyncState, serverChangeDate);
-				// These reads do not check for DBNull, so a null in any of these columns makes the
-				// typed getter throw, even though insert can write null through nullForNothing.
-				item.description = reader.GetString(descriptionOrdinal);
+				// description may be null and is read as null. The other reads do not check for DBNull,
+				// so a null in any of those columns makes the typed getter throw, even though insert can
+				// write null through nullForNothing.
+				if (reader.IsDBNull(descriptionOrdinal)) { item.description = null; } else { item.description = reader.GetString(descriptionOrdinal); }
 				item.versionNumber = reader.GetInt32(versionNumberOrdinal);
 				item.processingVersionNumber = reader.GetInt32(processingVersionNumberOrdinal);
 				item.imageCount = reader.GetInt32(imageCountOrdinal);
