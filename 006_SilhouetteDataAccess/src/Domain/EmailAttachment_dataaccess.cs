@@ -89,12 +89,10 @@ namespace Silhouette.DataAccess.Domain {
 				var serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(serverChangeDate_colOrd));
 				var isDeleted = reader.GetBoolean(isDeleted_colOrd);
 				var row = new EmailAttachment_rowdata(id, (int)modSyncState, serverChangeDate);
-				row.attachment = reader.GetString(attachment_colOrd);
+				if (!reader.IsDBNull(attachment_colOrd)) row.attachment = reader.GetString(attachment_colOrd);
 				// created is read as UTC, so callers must supply it in UTC on write for the round
 				// trip to hold.
 				row.created = reader.GetDateTimeUtc(created_colOrd);
-				// GetGuid and GetString throw on database nulls, although insert can write nulls
-				// for these columns.
 				row.emailFk = reader.GetGuid(emailFk_colOrd);
 				row.isDeleted = reader.GetBoolean(isDeleted_colOrd);
 				results.Add(row);
