@@ -62,13 +62,13 @@ namespace Silhouette.DataAccess.Domain
 		/// </summary>
 		public static ImageCaptureValidation CreateNew(Guid attributeTypeId)
 		{
-			// Row is assigned before IsNew in this initializer, so the setter sees IsNew false and
-			// takes a snapshot; PopulateAuditItems then treats the first save as an edit and logs
-			// only fields that differ from that snapshot.
+			// IsNew is assigned before Row in this initializer, so the setter sees IsNew true and
+			// takes no snapshot; PopulateAuditItems then treats the first save as an insert and
+			// logs all fields.
 			var val = new ImageCaptureValidation
 			{
-				Row = new ImageCaptureValidation_rowdata { attributeTypeFk = attributeTypeId },
-				IsNew = true
+				IsNew = true,
+				Row = new ImageCaptureValidation_rowdata { attributeTypeFk = attributeTypeId }
 			};
 			return val;
 		}
