@@ -73,8 +73,8 @@ namespace Silhouette.DataAccess.Domain
             }
         }
         /// <summary>
-        /// attributeTypeFk, orderFk and value are read with no null check, so a NULL in any of them
-        /// throws although insert allows NULL through nullForNothing.
+        /// value is checked for NULL, since insert allows NULL through nullForNothing.
+        /// attributeTypeFk and orderFk are Guids, which insert never writes as NULL.
         /// </summary>
         protected override List<OrderAttribute_rowdata> ReadRows(IDataReader reader)
         {
@@ -101,7 +101,7 @@ namespace Silhouette.DataAccess.Domain
 
                 currentRow.attributeTypeFk = reader.GetGuid(attributeTypeFkIndex);
                 currentRow.orderFk = reader.GetGuid(orderFkIndex);
-                currentRow.value = reader.GetString(valueIndex);
+                currentRow.value = reader.IsDBNull(valueIndex) ? null : reader.GetString(valueIndex);
                 currentRow.isDeleted = reader.GetBoolean(isDeletedIndex);
 
                 results.Add(currentRow); // done!
