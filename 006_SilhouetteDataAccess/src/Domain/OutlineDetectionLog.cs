@@ -227,8 +227,8 @@ namespace Silhouette.DataAccess.Domain
         {
             // Invariant culture keeps the stored strings the same whatever the machine locale.
             // Null becomes an empty string, so null and "" compare equal.
-            string oldStringValue = oldValue != null ? System.Convert.ToString(oldValue, System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
-            string newStringValue = newValue != null ? System.Convert.ToString(newValue, System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
+            string oldStringValue = oldValue is byte[] ? System.Convert.ToBase64String((byte[])oldValue) : oldValue != null ? System.Convert.ToString(oldValue, System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
+            string newStringValue = newValue is byte[] ? System.Convert.ToBase64String((byte[])newValue) : newValue != null ? System.Convert.ToString(newValue, System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
             if (logAll || oldStringValue != newStringValue)
             {
                 AuditLog.LogItems itemChange = new AuditLog.LogItems(
