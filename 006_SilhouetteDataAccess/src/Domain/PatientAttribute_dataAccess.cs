@@ -89,9 +89,9 @@ namespace Silhouette.DataAccess.Domain
           // refers to a parameter that was not supplied.
           if (excludedPatientId.HasValue)
           {
-            // This filters on a patientFk column, but the table this class writes links to a
-            // patient only through patientNoteFk.
-            whereClause += " AND patientFk <> @excludedPatientId";
+            // The table links to a patient only through patientNoteFk, so the patient is matched
+            // via PatientNote. Rows without a note belong to no patient and are kept.
+            whereClause += " AND (patientNoteFk IS NULL OR patientNoteFk NOT IN (SELECT id FROM PatientNote WHERE patientFk = @excludedPatientId))";
           }
           String sql = GetStandardSelect(false, whereClause);
           using (IDbCommand command = GetCommand(sql))
