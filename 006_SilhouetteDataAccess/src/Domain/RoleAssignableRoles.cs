@@ -23,14 +23,13 @@ namespace Silhouette.DataAccess.Domain
 			rowData.roleFk = roleId;
 			rowData.assignableRoleFk = assignedRoleId;
 			
-			// Row is assigned before IsNew here, so the Row setter runs while IsNew is still false
-			// and stores a snapshot. The first save then compares against that snapshot instead of
-			// auditing every field as new, and IsDirty is still true only because IsNew is set
-			// afterwards.
+			// IsNew is set before Row here, so the Row setter runs while IsNew is already true
+			// and stores no snapshot. The first save then audits every field as new, and IsDirty
+			// is true because IsNew is set.
 			return new RoleAssignableRoles
 			{
-				Row = rowData, 
-      			IsNew = true
+				IsNew = true,
+				Row = rowData
 			};
 		}
 		
