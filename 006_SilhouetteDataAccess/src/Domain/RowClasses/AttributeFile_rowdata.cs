@@ -56,9 +56,9 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             // with a space.
             var sb = new StringBuilder();
             sb.Append(" id:").Append(this.id.ToString());
-            sb.Append(" fileName:").Append(this.fileName.ToString());
+            sb.Append(" fileName:").Append(this.fileName);
             sb.Append(" fileType:").Append(this.fileType.ToString());
-            sb.Append(" mimeType:").Append(this.mimeType.ToString());
+            sb.Append(" mimeType:").Append(this.mimeType);
             sb.Append(" uploadedDate:").Append(this.uploadedDate.ToString());
             sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
             sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
