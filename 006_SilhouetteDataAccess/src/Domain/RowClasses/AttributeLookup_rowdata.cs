@@ -49,12 +49,11 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         /// </summary>
         public override string ToString()
         {
-            // text goes through ToString without a null check, while value and code use ?. and
-            // append nothing when null.
+            // text, value and code use ?. and append nothing when null.
             var sb = new StringBuilder();
             sb.Append(" id:").Append(this.id.ToString());
             sb.Append(" attributeTypeFk:").Append(this.attributeTypeFk.ToString());
-            sb.Append(" text:").Append(this.text.ToString());
+            sb.Append(" text:").Append(this.text?.ToString());
             sb.Append(" orderIndex:").Append(this.orderIndex.ToString());
             sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
             sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
