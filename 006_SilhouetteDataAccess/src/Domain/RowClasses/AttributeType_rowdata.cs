@@ -216,7 +216,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             // nothing after it.
             var sb = new System.Text.StringBuilder();
             sb.Append(" id:").Append(id.ToString());
-            sb.Append(" name:").Append(name.ToString());
+            sb.Append(" name:").Append(name?.ToString());
             sb.Append(" dataType:").Append(dataType.ToString());
             sb.Append(" minValue:").Append(minValue?.ToString());
             sb.Append(" maxValue:").Append(maxValue?.ToString());
@@ -229,14 +229,14 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             sb.Append(" isDeleted:").Append(isDeleted.ToString());
             sb.Append(" modSyncState:").Append(modSyncState.ToString());
             sb.Append(" serverChangeDate:").Append(serverChangeDate.ToString());
-            sb.Append(" variableName:").Append(variableName.ToString());
+            sb.Append(" variableName:").Append(variableName?.ToString());
             sb.Append(" validationErrorMessage:").Append(validationErrorMessage?.ToString());
             sb.Append(" isMultiLine:").Append(isMultiLine.ToString());
             sb.Append(" fieldWidth:").Append(fieldWidth.ToString());
             sb.Append(" validationRegex:").Append(validationRegex?.ToString());
             sb.Append(" warnIfNotUnique:").Append(warnIfNotUnique.ToString());
             sb.Append(" export:").Append(export.ToString());
-            sb.Append(" exportName:").Append(exportName.ToString());
+            sb.Append(" exportName:").Append(exportName?.ToString());
             sb.Append(" visibilityExpression:").Append(visibilityExpression?.ToString());
             sb.Append(" identifier:").Append(identifier.ToString());
             sb.Append(" isPersistent:").Append(isPersistent.ToString());
