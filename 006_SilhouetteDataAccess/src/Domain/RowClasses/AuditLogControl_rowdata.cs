@@ -76,10 +76,10 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             // Writes " key:value" pairs for logging, in property order.
             var sb = new System.Text.StringBuilder();
             sb.Append(" id:").Append(id.ToString());
-            sb.Append(" objectType:").Append(objectType.ToString());
-            sb.Append(" objectProperty:").Append(objectProperty.ToString());
-            sb.Append(" displayType:").Append(displayType.ToString());
-            sb.Append(" displayProperty:").Append(displayProperty.ToString());
+            sb.Append(" objectType:").Append(objectType);
+            sb.Append(" objectProperty:").Append(objectProperty);
+            sb.Append(" displayType:").Append(displayType);
+            sb.Append(" displayProperty:").Append(displayProperty);
             sb.Append(" modSyncState:").Append(modSyncState.ToString());
             sb.Append(" serverChangeDate:").Append(serverChangeDate.ToString());
             return sb.ToString();
