@@ -91,19 +91,19 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// </summary>
 		public override string ToString()
 		{
-			// Unlike the audit log, strings and data are appended with ToString() and no null
-			// check, so a null clientCode, thumbprint, subject or data throws here.
+			// Strings and data are appended with a null-conditional ToString(), so a null
+			// clientCode, thumbprint, subject or data appends nothing.
 			var sb = new StringBuilder();
 			sb.Append(" id:").Append(this.id.ToString());
-			sb.Append(" clientCode:").Append(this.clientCode.ToString());
+			sb.Append(" clientCode:").Append(this.clientCode?.ToString());
 			sb.Append(" azureClientId:").Append(this.azureClientId.ToString());
-			sb.Append(" thumbprint:").Append(this.thumbprint.ToString());
-			sb.Append(" subject:").Append(this.subject.ToString());
+			sb.Append(" thumbprint:").Append(this.thumbprint?.ToString());
+			sb.Append(" subject:").Append(this.subject?.ToString());
 			sb.Append(" issuedAt:").Append(this.issuedAt.ToString());
 			sb.Append(" expiry:").Append(this.expiry.ToString());
 			sb.Append(" state:").Append(this.state.ToString());
 			// An array prints its type name, not its bytes.
-			sb.Append(" data:").Append(this.data.ToString());
+			sb.Append(" data:").Append(this.data?.ToString());
 			sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			sb.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
 			sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
@@ -224,10 +224,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			_result ^= this.state.GetHashCode();
 			if (this.data != null)
 			{
-				// This hash comes from the array reference, not its content, so two rows that
-				// Equals calls equal can hash differently when they hold separate but identical
-				// arrays.
-				_result ^= this.data.GetHashCode();
+				// This hash comes from the array content, matching the comparison in Equals.
+				_result ^= this.data.Aggregate(17, (h, b) => unchecked(h * 31 + b));
 			}
 
 			_result ^= this.isDeleted.GetHashCode();
