@@ -56,13 +56,13 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// </summary>
 		public override string ToString()
 		{
-			// Every string is dereferenced without a null check, so a null name, tempName or where
-			// throws here.
+			// Strings are appended directly, so a null name, tempName or where
+			// appears as empty text.
 			var sb = new StringBuilder();
 			sb.Append(" id:").Append(this.id.ToString());
-			sb.Append(" name:").Append(this.name.ToString());
-			sb.Append(" tempName:").Append(this.tempName.ToString());
-			sb.Append(" where:").Append(this.where.ToString());
+			sb.Append(" name:").Append(this.name);
+			sb.Append(" tempName:").Append(this.tempName);
+			sb.Append(" where:").Append(this.where);
 			sb.Append(" state:").Append(this.state.ToString());
 			sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			sb.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
