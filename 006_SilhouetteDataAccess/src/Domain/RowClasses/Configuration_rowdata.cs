@@ -56,12 +56,11 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// </summary>
 		public override string ToString()
 		{
-			// name and value are dereferenced without a null check, so a row with either unset
-			// throws here.
+			// name and value may be unset; an unset one appends nothing after its label.
 			var sb = new StringBuilder();
 			sb.Append(" id:").Append(this.id.ToString());
-			sb.Append(" name:").Append(this.name.ToString());
-			sb.Append(" value:").Append(this.value.ToString());
+			sb.Append(" name:").Append(this.name?.ToString());
+			sb.Append(" value:").Append(this.value?.ToString());
 			sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			sb.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
 			sb.Append(" syncAllowed:").Append(this.syncAllowed.ToString());
