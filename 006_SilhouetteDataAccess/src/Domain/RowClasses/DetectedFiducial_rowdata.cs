@@ -142,8 +142,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		}
 
 		/// <summary>
-		/// The points hash uses the array reference, so two rows with equal bytes in different
-		/// arrays compare equal yet usually hash differently.
+		/// The points hash uses the array contents, so two rows with equal bytes in different
+		/// arrays compare equal and hash alike.
 		/// </summary>
 		public override int GetHashCode()
 		{
@@ -158,7 +158,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			hash ^= this.centerX.GetHashCode();
 			hash ^= this.centerY.GetHashCode();
 			if(this.points != null)
-				hash ^= this.points.GetHashCode();
+				hash ^= this.points.Aggregate(17, (h, b) => unchecked(h * 31 + b));
 			hash ^= this.isDeleted.GetHashCode();
 			
 			return hash;
