@@ -206,7 +206,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 			buf.Append(" actionType:").Append(this.actionType.ToString());
 			buf.Append(" triggerType:").Append(this.triggerType.ToString());
 			buf.Append(" name:").Append((object)this.name);
-			buf.Append(" condition:").Append(this.condition.ToString());
+			buf.Append(" condition:").Append((object)this.condition);
 			buf.Append(" allUnits:").Append(this.allUnits.ToString());
 			buf.Append(" description:").Append((object)this.description);
 			buf.Append(" assessmentTypeFk:").Append(this.assessmentTypeFk.ToString());
