@@ -37,7 +37,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			sb.Append(" id:").Append(id.ToString());
 			sb.Append(" encounterFk:").Append(encounterFk.ToString());
 			sb.Append(" attributeTypeFk:").Append(attributeTypeFk.ToString());
-			sb.Append(" value:").Append(value.ToString());
+			sb.Append(" value:").Append(value);
 			sb.Append(" modSyncState:").Append(modSyncState.ToString());
 			sb.Append(" serverChangeDate:").Append(serverChangeDate.ToString());
 			sb.Append(" isDeleted:").Append(isDeleted.ToString());
