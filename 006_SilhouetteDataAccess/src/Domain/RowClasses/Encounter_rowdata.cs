@@ -38,7 +38,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			sb.Append(" serverChangeDate:").Append(serverChangeDate.ToString());
 			sb.Append(" isDeleted:").Append(isDeleted.ToString());
 			sb.Append(" assessmentTypeVersionFk:").Append(assessmentTypeVersionFk.ToString());
-			sb.Append(" encounterId:").Append(encounterId.ToString());
+			sb.Append(" encounterId:").Append(encounterId);
 			return sb.ToString();
 		}
 		
