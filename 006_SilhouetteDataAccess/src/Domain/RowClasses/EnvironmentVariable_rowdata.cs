@@ -31,8 +31,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		{
 			var sb = new System.Text.StringBuilder();
 			sb.Append(" id:").Append(id.ToString());
-			sb.Append(" name:").Append(name.ToString());
-			sb.Append(" value:").Append(value.ToString());
+			sb.Append(" name:").Append(name);
+			sb.Append(" value:").Append(value);
 			sb.Append(" modSyncState:").Append(modSyncState.ToString());
 			sb.Append(" serverChangeDate:").Append(serverChangeDate.ToString());
 			return sb.ToString();
