@@ -35,7 +35,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			sb.Append(" id:").Append(id.ToString());
 			sb.Append(" externalAuthenticationProviderFk:").Append(externalAuthenticationProviderFk.ToString());
 			sb.Append(" roleFk:").Append(roleFk.ToString());
-			sb.Append(" key:").Append(key.ToString());
+			sb.Append(" key:").Append(key);
 			sb.Append(" modSyncState:").Append(modSyncState.ToString());
 			sb.Append(" serverChangeDate:").Append(serverChangeDate.ToString());
 			sb.Append(" isDeleted:").Append(isDeleted.ToString());
