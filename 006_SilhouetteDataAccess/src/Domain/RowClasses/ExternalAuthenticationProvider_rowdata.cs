@@ -32,8 +32,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		{
 			var sb = new System.Text.StringBuilder();
 			sb.Append(" id:").Append(id.ToString());
-			sb.Append(" scheme:").Append(scheme.ToString());
-			sb.Append(" displayName:").Append(displayName.ToString());
+			sb.Append(" scheme:").Append(scheme);
+			sb.Append(" displayName:").Append(displayName);
 			sb.Append(" modSyncState:").Append(modSyncState.ToString());
 			sb.Append(" serverChangeDate:").Append(serverChangeDate.ToString());
 			sb.Append(" isDeleted:").Append(isDeleted.ToString());
