@@ -39,7 +39,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		{
 			var sb = new System.Text.StringBuilder();
 			sb.Append(" id:").Append(id.ToString());
-			sb.Append(" brand:").Append(brand.ToString());
+			sb.Append(" brand:").Append(brand?.ToString());
 			// supplierDescription and purchasingDetails may be null; they then append nothing
 			// after the label.
 			sb.Append(" supplierDescription:").Append(supplierDescription?.ToString());
@@ -47,7 +47,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			sb.Append(" modSyncState:").Append(modSyncState.ToString());
 			sb.Append(" serverChangeDate:").Append(serverChangeDate.ToString());
 			sb.Append(" isDeleted:").Append(isDeleted.ToString());
-			sb.Append(" shortName:").Append(shortName.ToString());
+			sb.Append(" shortName:").Append(shortName?.ToString());
 			sb.Append(" purchasingDetails:").Append(purchasingDetails?.ToString());
 			sb.Append(" enabled:").Append(enabled.ToString());
 			sb.Append(" isSystemDefault:").Append(isSystemDefault.ToString());
