@@ -52,11 +52,11 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			var sb = new System.Text.StringBuilder();
 			sb.Append(" id:").Append(id.ToString());
 			sb.Append(" enabled:").Append(enabled.ToString());
-			sb.Append(" clientId:").Append(clientId.ToString());
-			sb.Append(" clientName:").Append(clientName.ToString());
-			sb.Append(" clientSecret:").Append(clientSecret.ToString());
-			sb.Append(" clientUri:").Append(clientUri.ToString());
-			sb.Append(" logoUri:").Append(logoUri.ToString());
+			sb.Append(" clientId:").Append(clientId);
+			sb.Append(" clientName:").Append(clientName);
+			sb.Append(" clientSecret:").Append(clientSecret);
+			sb.Append(" clientUri:").Append(clientUri);
+			sb.Append(" logoUri:").Append(logoUri);
 			sb.Append(" requireConsent:").Append(requireConsent.ToString());
 			sb.Append(" allowRememberConsent:").Append(allowRememberConsent.ToString());
 			sb.Append(" flow:").Append(flow.ToString());
@@ -74,7 +74,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			sb.Append(" prefixClientClaims:").Append(prefixClientClaims.ToString());
 			sb.Append(" updateAccessTokenClaimsOnRefresh:").Append(updateAccessTokenClaimsOnRefresh.ToString());
 			sb.Append(" serverChangeDate:").Append(serverChangeDate.ToString());
-			sb.Append(" allowedScopes:").Append(allowedScopes.ToString());
+			sb.Append(" allowedScopes:").Append(allowedScopes);
 			return sb.ToString();
 		}
 		
