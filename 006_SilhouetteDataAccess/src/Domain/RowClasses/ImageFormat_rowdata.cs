@@ -29,7 +29,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         { }
 
         /// <summary>
-        /// description starts as null. ToString throws on it until a value is set.
+        /// description starts as null. ToString shows it as empty until a value is set.
         /// </summary>
         public ImageFormat_rowdata(Guid id, int modSyncState, Instant serverChangeDate)
         {
@@ -47,9 +47,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             sb.Append(" allowTracing:").Append(allowTracing.ToString());
             sb.Append(" hasLaserDetection:").Append(hasLaserDetection.ToString());
             sb.Append(" showInBucket:").Append(showInBucket.ToString());
-            // Calling ToString on description throws NullReferenceException when description is
-            // null.
-            sb.Append(" description:").Append(description.ToString());
+            // A null description is appended as empty text.
+            sb.Append(" description:").Append(description);
             sb.Append(" modSyncState:").Append(modSyncState.ToString());
             sb.Append(" isDeleted:").Append(isDeleted.ToString());
             sb.Append(" serverChangeDate:").Append(serverChangeDate.ToString());
