@@ -46,9 +46,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         {
             System.Text.StringBuilder sb=new System.Text.StringBuilder();
             sb.Append(" id:").Append(id.ToString());
-            // eventData.ToString() throws when eventData is null, which is its value after
-            // construction.
-            sb.Append(" eventData:").Append(eventData.ToString());
+            // A null eventData, which is its value after construction, appends nothing.
+            sb.Append(" eventData:").Append(eventData);
             sb.Append(" eventType:").Append(eventType.ToString());
             sb.Append(" created:").Append(created.ToString());
             sb.Append(" systemEventFk:").Append(systemEventFk.ToString());
