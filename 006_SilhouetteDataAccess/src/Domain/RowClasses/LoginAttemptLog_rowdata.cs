@@ -44,9 +44,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             System.Text.StringBuilder sb=new System.Text.StringBuilder();
             sb.Append(" id:").Append(id.ToString());
             sb.Append(" staffUserFk:").Append(staffUserFk);
-            // login is dereferenced without a null check, so ToString throws while login is null.
-            // clientId and provider below are guarded and print empty instead.
-            sb.Append(" login:").Append(login.ToString());
+            // login, like clientId and provider below, is guarded, so a null login prints empty.
+            sb.Append(" login:").Append(login?.ToString());
             sb.Append(" dateOccurred:").Append(dateOccurred.ToString());
             sb.Append(" reason:").Append(reason.ToString());
             sb.Append(" modSyncState:").Append(modSyncState.ToString());
