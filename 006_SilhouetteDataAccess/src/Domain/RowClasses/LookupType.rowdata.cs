@@ -88,7 +88,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 			StringBuilder builder = new StringBuilder();
 
 			builder.Append(" id:").Append(this.id.ToString());
-			builder.Append(" name:").Append(this.name.ToString());
+			builder.Append(" name:").Append(this.name?.ToString());
 			// The ?. on a null description appends nothing, leaving " description:" with no value.
 			builder.Append(" description:").Append(this.description?.ToString());
 			builder.Append(" lookupItemCount:").Append(this.lookupItemCount.ToString());
