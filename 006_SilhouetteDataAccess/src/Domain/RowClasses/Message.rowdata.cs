@@ -103,7 +103,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 			StringBuilder builder = new StringBuilder();
 
 			builder.Append(" id:").Append(this.id.ToString());
-			builder.Append(" messageId:").Append(this.messageId.ToString());
+			builder.Append(" messageId:").Append(this.messageId?.ToString());
 			builder.Append(" patientFk:").Append(this.patientFk.ToString());
 			// Null nullable fields print as an empty value after their label.
 			builder.Append(" assessmentFk:").Append(this.assessmentFk?.ToString());
