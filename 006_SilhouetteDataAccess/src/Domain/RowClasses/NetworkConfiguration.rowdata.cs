@@ -83,10 +83,10 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 			StringBuilder builder = new StringBuilder();
 
 			builder.Append(" id:").Append(this.id.ToString());
-			builder.Append(" networkDescription:").Append(this.networkDescription.ToString());
+			builder.Append(" networkDescription:").Append(this.networkDescription);
 			builder.Append(" networkType:").Append(this.networkType.ToString());
-			builder.Append(" networkSSID:").Append(this.networkSSID.ToString());
-			builder.Append(" networkKey:").Append(this.networkKey.ToString());
+			builder.Append(" networkSSID:").Append(this.networkSSID);
+			builder.Append(" networkKey:").Append(this.networkKey);
 			builder.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			builder.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
 			builder.Append(" isDeleted:").Append(this.isDeleted.ToString());
