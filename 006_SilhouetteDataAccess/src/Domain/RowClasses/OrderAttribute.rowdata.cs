@@ -79,7 +79,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 			builder.Append(" id:").Append(this.id.ToString());
 			builder.Append(" attributeTypeFk:").Append(this.attributeTypeFk.ToString());
 			builder.Append(" orderFk:").Append(this.orderFk.ToString());
-			builder.Append(" value:").Append(this.value.ToString());
+			builder.Append(" value:").Append(this.value);
 			builder.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			builder.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
 			builder.Append(" isDeleted:").Append(this.isDeleted.ToString());
