@@ -100,16 +100,16 @@ return newObject;
     }
 
     /// <summary>
-    /// Array fields feed in their own GetHashCode result. Null fields add nothing.
+    /// Array fields feed in a hash of their content. Null fields add nothing.
     /// </summary>
     public override int GetHashCode()
     {
       int   hash = 0;
       hash ^= id.GetHashCode();
       hash ^= imageCaptureFk.GetHashCode();
-      if (regionOfInterest != null) hash ^= regionOfInterest.GetHashCode();
+      if (regionOfInterest != null) hash ^= regionOfInterest.Aggregate(17, (h, b) => unchecked(h * 31 + b));
       hash ^= outputStatus.GetHashCode();
-      if (outline != null) hash ^= outline.GetHashCode();
+      if (outline != null) hash ^= outline.Aggregate(17, (h, b) => unchecked(h * 31 + b));
       if (settings != null) hash ^= settings.GetHashCode();
       hash ^= isDeleted.GetHashCode();
       hash ^= boundaryDetectionMethod.GetHashCode();
