@@ -155,15 +155,15 @@ return newObject;
     {
       int   hash = 0;
       hash ^= id.GetHashCode();
-      // The points array adds its own GetHashCode result. Null adds nothing.
-      if (points != null) hash ^= points.GetHashCode();
+      // The points array adds a hash of its contents. Null adds nothing.
+      if (points != null) hash ^= points.Aggregate(17, (h, b) => unchecked(h * 31 + b));
       hash ^= pointCount.GetHashCode();
       if (area.HasValue) hash ^= area.GetHashCode();
       if (perimeter.HasValue) hash ^= perimeter.GetHashCode();
       if (lengthAxis_length.HasValue) hash ^= lengthAxis_length.GetHashCode();
-      if (lengthAxis_location != null) hash ^= lengthAxis_location.GetHashCode();
+      if (lengthAxis_location != null) hash ^= lengthAxis_location.Aggregate(17, (h, b) => unchecked(h * 31 + b));
       if (widthAxis_length.HasValue) hash ^= widthAxis_length.GetHashCode();
-      if (widthAxis_location != null) hash ^= widthAxis_location.GetHashCode();
+      if (widthAxis_location != null) hash ^= widthAxis_location.Aggregate(17, (h, b) => unchecked(h * 31 + b));
       hash ^= island.GetHashCode();
       hash ^= isDeleted.GetHashCode();
       hash ^= imageCaptureFk.GetHashCode();
