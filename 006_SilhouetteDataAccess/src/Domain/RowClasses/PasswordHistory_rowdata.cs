@@ -102,9 +102,9 @@ return newObject;
       int   hash = 0;
       hash ^= id.GetHashCode();
       hash ^= staffUserFk.GetHashCode();
-      if (password != null) hash ^= password.GetHashCode();
+      if (password != null) hash ^= password.Aggregate(17, (h, b) => unchecked(h * 31 + b));
       hash ^= lastUsed.GetHashCode();
-      if (passwordSalt != null) hash ^= passwordSalt.GetHashCode();
+      if (passwordSalt != null) hash ^= passwordSalt.Aggregate(17, (h, b) => unchecked(h * 31 + b));
       hash ^= passwordVersion.GetHashCode();
 
       return hash;
