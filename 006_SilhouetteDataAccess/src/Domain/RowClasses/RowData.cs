@@ -627,7 +627,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             if (this.overridenParameters != null)
                 hashCode ^= this.overridenParameters.GetHashCode();
             if (this.processResult != null)
-                hashCode ^= this.processResult.GetHashCode();
+                hashCode ^= this.processResult.Aggregate(17, (h, b) => unchecked(h * 31 + b));
             if (this.errorLog != null)
                 hashCode ^= this.errorLog.GetHashCode();
             hashCode ^= this.isDeleted.GetHashCode();
@@ -779,7 +779,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             if (this.overridenParameters != null)
                 hashCode ^= this.overridenParameters.GetHashCode();
             if (this.processResult != null)
-                hashCode ^= this.processResult.GetHashCode();
+                hashCode ^= this.processResult.Aggregate(17, (h, b) => unchecked(h * 31 + b));
             if (this.errorLog != null)
                 hashCode ^= this.errorLog.GetHashCode();
             hashCode ^= this.isDeleted.GetHashCode();
