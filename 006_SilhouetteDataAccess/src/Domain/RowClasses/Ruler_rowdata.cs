@@ -102,7 +102,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         {
             int hashCode = (int)0;
             hashCode ^= id.GetHashCode();
-            if (points != null) hashCode ^= points.GetHashCode();
+            if (points != null) hashCode ^= points.Aggregate(17, (h, b) => unchecked(h * 31 + b));
             hashCode ^= isDeleted.GetHashCode();
             hashCode ^= imageCaptureFk.GetHashCode();
             if (length.HasValue) hashCode ^= length.GetHashCode();
