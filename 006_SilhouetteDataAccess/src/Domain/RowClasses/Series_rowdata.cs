@@ -92,7 +92,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             sb.Append(" patientFk:").Append(this.patientFk.ToString());
             sb.Append(" woundFk:").Append(this.woundFk?.ToString());
             sb.Append(" date:").Append(this.date.ToString());
-            sb.Append(" timeZoneId:").Append(this.timeZoneId.ToString());
+            sb.Append(" timeZoneId:").Append(this.timeZoneId?.ToString());
             sb.Append(" lastCentralChangeDate:").Append(this.lastCentralChangeDate.ToString());
             sb.Append(" assessmentTypeVersionFk:").Append(this.assessmentTypeVersionFk.ToString());
             sb.Append(" createdInUnitFk:").Append(this.createdInUnitFk.ToString());
