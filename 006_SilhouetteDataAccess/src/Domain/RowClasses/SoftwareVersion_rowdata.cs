@@ -51,8 +51,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(" id:").Append(id.ToString());
-            sb.Append(" version:").Append(version.ToString());
-            sb.Append(" cabName:").Append(cabName.ToString());
+            sb.Append(" version:").Append(version?.ToString());
+            sb.Append(" cabName:").Append(cabName?.ToString());
             sb.Append(" dateInstalled:").Append(dateInstalled.ToString());
             sb.Append(" modSyncState:").Append(modSyncState.ToString());
             sb.Append(" serverChangeDate:").Append(serverChangeDate.ToString());
