@@ -57,7 +57,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             sb.Append(" staffUserFk:").Append(staffUserFk.ToString());
             sb.Append(" modSyncState:").Append(modSyncState.ToString());
             sb.Append(" serverChangeDate:").Append(serverChangeDate.ToString());
-            sb.Append(" password:").Append(password.ToString());
+            sb.Append(" password:").Append(password?.ToString());
             sb.Append(" passwordSalt:").Append(passwordSalt?.ToString());
             sb.Append(" passwordVersion:").Append(passwordVersion.ToString());
             sb.Append(" lastPasswordChangeDate:").Append(lastPasswordChangeDate.ToString());
@@ -130,9 +130,9 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             hc ^= this.id.GetHashCode();
             hc ^= this.staffUserFk.GetHashCode();
             if(this.password != null)
-                hc ^= this.password.GetHashCode();
+                hc ^= this.password.Aggregate(17, (h, b) => unchecked(h * 31 + b));
             if(this.passwordSalt != null)
-                hc ^= this.passwordSalt.GetHashCode();
+                hc ^= this.passwordSalt.Aggregate(17, (h, b) => unchecked(h * 31 + b));
             hc ^= this.passwordVersion.GetHashCode();
             hc ^= this.lastPasswordChangeDate.GetHashCode();
             return hc;
