@@ -75,9 +75,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(" id:").Append(this.id.ToString());
-			// Unlike the other string columns in these classes, description is not checked for
-			// null here, so a row with no description throws on printing.
-			sb.Append(" description:").Append(this.description.ToString());
+			// A row with no description prints an empty description.
+			sb.Append(" description:").Append(this.description);
 			sb.Append(" versionNumber:").Append(this.versionNumber.ToString());
 			sb.Append(" processingVersionNumber:").Append(this.processingVersionNumber.ToString());
 			sb.Append(" imageCount:").Append(this.imageCount.ToString());
