@@ -75,8 +75,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			sb.Append(" conflictType:").Append(this.conflictType.ToString());
 			// Null description is appended as nothing, leaving just the label.
 			sb.Append(" description:").Append(this.description != null ? this.description.ToString() : null);
-			// deviceId has no null check, so printing a row without a device id throws.
-			sb.Append(" deviceId:").Append(this.deviceId.ToString());
+			// Null deviceId is appended as nothing, leaving just the label.
+			sb.Append(" deviceId:").Append(this.deviceId != null ? this.deviceId.ToString() : null);
 			sb.Append(" connectLastCentralChangeDate:").Append(this.connectLastCentralChangeDate.ToString());
 			sb.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
             return sb.ToString();
