@@ -75,8 +75,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             sb.Append(" id:").Append(this.id.ToString());
 			sb.Append(" assessmentTypeVersionFk:").Append(this.assessmentTypeVersionFk.ToString());
 			sb.Append(" attributeTypeFk:").Append(this.attributeTypeFk.ToString());
-			// label is used without a null check, so a row without a label throws on printing.
-			sb.Append(" label:").Append(this.label.ToString());
+			// label may be null; Append writes nothing for a null label.
+			sb.Append(" label:").Append(this.label);
 			sb.Append(" orderIndex:").Append(this.orderIndex.ToString());
 			sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
 			sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
