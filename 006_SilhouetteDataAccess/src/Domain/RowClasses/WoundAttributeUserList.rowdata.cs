@@ -71,9 +71,9 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             sb.Append(" id:").Append(this.id.ToString());
 			sb.Append(" woundAttributeFk:").Append(this.woundAttributeFk.ToString());
 			sb.Append(" staffUserFk:").Append(this.staffUserFk.ToString());
-			// name has no null check, so printing a row without a name throws, while a missing
-			// staffUserFk above prints as empty.
-			sb.Append(" name:").Append(this.name.ToString());
+			// A row without a name prints the name as empty, as a missing staffUserFk above
+			// does.
+			sb.Append(" name:").Append(this.name);
 			sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
 			sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			sb.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
