@@ -80,7 +80,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             sb.Append(" id:").Append(this.id.ToString());
             sb.Append(" attributeTypeFk:").Append(this.attributeTypeFk.ToString());
-            sb.Append(" value:").Append(this.value.ToString());
+            sb.Append(" value:").Append(this.value);
             sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
             sb.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
             sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
