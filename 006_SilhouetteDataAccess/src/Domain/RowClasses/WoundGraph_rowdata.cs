@@ -113,7 +113,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
         public override string ToString() {
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             sb.Append(" id:").Append(this.id.ToString());
-            sb.Append(" name:").Append(this.name.ToString());
+            sb.Append(" name:").Append(this.name);
             sb.Append(" orderIndex:").Append(this.orderIndex.ToString());
             sb.Append(" isAreaVisible:").Append(this.isAreaVisible.ToString());
             sb.Append(" isMeanDepthVisible:").Append(this.isMeanDepthVisible.ToString());
