@@ -80,7 +80,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
             sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
             sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
             sb.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
-            sb.Append(" value:").Append(this.value.ToString());
+            sb.Append(" value:").Append(this.value);
             sb.Append(" attributeTypeFk:").Append(this.attributeTypeFk.ToString());
             sb.Append(" woundStateFk:").Append(this.woundStateFk.ToString());
             return sb.ToString();
