@@ -135,7 +135,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
             sb.Append(" attributeLookupFk:").Append(this.attributeLookupFk.ToString());
             sb.Append(" woundFk:").Append(this.woundFk.ToString());
             sb.Append(" seriesFk:").Append(this.seriesFk.ToString());
-            sb.Append(" timeZoneId:").Append(this.timeZoneId.ToString());
+            sb.Append(" timeZoneId:").Append(this.timeZoneId);
             sb.Append(" date:").Append(this.date.ToString());
             sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
             sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
@@ -165,6 +165,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
             rowdataclone.seriesFk = this.seriesFk;
             rowdataclone.timeZoneId = this.timeZoneId;
             rowdataclone.date = this.date;
+            rowdataclone.creationDate = this.creationDate;
             rowdataclone.isDeleted = this.isDeleted;
             rowdataclone.modSyncState = this.modSyncState;
             rowdataclone.serverChangeDate = this.serverChangeDate;
