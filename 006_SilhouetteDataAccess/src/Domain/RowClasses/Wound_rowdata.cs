@@ -135,11 +135,11 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
             sb.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
             sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
             sb.Append(" anatomyFk:").Append(this.anatomyFk.ToString());
-            sb.Append(" auxText:").Append(this.auxText.ToString());
+            sb.Append(" auxText:").Append(this.auxText);
             sb.Append(" woundIndex:").Append(this.woundIndex.ToString());
             sb.Append(" lastCentralChangeDate:").Append(this.lastCentralChangeDate.ToString());
             sb.Append(" baselineDate:").Append(this.baselineDate.ToString());
-            sb.Append(" baselineTimeZoneId:").Append(this.baselineTimeZoneId.ToString());
+            sb.Append(" baselineTimeZoneId:").Append(this.baselineTimeZoneId);
             return sb.ToString();
         }
         
@@ -168,6 +168,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
             rowdataclone.lastCentralChangeDate = this.lastCentralChangeDate;
             rowdataclone.baselineDate = this.baselineDate;
             rowdataclone.baselineTimeZoneId = this.baselineTimeZoneId;
+            rowdataclone.baselineDateWithTimezone = this.baselineDateWithTimezone;
             return rowdataclone;
         }
 
