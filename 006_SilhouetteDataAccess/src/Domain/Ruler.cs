@@ -168,10 +168,9 @@ namespace Silhouette.DataAccess.Domain
 
 			    return point1;
 		    }
-			// Setting one end rebuilds the list from the other cached end; if that end has not
-			// been read since load it is still the empty point and would overwrite the stored
-			// value.
-			set { Points = new List<PointF>(new[] {value, point2}); }
+			// Setting one end rebuilds the list from the other end, read through its getter so the
+			// stored value is used when the cache has not been filled yet.
+			set { Points = new List<PointF>(new[] {value, Point2}); }
 	    }
 
 		/// <summary>
@@ -190,7 +189,7 @@ namespace Silhouette.DataAccess.Domain
 
 			    return point2;
 		    }
-		    set { Points = new List<PointF>(new[] {point1, value}); }
+		    set { Points = new List<PointF>(new[] {Point1, value}); }
 	    }
 
 		/// <summary>
@@ -462,7 +461,7 @@ namespace Silhouette.DataAccess.Domain
 			else
 			{
 				AddAuditItemIfRequired(identity, objectId, typeName, "id", AuditLogControlIds.Ruler.Id, originalRow.id, Row.id, false, auditLogActionId);
-				AddAuditItemIfRequired(identity, objectId, typeName, "points", AuditLogControlIds.Ruler.Points, originalRow.points, Row.points, false, auditLogActionId);
+				AddAuditItemIfRequired(identity, objectId, typeName, "points", AuditLogControlIds.Ruler.Points, originalRow.points != null ? System.Convert.ToBase64String(originalRow.points) : null, Row.points != null ? System.Convert.ToBase64String(Row.points) : null, false, auditLogActionId);
 				AddAuditItemIfRequired(identity, objectId, typeName, "modSyncState", AuditLogControlIds.Ruler.ModSyncState, originalRow.modSyncState, Row.modSyncState, false, auditLogActionId);
 				AddAuditItemIfRequired(identity, objectId, typeName, "isDeleted", AuditLogControlIds.Ruler.IsDeleted, originalRow.isDeleted, Row.isDeleted, false, auditLogActionId);
 				AddAuditItemIfRequired(identity, objectId, typeName, "imageCaptureFk", AuditLogControlIds.Ruler.ImageCaptureFk, originalRow.imageCaptureFk, Row.imageCaptureFk, false, auditLogActionId);
