@@ -266,7 +266,7 @@ namespace Silhouette.DataAccess.Domain
         {
             // The LEFT JOIN keeps assessments that have no signature. COUNT(sig.id) skips the null
             // signature ids those rows produce, so it counts only real signatures.
-            var query = $@"SELECT  TOP 1 COUNT(s.id) AS AssessmentCount, COUNT(sig.id) AS SignatureCount
+            var query = $@"SELECT  TOP 1 COUNT(DISTINCT s.id) AS AssessmentCount, COUNT(sig.id) AS SignatureCount
                    FROM Series s
                    LEFT OUTER JOIN AssessmentSignature sig ON s.id = sig.seriesFk AND sig.isDeleted = 0
                    WHERE {(woundId != null ? " s.woundFk = @woundFk AND s.patientFk = @patientFk" : " s.patientFk = @patientFk")}
@@ -321,8 +321,8 @@ namespace Silhouette.DataAccess.Domain
 
         public bool ExistsInUnit(Guid unitId)
         {
-            // Selects a single constant column. Only whether a row comes back matters, not its
-            // content.
+            // "1" is the TOP count: the standard columns of at most one row are selected. Only
+            // whether a row comes back matters, not its content.
             var query = GetBasicTopSelect(false, "s.createdInUnitFk = @unitId", "1");
             using (var cmd = GetCommand(query))
             {
