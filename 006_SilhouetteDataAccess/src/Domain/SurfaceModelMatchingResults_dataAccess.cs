@@ -87,12 +87,12 @@ namespace Silhouette.DataAccess.Domain
 				Instant serverChangeDate = reader.GetDateTime(ordinal_serverChangeDate).ToInstantFromUtc();
 				Boolean isDeleted = reader.GetBoolean(ordinal_isDeleted);
 				SurfaceModelMatchingResults_rowdata rowdata = new SurfaceModelMatchingResults_rowdata(id, modSyncState, serverChangeDate);
-				// None of these columns are checked for null. A database null in
-				// surfaceModelImageSetFk, camera, pointCloud or isDeleted makes the read throw,
+				// camera and pointCloud are read as null when the column is null. A database null in
+				// surfaceModelImageSetFk or isDeleted makes the read throw,
 				// even though the write path can pass nulls.
 				rowdata.surfaceModelImageSetFk = reader.GetGuid(ordinal_surfaceModelImageSetFk);
-				rowdata.camera = reader.GetString(ordinal_camera);
-				rowdata.pointCloud = reader.GetString(ordinal_pointCloud);
+				rowdata.camera = reader.IsDBNull(ordinal_camera) ? null : reader.GetString(ordinal_camera);
+				rowdata.pointCloud = reader.IsDBNull(ordinal_pointCloud) ? null : reader.GetString(ordinal_pointCloud);
 				rowdata.isDeleted = reader.GetBoolean(ordinal_isDeleted);
 				result.Add(rowdata);
 			}
