@@ -98,12 +98,12 @@ namespace Silhouette.DataAccess.Domain
 				var serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(indexWoundAttributeUserList_serverChangeDate));
 				var isDeleted = reader.GetBoolean(indexWoundAttributeUserList_isDeleted);
 
-				// Only staffUserFk is checked for NULL here. The other values are read directly.
+				// Only staffUserFk and name are checked for NULL here. The other values are read directly.
 				RowClasses.WoundAttributeUserList_rowdata instance =
 					new RowClasses.WoundAttributeUserList_rowdata(
 						id
 					 ,	modSyncState
-					, serverChangeDate) { woundAttributeFk = reader.GetGuid(indexWoundAttributeUserList_woundAttributeFk), staffUserFk = reader.IsDBNull(indexWoundAttributeUserList_staffUserFk) ? null : new Nullable<Guid>(reader.GetGuid(indexWoundAttributeUserList_staffUserFk)), name = reader.GetString(indexWoundAttributeUserList_name), isDeleted = reader.GetBoolean(indexWoundAttributeUserList_isDeleted) };
+					, serverChangeDate) { woundAttributeFk = reader.GetGuid(indexWoundAttributeUserList_woundAttributeFk), staffUserFk = reader.IsDBNull(indexWoundAttributeUserList_staffUserFk) ? null : new Nullable<Guid>(reader.GetGuid(indexWoundAttributeUserList_staffUserFk)), name = reader.IsDBNull(indexWoundAttributeUserList_name) ? null : reader.GetString(indexWoundAttributeUserList_name), isDeleted = reader.GetBoolean(indexWoundAttributeUserList_isDeleted) };
 				instances.Add(instance);
 			}
 
