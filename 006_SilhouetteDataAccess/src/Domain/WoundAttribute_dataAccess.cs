@@ -224,7 +224,7 @@ namespace Silhouette.DataAccess.Domain
 					new RowClasses.WoundAttribute_rowdata(
 						id
 					 ,	modSyncState
-					, serverChangeDate) { attributeTypeFk = reader.GetGuid(indexWoundAttribute_attributeTypeFk), value = reader.GetString(indexWoundAttribute_value), isDeleted = reader.GetBoolean(indexWoundAttribute_isDeleted), seriesFk = reader.GetGuid(indexWoundAttribute_seriesFk) };
+					, serverChangeDate) { attributeTypeFk = reader.GetGuid(indexWoundAttribute_attributeTypeFk), value = reader.IsDBNull(indexWoundAttribute_value) ? null : reader.GetString(indexWoundAttribute_value), isDeleted = reader.GetBoolean(indexWoundAttribute_isDeleted), seriesFk = reader.GetGuid(indexWoundAttribute_seriesFk) };
 				instances.Add(instance);
 			}
 
