@@ -120,7 +120,7 @@ namespace Silhouette.DataAccess.Domain
 					new RowClasses.WoundGraph_rowdata(
 						id
 					 ,	modSyncState
-					, serverChangeDate) { name = reader.GetString(indexWoundGraph_name), orderIndex = reader.GetInt32(indexWoundGraph_orderIndex), isAreaVisible = reader.GetBoolean(indexWoundGraph_isAreaVisible), isMeanDepthVisible = reader.GetBoolean(indexWoundGraph_isMeanDepthVisible), isMaxDepthVisible = reader.GetBoolean(indexWoundGraph_isMaxDepthVisible), isVolumeVisible = reader.GetBoolean(indexWoundGraph_isVolumeVisible), isPerimeterVisible = reader.GetBoolean(indexWoundGraph_isPerimeterVisible), isDeleted = reader.GetBoolean(indexWoundGraph_isDeleted), isAreaReductionVisible = reader.GetBoolean(indexWoundGraph_isAreaReductionVisible), attributeTypeKey = reader.GetGuid(indexWoundGraph_attributeTypeKey) };
+					, serverChangeDate) { name = reader.IsDBNull(indexWoundGraph_name) ? null : reader.GetString(indexWoundGraph_name), orderIndex = reader.GetInt32(indexWoundGraph_orderIndex), isAreaVisible = reader.GetBoolean(indexWoundGraph_isAreaVisible), isMeanDepthVisible = reader.GetBoolean(indexWoundGraph_isMeanDepthVisible), isMaxDepthVisible = reader.GetBoolean(indexWoundGraph_isMaxDepthVisible), isVolumeVisible = reader.GetBoolean(indexWoundGraph_isVolumeVisible), isPerimeterVisible = reader.GetBoolean(indexWoundGraph_isPerimeterVisible), isDeleted = reader.GetBoolean(indexWoundGraph_isDeleted), isAreaReductionVisible = reader.GetBoolean(indexWoundGraph_isAreaReductionVisible), attributeTypeKey = reader.GetGuid(indexWoundGraph_attributeTypeKey) };
 				instances.Add(instance);
 			}
 
