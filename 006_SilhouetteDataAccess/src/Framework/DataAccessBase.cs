@@ -482,7 +482,10 @@ namespace Silhouette.DataAccess.Framework
             {
                 // Reads in chunks of up to 1024 bytes at the running offset. For example, 2500
                 // bytes take three reads: 1024, 1024 and 452.
-                bufferSize += reader.GetBytes(ordinal, bufferSize, values, (int)bufferSize, 1024);
+                long read = reader.GetBytes(ordinal, bufferSize, values, (int)bufferSize, (int)Math.Min(1024, size - bufferSize));
+                if (read <= 0)
+                    break;
+                bufferSize += read;
             }
             return values;
         }
