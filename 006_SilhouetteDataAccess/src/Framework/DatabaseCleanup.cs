@@ -173,11 +173,14 @@ namespace Silhouette.DataAccess.Framework
                     while (reader.Read())
                     {
                         string dependantTableName = reader.GetString(0);
-                        // Throws KeyNotFoundException if the referencing table was filtered out,
-                        // for example EmailStatistics, or AuditLogControl when
-                        // ignoreAuditLogControl is set and the AuditLog check below has not
-                        // skipped it.
-                        Table table = tables[reader.GetString(1)];
+                        // Rows whose referencing table was filtered out, for example
+                        // EmailStatistics, or AuditLogControl when ignoreAuditLogControl is set,
+                        // are skipped.
+                        Table table;
+                        if (!tables.TryGetValue(reader.GetString(1), out table))
+                        {
+                            continue;
+                        }
                         string foreignKeyToRemoveIfEqualTo;
                         if (ForeignKeysToIgnore.TryGetValue(dependantTableName, out foreignKeyToRemoveIfEqualTo))
                         {
@@ -197,8 +200,10 @@ namespace Silhouette.DataAccess.Framework
                         }
 
                         // Composite keys produce one row per column, so the duplicate check keeps
-                        // each dependency to a single entry.
-                        if (!table.DependsUpon.Contains(dependantTableName))
+                        // each dependency to a single entry. A table referencing itself is emptied
+                        // by its own single DELETE, so that edge is not recorded.
+                        if (!string.Equals(table.Name, dependantTableName, StringComparison.OrdinalIgnoreCase) &&
+                            !table.DependsUpon.Contains(dependantTableName))
                         {
                             table.DependsUpon.Add(dependantTableName);
                         }
@@ -277,8 +282,8 @@ namespace Silhouette.DataAccess.Framework
 
             public void AddEdge(int start, int end)
             {
-                // Duplicate edges simply overwrite the cell. A self-reference sets the diagonal,
-                // which makes Sort report a cycle.
+                // Duplicate edges simply overwrite the cell. A self-reference would set the
+                // diagonal and make Sort report a cycle, so the caller adds none.
                 matrix[start, end] = 1;
             }
 
@@ -299,8 +304,7 @@ namespace Silhouette.DataAccess.Framework
                     int currentVertex = NoSuccessors();
                     if (currentVertex == -1)
                     {
-                        // A cycle, including a self-referencing table, means no safe deletion
-                        // order exists.
+                        // A cycle means no safe deletion order exists.
                         throw new Exception("Graph has cycles");
                     }
 
