@@ -655,8 +655,13 @@ namespace Silhouette.DataAccess.Framework
             {
                 // Each constraint is renamed by replacing the old table name inside its own name;
                 // for example DF__Orders__Id becomes DF__Sales__Id when Orders is renamed to
-                // Sales. Names without the table name are passed to sp_rename unchanged.
+                // Sales. Names without the table name are left as they are.
                 // Constraints are renamed first, while their names still hold the old table name.
+                if (!contraintName.Contains(oldTableName))
+                {
+                    continue;
+                }
+
                 ExecuteNonQuery($"sp_rename '{contraintName}', '{contraintName.Replace(oldTableName, newTableName)}'");
             }
 
@@ -670,11 +675,14 @@ namespace Silhouette.DataAccess.Framework
 
         internal void RenameColumnAndConstraints(string tableName, string oldColumnName, string newColumnName, string schemaName = "dbo")
         {
-            // Foreign keys are included only when their name contains the column name, because of
-            // the LIKE filter in the query.
+            // Constraints are renamed only when their name contains the column name.
             IReadOnlyList<string> constraints = GetColumnConstraintNames(tableName, oldColumnName, schemaName);
             foreach (string constraintName in constraints)
             {
+                if (!constraintName.Contains(oldColumnName))
+                {
+                    continue;
+                }
                 ExecuteNonQuery($"sp_rename '{schemaName}.{constraintName}', '{constraintName.Replace(oldColumnName, newColumnName)}'");
             }
 
@@ -713,8 +721,7 @@ namespace Silhouette.DataAccess.Framework
                   INNER JOIN sys.foreign_keys fk ON fkc.constraint_object_id = fk.[object_id]
           WHERE   s.[name] = @schemaName
                   AND t.[name] = @tableName
-                  AND c.[name] = @columnName
-                  AND fk.[name] LIKE '%' + @columnName + '%'",
+                  AND c.[name] = @columnName",
             new Dictionary<string, object>
             {
                 ["@schemaName"] = schemaName,
