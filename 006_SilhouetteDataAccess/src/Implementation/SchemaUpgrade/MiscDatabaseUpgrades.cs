@@ -893,11 +893,11 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             ctx.ExecuteNonQuery("DELETE FROM SoftwareVersion");
 
             // CalibrationCheck
+            // The cameraCalibrationFk default is dropped only if it exists, and before the
+            // column is dropped.
+            ctx.ExecuteNonQuery(@"IF  EXISTS (SELECT * FROM sysobjects WHERE id = OBJECT_ID(N'[DF__CalibrationCheck__cameraCalibrationFk]') AND type = 'D') alter table CalibrationCheck drop CONSTRAINT [DF__CalibrationCheck__cameraCalibrationFk]");
             ctx.ExecuteNonQuery("alter table CalibrationCheck drop column cameraCalibrationFk");
             ctx.ExecuteNonQuery("alter table CalibrationCheck drop column rawImageFilename");
-            // The cameraCalibrationFk default is dropped only if it exists, and only after the
-            // column is gone.
-            ctx.ExecuteNonQuery(@"IF  EXISTS (SELECT * FROM sysobjects WHERE id = OBJECT_ID(N'[DF__CalibrationCheck__cameraCalibrationFk]') AND type = 'D') alter table CalibrationCheck drop CONSTRAINT [DF__CalibrationCheck__cameraCalibrationFk]");
 
             ctx.DropDefault("CalibrationCheck", "cameraSerialNumber");
             ctx.DropDefault("CalibrationCheck", "deviceId");
