@@ -529,10 +529,10 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
               so.accessionNumber,
               so.serverChangeDate
               from SeriesOrder so
-              left join SeriesOrderItem soi on soi.seriesOrderFk = so.id
+              left join SeriesOrderItem soi on soi.seriesOrderFk = so.id and soi.isDeleted = 0 and not exists (select 1 from Series ds where ds.id = soi.seriesFk and ds.isDeleted <> 0)
               left join Series s on s.id = soi.seriesFk
               inner join Unit u on u.id = so.unitFk
-              where so.isDeleted = 0 and u.isDeleted = 0 and (soi.id IS NULL or soi.isDeleted = 0) and (s.id IS NULL OR s.isDeleted = 0)";
+              where so.isDeleted = 0 and u.isDeleted = 0";
         }
 
         private void InsertOrderSeries(Guid orderId, Guid seriesId, DateTime serverChangeDate)
