@@ -200,7 +200,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
             CreateColumn("FiducialType", "shortName", "nvarchar(20)");
             // Making the column required below only succeeds if this gives every row a non-null
             // value that fits in 20 characters. For example, "Acme" and "X1" give "Acme X1".
-            ExecuteNonQuery(@"Update FiducialType set shortName = manufacturer + ' ' + modelNumber");
+            ExecuteNonQuery(@"Update FiducialType set shortName = LEFT(ISNULL(manufacturer, '') + ' ' + ISNULL(modelNumber, ''), 20)");
             AlterColumn("FiducialType", "shortName", "nvarchar(20)", true);
 
             //add additionalInformation
