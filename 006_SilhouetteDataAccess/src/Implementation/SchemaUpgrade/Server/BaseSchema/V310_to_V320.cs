@@ -193,7 +193,10 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
         "inner join AttributeSet aset on aset.id = at.attributeSetFk " +
         "inner join AttributeSetAssessmentType asat on asat.attributeSetFk = aset.id and asat.isdeleted = 0 " +
         "inner join AssessmentType atype on asat.assessmentTypeFk = atype.id " +
-        "where pa.isdeleted = 0 and atype.isdeleted = 1");
+        "where pa.isdeleted = 0 and atype.isdeleted = 1 " +
+        "and not exists (select 1 from AttributeSetAssessmentType asat2 " +
+        "inner join AssessmentType atype2 on asat2.assessmentTypeFk = atype2.id " +
+        "where asat2.attributeSetFk = aset.id and asat2.isdeleted = 0 and atype2.isdeleted = 0)");
       foreach (var row in patientAttributesWithADeletedAssessmentType)
       {
         var id = (Guid)row[0];
@@ -1476,6 +1479,10 @@ VALUES ( @id, @format, 1, 0, 0, @description )";
       }
       // The display list is captured on first use, like the timeline summaries, so later passes do
       // not reclone earlier clones.
+      if (!activeWoundStateDisplayIds.Any())
+      {
+        return;
+      }
       var idString = string.Join(",", activeWoundStateDisplayIds.Select(id => string.Format("'{0}'", id)));
       var columns = GetColumnsForTable("WoundStateDisplay");
       var rows = ExecuteQuery("SELECT " + ColumnString(columns) + " FROM WoundStateDisplay WHERE id in (" + idString + ")");
