@@ -242,6 +242,10 @@ CREATE NONCLUSTERED INDEX [IX_SecurityStamp_staffUserFk] ON [dbo].[SecurityStamp
         INNER JOIN dbo.AttributeType
             ON EncounterAttribute.attributeTypeFk = AttributeType.id
             AND AttributeType.attributeTypeKey = '45CF35AD-FEE5-4B95-8EF3-7CEC1994C837'
+
+        UPDATE dbo.Encounter
+        SET encounterId = ''
+        WHERE encounterId IS NULL
       ");
       // The column is altered again only after the copy from attribute rows.
       AlterColumn("Encounter", "encounterId", "nvarchar(256)", true, "dbo");
