@@ -755,7 +755,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
 
         // If another row already holds the derived id, the old row is deleted instead of renamed,
         // which avoids a primary key clash. This collapses duplicate controls into one.
-        int count = ctx.ExecuteScalar<int>("select count(*) from AuditLogControl where id = @NewId", parameters);
+        int count = ctx.ExecuteScalar<int>("select count(*) from AuditLogControl where id = @NewId and id <> @OriginalId", parameters);
         if (count > 0)
         {
           // delete old 
