@@ -170,7 +170,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
 			foreach (object[] extProp in extendedProps)
 			{
 				var soId = (Guid)extProp[0];
-				var usi = (string)extProp[1];
+				var usi = extProp[1];
 				ctx.ExecuteNonQuery("update seriesorder set universalServiceIdentifier = @usi where id = @id", 
 						    new Dictionary<string, object>{{"@usi", usi}, {"@id", soId}});
 			}
@@ -358,7 +358,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
 				{
 					var patientId = (Guid)extProp[0];
 					var patientIdTypeId = (Guid)extProp[1];
-					var domainId = (string)extProp[2];
+					var domainId = Convert.ToString(extProp[2]);
 					ctx.ExecuteNonQuery("INSERT INTO PatientIdentifier(id, patientFk, patientIdentifierTypeFk, value) values (@id, @patientId, @patientTypeId, @value)",
 						new Dictionary<string, object>
 						{
@@ -372,7 +372,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
 			// remove all empty PatientIdentifier values
 			ctx.ExecuteNonQuery("DELETE FROM PatientIdentifier WHERE value IS NULL OR value = '';");
 
-			object[][] units = ctx.ExecuteQuery("SELECT id, unitFk FROM Metadata where unitFk IS NOT NULL AND Metadata.isDeleted = 0;");
+			object[][] units = ctx.ExecuteQuery("SELECT id, unitFk FROM Metadata where unitFk IS NOT NULL AND Metadata.isDeleted = 0 AND id IN (SELECT id FROM PatientIdentifierType);");
 			foreach (object[] unit in units)
 			{
 				// If one unit has more than one DomainId metadata row, the last row processed
