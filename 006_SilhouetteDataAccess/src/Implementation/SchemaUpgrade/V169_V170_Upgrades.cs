@@ -161,7 +161,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             SET     capturedByStaffUserFk = (SELECT TOP 1 staffUserFk FROM auditlog WHERE auditlogcontrolfk = '4B9993B3-2C6F-55B7-97F7-09A998B52BA2' AND objectid = ic.id ORDER BY changedDate)
             FROM    ImageCapture ic
                     INNER JOIN (
-                      SELECT  TOP {0} i.id
+                      SELECT  DISTINCT TOP {0} i.id
                       FROM    ImageCapture i
                               INNER JOIN AuditLog a ON i.id = a.objectid AND a.auditlogcontrolfk = '4B9993B3-2C6F-55B7-97F7-09A998B52BA2'
                       WHERE   i.capturedByStaffUserFk IS NULL
