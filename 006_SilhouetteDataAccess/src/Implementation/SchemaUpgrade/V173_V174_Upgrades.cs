@@ -64,9 +64,9 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             var patientIdentifierTypes = ctx.ExecuteQuery("SELECT id FROM PatientIdentifierType WHERE isDeleted = 0")
                                             .Select(row => (Guid)row.First()).ToArray();
 
-            if (patientIdentifierTypes.Length == 1)
+            if (patientIdentifierTypes.Length <= 1)
             {
-                Log.Info("There is a single patient identifier type to upgrade.");
+                Log.Info("There is at most a single patient identifier type to upgrade.");
                 return Framework.MissingUpgradePrecondition.None;
             }
 
@@ -124,7 +124,11 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             // The column is added before either branch because both of them write domainId.
             ctx.ExecuteNonQuery("ALTER TABLE Patient ADD domainId NVARCHAR(128) NULL");
 
-            if (patientIdentifierTypes.Length == 1)
+            if (patientIdentifierTypes.Length == 0)
+            {
+                Log.Info("There are no patient identifier types to migrate.");
+            }
+            else if (patientIdentifierTypes.Length == 1)
             {
                 Log.Info("There is only a single patient identifier type. This will be migrated to the domainId column on the Patient table.");
                 MigratePatientIdentifierToPatientDomainId(patientIdentifierTypes[0]);
