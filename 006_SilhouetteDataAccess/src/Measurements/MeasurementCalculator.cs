@@ -120,10 +120,9 @@ namespace Silhouette.DataAccess.Measurements
 
         private ImageBaseline GetBaseline(Guid woundId, Guid imageAttributeTypeId)
         {
-            // The cached baselines are reloaded only when none are held yet or when they belong to
-            // another wound; an empty cached array is kept and reused for any wound, so a wound
-            // with no baselines skips the reload.
-            if (this.woundBaselines == null || (this.woundBaselines.Length > 0 && this.woundBaselines[0].WoundId != woundId))
+            // The cached baselines are reloaded when none are held yet, when the cached array is
+            // empty, or when they belong to another wound.
+            if (this.woundBaselines == null || this.woundBaselines.Length == 0 || this.woundBaselines[0].WoundId != woundId)
                 this.woundBaselines = this.imageBaselineDataAccess.GetWoundImageBaselines(woundId);
 
             var attributeTypeKey = AttributeType.Load(imageAttributeTypeId)?.AttributeTypeKey;
