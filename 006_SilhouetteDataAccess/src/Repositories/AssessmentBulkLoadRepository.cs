@@ -167,7 +167,7 @@ namespace Silhouette.DataAccess.Repositories
       using (var connectionWrapper = Database.Instance.GetConnection())
       {
         // Load the WoundStateAttribute data
-        var sql = @"SELECT wsa.*
+        var sql = @"SELECT wsa.*, ws.seriesFk
         FROM [dbo].[WoundStateAttribute] wsa
         INNER JOIN [dbo].[WoundState] ws ON wsa.woundStateFk = ws.id
         INNER JOIN #AssessmentIds ids on ids.id = ws.seriesFk
