@@ -110,7 +110,7 @@ namespace Silhouette.DataAccess.Repositories
                     unitFilter.Delete();
                 }
                 var criteria = GetUserCriteria(userId);
-                criteria.Delete();
+                criteria?.Delete();
                 transaction.Commit();
             }
         }
