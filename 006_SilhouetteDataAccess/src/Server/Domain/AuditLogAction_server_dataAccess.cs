@@ -164,7 +164,7 @@ WHERE   alat.action = @action
         {
             if( action == AuditAction.ImageTraced )
             {
-                sb.AppendLine( this.GetDistinctCount( "alat.objectId" ) );
+                sb.AppendLine( this.GetDistinctCount( tableNameAlias + ".objectId" ) );
             }
             else
             {
@@ -176,9 +176,9 @@ WHERE   alat.action = @action
             sb.AppendLine( this.GetDistinctCount( "staffUserFk", string.Empty ) );
         }
 
-        // ImageCapture is joined only when the untraceable filter needs ic.isTraceable. The
-        // Traceable filter also references ic, so it needs this join from elsewhere.
-        this.AuditCountQueryAppendTableJoins(sb, action, metricImageType == MetricImageType.Untraceable);
+        // ImageCapture is joined only when a traceability filter needs ic.isTraceable. Both the
+        // Untraceable and Traceable filters reference ic, so both need this join.
+        this.AuditCountQueryAppendTableJoins(sb, action, metricImageType == MetricImageType.Untraceable || metricImageType == MetricImageType.Traceable);
         this.AuditCountQueryAppendWhereClause(sb, action, metricImageType);
         return sb.ToString();
     }
