@@ -112,7 +112,7 @@ namespace Silhouette.DataAccess.Server.Domain
                      INNER JOIN dbo.AssessmentActionOutputEmail e ON g.assessmentActionOutputEmailFk = e.id
                      INNER JOIN dbo.AssessmentAction a ON e.assessmentActionFk = a.id AND a.id = @assessmentActionId
                      WHERE a.id = @assessmentActionId
-                           AND ( @includeDeleted = 1 OR ( " + tableNameAlias + @".isDeleted = 0 AND e.isDeleted = 0 AND a.isDeleted = 0 ) )";
+                           AND ( @includeDeleted = 1 OR ( " + tableNameAlias + @".isDeleted = 0 AND g.isDeleted = 0 AND e.isDeleted = 0 AND a.isDeleted = 0 ) )";
 
       using (IDbCommand cmd = GetCommand(sql))
       {
