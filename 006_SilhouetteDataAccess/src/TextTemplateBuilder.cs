@@ -131,8 +131,8 @@ namespace Silhouette.DataAccess
             var notes = assessmentRepository.GetWoundAttributesBySeriesId(series.Id);
 
             var results = new Dictionary<string, object>();
-            // Wound notes are added first and patient notes after them. Dictionary.Add throws when
-            // two notes share a variable name.
+            // Wound notes are added first and patient notes after them. When two notes share a
+            // variable name, the first one added is kept.
             AddNoteValues(results, assessmentTypeData, notes);
 
             // Patient notes
@@ -155,7 +155,8 @@ namespace Silhouette.DataAccess
         {
             foreach (var note in notes)
             {
-                if (assessmentTypeData.TryGetAttributeType(note.attributeTypeFk, out var attributeType))
+                if (assessmentTypeData.TryGetAttributeType(note.attributeTypeFk, out var attributeType) &&
+                    !results.ContainsKey(attributeType.VariableName))
                 {
                     results.Add(attributeType.VariableName, AttributeType.CreateActualValue(attributeType, note.value));
                 }
