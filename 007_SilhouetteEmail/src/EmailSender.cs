@@ -146,18 +146,18 @@ namespace Silhouette.Email
                 return;
             }
 
+            // A single HTML view is built that holds every linked resource.
+            var alternateViews = AlternateView.CreateAlternateViewFromString(body, null, "text/html");
+
             foreach (var resource in linkedResources)
             {
-                // A separate HTML view is built for each resource, so n resources produce n copies
-                // of the body, each holding one image.
-                var alternateViews = AlternateView.CreateAlternateViewFromString(body, null, "text/html");
-
                 // The linked resources must be added to the alternate view.
                 // The mail message must contain the alternate view not the linked resource.
                 // See: https://social.msdn.microsoft.com/Forums/vstudio/en-US/4ec07ea5-04a1-430a-8a3e-1a91c02f99ba/embedding-images-in-html-formatted-emails-using-managed-code?forum=netfxnetcom
                 alternateViews.LinkedResources.Add(resource);
-                mailMessage.AlternateViews.Add(alternateViews);
             }
+
+            mailMessage.AlternateViews.Add(alternateViews);
         }
 
         private static void AddAttachments(
@@ -176,6 +176,7 @@ namespace Silhouette.Email
                 if (File.Exists(pdfAttachment.FilePath))
                 {
                     var mailAttachment = new Attachment(pdfAttachment.FilePath, "application/pdf");
+                    mailAttachment.Name = pdfAttachment.FileName;
                     mailMessage.Attachments.Add(mailAttachment);
                     Log.Debug($"Adding Pdf attachment '{pdfAttachment.FileName}' to email '{emailId}'");
                 }
