@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -87,7 +88,7 @@ namespace Silhouette.M2.Api.Services
             var sdr = new SdrDto
             {
                 StaffUserId = Guid.Parse(headers[SdrHeader.StaffUserId]),
-                CreationDate = DateTime.ParseExact(headers[SdrHeader.CreationDate], "yyyy/MM/dd HH:mm:ss", null),
+                CreationDate = DateTime.ParseExact(headers[SdrHeader.CreationDate], "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture),
                 SdrId = Guid.Parse(headers[SdrHeader.Filename]),
                 ImageType = imageType,
             };
