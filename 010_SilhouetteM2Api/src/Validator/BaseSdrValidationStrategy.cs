@@ -170,12 +170,11 @@ namespace Silhouette.M2.Api.Validator
                 return errors;
             }
 
-            // Null provider means the current culture supplies the date separator, so "/" may not
-            // match literally on every server.
+            // Invariant culture is used so "/" and ":" match literally on every server.
             if (!string.IsNullOrWhiteSpace(creationDate) && !DateTime.TryParseExact(
                     creationDate,
                     dateFormat,
-                    null,
+                    CultureInfo.InvariantCulture,
                     DateTimeStyles.None,
                     out var result))
             {
