@@ -751,17 +751,19 @@ namespace Galtetec.Geometry
             GeneralMatrix m1 = Translate(-axis.point);
             double rzn = axis.ray.Norm;
             double rn = Math.Sqrt(axis.ray.x * axis.ray.x + axis.ray.y * axis.ray.y);
+            double zs = rn == 0 ? 0 : -axis.ray.y / rn;
+            double zc = rn == 0 ? 1 : axis.ray.x / rn;
             // The sin/cos pairs come from the ray components directly instead of angles. For a ray
-            // (1,0,0), rzn = 1 and rn = 1, giving sin 0 and cos 1 about Z, then sin 0 and cos -1
+            // (1,0,0), rzn = 1 and rn = 1, giving sin 0 and cos 1 about Z, then sin -1 and cos 0
             // about Y.
-            m1 = Rotate(-axis.ray.y / rzn, axis.ray.x / rzn, vector.Axis.Z) * m1;
-            m1 = Rotate(axis.ray.z / rzn, -rn / rzn, vector.Axis.Y) * m1;
+            m1 = Rotate(zs, zc, vector.Axis.Z) * m1;
+            m1 = Rotate(-rn / rzn, axis.ray.z / rzn, vector.Axis.Y) * m1;
 
             m1 = Rotate(sin, cos, vector.Axis.Z) * m1;
 
             // These are the inverses of the two alignment rotations, applied in reverse order.
-            m1 = Rotate(-axis.ray.z / rzn, -rn / rzn, vector.Axis.Y) * m1;
-            m1 = Rotate(axis.ray.y / rzn, axis.ray.x / rzn, vector.Axis.Z) * m1;
+            m1 = Rotate(rn / rzn, axis.ray.z / rzn, vector.Axis.Y) * m1;
+            m1 = Rotate(-zs, zc, vector.Axis.Z) * m1;
             m1 = Translate(axis.point) * m1;
 
             return m1;
