@@ -508,7 +508,7 @@ namespace Galtetec.Geometry
             if( reOrderForSmallerPolygon )
             {
                 // This is a side effect: it replaces the caller's polygon vertex list.
-                original.Vertex = original.Vertex.Shift( original.Vertex[minIndex] );
+                original.Vertex = original.Vertex.Shift( original.Vertex[minIndex % original.Vertex.Count] );
             }
 
             for( var index = 0; index < original.Vertex.Count; index++ )
