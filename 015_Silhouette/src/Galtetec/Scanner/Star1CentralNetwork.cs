@@ -2,6 +2,7 @@ using log4net;
 using Silhouette.M2.Models;
 using Silhouette.Processing.ScanDataRecord;
 using System;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -77,9 +78,9 @@ namespace Galtetec.Scanner
             using (var request = new HttpRequestMessage(HttpMethod.Post, uri))
             {
                 request.Headers.Add("ImageType", "sdr");
-                // Fixed format with '/' separators. The separator and the 24-hour clock still
-                // follow the current culture's date separator unless the culture is invariant.
-                request.Headers.Add("CreationDate", sdr.CreationDate.ToString("yyyy/MM/dd HH:mm:ss"));
+                // Fixed format with '/' separators, written with the invariant culture so the
+                // separators are literal.
+                request.Headers.Add("CreationDate", sdr.CreationDate.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
                 request.Headers.Add("FileName", sdr.Id.ToString());
                 request.Headers.Add("StaffUserId", staffId.ToString());
                 request.Headers.Add("PatientId", patientId.ToString());
