@@ -204,7 +204,7 @@ namespace PridaDex.Log
 		{
 			// 1 | $00421FE3 | SysStart              | System              | TThread | InternalExecute |   [APPEARS TWICE], 112 +47 | [00421FE3] System.TThread.InternalExecute (System.pas, 112 +47), line 1
 			string[] s = line.Split(new char[] { '|' });
-			for (int i = 0; i < s.Length; i++) s[i] = s[i].Trim();
+			for (int i = 0; i < s.Length; i++) s[i] = SecurityElement.Escape(s[i].Trim());
 			// Rows with fewer than six cells are exception headers, and their first non-empty cell
 			// is the name. All other rows are frames.
 			if (s.Length < 6)
@@ -264,7 +264,7 @@ namespace PridaDex.Log
 		{
 			// 1 | 0x401000 | CrashesTest.exe     |  |  | 3.32 MB | 11-9-2005 22:57:04 | (input module, not executed) |
 			string[] s = line.Split(new char[] { '|' });
-			for (int i = 0; i < s.Length; i++) s[i] = s[i].Trim();
+			for (int i = 0; i < s.Length; i++) s[i] = SecurityElement.Escape(s[i].Trim());
 			return string.Format("\t\t<Module Handle=\"{0}\" Name=\"{1}\" Description=\"{2}\" Version=\"{3}\" Size=\"{4}\" Modified=\"{5}\" Path=\"{6}\"/>",
 			                     s[1], s[2], s[3], s[4], s[5], s[6], s[7]);
 		}
@@ -296,7 +296,7 @@ namespace PridaDex.Log
 		{
 			// | 3248 | CrashesTest.exe | CrashesTest Application | 0.0.0.0 | 4.10 MB | 0 | 1 | C:\CrashesTest.exe |
 			string[] s = line.Split(new char[] { '|' });
-			for (int i = 0; i < s.Length; i++) s[i] = s[i].Trim();
+			for (int i = 0; i < s.Length; i++) s[i] = SecurityElement.Escape(s[i].Trim());
 			return string.Format("\t\t<Process ID=\"{0}\" Name=\"{1}\" Description=\"{2}\" Version=\"{3}\" Memory=\"{4}\" Priority=\"{5}\" Threads=\"{6}\" Path=\"{7}\"/>",
 			                     s[1], s[2], s[3], s[4], s[5], s[6], s[7], s[8]);
 		}
