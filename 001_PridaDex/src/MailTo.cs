@@ -15,7 +15,7 @@ namespace PridaDex {
 				if (string.IsNullOrEmpty(mail.DisplayName))
 					mailToAddress = string.Format("{0}@{1}", mail.User, mail.Host);
 				else
-					mailToAddress = string.Format("{0}<{1}@{2}>", HttpUtility.UrlEncode(mail.DisplayName.Trim()), mail.User, mail.Host);
+					mailToAddress = string.Format("{0}<{1}@{2}>", HttpUtility.UrlEncode(mail.DisplayName.Trim()).Replace("+", "%20"), mail.User, mail.Host);
 			} catch (Exception ex) {
 				throw new ArgumentException("Invalid email address", ex);
 			}
