@@ -169,7 +169,7 @@ namespace PridaDex
                     ChangeStatus(SmtpStatus.Connecting, host, mailTo);
                     MailAddress mailAddress = new MailAddress(from);
 					// Adds the logged user as display name when the sender address has none.
-					if (mailAddress.DisplayName == null)
+					if (string.IsNullOrEmpty(mailAddress.DisplayName))
                         mailAddress = new MailAddress(from, loggedUser);
                     from = mailAddress.ToString();
 
