@@ -137,6 +137,19 @@ namespace PridaDex.Tests
         }
 
         [Fact]
+        public void Log_with_a_limit_of_zero_still_keeps_the_new_report()
+        {
+            Options.ErrorsNumberToSave = 0;
+
+            Report("one");
+            Report("two");
+
+            var log = new LogFile(Options.LogFileName());
+            Assert.Equal(1, log.Count);
+            Assert.Contains("two", log.GetItem(0));
+        }
+
+        [Fact]
         public void Options_file_reads_back_what_was_saved()
         {
             var saved = new NorteRenOptions("");
