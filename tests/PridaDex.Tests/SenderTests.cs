@@ -92,6 +92,26 @@ namespace PridaDex.Tests
         }
 
         [Fact]
+        public void Xml_copy_of_the_log_is_well_formed_when_the_message_has_markup()
+        {
+            using (var web = new HttpFake(r => new HttpFake.Reply()))
+            {
+                SendTo(WebSendMode.wsmHTTP, web.Url + "upload.php", web.Port);
+                Options.CommonSendOptions = CommonSendOptions.sndSendXMLLogCopy;
+
+                Report("jam at <belt 2> & \"tray\"");
+
+                byte[] zip = UploadedFile(web.Requests.Single(r => r.Page == "upload.php").Body, "ErrorReport.zip");
+                using (var file = new ZipFile(new MemoryStream(zip)))
+                {
+                    ZipEntry entry = file.Cast<ZipEntry>().Single(e => e.Name.EndsWith(".xml"));
+                    var xml = System.Xml.Linq.XDocument.Load(file.GetInputStream(entry));
+                    Assert.Contains(xml.Descendants("Line"), l => (string)l.Attribute("Value") == "jam at <belt 2> & \"tray\"");
+                }
+            }
+        }
+
+        [Fact]
         public void Http_upload_failure_is_retried_when_the_host_asks()
         {
             int calls = 0;
