@@ -174,5 +174,26 @@ namespace PridaDex.Tests
                 Assert.Equal(Options.GetCustomText(MessageType.mtSend_FailureMsg), driver.MessageBoxTexts.Last());
             }
         }
+
+        [Fact]
+        public void Smtp_message_keeps_a_line_of_one_dot_and_short_attachment_lines()
+        {
+            using (var smtp = new SmtpListener())
+            {
+                Options.EMailSendMode = EmailSendMode.esmSMTPClient;
+                Options.SMTPHost = "127.0.0.1";
+                Options.SMTPPort = (ushort)smtp.Port;
+                Options.EMailAddresses = "support@example.test";
+                Options.EMailMessage = "Steps:\r\n.\r\nThe belt stopped.";
+
+                Report();
+
+                string message = smtp.Messages.Single();
+                Assert.Contains("The belt stopped.", message);
+                Assert.Contains("filename=\"ErrorReport.zip\"", message);
+                // SMTP allows at most 998 characters on a line.
+                Assert.All(message.Split(new[] { "\r\n" }, StringSplitOptions.None), line => Assert.True(line.Length <= 998));
+            }
+        }
     }
 }
