@@ -70,6 +70,34 @@ namespace PridaDex.Tests
         }
 
         [Fact]
+        public void Bugzilla_adds_the_report_to_a_reopened_bug()
+        {
+            using (var web = new HttpFake(r =>
+            {
+                string html = "<html></html>";
+                if (r.Page.EndsWith("enter_bug.cgi") && r.Method == "POST")
+                    html = "<a href=\"relogin.cgi\">Log out</a>";
+                else if (r.Page.EndsWith("buglist.cgi"))
+                    html = "<a href=\"show_bug.cgi?id=42\">42</a> <a href=\"query.cgi?format=advanced\">Edit search</a>";
+                else if (r.Page.EndsWith("show_bug.cgi"))
+                    html = "<form action=\"process_bug.cgi\"><input type=\"hidden\" name=\"form_name\" value=\"process_bug\">"
+                        + "<input name=\"short_desc\" value=\"[v1 - 0001] tray empty\">"
+                        + "<select name=\"bug_status\"><option value=\"REOPENED\" selected>REOPENED</option><option value=\"RESOLVED\">RESOLVED</option></select></form>";
+                else if (r.Page.EndsWith("process_bug.cgi"))
+                    html = "Changes submitted for <a href=\"show_bug.cgi?id=42\">bug 42</a>";
+                return new HttpFake.Reply { Html = html };
+            }))
+            {
+                SendTo(WebSendMode.wsmBugZilla, web, "bugzilla/");
+
+                Report("tray empty again");
+
+                string change = HttpUtility.UrlDecode(Single(web, "process_bug.cgi", "POST").Body);
+                Assert.Contains("short_desc=[v1 - 0002] tray empty", change);
+            }
+        }
+
+        [Fact]
         public void FogBugz_files_a_new_case_in_the_project_and_area()
         {
             using (var web = new HttpFake(r =>
