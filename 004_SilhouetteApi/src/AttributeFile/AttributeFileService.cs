@@ -248,7 +248,7 @@ namespace Silhouette.Api.AttributeFile
                 }
             }
 
-            return OperationResult<Stream>.Ok(fileSystem.File.Open(thumbnailFilePath, FileMode.Open, FileAccess.Read));
+            return OperationResult<Stream>.Ok(fileSystem.File.Open(thumbnailFilePath, FileMode.Open, FileAccess.Read, FileShare.Read));
         }
 
         /// <summary>
