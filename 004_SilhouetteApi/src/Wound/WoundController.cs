@@ -89,7 +89,7 @@ namespace Silhouette.Api.Wound
         public async Task<IHttpActionResult> Delete(Guid id, [FromBody] DeleteWoundRequest request)
         {
             // The delete reason is read from the request body.
-            var result = await woundService.DeleteWound(id, request.Reason);
+            var result = await woundService.DeleteWound(id, request?.Reason);
             return GenerateActionResult(result);
         }
 
