@@ -205,7 +205,7 @@ namespace Silhouette.Api.Image
 
             // Optimistic concurrency. The client must send the version it last read, otherwise the
             // delete is refused as a conflict.
-            if (imageCapture.Version != imageDelete.Version)
+            if (imageCapture.Version != imageDelete?.Version)
             {
                 Log.Warn($"Version difference when deleting image '{id}'.");
                 return OperationResult<Guid>.Conflict(id);
