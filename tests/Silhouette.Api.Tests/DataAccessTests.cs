@@ -107,6 +107,14 @@ namespace Silhouette.Api.Tests
             Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
         }
 
+        [Fact]
+        public async Task A_caller_who_may_only_view_units_is_refused_a_unit_delete()
+        {
+            var response = await api.Http.SendAsync(ApiServer.Request(HttpMethod.Delete, "v4.0/unit/5d0e8c59-56ad-4c54-8a9e-24a1b5b7d3f1", StaffUser, "UnitRights=16"));
+
+            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+        }
+
         internal static async Task AssertEndsInSqlServersConnectionError(HttpResponseMessage response)
         {
             var body = await response.Content.ReadAsStringAsync();
