@@ -81,7 +81,7 @@ namespace Silhouette.Api.Admin
 
             var reportTemplateFilePath = applicationSettings.GetAssessmentReportTemplateFilename(reportTemplateId);
             if (fileSystem.File.Exists(reportTemplateFilePath))
-                return OperationResult<Stream>.Ok(fileSystem.FileStream.New(reportTemplateFilePath, FileMode.Open));
+                return OperationResult<Stream>.Ok(fileSystem.FileStream.New(reportTemplateFilePath, FileMode.Open, FileAccess.Read, FileShare.Read));
 
             return OperationResult<Stream>.Error(OperationStatus.NotFound, $"No report template found for Id '{reportTemplateId}'");
         }
