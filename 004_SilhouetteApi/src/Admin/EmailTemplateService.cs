@@ -151,7 +151,7 @@ namespace Silhouette.Api.Admin
 
             var template = string.Empty;
             var isUtf8 = false;
-            using (var fileStream = fileSystem.FileStream.New(filePath, FileMode.Open))
+            using (var fileStream = fileSystem.FileStream.New(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (var reader = new StreamReader(fileStream, true))
                 {
@@ -208,7 +208,7 @@ namespace Silhouette.Api.Admin
 
             var template = string.Empty;
             var isUtf8 = false;
-            using (var fileStream = fileSystem.FileStream.New(filePath, FileMode.Open))
+            using (var fileStream = fileSystem.FileStream.New(filePath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (var reader = new StreamReader(fileStream, true))
                 {
