@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Silhouette.Api.Image;
 using Silhouette.Api.Image.Dtos;
@@ -13,10 +14,12 @@ namespace Silhouette.Api.Tests
     public class ImageValidatorTests
     {
         private readonly IImageValidator validator;
+        private readonly IMeasurementService measurementService;
 
         public ImageValidatorTests(ApiServer api)
         {
             validator = api.Container.Resolve<IImageValidator>();
+            measurementService = api.Container.Resolve<IMeasurementService>();
         }
 
         [Fact]
@@ -31,6 +34,25 @@ namespace Silhouette.Api.Tests
             Assert.Equal(
                 new[] { "Image does not exist", "One of the provided rulers is invalid", "One of the provided outlines is invalid" },
                 Messages(brokenRulerAndOutline));
+        }
+
+        [Fact]
+        public void A_missing_outline_is_reported_as_an_invalid_outline()
+        {
+            var image = new ImageDto { Outlines = new OutlineDto[] { null } };
+
+            Assert.Equal(new[] { "Image does not exist", "One of the provided outlines is invalid" }, Messages(image));
+        }
+
+        [Fact]
+        public void A_lone_outline_sent_without_points_is_measured_as_zero()
+        {
+            var outline = new OutlineDto();
+
+            var result = measurementService.MeasureImage(Guid.NewGuid(), new[] { outline }, null);
+
+            Assert.True(result.Success);
+            Assert.Equal(0.0, result.Result.Outlines.Single().Area);
         }
 
         private string[] Messages(ImageDto image)
