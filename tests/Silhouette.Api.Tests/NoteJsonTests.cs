@@ -37,5 +37,15 @@ namespace Silhouette.Api.Tests
 
             Assert.Equal("2024-03-01", (string)json["value"]);
         }
+
+        [Fact]
+        public void A_stored_text_note_is_read_back_with_its_text()
+        {
+            var note = new NoteDto { AttributeTypeId = AttributeTypeId, Value = NoteValue.CreateFromDatabase(AttributeTypeDataType.Text, Guid.NewGuid(), "Left heel", Silhouette.DataAccess.Domain.AssessmentType.Type.Wound) };
+
+            var json = JObject.Parse(JsonConvert.SerializeObject(note, JsonConfiguration.GetApiSerializerSettings()));
+
+            Assert.Equal("Left heel", (string)json["value"]);
+        }
     }
 }
