@@ -210,8 +210,8 @@ namespace Silhouette.DataAccess.Domain
             // null; the audit code then treats the object as created and logs every field.
             return new AssessmentTypeVersion()
             {
-                Row = new AssessmentTypeVersion_rowdata(),
                 IsNew = true,
+                Row = new AssessmentTypeVersion_rowdata(),
                 AssessmentTypeId = assessmentTypeId,
                 DefinitionVersion = version,
                 VersionType = versionType,
