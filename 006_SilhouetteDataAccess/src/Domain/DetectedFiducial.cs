@@ -355,8 +355,8 @@ namespace Silhouette.DataAccess.Domain
             // The invariant culture keeps doubles in one format. For example, 1.5 is logged as
             // "1.5" and never as "1,5", so the text comparison below does not depend on the
             // machine's locale.
-            var oldValueText = oldValue != null ? System.Convert.ToString(oldValue, CultureInfo.InvariantCulture) : string.Empty;
-            var newValueText = newValue != null ? System.Convert.ToString(newValue, CultureInfo.InvariantCulture) : string.Empty;
+            var oldValueText = oldValue is byte[] ? System.Convert.ToBase64String((byte[])oldValue) : oldValue != null ? System.Convert.ToString(oldValue, CultureInfo.InvariantCulture) : string.Empty;
+            var newValueText = newValue is byte[] ? System.Convert.ToBase64String((byte[])newValue) : newValue != null ? System.Convert.ToString(newValue, CultureInfo.InvariantCulture) : string.Empty;
 
             // Values are compared as text. A null and a value that formats as an empty string
             // count as equal.
