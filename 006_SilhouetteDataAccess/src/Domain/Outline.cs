@@ -475,8 +475,8 @@ namespace Silhouette.DataAccess.Domain
         private void AddAuditItemIfRequired(AuditLogUser identity, Guid objectId, string objectType,
             string objectProperty, Guid auditLogControlId, object oldValue, object newValue, bool logAll, Guid? auditLogActionId = null)
         {
-            string oldStringValue = oldValue != null ? Convert.ToString(oldValue, CultureInfo.InvariantCulture) : string.Empty;
-            string newStringValue = newValue != null ? Convert.ToString(newValue, CultureInfo.InvariantCulture) : string.Empty;
+            string oldStringValue = oldValue is byte[] ? Convert.ToBase64String((byte[])oldValue) : oldValue != null ? Convert.ToString(oldValue, CultureInfo.InvariantCulture) : string.Empty;
+            string newStringValue = newValue is byte[] ? Convert.ToBase64String((byte[])newValue) : newValue != null ? Convert.ToString(newValue, CultureInfo.InvariantCulture) : string.Empty;
             
             if (logAll || oldStringValue != newStringValue)
             {
