@@ -23,6 +23,12 @@ namespace Silhouette.DataAccess.Tests
             public List<WoundGraphStaffUserList_rowdata> Read(IDataReader reader) => ReadRows(reader);
         }
 
+        private sealed class ConfigurationReader : Configuration_dataAccess
+        {
+            public ConfigurationReader() : base(null) { }
+            public List<Configuration_rowdata> Read(IDataReader reader) => ReadRows(reader);
+        }
+
         private static DataTable Table(params (string name, Type type)[] columns)
         {
             var table = new DataTable();
@@ -83,6 +89,20 @@ namespace Silhouette.DataAccess.Tests
             Assert.True(row.isAreaReductionVisible);
             Assert.False(row.isGestationalAgeCorrected);
             Assert.Equal(Instant.FromUtc(2023, 12, 31, 23, 59, 59), row.serverChangeDate);
+        }
+
+        [Fact]
+        public void ConfigurationRowWithANullValueIsReadWithANullValue()
+        {
+            var table = Table(("id", typeof(Guid)), ("name", typeof(string)), ("value", typeof(string)), ("modSyncState", typeof(int)),
+                ("serverChangeDate", typeof(DateTime)), ("syncAllowed", typeof(bool)));
+            table.Rows.Add(Guid.NewGuid(), "SmtpServer", DBNull.Value, 1, new DateTime(2024, 5, 6, 7, 8, 9), true);
+
+            var row = Assert.Single(new ConfigurationReader().Read(table.CreateDataReader()));
+
+            Assert.Equal("SmtpServer", row.name);
+            Assert.Null(row.value);
+            Assert.True(row.syncAllowed);
         }
 
         [Fact]
