@@ -39,8 +39,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		}
 
 		/// <summary>
-		/// points is printed via Array.ToString, which shows the type name rather than the bytes,
-		/// and throws when points is null.
+		/// points is printed via Array.ToString, which shows the type name rather than the bytes;
+		/// a null points appends nothing.
 		/// </summary>
 		public override String ToString()
 		{
@@ -54,7 +54,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			buffer.Append(" edge2Y:").Append(this.edge2Y.ToString());
 			buffer.Append(" centerX:").Append(this.centerX.ToString());
 			buffer.Append(" centerY:").Append(this.centerY.ToString());
-			buffer.Append(" points:").Append(this.points.ToString());
+			buffer.Append(" points:").Append(this.points?.ToString());
 			buffer.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			buffer.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
 			buffer.Append(" isDeleted:").Append(this.isDeleted.ToString());
