@@ -346,7 +346,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 			buf.Append(" id:").Append(this.id.ToString());
 			buf.Append(" seriesFk:").Append(this.seriesFk.ToString());
 			buf.Append(" staffUserFk:").Append(this.staffUserFk.ToString());
-			buf.Append(" fullName:").Append(this.fullName.ToString());
+			buf.Append(" fullName:").Append((object)this.fullName);
 			buf.Append(" medicalCredentials:").Append((object)this.medicalCredentials);
 			buf.Append(" signedDate:").Append(this.signedDate.ToString());
 			buf.Append(" modSyncState:").Append(this.modSyncState.ToString());
@@ -456,8 +456,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses {
 			buf.Append(" assessmentTypeFk:").Append(this.assessmentTypeFk.ToString());
 			buf.Append(" reportTemplateFk:").Append(this.reportTemplateFk.ToString());
 			buf.Append(" reportNameTemplate:").Append((object)this.reportNameTemplate);
-			buf.Append(" name:").Append(this.name.ToString());
-			buf.Append(" description:").Append(this.description.ToString());
+			buf.Append(" name:").Append((object)this.name);
+			buf.Append(" description:").Append((object)this.description);
 			buf.Append(" publishDate:").Append(this.publishDate.ToString());
 			buf.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			buf.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
