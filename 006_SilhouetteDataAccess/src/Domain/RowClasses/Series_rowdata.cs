@@ -101,9 +101,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         }
 
         /// <summary>
-        /// The deep path copies date and timeZoneId but not the creationDate field, so the copy's
-        /// CreationDate keeps its default value. A shallow clone copies that field along with the
-        /// rest.
+        /// The deep path copies date and timeZoneId together with the creationDate field, as a
+        /// shallow clone does.
         /// </summary>
         public Series_rowdata Clone(bool shallow)
         {
@@ -120,6 +119,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             rd.woundFk = this.woundFk;
             rd.date = this.date;
             rd.timeZoneId = this.timeZoneId;
+            rd.creationDate = this.creationDate;
             rd.lastCentralChangeDate = this.lastCentralChangeDate;
             rd.assessmentTypeVersionFk = this.assessmentTypeVersionFk;
             rd.createdInUnitFk = this.createdInUnitFk;
