@@ -7,7 +7,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 {
 	/// <summary>
 	/// Row for one signed revision of a progress note. PatientId, CreatedInUnitId and GeneratedDate
-	/// are left out of ToString, the non-shallow Clone, Equals and GetHashCode.
+	/// are left out of ToString, Equals and GetHashCode, and PatientId and CreatedInUnitId of the
+	/// non-shallow Clone.
 	/// </summary>
 	public class ProgressNoteRevision_rowdata : RowDataBase
 	{
@@ -96,6 +97,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			c.revision = this.revision;
 			c.generatedDate = this.generatedDate;
 			c.timeZoneId = this.timeZoneId;
+			c.generationDate = this.generationDate;
 			c.fileName = this.fileName;
 			c.signedByStaffUserFk = this.signedByStaffUserFk;
 			c.signedByName = this.signedByName;
