@@ -51,10 +51,10 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             var sb = new StringBuilder();
             sb.Append(" id:").Append(this.id.ToString());
             sb.Append(" attributeSetFk:").Append(this.attributeSetFk.ToString());
-            // validationExpression and validationErrorMessage go through ToString directly, while
-            // displayAttributeTypeFk uses ?. and appends nothing when it has no value.
-            sb.Append(" validationExpression:").Append(this.validationExpression.ToString());
-            sb.Append(" validationErrorMessage:").Append(this.validationErrorMessage.ToString());
+            // validationExpression, validationErrorMessage and displayAttributeTypeFk use ?. and
+            // append nothing when they have no value.
+            sb.Append(" validationExpression:").Append(this.validationExpression?.ToString());
+            sb.Append(" validationErrorMessage:").Append(this.validationErrorMessage?.ToString());
             sb.Append(" displayAttributeTypeFk:").Append(this.displayAttributeTypeFk?.ToString());
             sb.Append(" evaluationOrder:").Append(this.evaluationOrder.ToString());
             sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
