@@ -61,9 +61,9 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         {
             var sb = new StringBuilder();
             sb.Append(" id:").Append(this.id.ToString());
-            // name goes through ToString without a null check; description, the optional keys and
-            // the info strings use ?. and append nothing when null.
-            sb.Append(" name:").Append(this.name.ToString());
+            // name, description, the optional keys and the info strings use ?. and append nothing
+            // when null.
+            sb.Append(" name:").Append(this.name?.ToString());
             sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
             sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
             sb.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
