@@ -68,14 +68,14 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// </summary>
 		public override string ToString()
 		{
-			// key, etag, filename and mimeType are dereferenced without a null check, so a freshly
-			// built row with these unset throws here.
+			// key, etag, filename and mimeType use ?., so a freshly built row with these unset
+			// appends nothing after their labels.
 			var sb = new StringBuilder();
 			sb.Append(" id:").Append(this.id.ToString());
-			sb.Append(" key:").Append(this.key.ToString());
-			sb.Append(" etag:").Append(this.etag.ToString());
-			sb.Append(" filename:").Append(this.filename.ToString());
-			sb.Append(" mimeType:").Append(this.mimeType.ToString());
+			sb.Append(" key:").Append(this.key?.ToString());
+			sb.Append(" etag:").Append(this.etag?.ToString());
+			sb.Append(" filename:").Append(this.filename?.ToString());
+			sb.Append(" mimeType:").Append(this.mimeType?.ToString());
 			sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			sb.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
 			sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
