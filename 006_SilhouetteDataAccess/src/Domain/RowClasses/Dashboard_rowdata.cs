@@ -57,12 +57,12 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// </summary>
 		public override string ToString()
 		{
-			// name and template are dereferenced directly, so a row with either still null throws
-			// here.
+			// name and template use ?., so a row with either still null appends nothing after its
+			// label.
 			var sb = new StringBuilder();
 			sb.Append(" id:").Append(this.id.ToString());
-			sb.Append(" name:").Append(this.name.ToString());
-			sb.Append(" template:").Append(this.template.ToString());
+			sb.Append(" name:").Append(this.name?.ToString());
+			sb.Append(" template:").Append(this.template?.ToString());
 			sb.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			sb.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
 			sb.Append(" isDeleted:").Append(this.isDeleted.ToString());
