@@ -32,8 +32,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		}
 
 		/// <summary>
-		/// Calls ToString on name and outputFilePath without a null check, so a row with either
-		/// unset throws here; hangFireJobId may be null.
+		/// name, outputFilePath and hangFireJobId may be null; they then append nothing after the
+		/// label.
 		/// </summary>
 		public override String ToString()
 		{
@@ -41,8 +41,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 
 			buffer.Append(" id:").Append(this.id.ToString());
 			buffer.Append(" status:").Append(this.status.ToString());
-			buffer.Append(" name:").Append(this.name.ToString());
-			buffer.Append(" outputFilePath:").Append(this.outputFilePath.ToString());
+			buffer.Append(" name:").Append(this.name == null? null:this.name.ToString());
+			buffer.Append(" outputFilePath:").Append(this.outputFilePath == null? null:this.outputFilePath.ToString());
 			buffer.Append(" hangFireJobId:").Append(this.hangFireJobId == null? null:this.hangFireJobId.ToString());
 			buffer.Append(" createdDateTime:").Append(this.createdDateTime.ToString());
 			buffer.Append(" createdStaffUserFk:").Append(this.createdStaffUserFk.ToString());
