@@ -35,8 +35,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		}
 
 		/// <summary>
-		/// units must be non-null or this throws; a null dateOfBirth appends nothing after its
-		/// label.
+		/// A null units or dateOfBirth appends nothing after its label.
 		/// </summary>
 		public override String ToString()
 		{
@@ -44,7 +43,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 
 			buffer.Append(" id:").Append(this.id.ToString());
 			buffer.Append(" userFk:").Append(this.userFk.ToString());
-			buffer.Append(" units:").Append(this.units.ToString());
+			buffer.Append(" units:").Append(this.units == null? null:this.units.ToString());
 			buffer.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
 			buffer.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			buffer.Append(" isDeleted:").Append(this.isDeleted.ToString());
