@@ -32,14 +32,14 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		}
 
 		/// <summary>
-		/// deviceId must be set before calling this, or it throws.
+		/// A deviceId that is not set yet appends nothing after its label.
 		/// </summary>
 		public override String ToString()
 		{
 			StringBuilder buffer = new StringBuilder();
 
 			buffer.Append(" id:").Append(this.id.ToString());
-			buffer.Append(" deviceId:").Append(this.deviceId.ToString());
+			buffer.Append(" deviceId:").Append(this.deviceId == null? null:this.deviceId.ToString());
 			buffer.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			buffer.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
 			buffer.Append(" isDeleted:").Append(this.isDeleted.ToString());
