@@ -37,14 +37,14 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		}
 
 		/// <summary>
-		/// attachment must be non-null here or this throws.
+		/// A null attachment appends nothing after its label.
 		/// </summary>
 		public override String ToString()
 		{
 			StringBuilder buffer = new StringBuilder();
 
 			buffer.Append(" id:").Append(this.id.ToString());
-			buffer.Append(" attachment:").Append(this.attachment.ToString());
+			buffer.Append(" attachment:").Append(this.attachment == null? null:this.attachment.ToString());
 			buffer.Append(" created:").Append(this.created.ToString());
 			buffer.Append(" emailFk:").Append(this.emailFk.ToString());
 			buffer.Append(" isDeleted:").Append(this.isDeleted.ToString());
