@@ -35,20 +35,20 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		}
 
 		/// <summary>
-		/// fileName and displayFilename must be set or this throws; createdDate and subject may be
-		/// null.
+		/// fileName, displayFilename, createdDate and subject may be null; they then append
+		/// nothing after the label.
 		/// </summary>
 		public override String ToString()
 		{
 			StringBuilder buffer = new StringBuilder();
 
 			buffer.Append(" id:").Append(this.id.ToString());
-			buffer.Append(" fileName:").Append(this.fileName.ToString());
+			buffer.Append(" fileName:").Append(this.fileName == null? null:this.fileName.ToString());
 			buffer.Append(" createdDate:").Append(this.createdDate == null? null:this.createdDate.ToString());
 			buffer.Append(" isDeleted:").Append(this.isDeleted.ToString());
 			buffer.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
 			buffer.Append(" modSyncState:").Append(this.modSyncState.ToString());
-			buffer.Append(" displayFilename:").Append(this.displayFilename.ToString());
+			buffer.Append(" displayFilename:").Append(this.displayFilename == null? null:this.displayFilename.ToString());
 			buffer.Append(" subject:").Append(this.subject == null? null:this.subject.ToString());
 			
 			return buffer.ToString();
