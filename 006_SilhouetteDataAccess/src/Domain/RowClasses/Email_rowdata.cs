@@ -41,17 +41,17 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		}
 
 		/// <summary>
-		/// subject, body and to must be non-null or this throws; the nullable id, retry and date
-		/// fields print nothing after their label when empty.
+		/// A null subject, body or to, and the nullable id, retry and date fields, print nothing
+		/// after their label when empty.
 		/// </summary>
 		public override String ToString()
 		{
 			StringBuilder buffer = new StringBuilder();
 
 			buffer.Append(" id:").Append(this.id.ToString());
-			buffer.Append(" subject:").Append(this.subject.ToString());
-			buffer.Append(" body:").Append(this.body.ToString());
-			buffer.Append(" to:").Append(this.to.ToString());
+			buffer.Append(" subject:").Append(this.subject == null? null:this.subject.ToString());
+			buffer.Append(" body:").Append(this.body == null? null:this.body.ToString());
+			buffer.Append(" to:").Append(this.to == null? null:this.to.ToString());
 			buffer.Append(" created:").Append(this.created.ToString());
 			buffer.Append(" systemEventId:").Append(this.systemEventId == null? null:this.systemEventId.ToString());
 			buffer.Append(" status:").Append(this.status.ToString());
