@@ -106,6 +106,25 @@ namespace Silhouette.DataAccess.Tests
         }
 
         [Fact]
+        public void WoundStateDeepCloneKeepsTheCreationDate()
+        {
+            var row = new WoundState_rowdata { CreationDate = Instant.FromUtc(2024, 5, 6, 7, 8, 9).InZone(DateTimeZoneProviders.Tzdb["Europe/London"]) };
+
+            var clone = row.Clone(false);
+
+            Assert.Equal(row.CreationDate, clone.CreationDate);
+        }
+
+        [Fact]
+        public void NewWoundRowPrintsUnsetTextsAsEmpty()
+        {
+            var text = new Wound_rowdata().ToString();
+
+            Assert.Contains(" auxText: woundIndex:", text);
+            Assert.EndsWith(" baselineTimeZoneId:", text);
+        }
+
+        [Fact]
         public void DataRowValuesAreReadAsExactlyTheirTypeWithNullOnlyForNullableTargets()
         {
             var table = Table(("count", typeof(int)), ("email", typeof(string)));
