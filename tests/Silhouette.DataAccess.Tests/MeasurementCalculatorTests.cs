@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using Silhouette.DataAccess.DataTypes;
 using Silhouette.DataAccess.Domain;
+using Silhouette.DataAccess.Domain.Interfaces;
 using Silhouette.DataAccess.Domain.RowClasses;
 using Silhouette.DataAccess.Measurements;
 using Silhouette.Shared.Settings;
@@ -55,6 +57,41 @@ namespace Silhouette.DataAccess.Tests
             Assert.True(measurements.ZeroMeasurement);
             Assert.Equal(0, measurements.Volume);
             Assert.Empty(measurements.Outlines);
+        }
+
+        private sealed class Baselines : IImageBaselineDataAccess
+        {
+            private readonly ImageBaseline baseline;
+            public Baselines(ImageBaseline baseline) { this.baseline = baseline; }
+            public ImageBaseline[] GetPatientImageBaselines(Guid patientId) => throw new NotSupportedException();
+            public ImageBaseline[] GetWoundImageBaselines(Guid woundId) => woundId == baseline.WoundId ? new[] { baseline } : new ImageBaseline[0];
+        }
+
+        [Fact]
+        public void AWoundWithBaselinesGetsItsAreaReductionAfterAWoundWithoutBaselines()
+        {
+            var key = Guid.NewGuid();
+            var attributeTypes = Answering<IAttributeType_dataAccess>.Create(new Dictionary<string, Func<object[], object>> { ["select"] = args => new AttributeType_rowdata { attributeTypeKey = key } });
+            var previous = Database.DatabaseInstanceRetriever;
+            var database = new Database(Answering<IDataAccess>.Create(new Dictionary<string, Func<object[], object>> { ["get_AttributeType"] = args => attributeTypes }));
+            try
+            {
+                Database.DatabaseInstanceRetriever = () => database;
+                var baselineSeries = Series.Load(new Series_rowdata { woundFk = Guid.NewGuid() });
+                var calculator = new MeasurementCalculator(new Baselines(new ImageBaseline { AttributeTypeKey = key, WoundId = baselineSeries.WoundFk, AssessmentId = baselineSeries.Id }), OrganisationSettings.Instance);
+                var images = new[] { ImageCapture.Load(new ImageCapture_rowdata { width = 640, height = 480 }) };
+                var outlines = new[] { TracedOutline(500, 90, false) };
+
+                calculator.GetSummaryMeasurements(Series.Load(new Series_rowdata { woundFk = Guid.NewGuid() }), Guid.NewGuid(), images, outlines, new Ruler[0]);
+                DataTypes.Measurements measurements = calculator.GetSummaryMeasurements(baselineSeries, Guid.NewGuid(), images, outlines, new Ruler[0]);
+
+                Assert.True(measurements.IsBaseline);
+                Assert.Equal(0, measurements.AreaReduction);
+            }
+            finally
+            {
+                Database.DatabaseInstanceRetriever = previous;
+            }
         }
     }
 }
