@@ -37,6 +37,23 @@ namespace Silhouette.Common.Tests
         }
 
         [Fact]
+        public void ReplaceVariableReference_writes_xor_back_as_xor()
+        {
+            var renamed = Expr.ReplaceVariableReference("flags ^ 4", "flags", "bits");
+
+            Assert.Equal("bits ^ 4", renamed);
+            Assert.Equal(6, Expr.Evaluate<int>(renamed, new Dictionary<string, object> { { "bits", 2 } }));
+        }
+
+        [Fact]
+        public void ReplaceVariableReference_keeps_a_small_decimal_literal()
+        {
+            var renamed = Expr.ReplaceVariableReference("weight * 0.00001", "weight", "mass");
+
+            Assert.Equal("mass * 0.00001", renamed);
+        }
+
+        [Fact]
         public void Double_quoted_literals_are_read_as_strings_with_their_quotes_kept()
         {
             var values = new Dictionary<string, object> { { "name", "it's \"x\"" } };
