@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -84,6 +85,31 @@ namespace Silhouette.Common.Tests
             Assert.Equal("String", (string)early[2].Element(ss + "Data").Attribute(ss + "Type"));
             Assert.Equal("31/12/1899", early[2].Element(ss + "Data").Value);
             Assert.Equal("dd/MM/yyyy hh:mm AM/PM", doc.Descendants(ss + "Style").Single(s => (string)s.Attribute(ss + "ID") == "DateTime").Element(ss + "NumberFormat").Attribute(ss + "Format").Value);
+        }
+
+        [Fact]
+        public void Excel_export_writes_numbers_with_a_point_under_a_comma_culture()
+        {
+            var output = new MemoryStream();
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var document = new ExcelDataExportDocument("export.xml", "tester", "dd/MM/yyyy", "dd/MM/yyyy HH:mm");
+                document.StartNewDocument("export.xml", "Wounds",
+                    new ColumnDetails("Area", ColumnDataType.Number, 1, "the area"),
+                    new ColumnDetails("Healed", ColumnDataType.Percentage, 1, "the healed part"));
+                document.WriteRecord(12.5, 12.5);
+                document.Save(output);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+
+            XNamespace ss = "urn:schemas-microsoft-com:office:spreadsheet";
+            var row = XDocument.Load(new MemoryStream(output.ToArray())).Descendants(ss + "Row").ElementAt(1);
+            Assert.Equal(new[] { "12.5", "0.125" }, row.Descendants(ss + "Data").Select(d => d.Value).ToArray());
         }
 
         [Fact]
