@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net.Mail;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Silhouette.DataAccess.Domain;
 using Silhouette.DataAccess.Repositories;
@@ -43,6 +44,41 @@ namespace Silhouette.Email.Tests
                     Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes("%PDF-1.4 test")), message);
                     Assert.Contains("content-id: <logo>", message, StringComparison.OrdinalIgnoreCase);
                     Assert.Contains("cid:logo", message);
+                }
+            }
+            finally
+            {
+                File.Delete(pdfPath);
+            }
+        }
+
+        [Fact]
+        public async Task SendAsync_puts_every_inline_image_in_one_html_view_and_names_the_pdf()
+        {
+            var pdfPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".pdf");
+            File.WriteAllText(pdfPath, "%PDF-1.4 test");
+            try
+            {
+                using (var smtp = new SmtpListener())
+                using (var logo = new MemoryStream(new byte[] { 0x89, 0x50, 0x4E, 0x47 }))
+                using (var wound = new MemoryStream(new byte[] { 0x89, 0x50, 0x4E, 0x47 }))
+                {
+                    var sender = new EmailSender(new ConfigurationAt(smtp.Port));
+
+                    await sender.SendAsync(
+                        Guid.NewGuid(),
+                        EmailType.Welcome,
+                        "clinician@example.org",
+                        "Assessment report",
+                        "<html><body><img src=\"cid:logo\" /><img src=\"cid:wound\" /></body></html>",
+                        new[] { new EmailPdfFileAttachment("report.pdf", pdfPath) },
+                        new[] { new LinkedResource(logo, "image/png") { ContentId = "logo" }, new LinkedResource(wound, "image/png") { ContentId = "wound" } });
+
+                    var message = await smtp.Message;
+                    Assert.Equal(1, Regex.Matches(message, "content-type: multipart/related", RegexOptions.IgnoreCase).Count);
+                    Assert.Contains("content-id: <logo>", message, StringComparison.OrdinalIgnoreCase);
+                    Assert.Contains("content-id: <wound>", message, StringComparison.OrdinalIgnoreCase);
+                    Assert.Contains("filename=report.pdf", message);
                 }
             }
             finally
