@@ -92,6 +92,26 @@ namespace PridaDex.Tests
         }
 
         [Fact]
+        public void Xml_copy_of_the_log_is_well_formed_when_the_message_has_markup()
+        {
+            using (var web = new HttpFake(r => new HttpFake.Reply()))
+            {
+                SendTo(WebSendMode.wsmHTTP, web.Url + "upload.php", web.Port);
+                Options.CommonSendOptions = CommonSendOptions.sndSendXMLLogCopy;
+
+                Report("jam at <belt 2> & \"tray\"");
+
+                byte[] zip = UploadedFile(web.Requests.Single(r => r.Page == "upload.php").Body, "ErrorReport.zip");
+                using (var file = new ZipFile(new MemoryStream(zip)))
+                {
+                    ZipEntry entry = file.Cast<ZipEntry>().Single(e => e.Name.EndsWith(".xml"));
+                    var xml = System.Xml.Linq.XDocument.Load(file.GetInputStream(entry));
+                    Assert.Contains(xml.Descendants("Line"), l => (string)l.Attribute("Value") == "jam at <belt 2> & \"tray\"");
+                }
+            }
+        }
+
+        [Fact]
         public void Http_upload_failure_is_retried_when_the_host_asks()
         {
             int calls = 0;
@@ -152,6 +172,27 @@ namespace PridaDex.Tests
                 Assert.Empty(smtp.Messages);
                 Assert.Equal(EurekaActionType.atSendingEmail, retried.Single());
                 Assert.Equal(Options.GetCustomText(MessageType.mtSend_FailureMsg), driver.MessageBoxTexts.Last());
+            }
+        }
+
+        [Fact]
+        public void Smtp_message_keeps_a_line_of_one_dot_and_short_attachment_lines()
+        {
+            using (var smtp = new SmtpListener())
+            {
+                Options.EMailSendMode = EmailSendMode.esmSMTPClient;
+                Options.SMTPHost = "127.0.0.1";
+                Options.SMTPPort = (ushort)smtp.Port;
+                Options.EMailAddresses = "support@example.test";
+                Options.EMailMessage = "Steps:\r\n.\r\nThe belt stopped.";
+
+                Report();
+
+                string message = smtp.Messages.Single();
+                Assert.Contains("The belt stopped.", message);
+                Assert.Contains("filename=\"ErrorReport.zip\"", message);
+                // SMTP allows at most 998 characters on a line.
+                Assert.All(message.Split(new[] { "\r\n" }, StringSplitOptions.None), line => Assert.True(line.Length <= 998));
             }
         }
     }

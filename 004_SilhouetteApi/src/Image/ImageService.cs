@@ -205,7 +205,7 @@ namespace Silhouette.Api.Image
 
             // Optimistic concurrency. The client must send the version it last read, otherwise the
             // delete is refused as a conflict.
-            if (imageCapture.Version != imageDelete.Version)
+            if (imageCapture.Version != imageDelete?.Version)
             {
                 Log.Warn($"Version difference when deleting image '{id}'.");
                 return OperationResult<Guid>.Conflict(id);
@@ -222,21 +222,26 @@ namespace Silhouette.Api.Image
                 if (imageCapture.ImageType == ImageType.RGB || imageCapture.ImageType == ImageType.RGBW)
                 {
                     var surfaceModelImageSet = surfaceModelImageSetRepository.GetByMainImage(imageCapture.Id);
-                    var surfaceModelMatchingResults = surfaceModelImageSetRepository.GetMatchingResults(surfaceModelImageSet.Id);
+                    var surfaceModelMatchingResults = surfaceModelImageSet == null
+                        ? null
+                        : surfaceModelImageSetRepository.GetMatchingResults(surfaceModelImageSet.Id);
 
                     surfaceModelMatchingResults?.Delete();
 
                     var detectedFiducial = detectedFiducialRepository.GetByImageCaptureId(imageCapture.Id);
                     detectedFiducial?.Delete();
 
-                    var surfaceModelImages = surfaceModelImageRepository.GetBySet(surfaceModelImageSet.Id);
-
-                    foreach (var surfaceModelImage in surfaceModelImages)
+                    if (surfaceModelImageSet != null)
                     {
-                        surfaceModelImage.Delete();
-                    }
+                        var surfaceModelImages = surfaceModelImageRepository.GetBySet(surfaceModelImageSet.Id);
 
-                    surfaceModelImageSet.Delete();
+                        foreach (var surfaceModelImage in surfaceModelImages)
+                        {
+                            surfaceModelImage.Delete();
+                        }
+
+                        surfaceModelImageSet.Delete();
+                    }
                 }
                 else if (imageCapture.ImageType == ImageType.Mobile2D || imageCapture.ImageType == ImageType.Mobile2DW)
                 {

@@ -39,8 +39,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		}
 
 		/// <summary>
-		/// points is printed via Array.ToString, which shows the type name rather than the bytes,
-		/// and throws when points is null.
+		/// points is printed via Array.ToString, which shows the type name rather than the bytes;
+		/// a null points appends nothing.
 		/// </summary>
 		public override String ToString()
 		{
@@ -54,7 +54,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			buffer.Append(" edge2Y:").Append(this.edge2Y.ToString());
 			buffer.Append(" centerX:").Append(this.centerX.ToString());
 			buffer.Append(" centerY:").Append(this.centerY.ToString());
-			buffer.Append(" points:").Append(this.points.ToString());
+			buffer.Append(" points:").Append(this.points?.ToString());
 			buffer.Append(" modSyncState:").Append(this.modSyncState.ToString());
 			buffer.Append(" serverChangeDate:").Append(this.serverChangeDate.ToString());
 			buffer.Append(" isDeleted:").Append(this.isDeleted.ToString());
@@ -142,8 +142,8 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		}
 
 		/// <summary>
-		/// The points hash uses the array reference, so two rows with equal bytes in different
-		/// arrays compare equal yet usually hash differently.
+		/// The points hash uses the array contents, so two rows with equal bytes in different
+		/// arrays compare equal and hash alike.
 		/// </summary>
 		public override int GetHashCode()
 		{
@@ -158,7 +158,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 			hash ^= this.centerX.GetHashCode();
 			hash ^= this.centerY.GetHashCode();
 			if(this.points != null)
-				hash ^= this.points.GetHashCode();
+				hash ^= this.points.Aggregate(17, (h, b) => unchecked(h * 31 + b));
 			hash ^= this.isDeleted.GetHashCode();
 			
 			return hash;
