@@ -8,7 +8,7 @@ namespace Silhouette.DataAccess.Tests
 {
     /// <summary>
     /// A dependency whose named methods (property getters as get_Name) give the values of the
-    /// answers; every other call returns the default value, as <see cref="Unused{T}"/> does.
+    /// answers; every other call returns the default value.
     /// </summary>
     internal sealed class Answering<T> : RealProxy
     {
