@@ -252,9 +252,9 @@ namespace Galtetec.Geometry
         public double Eval(double x)
         {
             int mid;
-            // The cache check must come first; after a refit, low can be stale but is still in
-            // range because it is reset by the search.
-            if (!(x >= xx[low] && x < xx[low + 1]))
+            // The cache check must come first; after a refit, low can be stale and out of range,
+            // so it is bounds-checked before use and then reset by the search.
+            if (low > n || !(x >= xx[low] && x < xx[low + 1]))
             {
                 // needs relocation
                 low = 0;
