@@ -48,7 +48,7 @@ namespace Galtetec.Geometry
                         // second-largest direction of spread and column 2 is the smallest, which
                         // serves as the plane normal.
                         normal = new vector(svd.GetU().GetMatrix(0, 2, 2, 2).ColumnPackedCopy);
-                        ray = new vector(svd.GetU().GetMatrix(0, 2, 1, 1).ColumnPackedCopy);
+                        ray = new vector(svd.GetU().GetMatrix(0, 2, 0, 0).ColumnPackedCopy);
                         
                         line l = BestLine;
                         plane p = BestPlane;
