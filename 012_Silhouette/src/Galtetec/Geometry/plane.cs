@@ -75,7 +75,7 @@ namespace Galtetec.Geometry
             if (b.Dim != 3)
                 throw new ArgumentException("point must be 3-D, same as plane");
 
-            double v = vector.Dot(a.normal, b) + a.offset;
+            double v = (vector.Dot(a.normal, b) + a.offset) / a.normal.NormSqr;
             return b - v * a.normal;
         }
         /// <summary>
