@@ -632,7 +632,8 @@ namespace Silhouette.Processing.Calibration
                 // Errors in u are weighted by 4/3 relative to errors in v before they are summed.
                 Err_uv[0] *= (4.0 / 3.0);
 
-                Camera.ErrMax = Math.Abs(Err_uv[0]) > Math.Abs(Err_uv[1]) ? Err_uv[0] : Err_uv[1];
+                double pointErr = Math.Abs(Err_uv[0]) > Math.Abs(Err_uv[1]) ? Err_uv[0] : Err_uv[1];
+                Camera.ErrMax = Math.Abs(pointErr) > Math.Abs(Camera.ErrMax) ? pointErr : Camera.ErrMax;
                 Camera.ErrRms += Err_uv.NormSqr;
             }
             // RMS is taken per coordinate, so the count is two per point.
