@@ -73,13 +73,13 @@ namespace Silhouette.Processing.Calibration
             b.AppendLine($"Pixel Size: {PixelSize}");
             b.AppendLine($"Max Tan Unistorted Angle: {MaxTanUndistortedAngle}");
 
-            // Select throws on a null array, so ToString needs both coefficient arrays set. The
+            // A null coefficient array prints as an empty list. The
             // coefficients use the invariant culture, while the scalar lines above use the current
             // one. Under a comma-decimal culture, 0.5 prints as "0,5" above but as "0.5" here.
-            string tuc = String.Join(", ", TanUndistortedCoefficients.Select(a => a.ToString(CultureInfo.InvariantCulture)));
+            string tuc = String.Join(", ", (TanUndistortedCoefficients ?? new double[0]).Select(a => a.ToString(CultureInfo.InvariantCulture)));
             b.AppendLine($"Tan Undistorted Coefficients: {tuc}");
 
-            string tdc = String.Join(", ", TanDistortedCoefficients.Select(a => a.ToString(CultureInfo.InvariantCulture)));
+            string tdc = String.Join(", ", (TanDistortedCoefficients ?? new double[0]).Select(a => a.ToString(CultureInfo.InvariantCulture)));
             b.AppendLine($"Tan Distorted Coefficients: {tdc}");
             return b.ToString();
         }
