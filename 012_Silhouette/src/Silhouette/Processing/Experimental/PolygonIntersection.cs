@@ -33,7 +33,7 @@ namespace Silhouette.Processing.Experimental
 			double y = vector.y;
 
 			// compute initial angle for first and last points
-			float angle = GetAngle(points[sz].x, points[sz].y, x, y, points[0].x, points[0].y);
+			double angle = GetAngle(points[sz].x, points[sz].y, x, y, points[0].x, points[0].y);
 			// When the first and last points coincide the wrap term above is 0, so a closed input
 			// is not counted twice. An empty list gives sz = -1 and indexing throws.
 			for (int i = 0; i < sz; i++)
@@ -41,11 +41,11 @@ namespace Silhouette.Processing.Experimental
 				angle = angle + GetAngle(points[i].x, points[i].y, x, y, points[i + 1].x, points[i + 1].y);
 			}
 
-			// Angles are summed in float; 1e-06 separates a near-zero total from a full turn.
+			// Angles are summed in double; 1e-06 separates a near-zero total from a full turn.
 			return Math.Abs(angle) > 1e-06;
 		}
 
-		private static float GetAngle(
+		private static double GetAngle(
 			double ax,
 			double ay,
 			double bx,
@@ -57,7 +57,7 @@ namespace Silhouette.Processing.Experimental
 			// a=(1,0), b=(0,0), c=(0,1) gives cross 1, dot 0, angle π/2.
 			double dotAB = DotProduct(ax, ay, bx, by, cx, cy);
 			double cpAB = CrossProductLength(ax, ay, bx, by, cx, cy);
-			return (float)Math.Atan2(cpAB, dotAB);
+			return Math.Atan2(cpAB, dotAB);
 		}
 
 		///  Computes the cross product AB x AC
