@@ -79,7 +79,7 @@ namespace Silhouette.Processing.ImageFilter
 						double tmp = image.GetElement(m, n);
 						// Convert.ToInt32 rounds to nearest, with halves going to the even
 						// integer, rather than truncating.
-						int binIdx = Convert.ToInt32((tmp - pixelMin) / step);
+						int binIdx = step > 0 ? Convert.ToInt32((tmp - pixelMin) / step) : 0;
 						binIdx = Math.Min(binIdx, 255);
 						binIdx = Math.Max(binIdx, 0);
 
