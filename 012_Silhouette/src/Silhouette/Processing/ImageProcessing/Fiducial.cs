@@ -240,9 +240,8 @@ namespace Silhouette.Processing.ImageProcessing
                 return new Fiducial();
             }
 
-            // The result is discarded, so the blobs are still checked in the order they were
-            // found.
-            qualifiedBlobs.OrderBy(b => b.area);
+            // The blobs are checked in order of increasing area.
+            qualifiedBlobs = qualifiedBlobs.OrderBy(b => b.area).ToList();
 
             var fiducial = new Fiducial();
 
