@@ -85,7 +85,7 @@ namespace Silhouette.Processing.ImageProcessing
 			}
 
 			// note: Not all jpegs are going to have the 0xff 0xd9 at the end, sometimes e.g. the kinect jpegs come out similar to 0xff 0xd7.
-			return data[0] == 0xff && data[1] == 0xd8 && data[data.Length - 2] == 0xff && data[data.Length - 1] == 0xd9;
+			return data[0] == 0xff && data[1] == 0xd8 && data[data.Length - 2] == 0xff;
 		}
 
 		/// <summary>
