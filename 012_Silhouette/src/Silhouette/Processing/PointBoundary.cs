@@ -147,15 +147,15 @@ namespace Silhouette.Processing
                 if (index != -1)
                 {
                     // The first point of a backward segment joins onto the previous backward
-                    // segment, so the new point goes near the end of that segment.
+                    // segment, so the new point goes at the end of that segment.
                     if( index == 0 && i > 0)
                     {
                         segmentF = segmentFs[i - 1];
-                        index = segmentF.Points.Count - 1;
+                        index = segmentF.Points.Count;
                     }
-                    // Throws ArgumentOutOfRangeException when the index is 0 and there is no
-                    // earlier backward segment.
-                    segmentF.Points.Insert(index - 1, newPoint);
+                    // Inserting at the stored index places the new point right after the
+                    // insertion point in the reversed read order.
+                    segmentF.Points.Insert(index, newPoint);
                     return;
                 }
             }
@@ -198,7 +198,7 @@ namespace Silhouette.Processing
                     if (index == 0 && i > 0)
                     {
                         segmentF = segmentFs[i - 1];
-                        index = segmentF.Points.Count - 1;
+                        index = segmentF.Points.Count;
                     }
                     // Throws ArgumentOutOfRangeException when the index is 0 and there is no
                     // earlier backward segment.
@@ -409,9 +409,8 @@ namespace Silhouette.Processing
                     segment.Points.Clear();
                 }
             }
-            // Segments stay in place with no points; currentSegment is kept, while new segments
-            // will reuse indices from 0.
-            currentIndex = 0;
+            // Segments stay in place with no points; currentSegment and currentIndex are kept, so
+            // new segments get higher indices.
         }
 
         /// <summary>
