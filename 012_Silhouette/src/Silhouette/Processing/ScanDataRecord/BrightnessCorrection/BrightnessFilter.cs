@@ -87,11 +87,11 @@ namespace Silhouette.Processing.ScanDataRecord.BrightnessCorrection
             int count = 0;
             long pixelSum = 0;
 
-            // Both loops use <=, so the sample reaches one pixel past the rectangle's width and
-            // height. This differs from CalculateUpperThreshold, which uses <.
-            for (int x = rectX; x <= xEnd; x++)
+            // Both loops use <, so the sample stays within the rectangle, as in
+            // CalculateUpperThreshold.
+            for (int x = rectX; x < xEnd; x++)
             {
-                for (int y = rectY; y <= yEnd; y++)
+                for (int y = rectY; y < yEnd; y++)
                 {
                     pixel p = frame.Image[y, x];
 
