@@ -217,15 +217,17 @@ namespace Silhouette.Processing.ScanDataRecord
                 }
                 return;
             }
-            var bmp = Image.ToBitmap();
-            // Swapping before encoding gives the stored file the channel order that readers of
-            // this version expect. They swap it back on load.
-            if (Version.SwapRedBlueChannels())
+            using (var bmp = Image.ToBitmap())
             {
-                JPEGUtil.SwapRedAndBlueChannels(bmp);
-            }
+                // Swapping before encoding gives the stored file the channel order that readers of
+                // this version expect. They swap it back on load.
+                if (Version.SwapRedBlueChannels())
+                {
+                    JPEGUtil.SwapRedAndBlueChannels(bmp);
+                }
 
-            JPEGUtil.SaveJPEG(bmp, s, compressionQuality);
+                JPEGUtil.SaveJPEG(bmp, s, compressionQuality);
+            }
         }
 
         /// <summary>Payload data stream write</summary>
