@@ -66,7 +66,7 @@ namespace Silhouette.Processing.ScanDataRecord
         /// Id is get-only, so XmlSerializer neither writes nor restores it. Only Guid is read back
         /// from metadata.xml.
         /// </summary>
-        public Guid Id { get; }
+        public Guid Id => Guid;
 
         public bool CanBeMeasured => true;
 
@@ -112,7 +112,6 @@ namespace Silhouette.Processing.ScanDataRecord
             // true.
             CreationDate = DateTime.Now;
             Guid = guid;
-            Id = guid;
         }
 
         #region static
