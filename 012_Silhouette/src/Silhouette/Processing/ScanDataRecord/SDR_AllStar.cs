@@ -47,7 +47,7 @@ namespace Silhouette.Processing.ScanDataRecord
 
 			public double RectDistance(double[] p)
 			{
-				return Math.Max(uv2d[0] - p[0], uv2d[1] - p[1]);
+				return Math.Max(Math.Abs(uv2d[0] - p[0]), Math.Abs(uv2d[1] - p[1]));
 			}
 
 			private static double Square(double x)
@@ -277,7 +277,7 @@ namespace Silhouette.Processing.ScanDataRecord
 				search_count = rm.GetLength(0);
 			} while ( search_count < n );
 
-			// Orders candidates by the larger signed coordinate difference, not by Euclidean
+			// Orders candidates by the larger absolute coordinate difference, not by Euclidean
 			// distance; the square range query has already bounded both axes.
 			Func<object, double> distanceMeasure = x => ((PointData) x).RectDistance( p );
 			SelectionSortFirst( rm, search_count, n, (a, b) => distanceMeasure( a ) < distanceMeasure( b ) );
