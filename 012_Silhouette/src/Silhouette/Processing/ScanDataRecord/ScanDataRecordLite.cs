@@ -186,9 +186,9 @@ namespace Silhouette.Processing.ScanDataRecord
                 // stream ends.
                 inputStream.CopyTo(ms);
                 scanDataRecordLite.imageData = ms.ToArray();
-                // CopyTo leaves the position at the end; the Bitmap constructor decodes from the
-                // start of the stream's data, and the stream stays undisposed for the bitmap's
-                // lifetime.
+                // CopyTo leaves the position at the end, so it is rewound before decoding, and the
+                // stream stays undisposed for the bitmap's lifetime.
+                ms.Position = 0;
                 scanDataRecordLite.image = new Bitmap(ms);
             }
 
