@@ -593,16 +593,16 @@ namespace Silhouette.Processing.SurfaceModelling
                 {
                     var p = pwe.Item1;
                     var error = pwe.Item2;
-                    // Unlike ToCSV, this uses the current culture and default precision, so values
-                    // can lose digits or contain ',' as the decimal separator.
+                    // Like ToCSV, doubles are written with G17 and the invariant culture, so they
+                    // round-trip exactly and always use '.' as the decimal separator.
                     writer.WriteLine("{0},{1},{2},{3},{4},{5},{6}",
-                        p.x,
-                        p.y,
-                        p.z,
+                        p.x.ToString("G17", System.Globalization.CultureInfo.InvariantCulture),
+                        p.y.ToString("G17", System.Globalization.CultureInfo.InvariantCulture),
+                        p.z.ToString("G17", System.Globalization.CultureInfo.InvariantCulture),
                         pointColour.R,
                         pointColour.G,
                         pointColour.B,
-                        error
+                        error.ToString("G17", System.Globalization.CultureInfo.InvariantCulture)
                         );
                 }
             }
