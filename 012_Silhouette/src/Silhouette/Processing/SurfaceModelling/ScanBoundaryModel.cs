@@ -407,9 +407,8 @@ namespace Silhouette.Processing.SurfaceModelling
             {
                 foreach (ModelBoundary child in modelBoundary.Children)
                 {
-                    // Only a child with two or more errors marks its parent; a child with a single
-                    // error does not.
-                    if (child.Errors.Count() > 1)
+                    // Any child with one or more errors marks its parent.
+                    if (child.Errors.Count() > 0)
                     {
                         SetError(boundary: modelBoundary, error: BoundaryError.ChildError);
                     }
