@@ -997,7 +997,7 @@ namespace Silhouette.Processing.SurfaceModelling
         {
             List<vector> result = new List<vector>(path == null ? 0 : path.Count);
             // Returns an empty list when no surface exists or path is null.
-            if (!Surf.OK || path == null) return result;
+            if (Surf == null || !Surf.OK || path == null) return result;
             // maximum amount of twist, in degrees, that can make up a path segment (to deal with concavity)
             double maxConcaveTwist = 20.0;
             double twistSteps = 3.0;
@@ -1135,7 +1135,7 @@ namespace Silhouette.Processing.SurfaceModelling
         public double CalibrationCheck(int num_vertices, double true_area, ref Bitmap image, out vector[] blobLocations)
         {
             blobLocations = null;
-            if (!Surf.OK) return Double.NaN;
+            if (Surf == null || !Surf.OK) return Double.NaN;
             if (num_vertices < 3) return Double.NaN;
             if (true_area <= 0) return Double.NaN;
             PixelArray pa = SDR.Texture.Image;
