@@ -63,7 +63,7 @@ namespace Silhouette.Processing.SurfaceModelling
                           out double  onOrAboveBodyCap_area,// (cm^2) skin area
                           out double  max_depth,            // (cm)   maximum depth
                           out double  volume,               // (cm^3) volume
-                          out double  perimeter,            // (cm)   boundary perimeter
+                          out double  perimeter,            // (mm)   boundary perimeter
                           out List<vector> uv,      // user boundary and grid in uv
                           out List<vector> xyz,     // xyz points for each uv point
                           out List<int[]>  interior,// index of vertices in each interior triangle
