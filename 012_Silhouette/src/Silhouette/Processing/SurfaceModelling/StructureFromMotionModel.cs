@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.IO;
+using System.Globalization;
 using System.Collections.Generic;
 using Galtetec.Geometry;
 using System.Reflection.Emit;
@@ -111,7 +112,7 @@ namespace Silhouette.Processing.SurfaceModelling
                     // Copy the distortion params from data
                     for (int i = 0; i < data.Length - 7; i++)
                     {
-                        distortion[i] = Convert.ToDouble(data[i + 7]);
+                        distortion[i] = Convert.ToDouble(data[i + 7], CultureInfo.InvariantCulture);
                     }
 
                     var camera = new CameraSFM
@@ -120,9 +121,9 @@ namespace Silhouette.Processing.SurfaceModelling
                         Model = data[1],
                         Width = Convert.ToInt32(data[2]),
                         Height = Convert.ToInt32(data[3]),
-                        FxFy = Convert.ToDouble(data[4]),
-                        Cx = Convert.ToDouble(data[5]),
-                        Cy = Convert.ToDouble(data[6]),
+                        FxFy = Convert.ToDouble(data[4], CultureInfo.InvariantCulture),
+                        Cx = Convert.ToDouble(data[5], CultureInfo.InvariantCulture),
+                        Cy = Convert.ToDouble(data[6], CultureInfo.InvariantCulture),
                         Distortion = distortion,
                     };
                     cameraData.Add(camera);
@@ -159,14 +160,14 @@ namespace Silhouette.Processing.SurfaceModelling
                         {
                             ID = Convert.ToInt32(data[0]),
                             Orientation = new quaternion(
-                                Convert.ToDouble(data[1]),
-                                Convert.ToDouble(data[2]),
-                                Convert.ToDouble(data[3]),
-                                Convert.ToDouble(data[4])),
+                                Convert.ToDouble(data[1], CultureInfo.InvariantCulture),
+                                Convert.ToDouble(data[2], CultureInfo.InvariantCulture),
+                                Convert.ToDouble(data[3], CultureInfo.InvariantCulture),
+                                Convert.ToDouble(data[4], CultureInfo.InvariantCulture)),
                             Position = new vector(
-                                Convert.ToDouble(data[5]),
-                                Convert.ToDouble(data[6]),
-                                Convert.ToDouble(data[7])),
+                                Convert.ToDouble(data[5], CultureInfo.InvariantCulture),
+                                Convert.ToDouble(data[6], CultureInfo.InvariantCulture),
+                                Convert.ToDouble(data[7], CultureInfo.InvariantCulture)),
                             CameraID = Convert.ToInt32(data[8]),
                             ImageName = data[9],
                         };
@@ -193,15 +194,15 @@ namespace Silhouette.Processing.SurfaceModelling
                     {
                         ID = Convert.ToInt32(data[0]),
                         XYZ = new vector(
-                            Convert.ToDouble(data[1]), 
-                            Convert.ToDouble(data[2]), 
-                            Convert.ToDouble(data[3])),
+                            Convert.ToDouble(data[1], CultureInfo.InvariantCulture), 
+                            Convert.ToDouble(data[2], CultureInfo.InvariantCulture), 
+                            Convert.ToDouble(data[3], CultureInfo.InvariantCulture)),
                         RGB = new vector(
                             Convert.ToInt32(data[4]),
                             Convert.ToInt32(data[5]),
                             Convert.ToInt32(data[6]))
                         ,
-                        Error = Convert.ToDouble(data[7])
+                        Error = Convert.ToDouble(data[7], CultureInfo.InvariantCulture)
                     };
                     // An odd trailing field is dropped by the integer division; for example, 13
                     // fields give (13-8)/2 = 2 track pairs.
