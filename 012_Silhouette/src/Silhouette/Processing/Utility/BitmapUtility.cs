@@ -165,7 +165,7 @@ namespace Silhouette.Processing.Utility
 
         /// <summary>
         /// Same scaling as ToBitmap but one byte per pixel. The bytes are palette indices into the
-        /// palette the Bitmap is created with.
+        /// gray palette set below, so index i shows gray level i.
         /// </summary>
         public static Bitmap ToBitmap8bpp(GeneralMatrix image, double normMax = double.NaN)
         {
@@ -175,6 +175,12 @@ namespace Silhouette.Processing.Utility
             }
 
             var bitmap = new Bitmap(image.ColumnDimension, image.RowDimension, PixelFormat.Format8bppIndexed);
+            ColorPalette palette = bitmap.Palette;
+            for (int i = 0; i < palette.Entries.Length; i++)
+            {
+                palette.Entries[i] = Color.FromArgb(i, i, i);
+            }
+            bitmap.Palette = palette;
             if (double.IsNaN(normMax))
             {
                 normMax = image.RowPackedCopy.Max();
