@@ -91,9 +91,13 @@ namespace Silhouette.Processing.BoundaryDetection {
             // Wrap up open loop, add 
             if (!closed) {
                 var lastPoint = new PointI((locs[n].X), (locs[n].Y));
-                var resampledLastPoint = resampledPoints[resampledPoints.Count - 1];
-                if (!(lastPoint.X == resampledLastPoint.X) || !(lastPoint.Y == resampledLastPoint.Y)) {
+                if (resampledPoints.Count == 0) {
                     resampledPoints.Add(lastPoint);
+                } else {
+                    var resampledLastPoint = resampledPoints[resampledPoints.Count - 1];
+                    if (!(lastPoint.X == resampledLastPoint.X) || !(lastPoint.Y == resampledLastPoint.Y)) {
+                        resampledPoints.Add(lastPoint);
+                    }
                 }
             }
 
