@@ -44,7 +44,7 @@ namespace Silhouette.Processing.BoundaryDetection
             // Forward case: keep everything before the start index and after the end index,
             // dropping the points in between. Example: with 10 points, start 2 and end 5, points
             // 0-1 and 6-9 are kept around the segment.
-            if (segmentEndOutlineIdx > segmentStartOutlineIdx)
+            if (segmentEndOutlineIdx >= segmentStartOutlineIdx)
             {
                 outline2.AddRange(outline.GetRange(0, segmentStartOutlineIdx));
                 outline2.AddRange(segment);
