@@ -64,9 +64,9 @@ namespace Silhouette.Processing.Filter
             }
 
             // An even filterSize still gives a window of 2*(filterSize/2)+1 taps. For 4 that is
-            // 5x5 = 25 taps, which would overflow the 16-slot temp array.
+            // 5x5 = 25 taps, so the temp array is sized from that window.
             int maskDist = filterSize / 2;
-            double[] temp = new double[filterSize * filterSize];
+            double[] temp = new double[(2 * maskDist + 1) * (2 * maskDist + 1)];
 
             for (int i = 0; i < inputMatrix.RowDimension; i++)
             {
