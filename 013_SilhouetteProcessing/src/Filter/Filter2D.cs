@@ -37,7 +37,7 @@ namespace Silhouette.Processing.Filter
             // Closed outlines repeat the start point at the end; stepping lastPoint back keeps the
             // base line from having zero length. Index Count-1 was already added, so the dropped
             // duplicate still appears in the result.
-            while (points[firstPoint].Equals(points[lastPoint]))
+            while (lastPoint > firstPoint && points[firstPoint].Equals(points[lastPoint]))
             {
                 lastPoint--;
             }
@@ -161,7 +161,7 @@ namespace Silhouette.Processing.Filter
 
             // Same reasoning as the PointI overload: trailing points equal to the first are
             // skipped so the base line has length.
-            while (points[firstPoint].Equals(points[lastPoint]))
+            while (lastPoint > firstPoint && points[firstPoint].Equals(points[lastPoint]))
             {
                 lastPoint--;
             }
