@@ -91,9 +91,13 @@ namespace Silhouette.Reports.Framework.Graphs
             List<DateTime> seriesDate = new List<DateTime>(measurementCount);
             List<double> seriesMax = new List<double>(measurementCount);
             List<double> seriesMean = new List<double>(measurementCount);
+            List<DateTime> seriesMaxDate = new List<DateTime>(measurementCount);
+            List<DateTime> seriesMeanDate = new List<DateTime>(measurementCount);
             List<DateTime> currentDate = new List<DateTime>(1);
             List<double> currentMax = new List<double>(1);
             List<double> currentMean = new List<double>(1);
+            List<DateTime> currentMaxDate = new List<DateTime>(1);
+            List<DateTime> currentMeanDate = new List<DateTime>(1);
 
             /* Track maximum value. */
             double maxValue = double.MinValue;
@@ -105,8 +109,8 @@ namespace Silhouette.Reports.Framework.Graphs
                 if (measurements1.AverageDepth == null && measurements1.MaximumDepth == null)
                     continue;
 
-                // One date list is shared by the max and mean series and gains an entry whenever
-                // either depth is present.
+                // This date list gains an entry whenever either depth is present; the max and mean
+                // series each keep their own dates.
                 seriesDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
                 if (measurements1.SeriesId == graphData.CurrentAssessment)
                 {
@@ -117,6 +121,7 @@ namespace Silhouette.Reports.Framework.Graphs
                 {
                     if (measurements1.MaximumDepth != null)
                     {
+                        seriesMaxDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
                         seriesMax.Add((double) MeasurementUtilities.ConvertUnits(measurements1.MaximumDepth,
                             MeasurementStorageUnits.Depth, this.depthUnits, true));
 
@@ -127,6 +132,7 @@ namespace Silhouette.Reports.Framework.Graphs
 
                         if (measurements1.SeriesId == graphData.CurrentAssessment)
                         {
+                            currentMaxDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
                             currentMax.Add((double) MeasurementUtilities.ConvertUnits(
                                 measurements1.MaximumDepth, MeasurementStorageUnits.Depth, this.depthUnits, true));
                         }
@@ -137,6 +143,7 @@ namespace Silhouette.Reports.Framework.Graphs
                 {
                     if (measurements1.AverageDepth != null)
                     {
+                        seriesMeanDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
                         seriesMean.Add
                         (
                             (double) MeasurementUtilities.ConvertUnits(measurements1.AverageDepth,
@@ -147,6 +154,7 @@ namespace Silhouette.Reports.Framework.Graphs
 
                         if (measurements1.SeriesId == graphData.CurrentAssessment)
                         {
+                            currentMeanDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
                             currentMean.Add
                             (
                                 (double) MeasurementUtilities.ConvertUnits(measurements1.AverageDepth,
@@ -163,12 +171,12 @@ namespace Silhouette.Reports.Framework.Graphs
                 /* Diamond with cross on top. */
                 Marker.MarkerType maxMarker =
                     (includeMeanDepth) ? Marker.MarkerType.DiamondWithCross : Marker.MarkerType.Diamond;
-                PlotData(surface, seriesDate.ToArray(), seriesMax.ToArray(), Color.Blue, maxMarker, CustomGraph.MarkerSize);
+                PlotData(surface, seriesMaxDate.ToArray(), seriesMax.ToArray(), Color.Blue, maxMarker, CustomGraph.MarkerSize);
             }
 
             if (includeMeanDepth)
             {
-                PlotData(surface, seriesDate.ToArray(), seriesMean.ToArray(), Color.Green, Marker.MarkerType.Diamond,
+                PlotData(surface, seriesMeanDate.ToArray(), seriesMean.ToArray(), Color.Green, Marker.MarkerType.Diamond,
                     CustomGraph.MarkerSize);
             }
 
@@ -177,13 +185,13 @@ namespace Silhouette.Reports.Framework.Graphs
             {
                 Marker.MarkerType maxMarker = 
                     (includeMeanDepth) ? Marker.MarkerType.DiamondWithCross : Marker.MarkerType.Diamond;
-                PlotData(surface, currentDate.ToArray(), currentMax.ToArray(), Color.Blue, maxMarker, 
+                PlotData(surface, currentMaxDate.ToArray(), currentMax.ToArray(), Color.Blue, maxMarker, 
                     CustomGraph.CurrentAssessmentMarkerSize);
 
             }
             if (includeMeanDepth && currentMean.Count > 0)
             {
-                PlotData(surface, currentDate.ToArray(), currentMean.ToArray(), Color.Green, Marker.MarkerType.Diamond,
+                PlotData(surface, currentMeanDate.ToArray(), currentMean.ToArray(), Color.Green, Marker.MarkerType.Diamond,
                     CustomGraph.CurrentAssessmentMarkerSize);
             }
 
