@@ -223,12 +223,13 @@ namespace Silhouette.Reports.Framework.Layout.Containers
                 /* We will need enough width or height to accommodate numGroups
                  * groups.  Within each group, the children are placed side by
                  * side horizontally.  The width for the element is the combined
-                 * width of all children.  The height for the element is the combined
+                 * width of the widest row.  The height for the element is the combined
                  * height of all rows. */
                 for (int group = 0; group < numGroups; ++group)
                 {
                     /* Calculate the height necessary to fit the children horizontally. */
                     int curHeight = 0;
+                    int curWidth = 0;
                     for (int groupIndex = 0; groupIndex < Length; ++groupIndex)
                     {
                         int index = group * Length + groupIndex;
@@ -241,12 +242,12 @@ namespace Silhouette.Reports.Framework.Layout.Containers
                             // subtracting Gap.
                             childSize = child.CalculateMinimumSize(context, new Size(max.Width / Length, max.Height));
                         }
-                        // Width adds up every child in every group rather than taking the widest
-                        // row, so it grows with the total child count.
-                        width += childSize.Width;
+                        // Width adds up the children in this row; the widest row is kept below.
+                        curWidth += childSize.Width;
                         if (childSize.Height > curHeight)
                             curHeight = childSize.Height;
                     }
+                    width = Math.Max(width, curWidth);
                     // Height is the sum of the tallest child in each row.
                     height += curHeight;
                 }
