@@ -72,7 +72,7 @@ namespace Silhouette.Reports.Framework.Layout.Elements
 
             if (!string.IsNullOrEmpty(this.Src))
             {
-                var bmp = (Bitmap)context.GetResource(this.Src);
+                var bmp = context.GetResource(this.Src) as Bitmap;
                 
                 // If bmp is null that wsi probably because context.GetResource return a SharpPDF.pdfImage
                 // rather than a bitmap. This will need to updated at some point with a function to Get the 
