@@ -290,7 +290,7 @@ public class PDFRenderer : Renderer
 
         private void DrawMissingImage(Rectangle bounds)
         {
-            Page.drawRectangle(Region.Left, Page.height - Region.Top, Region.Right, Page.height - Region.Bottom, pdfColor.Black, pdfColor.White, 1);
+            Page.drawRectangle(Region.Left + bounds.Left, Page.height - (Region.Top + bounds.Top), Region.Left + bounds.Right, Page.height - (Region.Top + bounds.Bottom), pdfColor.Black, pdfColor.White, 1);
             string text = @"Image Not Available";
             pdfAbstractFont font = Document.getFontReference(predefinedFont.Helvetica);
             int size = 10;
