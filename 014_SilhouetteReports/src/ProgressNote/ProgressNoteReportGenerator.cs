@@ -86,10 +86,11 @@ namespace Silhouette.Reports.ProgressNote
                     for (var i = 0; i < sortedAssessments.Count; i++)
                     {
                         // Each report is numbered to start on the page after those already
-                        // appended; the sum then gives that report's last page, and that page is
-                        // the link target.
-                        pageNumberForNextReport += this.GenerateAssessmentReport(progressNoteReport, sortedAssessments[i], pageNumberForNextReport + 1, progressNote.GeneratedDate);
-                        progressNoteReport.Pages[tocpage - 1].AddDocumentLink(tocRectangles[i + 1], pageNumberForNextReport);
+                        // appended; that first page is the link target, and the sum then gives
+                        // that report's last page.
+                        var reportFirstPage = pageNumberForNextReport + 1;
+                        pageNumberForNextReport += this.GenerateAssessmentReport(progressNoteReport, sortedAssessments[i], reportFirstPage, progressNote.GeneratedDate);
+                        progressNoteReport.Pages[tocpage - 1].AddDocumentLink(tocRectangles[i + 1], reportFirstPage);
                     }
                 }
 
