@@ -222,8 +222,7 @@ namespace Galtetec.Scanner
             try
             {
                 var success = await star1CentralNetwork.UploadSdr(sdr, patientId, staffUserId);
-                // A false result from the upload is only logged; the workflow still receives
-                // CaptureFinished and the method returns true.
+                // A false result from the upload is handled as a capture failure.
                 if (success)
                 {
                     Log.Info($"SDR successfully uploaded for patient {patientId}");
@@ -231,6 +230,9 @@ namespace Galtetec.Scanner
                 else
                 {
                     Log.Error($"Unable to upload the SDR for patient {patientId}");
+                    soundManager.PlayErrorSound();
+                    silhouetteStarWorkflow.TriggerEvent(SilhouetteStarTrigger.CaptureFailed);
+                    return false;
                 }
             }
             catch (Exception e)
