@@ -184,7 +184,7 @@ namespace Galtetec.Scanner
                 Log.Info("Starting WirelessStarHubConnection...");
                 // Forces the server-sent-events transport instead of letting the client negotiate
                 // one.
-                wirelessStarHubConnection.Start(new ServerSentEventsTransport());
+                wirelessStarHubConnection.Start(new ServerSentEventsTransport()).GetAwaiter().GetResult();
                 Log.Debug("Finished wirelessStarHubConnection.Start() call");
             }
             catch (StartException ex)
