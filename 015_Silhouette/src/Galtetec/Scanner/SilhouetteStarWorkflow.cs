@@ -127,7 +127,24 @@ namespace Galtetec.Scanner
                 .Permit(SilhouetteStarTrigger.CaptureFinished, SilhouetteStarState.Activated)
                 .Permit(SilhouetteStarTrigger.CaptureFailed, SilhouetteStarState.Activated)
                 .Permit(SilhouetteStarTrigger.SilhouetteStarUnplugged, SilhouetteStarState.Disconnected)
-                .OnEntry(async () => await CaptureSdr());
+                .OnEntry(RunCaptureSdr);
+        }
+
+        /// <summary>
+        /// The capture callback fires CaptureFinished or CaptureFailed itself; a callback that
+        /// throws instead is logged and ends the capture as failed.
+        /// </summary>
+        private async void RunCaptureSdr()
+        {
+            try
+            {
+                await CaptureSdr();
+            }
+            catch (Exception ex)
+            {
+                Log.Error("Capture failed", ex);
+                TriggerEvent(SilhouetteStarTrigger.CaptureFailed);
+            }
         }
 
         private void OnUnhandledTrigger(SilhouetteStarState state, SilhouetteStarTrigger stateChangeTrigger)
