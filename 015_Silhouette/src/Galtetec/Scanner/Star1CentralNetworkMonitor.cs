@@ -74,11 +74,20 @@ namespace Galtetec.Scanner
             // A non-OK or null response leaves the timer running, so polling simply continues.
             if (message?.StatusCode == HttpStatusCode.OK)
             {
-                // The timer is stopped before the body is read. It restarts only when no session
-                // id comes back. A failed read leaves polling stopped.
+                // The timer is stopped before the body is read. It restarts when no session
+                // id comes back or the read fails.
                 connectionTimer.Stop();
 
-                var settings = await message.Content.ReadAsAsync<CameraSettingsModel>();
+                CameraSettingsModel settings;
+                try
+                {
+                    settings = await message.Content.ReadAsAsync<CameraSettingsModel>();
+                }
+                catch
+                {
+                    connectionTimer.Start();
+                    throw;
+                }
 
                 if (string.IsNullOrWhiteSpace(settings?.BrowserConnectionId))
                 {
