@@ -2105,6 +2105,11 @@ namespace Galtetec.Scanner
 					gridAoiRect.Width = laser123W / exposureSubSampling;
 					gridAoiRect.Height = laser123H / exposureSubSampling;
 
+					gridRect.X = gridAoiRect.X;
+					gridRect.Y = gridAoiRect.Y;
+					gridRect.Width = gridAoiRect.Width;
+					gridRect.Height = gridAoiRect.Height;
+
 					this.driver.SetSubSampling(exposure_ss);
 
 					this.driver.SetAOI(gridAoiRect);
