@@ -187,7 +187,7 @@ namespace Silhouette.Scanner.Star1Cable
 				return 0;
 			}
 
-			return double.Parse(element.Value);
+			return double.Parse(element.Value, System.Globalization.CultureInfo.InvariantCulture);
 		}
 
 		private static int ReadInt(XElement root, string name)
