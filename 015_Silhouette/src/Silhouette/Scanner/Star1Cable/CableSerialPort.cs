@@ -107,6 +107,7 @@ namespace Silhouette.Scanner.Star1Cable
 		{
 			while (!cancellationToken.IsCancellationRequested)
 			{
+				var len = -1;
 				try
 				{
 					if (!port.IsOpen)
@@ -116,7 +117,7 @@ namespace Silhouette.Scanner.Star1Cable
 						break;
 					}
 
-					var len = await port.BaseStream.ReadAsync(buffer, 0, buffer.Length, cancellationToken);
+					len = await port.BaseStream.ReadAsync(buffer, 0, buffer.Length, cancellationToken);
 					dataProcessor.BytesReceived(buffer, (uint)len);
 				}
 				catch (OperationCanceledException ex)
@@ -126,6 +127,16 @@ namespace Silhouette.Scanner.Star1Cable
 				catch (Exception ex)
 				{
 					Log.Warn("SerialPort Exception: ", ex);
+					// A failed read ends the listener and reports the port closed, unless the port is
+					// being disposed. Data that fails to process is dropped and reading goes on.
+					if (len < 0)
+					{
+						if (!cancellationToken.IsCancellationRequested)
+						{
+							eventAggregator.Publish(new SerialPortClosed(port.PortName));
+						}
+						break;
+					}
 				}
 			}
 
