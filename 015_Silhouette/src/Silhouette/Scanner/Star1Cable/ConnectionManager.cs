@@ -92,7 +92,7 @@ namespace Silhouette.Scanner.Star1Cable
 
             connectionCheckTimer.Stop();
             scanner?.Dispose();
-            DisposeConnectedCable();
+            ClearCurrentConnection();
         }
 
         public void Handle(CameraPluggedInCableEvent receivedEvent)
