@@ -34,7 +34,7 @@ namespace Silhouette.Scanner.Star1Cable
 
             // Lengths above 5000 are treated as corrupt framing and rejected.
             var length = BigEndianUtil.ToUInt32(data, startIndex + LengthOffset);
-            if (length > 5000)
+            if (length > 5000 || length < CommandSize)
             {
                 throw new Exception($"Invalid length found {length}");
             }
