@@ -71,9 +71,9 @@ namespace Silhouette.Scanner.Star1Cable
                 case PowerBroadcastType.PBT_APMRESUMEAUTOMATIC:
                     this.RaiseSessionChangedEvent(true);
                     break;
-                // Any other broadcast type throws from inside the notification handler.
+                // Any other broadcast type is ignored.
                 default:
-                    throw new ArgumentOutOfRangeException();
+                    break;
             }
         }
 
