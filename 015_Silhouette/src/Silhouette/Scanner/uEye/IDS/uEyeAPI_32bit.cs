@@ -151,11 +151,11 @@ internal class uEyeAPI_32bit : uEyeAPI
     private static extern int is_SetBlCompensation(int hCam, int nEnable, int offset, int reserved);
 
     /// <summary>
-    /// The factors array is passed by ref, so the marshaller hands the driver a pointer to the
-    /// array reference rather than to the elements.
+    /// The factors array is passed by value, so the marshaller hands the driver a pointer to the
+    /// elements themselves.
     /// </summary>
     [DllImport(DRIVER_DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
-    private static extern int is_SetColorCorrection(int hCam, int nEnable, ref double[] factors);
+    private static extern int is_SetColorCorrection(int hCam, int nEnable, double[] factors);
 
     [DllImport(DRIVER_DLL_NAME, CallingConvention = CallingConvention.Cdecl)]
     private static extern int is_SetSaturation(int hCam, int chromU, int chromV);
@@ -317,7 +317,7 @@ internal class uEyeAPI_32bit : uEyeAPI
 
     int uEyeAPI.is_SetBlCompensation(int hCam, int nEnable, int offset, int reserved) => is_SetBlCompensation(hCam, nEnable, offset, reserved);
 
-    int uEyeAPI.is_SetColorCorrection(int hCam, int nEnable, ref double[] factors) => is_SetColorCorrection(hCam, nEnable, ref factors);
+    int uEyeAPI.is_SetColorCorrection(int hCam, int nEnable, ref double[] factors) => is_SetColorCorrection(hCam, nEnable, factors);
 
     int uEyeAPI.is_SetSaturation(int hCam, int chromU, int chromV) => is_SetSaturation(hCam, chromU, chromV);
 
