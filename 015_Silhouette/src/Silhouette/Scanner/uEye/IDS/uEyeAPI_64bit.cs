@@ -163,11 +163,11 @@ namespace Silhouette.Scanner.uEye.IDS
         private static extern int is_SetBlCompensation(Int32 hCam, Int32 nEnable, Int32 offset, Int32 reserved);
 
         /// <summary>
-        /// The array is passed by reference, so the marshaller sends a pointer to the array pointer
-        /// rather than the array data itself.
+        /// The array is passed by value, so the marshaller sends a pointer to the array data itself
+        /// and copies any values the driver writes back into it.
         /// </summary>
         [DllImport(DRIVER_DLL_NAME, EntryPoint = "is_SetColorCorrection", CallingConvention = CallingConvention.Cdecl)]
-        private static extern int is_SetColorCorrection(Int32 hCam, Int32 nEnable, ref double[] factors);
+        private static extern int is_SetColorCorrection(Int32 hCam, Int32 nEnable, [In, Out] double[] factors);
 
         [DllImport(DRIVER_DLL_NAME, EntryPoint = "is_SetSaturation", CallingConvention = CallingConvention.Cdecl)]
         private static extern int is_SetSaturation(Int32 hCam, Int32 chromU, Int32 chromV);
@@ -339,7 +339,7 @@ namespace Silhouette.Scanner.uEye.IDS
 
         int uEyeAPI.is_SetBlCompensation(Int32 hCam, Int32 nEnable, Int32 offset, Int32 reserved) => is_SetBlCompensation(hCam, nEnable, offset, reserved);
 
-        int uEyeAPI.is_SetColorCorrection(Int32 hCam, Int32 nEnable, ref double[] factors) => is_SetColorCorrection(hCam, nEnable, ref factors);
+        int uEyeAPI.is_SetColorCorrection(Int32 hCam, Int32 nEnable, ref double[] factors) => is_SetColorCorrection(hCam, nEnable, factors);
 
         int uEyeAPI.is_SetSaturation(Int32 hCam, Int32 chromU, Int32 chromV) => is_SetSaturation(hCam, chromU, chromV);
 
