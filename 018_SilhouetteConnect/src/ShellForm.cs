@@ -497,6 +497,7 @@ namespace Silhouette.Connect
             // cached state, then only the entries added or changed since the last pass, until a
             // pass changes nothing. Data is compared by reference.
             var differences = new Dictionary<ShellEventType, ShellEventDetails>(cachedStates);
+            var previous = new Dictionary<ShellEventType, ShellEventDetails>(cachedStates);
             do
             {
                 foreach (var cachedState in differences)
@@ -508,15 +509,16 @@ namespace Silhouette.Connect
 
                 foreach (var cachedState in cachedStates)
                 {
-                    if (!differences.ContainsKey(cachedState.Key) ||
-                        differences[cachedState.Key].State != cachedState.Value.State ||
-                        differences[cachedState.Key].Data != cachedState.Value.Data)
+                    if (!previous.ContainsKey(cachedState.Key) ||
+                        previous[cachedState.Key].State != cachedState.Value.State ||
+                        previous[cachedState.Key].Data != cachedState.Value.Data)
                     {
                         newDifferences.Add(cachedState.Key, cachedState.Value);
                     }
                 }
 
                 differences = newDifferences;
+                previous = new Dictionary<ShellEventType, ShellEventDetails>(cachedStates);
             } while (differences.Count > 0);
         }
 
