@@ -120,7 +120,7 @@ namespace Silhouette.Connect.Sync
                     stillHasDatabaseException.HasDatabase
                         ? SyncStepResult.RestoreFailedKeptCurrent
                         : SyncStepResult.RestoreFailedCurrentLost;
-                CompleteStep(state.WithResult(syncResult), progressReporter);
+                return CompleteStep(state.WithResult(syncResult), progressReporter);
             }
             catch (DatabaseVersionException ex)
             {
