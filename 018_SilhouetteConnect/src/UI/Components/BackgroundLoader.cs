@@ -92,8 +92,11 @@ namespace Silhouette.Connect.UI.Components
 
                 // Cache.Add keeps an existing entry, so when two requests for the same id run
                 // together, the first result stored wins.
-                System.Web.HttpRuntime.Cache.Add( taskInfo.Id, result, null, Cache.NoAbsoluteExpiration,
-                    TimeSpan.FromMinutes( 2 ), CacheItemPriority.Normal, null );
+                if ( result != null )
+                {
+                    System.Web.HttpRuntime.Cache.Add( taskInfo.Id, result, null, Cache.NoAbsoluteExpiration,
+                        TimeSpan.FromMinutes( 2 ), CacheItemPriority.Normal, null );
+                }
             }
 
             // Take this item off the queue
