@@ -44,7 +44,7 @@ namespace Silhouette.Connect.UI.Components
 
             // Guards against draw calls for an index beyond the item list, such as when the list
             // is empty; only the background is painted then.
-            if (e.Index < Items.Count)
+            if (e.Index >= 0 && e.Index < Items.Count)
             {
                 // Every item must be a TabListBoxItem; any other type throws here.
                 var listItem = (TabListBoxItem)Items[e.Index];
