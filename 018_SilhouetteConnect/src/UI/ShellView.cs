@@ -157,13 +157,17 @@ namespace Silhouette.Connect.UI
         }
 
         /// <summary>
-        /// Lazily yields each control before its own children, walking the whole subtree.
+        /// Lazily yields each control before its own children, not descending into nested
+        /// ShellViews, which dispatch to their own subtree.
         /// </summary>
         private IEnumerable<Control> FindAllChildControls(Control parent)
         {
             foreach (Control child in parent.Controls)
             {
                 yield return child;
+
+                if (child is ShellView)
+                    continue;
 
                 foreach (var grandChild in FindAllChildControls(child))
                     yield return grandChild;
