@@ -124,7 +124,7 @@ namespace Silhouette.Connect.UI.Views.ApplicationStartup
             this.btnSave.Style = this.selectedOption != null ? ButtonStyle.Blue : ButtonStyle.Disabled;
 
             // Make sure all error indicators and tooltip text are being updated
-            this.ValidateSyncUrl();
+            this.ValidateSyncControls();
         }
 
         #endregion Private Methods
