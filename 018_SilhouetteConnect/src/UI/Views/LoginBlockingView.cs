@@ -62,7 +62,14 @@ namespace Silhouette.Connect.UI.Views
             if (onlineLoginCancelledEvent.BlockingTasks.Any())
             {
                 // NOTE: This can be used to allow code to perform its own clean up e.g. backups
-                await Task.WhenAll(onlineLoginCancelledEvent.BlockingTasks);
+                try
+                {
+                    await Task.WhenAll(onlineLoginCancelledEvent.BlockingTasks);
+                }
+                catch (Exception)
+                {
+                    // A failed clean-up task does not prevent logging off.
+                }
             }
             
             this.authenticationManager.Logout();
@@ -110,9 +117,12 @@ namespace Silhouette.Connect.UI.Views
             // logged off and sent to the login view.
             if (!result)
             {
-                this.authenticationManager.Logout();
+                this.BeginInvokeIfRequired(new Action(() =>
+                {
+                    this.authenticationManager.Logout();
 
-                Shell.MoveToLoginView();
+                    Shell.MoveToLoginView();
+                }));
                 return;
             }
 
