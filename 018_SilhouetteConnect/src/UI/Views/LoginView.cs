@@ -139,8 +139,11 @@ namespace Silhouette.Connect.UI.Views
                 {
                     Log.Warn("An error occurred while retrieving Silhouette's configuration.", exception);
                     // If reading the configuration fails, the identification comes from the sync
-                    // URL and the banner stays empty.
-                    instanceIdentification = GetSystemIdFromSyncUrl();
+                    // URL when sync is enabled, and the banner stays empty.
+                    if (MachineSettings.Instance.SyncEnabled)
+                    {
+                        instanceIdentification = GetSystemIdFromSyncUrl();
+                    }
                 }
             }
             else if (MachineSettings.Instance.SyncEnabled)
