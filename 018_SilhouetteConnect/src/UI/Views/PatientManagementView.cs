@@ -274,9 +274,9 @@ namespace Silhouette.Connect.UI.Views
 				}
 
 				Configuration timeoutConfig = configList.FirstOrDefault(cfg => cfg.Name == "pattern-hiding.timeout-minutes");
-				if (timeoutConfig != null)
+				if (timeoutConfig != null && int.TryParse(timeoutConfig.Value, out int parsedTimeout))
 				{
-					int.TryParse(timeoutConfig.Value, out timeout);
+					timeout = parsedTimeout;
 				}
 			}
 			catch (Exception ex)
