@@ -19,10 +19,10 @@ namespace Silhouette.Connect.UI.Views
         private bool userCanceled;
         private Thread thread;
         /// <summary>
-        /// Never replaced, so once Cancel is clicked the token stays canceled for every later
-        /// process this view runs; only userCanceled is reset.
+        /// Replaced at the start of ExecuteProcessOnBackgroundThread once Cancel has been clicked,
+        /// so each later process starts with an uncanceled token.
         /// </summary>
-        private readonly CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
+        private CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
         public ProgressView()
         {
@@ -86,6 +86,8 @@ namespace Silhouette.Connect.UI.Views
         protected void ExecuteProcessOnBackgroundThread(Action process)
         {
             this.userCanceled = false;
+            if (this.cancellationTokenSource.IsCancellationRequested)
+                this.cancellationTokenSource = new CancellationTokenSource();
 
             this.thread = new Thread(new ThreadStart(process));
             this.thread.Start();
