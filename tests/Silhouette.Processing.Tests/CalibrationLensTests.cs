@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Galtetec.Geometry;
 using Silhouette.Processing.Calibration;
 using Silhouette.Processing.ScanDataRecord;
@@ -34,6 +35,26 @@ namespace Silhouette.Processing.Tests
             vector p = calibration.Laser1Mapping(new vector(0.5, 0.4));
 
             Assert.Equal(0.0, vector.Dot(calibration.Laser1.normal, p) + calibration.Laser1.offset, 6);
+        }
+
+        [Fact]
+        public void Camera_calibration_reports_the_largest_point_error_as_ErrMax()
+        {
+            var uv = new List<vector>();
+            var xyz = new List<vector>();
+            foreach (double z in new[] { 200.0, 260.0 })
+                foreach (double y in new[] { -20.0, 20.0 })
+                    foreach (double x in new[] { -20.0, 0.0, 20.0 })
+                    {
+                        xyz.Add(new vector(x, y, z));
+                        uv.Add(new vector(x / z + 0.5, y / z + 0.5));
+                    }
+            // Only the first point is off.
+            uv[0] = new vector(uv[0].x + 0.02, uv[0].y);
+
+            var camera = CalibrationRecord_Star.CalibrateCameraLens(uv, xyz);
+
+            Assert.InRange(System.Math.Abs(camera.ErrMax), 0.01, 0.03);
         }
     }
 }
