@@ -44,5 +44,23 @@ namespace Silhouette.Processing.Tests
                 Assert.False(fiducial.Valid);
             }
         }
+
+        [Fact]
+        public void LocateFiducial_takes_the_smaller_of_two_dots()
+        {
+            using (var bmp = GreyImage(200, 150))
+            {
+                for (int y = 0; y < 150; y++)
+                    for (int x = 0; x < 200; x++)
+                        if ((x - 60) * (x - 60) + (y - 40) * (y - 40) <= 15 * 15 || (x - 140) * (x - 140) + (y - 105) * (y - 105) <= 10 * 10)
+                            bmp.SetPixel(x, y, Color.FromArgb(0, 255, 0));
+
+                var fiducial = Fiducial.LocateFiducial(bmp);
+
+                Assert.True(fiducial.Valid);
+                Assert.Equal(140, fiducial.Center.X, 1);
+                Assert.Equal(105, fiducial.Center.Y, 1);
+            }
+        }
     }
 }
