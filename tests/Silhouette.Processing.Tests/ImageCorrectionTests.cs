@@ -63,6 +63,18 @@ namespace Silhouette.Processing.Tests
         }
 
         [Fact]
+        public void Gain_boost_samples_only_the_centre_rectangle()
+        {
+            // Star 2 samples the centred 25 percent: columns 15 to 24 and rows 11 to 17.
+            var image = new PixelArray(40, 30);
+            for (int y = 0; y < 30; y++)
+                for (int x = 0; x < 40; x++)
+                    image[y, x] = new pixel(x >= 15 && x < 25 && y >= 11 && y < 18 ? (byte)64 : (byte)255);
+
+            Assert.Equal(2.0, BrightnessFilter.CalculateGainBoost(new Frame(image), BrightnessSettings.Get(CameraModel.SilhouetteStarM2)));
+        }
+
+        [Fact]
         public void Colour_correction_applies_the_channel_polynomials_only_when_enabled()
         {
             ColorCorrectionFilter.Reset();
