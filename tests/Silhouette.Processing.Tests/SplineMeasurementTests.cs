@@ -95,6 +95,23 @@ namespace Silhouette.Processing.Tests
         }
 
         [Fact]
+        public void Spline_surface_model_without_laser_points_refines_no_path_and_checks_no_calibration()
+        {
+            var calibration = Calibration();
+            var blank = new PixelArray(Width, Height);
+            using (var sdr = new SDR_Star(calibration, new ScannerInfo(2000, 1, "SN-1"), new Frame(blank),
+                new Frame(blank), new Frame(blank), new Frame(blank)))
+            {
+                var model = new SplineSurfaceModel(sdr);
+                Assert.Equal(SplineSurfaceModelError.TooFewLaser1Points, model.LastError);
+
+                Assert.Empty(model.RefinePath(Circle(calibration, 15)));
+                var image = new System.Drawing.Bitmap(Width, Height);
+                Assert.True(double.IsNaN(model.CalibrationCheck(4, 100, ref image, out _)));
+            }
+        }
+
+        [Fact]
         public void Spline_surface_model_finds_the_depth_of_a_bowl()
         {
             var calibration = Calibration();
