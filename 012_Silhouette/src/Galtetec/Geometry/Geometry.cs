@@ -893,13 +893,12 @@ namespace Galtetec.Geometry
         /// </summary>
         public static void ToStream(vector v, string filename)
         {
-            // Text is written with the current culture's number format, so the decimal separator
-            // depends on the system locale.
+            // Text is written with the invariant culture, so the decimal separator is always '.'.
             if (v.dim < 2) return;
             using (TextWriter w = new StreamWriter(filename))
             {
-                if (v.dim == 2) w.WriteLine("{0}, {1}", v.x, v.y);
-                else if (v.dim == 3) w.WriteLine("{0}, {1}, {2}", v.x, v.y, v.z);
+                if (v.dim == 2) w.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}", v.x, v.y));
+                else if (v.dim == 3) w.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}, {2}", v.x, v.y, v.z));
             }
         }
         public static void ToStream(vector[] vv, string filename)
@@ -911,8 +910,8 @@ namespace Galtetec.Geometry
                 // silently.
                 foreach (vector v in vv)
                 {
-                    if (v.dim == 2) w.WriteLine("{0}, {1}", v.x, v.y);
-                    else if (v.dim == 3) w.WriteLine("{0}, {1}, {2}", v.x, v.y, v.z);
+                    if (v.dim == 2) w.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}", v.x, v.y));
+                    else if (v.dim == 3) w.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}, {2}", v.x, v.y, v.z));
                 }
             }
         }
@@ -923,8 +922,8 @@ namespace Galtetec.Geometry
             {
                 foreach (vector v in vv)
                 {
-                    if (v.dim == 2) w.WriteLine("{0}, {1}", v.x, v.y);
-                    else if (v.dim == 3) w.WriteLine("{0}, {1}, {2}", v.x, v.y, v.z);
+                    if (v.dim == 2) w.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}", v.x, v.y));
+                    else if (v.dim == 3) w.WriteLine(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}, {1}, {2}", v.x, v.y, v.z));
                 }
             }
         }
