@@ -55,6 +55,25 @@ namespace Silhouette.Processing.BoundaryDetection.Tests
         }
 
         [Fact]
+        public void Filter2D_PointReduction_of_points_that_all_equal_the_first_keeps_the_ends()
+        {
+            var same = Enumerable.Repeat(new PointI(3, 4), 4).ToList();
+            Assert.Equal(new[] { new PointI(3, 4), new PointI(3, 4) }, Filter2D.PointReduction(same, 0.5));
+
+            var vectors = Enumerable.Repeat(new vector(3, 4), 4).ToList();
+            Assert.Equal(new[] { 3.0, 4, 3, 4 }, Filter2D.PointReduction(vectors, 0.5).SelectMany(v => new[] { v.x, v.y }));
+        }
+
+        [Fact]
+        public void Filter2D_Median_with_an_even_size_takes_the_5x5_window()
+        {
+            var image = new GeneralMatrix(7, 7);
+            image.SetElement(3, 3, 9);
+
+            Assert.Equal(0.0, Filter2D.Median(image, null, 4).GetElement(3, 3));
+        }
+
+        [Fact]
         public void Filter2D_Smooth_of_a_closed_outline_keeps_its_points_and_centre()
         {
             var outline = new List<PointI>();

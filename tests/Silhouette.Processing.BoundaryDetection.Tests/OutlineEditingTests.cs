@@ -47,6 +47,16 @@ namespace Silhouette.Processing.BoundaryDetection.Tests
         }
 
         [Fact]
+        public void MergeSegment_with_both_ends_nearest_one_point_keeps_the_rest_of_the_outline()
+        {
+            // both ends lie nearest (5,0)
+            var merged = OutlineEditing.MergeSegment(Square(), Points(4, -1, 6, -1));
+
+            Assert.Equal(9, merged.Count);
+            Assert.Equal(Points(0, 0, 10, 0, 10, 5, 10, 10, 5, 10, 0, 10, 0, 5), merged.Where(p => p.Y >= 0));
+        }
+
+        [Fact]
         public void MergeSegment_drops_repeated_points()
         {
             var merged = OutlineEditing.MergeSegment(Square(), Points(0, 0, 5, -3, 10, 0, 10, 0));
