@@ -43,7 +43,7 @@ namespace Silhouette.Reports.Framework.Layout.Elements
             {
                 // A Src resource that is not a Bitmap gives null from the cast and is passed on to
                 // DrawImage unchanged.
-                var bmp = (Bitmap)context.GetResource(this.Src);
+                var bmp = context.GetResource(this.Src) as Bitmap;
                 context.DrawImage(imgRect, bmp, this.ShowMissingImage);
             }
             else if (!string.IsNullOrEmpty(this.Path))
