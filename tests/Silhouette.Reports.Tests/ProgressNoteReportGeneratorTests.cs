@@ -71,5 +71,53 @@ namespace Silhouette.Reports.Tests
                 }
             }
         }
+
+        [Fact]
+        public void Generate_LinksEachContentsEntryToTheFirstPageOfItsReport()
+        {
+            var directory = Path.Combine(Path.GetTempPath(), "progress-notes-" + Guid.NewGuid());
+            try
+            {
+                using (var world = new ReportWorld())
+                {
+                    // Enough notes that the assessment report takes more than one page.
+                    for (var i = 0; i < 80; i++)
+                    {
+                        world.AddNote(world.AddAttributeType("Wound Bed", "Note " + i, Silhouette.DataAccess.DataTypes.AttributeTypeDataType.Text), "Value " + i);
+                    }
+
+                    var revision = ProgressNoteRevision.Load(new ProgressNoteRevision_rowdata
+                    {
+                        id = Guid.NewGuid(), PatientId = world.PatientRow.id, CreatedInUnitId = world.UnitRow.id, revision = 1,
+                        GeneratedDate = new LocalDateTime(2026, 3, 12, 8, 0).InZoneLeniently(ReportWorld.Zone)
+                    });
+                    var directories = Stub.Of<IDirectoryManager>(
+                        ("GetProgressNotesDirectory", a => directory),
+                        ("GetCustomCoverTemplatePath", a => Path.Combine(directory, "none.xml")),
+                        ("GetCustomerLogoPath", a => Path.Combine(directory, "none.png")));
+                    var coverPages = new CoverPageCreator(world.Notes, world.ModelGenerator, DateTimeZoneProviders.Tzdb, Stub.Of<IUnitRepository>(("Get", a => Unit.Load(world.UnitRow))));
+                    var generator = new ProgressNoteReportGenerator(
+                        new SingleAssessmentReportCreator(world.Notes, world.Calculator, world.Loader, world.ModelGenerator),
+                        directories, Stub.Of<IWoundRepository>(), world.Loader, new System.IO.Abstractions.FileSystem(), coverPages);
+
+                    generator.Generate(revision, new[] { AssessmentType.Load(new AssessmentType_rowdata { id = Guid.NewGuid() }) }, new[] { world.Series });
+
+                    var file = Directory.GetFiles(directory, revision.Id + ".pdf", SearchOption.AllDirectories).Single();
+                    using (var doc = PdfReader.Open(file, PdfDocumentOpenMode.Import))
+                    {
+                        Assert.True(doc.Pages.Count > 2, "pages: " + doc.Pages.Count);
+                        var link = doc.Pages[0].Annotations[1].Elements.GetArray("/Dest").Elements[0];
+                        Assert.Same(doc.Pages[1].Reference, link);
+                    }
+                }
+            }
+            finally
+            {
+                if (Directory.Exists(directory))
+                {
+                    Directory.Delete(directory, true);
+                }
+            }
+        }
     }
 }
