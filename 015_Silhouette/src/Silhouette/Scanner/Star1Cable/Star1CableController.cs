@@ -303,7 +303,10 @@ namespace Silhouette.Scanner.Star1Cable
             }
             try
             {
-                await this.centralNetwork.UploadSdr(sdr, patientId, this.staffUserId);
+                if (!await this.centralNetwork.UploadSdr(sdr, patientId, this.staffUserId))
+                {
+                    Log.Error($"Unable to upload the SDR for patient {patientId}");
+                }
             }
             catch (Exception e)
             {
