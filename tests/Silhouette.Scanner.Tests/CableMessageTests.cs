@@ -71,6 +71,19 @@ namespace Silhouette.Scanner.Tests
         }
 
         [Fact]
+        public void A_frame_whose_length_is_below_its_command_is_refused_and_the_next_frame_read()
+        {
+            var (processor, recorder) = CreateProcessor("COM3");
+            var corrupt = HelloResponse(7).Take(12).ToArray();
+            BigEndianUtil.WriteUInt32(corrupt, 4, 2);
+
+            Assert.ThrowsAny<Exception>(() => Feed(processor, corrupt));
+            Feed(processor, HelloResponse(9));
+
+            Assert.Equal(9u, Assert.IsType<HelloResponseEvent>(Assert.Single(recorder.Events)).CableVersion);
+        }
+
+        [Fact]
         public void Sdr_packets_are_checked_against_their_hash()
         {
             var (processor, recorder) = CreateProcessor("COM1");

@@ -1,9 +1,11 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
+using System.Threading;
 using System.Xml.Linq;
 using System.Xml.Serialization;
 using Silhouette.Processing.Calibration;
@@ -90,6 +92,22 @@ namespace Silhouette.Scanner.Tests
             Assert.Equal(Width, sdr.Laser_1_On.Image.Width);
             Assert.Equal(Height, sdr.Laser_3_On.Image.Height);
             Assert.Equal(1.5, sdr.Laser_2_On.RedGain);
+        }
+
+        [Fact]
+        public void Convert_reads_decimal_metadata_with_a_comma_decimal_culture()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var sdr = Assert.IsType<SDR_AllStar>(new CableSdrConverter().Convert(Capture(true)));
+                Assert.Equal(1.5, sdr.Laser_2_On.RedGain);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

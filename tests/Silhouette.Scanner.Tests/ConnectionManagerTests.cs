@@ -17,10 +17,11 @@ namespace Silhouette.Scanner.Tests
         {
             public List<string> Sent { get; } = new List<string>();
             public bool Fails { get; set; }
+            public bool Disposed { get; private set; }
             public bool SendCommand(Star1CableCommand command) { Sent.Add(command.ToString()); return !Fails; }
             public bool SendConfigurationSettings(uint powerFrequency) { Sent.Add("Configuration " + powerFrequency); return !Fails; }
             public bool SendPacketReceived(uint packetNumber, bool valid) { Sent.Add($"Packet {packetNumber} {valid}"); return !Fails; }
-            public Task DisposeAsync() => Task.CompletedTask;
+            public Task DisposeAsync() { Disposed = true; return Task.CompletedTask; }
         }
 
         private sealed class PortHelper : ISerialPortHelper
@@ -90,6 +91,20 @@ namespace Silhouette.Scanner.Tests
                 Assert.Equal(Star1CableState.NotConnected, manager.CurrentState);
                 Assert.True(connectionCheck.Running);
             }
+        }
+
+        [Fact]
+        public void Disposing_while_searching_closes_the_port_being_greeted()
+        {
+            var aggregator = new EventAggregator(new SyncDispatcher());
+            var helper = new PortHelper();
+            var connectionCheck = new TestTimer();
+            var manager = new ConnectionManager(new Host(), new TestSettings(), new DataProcessorFactory(aggregator), helper, connectionCheck, new TestTimer(), new TestTimer());
+            connectionCheck.Fire();
+
+            manager.Dispose();
+
+            Assert.True(helper.Port.Disposed);
         }
 
         [Fact]

@@ -53,6 +53,19 @@ namespace Silhouette.Scanner.Tests
         }
 
         [Fact]
+        public void A_capture_that_throws_ends_as_failed()
+        {
+            var workflow = new SilhouetteStarWorkflow();
+            workflow.Initialize(() => { }, () => { }, () => throw new InvalidOperationException("no camera"), () => new PatientDto(), new TestTimer());
+            workflow.TriggerEvent(SilhouetteStarTrigger.SilhouetteStarPluggedIn);
+            workflow.TriggerEvent(SilhouetteStarTrigger.TriggerPressed);
+
+            workflow.TriggerEvent(SilhouetteStarTrigger.TriggerPressed);
+
+            Assert.Equal(SilhouetteStarState.Activated, workflow.State);
+        }
+
+        [Fact]
         public void Triggers_not_permitted_in_a_state_are_ignored_and_disposal_detaches_the_timer()
         {
             var timer = new TestTimer();

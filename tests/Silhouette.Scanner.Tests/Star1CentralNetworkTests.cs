@@ -3,10 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Galtetec.Scanner;
+using Silhouette.Common.EventAggregation;
 using Silhouette.Processing.ScanDataRecord;
+using Silhouette.Scanner.Star1Cable;
 using Xunit;
 
 namespace Silhouette.Scanner.Tests
@@ -64,6 +69,13 @@ namespace Silhouette.Scanner.Tests
             public void Dispose() => listener.Close();
         }
 
+        /// <summary>A central whose ping answers OK with a body that is not the settings.</summary>
+        private sealed class GarbledCentral : IStar1CentralNetwork
+        {
+            public Task<HttpResponseMessage> Ping() => Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("<html/>", Encoding.UTF8, "application/json") });
+            public Task<bool> UploadSdr(SDR sdr, Guid patientId, Guid staffId) => throw new NotSupportedException();
+        }
+
         [Fact]
         public async Task UploadSdr_retries_until_central_takes_the_sdr()
         {
@@ -83,6 +95,22 @@ namespace Silhouette.Scanner.Tests
                 Assert.Equal(patient.ToString(), upload.Headers["PatientId"]);
                 Assert.Equal(staff.ToString(), upload.Headers["StaffUserId"]);
                 Assert.Equal(new[] { (byte)'P', (byte)'K' }, upload.Body.Take(2));
+            }
+        }
+
+        [Fact]
+        public void Monitor_keeps_polling_when_the_ping_body_cannot_be_read()
+        {
+            var aggregator = new EventAggregator(new SyncDispatcher());
+            var timer = new TestTimer();
+            using (var scanners = new SilhouetteScannerMonitor(new TestSettings(), aggregator, null, new DataProcessorFactory(aggregator)))
+            {
+                new Star1CentralNetworkMonitor(new GarbledCentral(), timer, scanners);
+
+                timer.Fire();
+
+                Assert.True(SpinWait.SpinUntil(() => timer.Running, TimeSpan.FromSeconds(5)));
+                Assert.False(scanners.Enabled);
             }
         }
     }
