@@ -17,35 +17,54 @@ namespace Silhouette.Reports.Tests
 {
     public class ProgressNoteReportGeneratorTests
     {
-        [Fact]
-        public void Generate_WritesCoverPagesWithLinkedContentsThenEachAssessmentReport()
+        /// <summary>
+        /// Generates the progress note of the world's patient with the assessment reports of the series given, into a
+        /// temporary directory, and hands the written PDF file to check.
+        /// </summary>
+        private static void Generate(ReportWorld world, ProgressNoteRevision revision, Series[] series, Action<string> check)
         {
             var directory = Path.Combine(Path.GetTempPath(), "progress-notes-" + Guid.NewGuid());
             try
             {
-                using (var world = new ReportWorld())
+                var directories = Stub.Of<IDirectoryManager>(
+                    ("GetProgressNotesDirectory", a => directory),
+                    ("GetCustomCoverTemplatePath", a => Path.Combine(directory, "none.xml")),
+                    ("GetCustomerLogoPath", a => Path.Combine(directory, "none.png")));
+                var modelGenerator = world.ModelGenerator;
+                var coverPages = new CoverPageCreator(world.Notes, modelGenerator, DateTimeZoneProviders.Tzdb, Stub.Of<IUnitRepository>(("Get", a => Unit.Load(world.UnitRow))));
+                var generator = new ProgressNoteReportGenerator(
+                    new SingleAssessmentReportCreator(world.Notes, world.Calculator, world.Loader, modelGenerator),
+                    directories, Stub.Of<IWoundRepository>(), world.Loader, new System.IO.Abstractions.FileSystem(), coverPages);
+                var patientNoteTypes = new[] { AssessmentType.Load(new AssessmentType_rowdata { id = Guid.NewGuid() }) };
+
+                Assert.True(generator.Generate(revision, patientNoteTypes, series));
+
+                check(Directory.GetFiles(directory, revision.Id + ".pdf", SearchOption.AllDirectories).Single());
+            }
+            finally
+            {
+                if (Directory.Exists(directory))
                 {
-                    var second = world.NewAssessment(new LocalDateTime(2026, 3, 11, 9, 15));
-                    var revision = ProgressNoteRevision.Load(new ProgressNoteRevision_rowdata
-                    {
-                        id = Guid.NewGuid(), PatientId = world.PatientRow.id, CreatedInUnitId = world.UnitRow.id, revision = 2,
-                        GeneratedDate = new LocalDateTime(2026, 3, 12, 8, 0).InZoneLeniently(ReportWorld.Zone), signedByName = "Dr Who"
-                    });
-                    var directories = Stub.Of<IDirectoryManager>(
-                        ("GetProgressNotesDirectory", a => directory),
-                        ("GetCustomCoverTemplatePath", a => Path.Combine(directory, "none.xml")),
-                        ("GetCustomerLogoPath", a => Path.Combine(directory, "none.png")));
-                    var modelGenerator = world.ModelGenerator;
-                    var coverPages = new CoverPageCreator(world.Notes, modelGenerator, DateTimeZoneProviders.Tzdb, Stub.Of<IUnitRepository>(("Get", a => Unit.Load(world.UnitRow))));
-                    var generator = new ProgressNoteReportGenerator(
-                        new SingleAssessmentReportCreator(world.Notes, world.Calculator, world.Loader, modelGenerator),
-                        directories, Stub.Of<IWoundRepository>(), world.Loader, new System.IO.Abstractions.FileSystem(), coverPages);
-                    var patientNoteTypes = new[] { AssessmentType.Load(new AssessmentType_rowdata { id = Guid.NewGuid() }) };
+                    Directory.Delete(directory, true);
+                }
+            }
+        }
 
-                    // Given newest first; the report lists them by date.
-                    Assert.True(generator.Generate(revision, patientNoteTypes, new[] { Series.Load(second), world.Series }));
+        [Fact]
+        public void Generate_WritesCoverPagesWithLinkedContentsThenEachAssessmentReport()
+        {
+            using (var world = new ReportWorld())
+            {
+                var second = world.NewAssessment(new LocalDateTime(2026, 3, 11, 9, 15));
+                var revision = ProgressNoteRevision.Load(new ProgressNoteRevision_rowdata
+                {
+                    id = Guid.NewGuid(), PatientId = world.PatientRow.id, CreatedInUnitId = world.UnitRow.id, revision = 2,
+                    GeneratedDate = new LocalDateTime(2026, 3, 12, 8, 0).InZoneLeniently(ReportWorld.Zone), signedByName = "Dr Who"
+                });
 
-                    var file = Directory.GetFiles(directory, revision.Id + ".pdf", SearchOption.AllDirectories).Single();
+                // Given newest first; the report lists them by date.
+                Generate(world, revision, new[] { Series.Load(second), world.Series }, file =>
+                {
                     var pdf = new PdfText(File.ReadAllBytes(file));
                     Assert.Equal(3, pdf.Pages.Count);
                     Assert.Contains("Table of Contents", pdf.Pages[0]);
@@ -61,62 +80,36 @@ namespace Silhouette.Reports.Tests
                         // One contents link for the patient notes and one per assessment.
                         Assert.Equal(3, doc.Pages[0].Annotations.Count);
                     }
-                }
-            }
-            finally
-            {
-                if (Directory.Exists(directory))
-                {
-                    Directory.Delete(directory, true);
-                }
+                });
             }
         }
 
         [Fact]
         public void Generate_LinksEachContentsEntryToTheFirstPageOfItsReport()
         {
-            var directory = Path.Combine(Path.GetTempPath(), "progress-notes-" + Guid.NewGuid());
-            try
+            using (var world = new ReportWorld())
             {
-                using (var world = new ReportWorld())
+                // Enough notes that the assessment report takes more than one page.
+                for (var i = 0; i < 80; i++)
                 {
-                    // Enough notes that the assessment report takes more than one page.
-                    for (var i = 0; i < 80; i++)
-                    {
-                        world.AddNote(world.AddAttributeType("Wound Bed", "Note " + i, Silhouette.DataAccess.DataTypes.AttributeTypeDataType.Text), "Value " + i);
-                    }
+                    world.AddNote(world.AddAttributeType("Wound Bed", "Note " + i, Silhouette.DataAccess.DataTypes.AttributeTypeDataType.Text), "Value " + i);
+                }
 
-                    var revision = ProgressNoteRevision.Load(new ProgressNoteRevision_rowdata
-                    {
-                        id = Guid.NewGuid(), PatientId = world.PatientRow.id, CreatedInUnitId = world.UnitRow.id, revision = 1,
-                        GeneratedDate = new LocalDateTime(2026, 3, 12, 8, 0).InZoneLeniently(ReportWorld.Zone)
-                    });
-                    var directories = Stub.Of<IDirectoryManager>(
-                        ("GetProgressNotesDirectory", a => directory),
-                        ("GetCustomCoverTemplatePath", a => Path.Combine(directory, "none.xml")),
-                        ("GetCustomerLogoPath", a => Path.Combine(directory, "none.png")));
-                    var coverPages = new CoverPageCreator(world.Notes, world.ModelGenerator, DateTimeZoneProviders.Tzdb, Stub.Of<IUnitRepository>(("Get", a => Unit.Load(world.UnitRow))));
-                    var generator = new ProgressNoteReportGenerator(
-                        new SingleAssessmentReportCreator(world.Notes, world.Calculator, world.Loader, world.ModelGenerator),
-                        directories, Stub.Of<IWoundRepository>(), world.Loader, new System.IO.Abstractions.FileSystem(), coverPages);
+                var revision = ProgressNoteRevision.Load(new ProgressNoteRevision_rowdata
+                {
+                    id = Guid.NewGuid(), PatientId = world.PatientRow.id, CreatedInUnitId = world.UnitRow.id, revision = 1,
+                    GeneratedDate = new LocalDateTime(2026, 3, 12, 8, 0).InZoneLeniently(ReportWorld.Zone)
+                });
 
-                    generator.Generate(revision, new[] { AssessmentType.Load(new AssessmentType_rowdata { id = Guid.NewGuid() }) }, new[] { world.Series });
-
-                    var file = Directory.GetFiles(directory, revision.Id + ".pdf", SearchOption.AllDirectories).Single();
+                Generate(world, revision, new[] { world.Series }, file =>
+                {
                     using (var doc = PdfReader.Open(file, PdfDocumentOpenMode.Import))
                     {
                         Assert.True(doc.Pages.Count > 2, "pages: " + doc.Pages.Count);
                         var link = doc.Pages[0].Annotations[1].Elements.GetArray("/Dest").Elements[0];
                         Assert.Same(doc.Pages[1].Reference, link);
                     }
-                }
-            }
-            finally
-            {
-                if (Directory.Exists(directory))
-                {
-                    Directory.Delete(directory, true);
-                }
+                });
             }
         }
     }
