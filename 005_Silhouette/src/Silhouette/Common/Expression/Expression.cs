@@ -215,9 +215,9 @@ namespace Silhouette.Common.Expression
                             string list = GetVariableValue<string>(args.Parameters[0], variableValue);
                             if (list != null)
                             {
-                                string[] list2 = list.Split(';');
+                                string[] listItems = list.Split(';');
                                 string subval = (string)args.Parameters[1].Evaluate();
-                                args.Result = list2.Contains(subval);
+                                args.Result = listItems.Contains(subval);
                             }
                             else
                             {
