@@ -69,8 +69,7 @@ namespace Silhouette.Common.Expression
                 RegexOptions.Singleline);
 
             // END Workaround; now compile the cleanly-formatted expression
-            LogicalExpression q = NCalc.Expression.Compile(expression, true);
-            return q;
+            return NCalc.Expression.Compile(expression, true);
         }
 
         /// <summary>
