@@ -176,11 +176,11 @@ namespace Silhouette.Common
             var index = path.IndexOf(':');
             if (index != -1)
             {
-                var temp = path;
-                path = temp.Substring(0, index);
+                var pathWithOptions = path;
+                path = pathWithOptions.Substring(0, index);
                 // Only "key=value" after the first colon is read; text with no '=' throws
                 // IndexOutOfRangeException.
-                var requestOptions = temp.Substring(index + 1).Split('=');
+                var requestOptions = pathWithOptions.Substring(index + 1).Split('=');
                 parameters.Add(requestOptions[0].ToLower(), requestOptions[1]);
             }
 
