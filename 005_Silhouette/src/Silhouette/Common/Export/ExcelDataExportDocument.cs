@@ -374,7 +374,7 @@ new XAttribute(Ss + "StyleID", "Default"));
 				var column = columns[d];
 
 				var cellDataValueType = GetCellDataType(column); 
-				var rowStyle = GetCellStyle(column);
+				var cellStyle = GetCellStyle(column);
 
 				// This returns non-null only for a date before 1900. That value is written as text
 				// with no date style.
@@ -384,7 +384,7 @@ new XAttribute(Ss + "StyleID", "Default"));
 				{
 					// High-jacked case of pre-1900 date that was supposed to be a date
 					cellDataValueType = "String";
-					rowStyle = null;
+					cellStyle = null;
 				}
 				else
 				{
@@ -394,9 +394,9 @@ new XAttribute(Ss + "StyleID", "Default"));
 				var cell = new XElement(MainNamespace + "Cell");
 
 				// With no StyleID, the cell takes the row's Default style.
-				if (rowStyle != null)
+				if (cellStyle != null)
 				{
-					cell.Add(new XAttribute(Ss + "StyleID", rowStyle));
+					cell.Add(new XAttribute(Ss + "StyleID", cellStyle));
 				}
 
 				// A null value still adds an empty Cell, so later values stay in their own
