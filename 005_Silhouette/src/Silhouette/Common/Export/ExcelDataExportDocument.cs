@@ -428,9 +428,9 @@ new XAttribute(Ss + "StyleID", "Default"));
 		{
 			// Disposing the StreamWriter also closes the output stream, so nothing more can be
 			// written to it afterwards.
-			using (TextWriter stringWriter = new StreamWriter(output))
+			using (TextWriter writer = new StreamWriter(output))
 			{
-				doc.Save(stringWriter);
+				doc.Save(writer);
 			}
 		}
 
