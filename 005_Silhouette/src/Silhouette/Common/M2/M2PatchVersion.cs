@@ -18,19 +18,19 @@ namespace Silhouette.Common.M2
         {
             if (version is null) throw new ArgumentNullException(nameof(version));
 
-            var match = version.Split('-');
+            var parts = version.Split('-');
 
             // Three parts means a leading prefix, which is dropped from Base and Patch but kept in
             // Version. So "x-A-B" and "A-B" have equal parts yet compare unequal.
-            if (match.Length == 3)
+            if (parts.Length == 3)
             {
-                Base = match[1];
-                Patch = match[2];
+                Base = parts[1];
+                Patch = parts[2];
             }
-            else if (match.Length == 2)
+            else if (parts.Length == 2)
             {
-                Base = match[0];
-                Patch = match[1];
+                Base = parts[0];
+                Patch = parts[1];
             }
             else
             {
