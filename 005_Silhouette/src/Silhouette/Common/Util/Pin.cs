@@ -36,7 +36,7 @@ namespace Silhouette.Common.Util {
 		/// </returns>
 		public static bool IsValidFormat(string candidate)
 		{
-			if (string.IsNullOrWhiteSpace(candidate) || candidate.Length != 6) return false;
+			if (string.IsNullOrWhiteSpace(candidate) || candidate.Length != Length) return false;
 			// Any non-lower-case letter or digit passes, including non-ASCII ones, so "ABC123" is
 			// valid and "abc123" is not.
 			if (!candidate.All(c => char.IsLetterOrDigit(c) && !char.IsLower(c))) {
