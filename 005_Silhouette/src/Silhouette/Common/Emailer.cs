@@ -53,7 +53,7 @@ namespace Silhouette.Common
             mailer.DeliveryMethod = SmtpDeliveryMethod.Network;
             mailer.EnableSsl = enableSSL;
 
-            // FI 1090: Only supply username/password, if they were actually specified.
+            // Only supply username/password, if they were actually specified.
             if (!String.IsNullOrEmpty(username) && !String.IsNullOrEmpty(password))
             {
                 // Credentials are replaced only when both username and password are non-empty.
