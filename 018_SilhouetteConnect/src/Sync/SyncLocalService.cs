@@ -313,7 +313,7 @@ namespace Silhouette.Connect.Sync
 
           CustomFile file = CustomFile.GetByKey(customFileKey);
           // An unknown custom-file key yields null rather than an exception.
-          if ((object)file == null)
+          if (file == null)
           {
             return null;
           }
