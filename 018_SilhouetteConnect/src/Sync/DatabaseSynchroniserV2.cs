@@ -293,10 +293,9 @@ namespace Silhouette.Connect.Sync
             var syncResult = await remoteCentralService.SyncDatabase(connectionDetails, state.Request, state.UploadedDatabaseDetails, cancellationToken);
             if (syncResult.Result == SyncStepResult.Succeeded)
             {
-                // The cast goes through object because the response type is not statically
-                // convertible. A response of another type throws InvalidCastException, which ends
-                // the sync as Unsuccessful.
-                var databaseToDownload = new DownloadDatabaseDetails((SyncResponseMessage)(object)syncResult.ResponseMessage);
+                // A response of another type throws InvalidCastException, which ends the sync as
+                // Unsuccessful.
+                var databaseToDownload = new DownloadDatabaseDetails((SyncResponseMessage)syncResult.ResponseMessage);
                 return state.WithSuccess(databaseToDownload);
             }
             
@@ -385,7 +384,7 @@ namespace Silhouette.Connect.Sync
             {
                 return null;
             }
-            var fileList = ExtractFileDownloadList((FileTransferListResponseMessage)(object)fileListResult.ResponseMessage);
+            var fileList = ExtractFileDownloadList((FileTransferListResponseMessage)fileListResult.ResponseMessage);
             
             return fileList;
         }
