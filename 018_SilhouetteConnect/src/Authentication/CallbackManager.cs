@@ -62,8 +62,7 @@ namespace Silhouette.Connect.Authentication
                 // Returns everything one client writes before it closes the pipe.
                 using (var sr = new StreamReader(server))
                 {
-                    var res = await sr.ReadToEndAsync();
-                    return res;
+                    return await sr.ReadToEndAsync();
                 }
             }
         }
