@@ -17,8 +17,7 @@ namespace Silhouette.Connect.UI.Transitions
             var c = (System.Drawing.Color)o;
             // Rebuilding from the ARGB value gives an equal colour that is no longer a named
             // colour.
-            var ans = System.Drawing.Color.FromArgb(c.ToArgb());
-            return ans;
+            return System.Drawing.Color.FromArgb(c.ToArgb());
         }
 
         /// <summary>
