@@ -66,9 +66,7 @@ namespace Silhouette.Connect.UI.Transitions
                 charArray[i] = chAns;
             }
 
-            var sAns = new string(charArray);
-
-            return sAns;
+            return new string(charArray);
         }
     }
 }
