@@ -83,9 +83,7 @@ namespace Silhouette.Connect.Configuration
         {
             get
             {
-                var result = System.IO.Path.Combine(DirectoryManager.ApplicationFolder, "Web");
-
-                return result;
+                return System.IO.Path.Combine(DirectoryManager.ApplicationFolder, "Web");
             }
         }
 
