@@ -173,9 +173,7 @@ namespace Silhouette.Connect.UI.Components
                     new RectangleF(0, 0, 1000, 1000),
                     stringFormat);
 
-            var _stringBounds = _characterRanges[0].GetBounds(g);
-
-            return _stringBounds;
+            return _characterRanges[0].GetBounds(g);
         }
     }
 }
