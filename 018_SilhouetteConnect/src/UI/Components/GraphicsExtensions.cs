@@ -166,14 +166,14 @@ namespace Silhouette.Connect.UI.Components
             // extent.
             stringFormat.SetMeasurableCharacterRanges(new[] { new CharacterRange(0, text.Length) });
 
-            var _characterRanges =
+            var characterRanges =
                 g.MeasureCharacterRanges(
                     text,
                     font,
                     new RectangleF(0, 0, 1000, 1000),
                     stringFormat);
 
-            return _characterRanges[0].GetBounds(g);
+            return characterRanges[0].GetBounds(g);
         }
     }
 }
