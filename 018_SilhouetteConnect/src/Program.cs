@@ -236,8 +236,8 @@ namespace Silhouette.Connect
 			Process thisProcess = Process.GetCurrentProcess();
 			// Matches by process name. The first process other than this one is restored and
 			// focused.
-			Process[] p = Process.GetProcessesByName(thisProcess.ProcessName);
-			foreach (Process process in p)
+			Process[] processes = Process.GetProcessesByName(thisProcess.ProcessName);
+			foreach (Process process in processes)
 			{
 				if (process.Id != thisProcess.Id)
 				{
