@@ -23,14 +23,14 @@ namespace Silhouette.Connect.Configuration
         /// </summary>
         private static readonly string MachineSettingsFilePath = new DirectoryManager(mode: DirectoryManagerMode.MachineSettingsValue).MachineSettingsFilePath;
         private string licenseServiceUrl = "https://licensing-host.example/licensing/SilhouetteConnectLicenseService.asmx";
-        private int maximumAgeOfExportedDataInDays = 3;
-        private int maximumAgeOfOldInstanceDataInDays = 31;
+        private int maximumAgeOfExportedDataInDays = DefaultMaximumAgeOfExportedDataInDays;
+        private int maximumAgeOfOldInstanceDataInDays = DefaultMaximumAgeOfOldInstanceDataInDays;
         /// <summary>
         /// Scanner defaults are kept as raw hardware values and are serialised as they are.
         /// </summary>
         private uint scanner2000PixelClock = 0x1F;
         private uint scanner2005BasePixelClock = 0x15;
-        private int jpegQuality = 92;
+        private int jpegQuality = DefaultJpegQuality;
 
         private const int DefaultMaximumAgeOfExportedDataInDays = 3;
         private const int DefaultMaximumAgeOfOldInstanceDataInDays = 31;
