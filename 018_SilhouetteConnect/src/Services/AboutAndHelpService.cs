@@ -103,11 +103,11 @@ namespace Silhouette.Connect.Services
         /// <returns></returns>
         private static string GetCssUrl()
         {
-            var asssemblyPath = Path.Combine(DirectoryManager.WebRootFolder, "dist", "app");
+            var bundleFolder = Path.Combine(DirectoryManager.WebRootFolder, "dist", "app");
 
             // Exactly one hashed bundle must be present; zero or several matches throw, which
             // stops the whole About page.
-            var matches = Directory.GetFiles(asssemblyPath, "app-*.bundle.css");
+            var matches = Directory.GetFiles(bundleFolder, "app-*.bundle.css");
 
             if (matches.Length != 1)
             {
