@@ -47,7 +47,7 @@ namespace Silhouette.Connect.Sync
                 yield break;
             }
 
-            var allAttributeFiles = ((IDataAccessBase<AttributeFile_rowdata>)Database.Instance.AttributeFile)
+            var allAttributeFiles = Database.Instance.AttributeFile
                 .select()
                 .Select(f => f.id)
                 .ToHashSet();
