@@ -129,12 +129,12 @@ namespace Silhouette.Reports.Framework.Layout
 
 				return Color.FromArgb(c);
 			});
-			typeConverters.Add(typeof(Blah), delegate(string x)
+			typeConverters.Add(typeof(Thickness), delegate(string x)
 			{
 				// Four comma-separated integers in Top, Right, Bottom, Left order, e.g. "1,0,1,0";
 				// fewer than four parts throws IndexOutOfRangeException.
 				string[] bits = x.Split(',');
-				return new Blah()
+				return new Thickness()
 				{
 					Top = int.Parse(bits[0]),
 					Right = int.Parse(bits[1]),

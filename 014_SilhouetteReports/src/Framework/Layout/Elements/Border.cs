@@ -22,7 +22,7 @@ namespace Silhouette.Reports.Framework.Layout.Elements
 		/// Thickness is a struct parsed from "top,right,bottom,left"; with no attribute every side
 		/// is 0 and no edge is drawn.
 		/// </summary>
-		public Blah Thickness { get; set; }
+		public Thickness Thickness { get; set; }
 		public Color Stroke { get; set; }
 
 		public override bool DrawingComplete

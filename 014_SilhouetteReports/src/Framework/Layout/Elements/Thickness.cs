@@ -3,7 +3,7 @@ namespace Silhouette.Reports.Framework.Layout.Elements
     /// <summary>
     ///     Spacing around an element.
     /// </summary>
-    public struct Blah
+    public struct Thickness
     {
         /// <summary>
         ///     Space we want to insert above the element.
