@@ -79,25 +79,25 @@ namespace Silhouette.Reports.Framework.Graphs
             /* Load the values from the list. */
             for (int i = 0; i < measurementCount; i++)
             {
-                GraphMeasurements measurements1 = measurements[i];
-                if (measurements1.Area != null)
+                GraphMeasurements measurement = measurements[i];
+                if (measurement.Area != null)
                 {
-                    seriesDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
+                    seriesDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurement.SeriesDate));
                     seriesArea.Add((double)MeasurementUtilities.ConvertUnits(
-                        measurements1.Area, MeasurementStorageUnits.Area, this.areaUnits, true));
+                        measurement.Area, MeasurementStorageUnits.Area, this.areaUnits, true));
 
                     // maxValue stays in storage units and is converted only once, when the y axis
                     // is set.
-                    if (measurements1.Area > maxValue)
-                        maxValue = (double)measurements1.Area;
+                    if (measurement.Area > maxValue)
+                        maxValue = (double)measurement.Area;
 
                     // The current assessment appears in both the main series and a second,
                     // larger-marker series drawn over it.
-                    if (measurements1.SeriesId == graphData.CurrentAssessment)
+                    if (measurement.SeriesId == graphData.CurrentAssessment)
                     {
-                        currentDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
+                        currentDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurement.SeriesDate));
                         currentArea.Add((double)MeasurementUtilities.ConvertUnits(
-                            measurements1.Area, MeasurementStorageUnits.Area, this.areaUnits, true));
+                            measurement.Area, MeasurementStorageUnits.Area, this.areaUnits, true));
                     }
                 }
             }

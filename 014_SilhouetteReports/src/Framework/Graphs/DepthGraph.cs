@@ -105,59 +105,59 @@ namespace Silhouette.Reports.Framework.Graphs
             /* Load values from list. */
             for (int i = 0; i < measurementCount; i++)
             {
-                GraphMeasurements measurements1 = measurements[i];
-                if (measurements1.AverageDepth == null && measurements1.MaximumDepth == null)
+                GraphMeasurements measurement = measurements[i];
+                if (measurement.AverageDepth == null && measurement.MaximumDepth == null)
                     continue;
 
                 // This date list gains an entry whenever either depth is present; the max and mean
                 // series each keep their own dates.
-                seriesDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
-                if (measurements1.SeriesId == graphData.CurrentAssessment)
+                seriesDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurement.SeriesDate));
+                if (measurement.SeriesId == graphData.CurrentAssessment)
                 {
-                    currentDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
+                    currentDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurement.SeriesDate));
                 }
 
                 if (includeMaxDepth)
                 {
-                    if (measurements1.MaximumDepth != null)
+                    if (measurement.MaximumDepth != null)
                     {
-                        seriesMaxDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
-                        seriesMax.Add((double) MeasurementUtilities.ConvertUnits(measurements1.MaximumDepth,
+                        seriesMaxDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurement.SeriesDate));
+                        seriesMax.Add((double) MeasurementUtilities.ConvertUnits(measurement.MaximumDepth,
                             MeasurementStorageUnits.Depth, this.depthUnits, true));
 
                         // maxValue covers both depths in storage units, so both series fit under
                         // one y axis.
-                        if (measurements1.MaximumDepth > maxValue)
-                            maxValue = (double) measurements1.MaximumDepth;
+                        if (measurement.MaximumDepth > maxValue)
+                            maxValue = (double) measurement.MaximumDepth;
 
-                        if (measurements1.SeriesId == graphData.CurrentAssessment)
+                        if (measurement.SeriesId == graphData.CurrentAssessment)
                         {
-                            currentMaxDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
+                            currentMaxDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurement.SeriesDate));
                             currentMax.Add((double) MeasurementUtilities.ConvertUnits(
-                                measurements1.MaximumDepth, MeasurementStorageUnits.Depth, this.depthUnits, true));
+                                measurement.MaximumDepth, MeasurementStorageUnits.Depth, this.depthUnits, true));
                         }
                     }
                 }
 
                 if (includeMeanDepth)
                 {
-                    if (measurements1.AverageDepth != null)
+                    if (measurement.AverageDepth != null)
                     {
-                        seriesMeanDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
+                        seriesMeanDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurement.SeriesDate));
                         seriesMean.Add
                         (
-                            (double) MeasurementUtilities.ConvertUnits(measurements1.AverageDepth,
+                            (double) MeasurementUtilities.ConvertUnits(measurement.AverageDepth,
                                 MeasurementStorageUnits.Depth, this.depthUnits, true)
                         );
-                        if (measurements1.AverageDepth > maxValue)
-                            maxValue = (double) measurements1.AverageDepth;
+                        if (measurement.AverageDepth > maxValue)
+                            maxValue = (double) measurement.AverageDepth;
 
-                        if (measurements1.SeriesId == graphData.CurrentAssessment)
+                        if (measurement.SeriesId == graphData.CurrentAssessment)
                         {
-                            currentMeanDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
+                            currentMeanDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurement.SeriesDate));
                             currentMean.Add
                             (
-                                (double) MeasurementUtilities.ConvertUnits(measurements1.AverageDepth,
+                                (double) MeasurementUtilities.ConvertUnits(measurement.AverageDepth,
                                     MeasurementStorageUnits.Depth, this.depthUnits, true)
                             );
                         }

@@ -65,25 +65,25 @@ namespace Silhouette.Reports.Framework.Graphs
             /* Load the values from the list. */
             for (int i = 0; i < measurementCount; i++)
             {
-                GraphMeasurements measurements1 = measurements[i];
-                if (measurements1.Perimeter != null)
+                GraphMeasurements measurement = measurements[i];
+                if (measurement.Perimeter != null)
                 {
-                    seriesDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
+                    seriesDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurement.SeriesDate));
                     seriesPerimeter.Add((double)MeasurementUtilities.ConvertUnits(
-                        measurements1.Perimeter, MeasurementStorageUnits.Perimeter, this.perimeterUnits, true));
+                        measurement.Perimeter, MeasurementStorageUnits.Perimeter, this.perimeterUnits, true));
 
                     // maxValue is kept in storage units and converted once, when the y axis is
                     // set.
-                    if (measurements1.Perimeter > maxValue)
-                        maxValue = (double)measurements1.Perimeter;
+                    if (measurement.Perimeter > maxValue)
+                        maxValue = (double)measurement.Perimeter;
 
                     // The current assessment is added again as a one-point series drawn over the
                     // main series with a larger marker.
-                    if (measurements1.SeriesId == graphData.CurrentAssessment)
+                    if (measurement.SeriesId == graphData.CurrentAssessment)
                     {
-                        currentDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurements1.SeriesDate));
+                        currentDate.Add(graphData.GetAssessmentDateInReportTimeZone(measurement.SeriesDate));
                         currentPerimeter.Add((double)MeasurementUtilities.ConvertUnits(
-                            measurements1.Perimeter, MeasurementStorageUnits.Perimeter, this.perimeterUnits, true));
+                            measurement.Perimeter, MeasurementStorageUnits.Perimeter, this.perimeterUnits, true));
                     }
                 }
             }
