@@ -43,7 +43,7 @@ namespace Silhouette.Reports.Framework.Layout.Containers
             {
                 var childSize = new Dictionary<Element, Size>();
 
-                int nonFixedWidth = 0;
+                int numNonFixed = 0;
                 int usedWidth = 0;
                 Element lastNonFixedChild = null;
 
@@ -61,7 +61,7 @@ namespace Silhouette.Reports.Framework.Layout.Containers
                     else
                     {
                         lastNonFixedChild = child;
-                        nonFixedWidth++;
+                        numNonFixed++;
                     }
                 }
 
@@ -69,26 +69,26 @@ namespace Silhouette.Reports.Framework.Layout.Containers
                 int nonFixedExtra = 0;
                 int gap = 0;
 
-                if (nonFixedWidth > 0)
+                if (numNonFixed > 0)
                 {
                     // For example 100 pixels left over for 3 flexible children gives 33 each with
                     // a remainder of 1.
-                    nonFixedChildWidth = (context.Width - usedWidth) / nonFixedWidth;
-                    nonFixedExtra = (context.Width - usedWidth) - (nonFixedChildWidth * nonFixedWidth);
+                    nonFixedChildWidth = (context.Width - usedWidth) / numNonFixed;
+                    nonFixedExtra = (context.Width - usedWidth) - (nonFixedChildWidth * numNonFixed);
 
                     gap = 0;
 
                     // These are the number of gaps between child items
-                    if (nonFixedWidth > 1)
+                    if (numNonFixed > 1)
                     {
                         // The remainder is spread as a gap after each flexible child, and what is
                         // left after that goes to the last one.
-                        gap = nonFixedExtra / (nonFixedWidth - 1);
+                        gap = nonFixedExtra / (numNonFixed - 1);
                     }
 
                     // With the remainder of 1 above, gap is 0 and the last flexible child gets the
                     // 1 pixel.
-                    nonFixedExtra -= gap * nonFixedWidth;
+                    nonFixedExtra -= gap * numNonFixed;
                 }
 
                 var childContext = new Rectangle(0, 0, 0, context.Height);
@@ -125,7 +125,7 @@ namespace Silhouette.Reports.Framework.Layout.Containers
             }
             else
             {
-                int nonFixedHeight = 0;
+                int numNonFixed = 0;
                 int usedHeight = 0;
                 Element lastNonFixedChild = null;
                 // When any child allows a break, fixed children are held back until a break point
@@ -185,7 +185,7 @@ namespace Silhouette.Reports.Framework.Layout.Containers
                     else
                     {
                         lastNonFixedChild = child;
-                        nonFixedHeight++;
+                        numNonFixed++;
                         childrenToDraw.Add(child);
                     }
                 }
@@ -201,12 +201,12 @@ namespace Silhouette.Reports.Framework.Layout.Containers
                 int nonFixedChildHeight = 0;
                 int nonFixedExtra = 0;
 
-                if (nonFixedHeight > 0)
+                if (numNonFixed > 0)
                 {
-                    nonFixedChildHeight = (context.Height - usedHeight) / nonFixedHeight;
+                    nonFixedChildHeight = (context.Height - usedHeight) / numNonFixed;
                     // Leftover height is shared evenly among the flexible children, and the
                     // remainder goes to the last one.
-                    nonFixedExtra = (context.Height - usedHeight) - (nonFixedChildHeight * nonFixedHeight);
+                    nonFixedExtra = (context.Height - usedHeight) - (nonFixedChildHeight * numNonFixed);
                 }
 
                 var childContext = new Rectangle(0, 0, context.Width, 0);
