@@ -91,36 +91,36 @@ namespace Silhouette.Reports.Framework.Layout.Containers
                     nonFixedExtra -= gap * numNonFixed;
                 }
 
-                var childContext = new Rectangle(0, 0, 0, context.Height);
+                var childRegion = new Rectangle(0, 0, 0, context.Height);
 
                 foreach (var child in this.Children.Where(x => !x.DrawingComplete))
                 {
                     if (Fixed.Get(child))
                     {
                         var size = childSize[child];
-                        childContext.Width = size.Width;
+                        childRegion.Width = size.Width;
                     }
                     else
                     {
-                        childContext.Width = nonFixedChildWidth;
+                        childRegion.Width = nonFixedChildWidth;
                     }
 
                     if (child == lastNonFixedChild)
                     {
-                        childContext.Width += nonFixedExtra;
+                        childRegion.Width += nonFixedExtra;
                     }
 
                     if (!Fixed.Get(child))
                     {
-                        childContext.Width += gap;
+                        childRegion.Width += gap;
                     }
 
-                    using (var ctx = context.CreateDrawingContext(childContext, child.Bookmark))
+                    using (var ctx = context.CreateDrawingContext(childRegion, child.Bookmark))
                     {
                         child.Draw(ctx);
                     }
 
-                    childContext.X += childContext.Width;
+                    childRegion.X += childRegion.Width;
                 }
             }
             else
@@ -209,30 +209,30 @@ namespace Silhouette.Reports.Framework.Layout.Containers
                     nonFixedExtra = (context.Height - usedHeight) - (nonFixedChildHeight * numNonFixed);
                 }
 
-                var childContext = new Rectangle(0, 0, context.Width, 0);
+                var childRegion = new Rectangle(0, 0, context.Width, 0);
 
                 foreach (var child in childrenToDraw)
                 {
                     if (Fixed.Get(child))
                     {
-                        childContext.Height = childSize[child].Height;
+                        childRegion.Height = childSize[child].Height;
                     }
                     else
                     {
-                        childContext.Height = nonFixedChildHeight;
+                        childRegion.Height = nonFixedChildHeight;
                     }
 
                     if (child == lastNonFixedChild)
                     {
-                        childContext.Height += nonFixedExtra;
+                        childRegion.Height += nonFixedExtra;
                     }
 
-                    using (var ctx = context.CreateDrawingContext(childContext, child.Bookmark))
+                    using (var ctx = context.CreateDrawingContext(childRegion, child.Bookmark))
                     {
                         child.Draw(ctx);
                     }
 
-                    childContext.Y += childContext.Height;
+                    childRegion.Y += childRegion.Height;
                 }
             }
         }
