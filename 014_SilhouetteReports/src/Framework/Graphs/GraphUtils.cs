@@ -56,13 +56,13 @@ namespace Silhouette.Reports.Framework.Graphs
             do
             {
                 tempStep++;
-                numStepsAbove = CalculateNumSteps((int) customMaxValue, tempStep);
-                numStepsBelow = CalculateNumSteps((int) customMinValue, tempStep);
+                numStepsAbove = CalculateNumSteps(customMaxValue, tempStep);
+                numStepsBelow = CalculateNumSteps(customMinValue, tempStep);
             } while (numStepsAbove + numStepsBelow > maxNumSteps - 1);
 
             scaleStep = tempStep;
-            scaleMaxDepth = CalculateNumSteps((int)customMaxValue, tempStep) * tempStep;
-            scaleMinDepth = CalculateNumSteps((int)customMinValue, tempStep) * -tempStep;
+            scaleMaxDepth = CalculateNumSteps(customMaxValue, tempStep) * tempStep;
+            scaleMinDepth = CalculateNumSteps(customMinValue, tempStep) * -tempStep;
             stepsBelowZero = numStepsBelow;
         }
         
