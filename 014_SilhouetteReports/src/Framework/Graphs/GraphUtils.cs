@@ -47,7 +47,7 @@ namespace Silhouette.Reports.Framework.Graphs
             }
 
             /* Keep adjusting the step size till we fit within the number of steps */
-            int tempStep = 0;
+            int step = 0;
             
             int numStepsAbove;
             int numStepsBelow;
@@ -55,14 +55,14 @@ namespace Silhouette.Reports.Framework.Graphs
             // steps above and 2 below, 5 in all, so the scale is -6 to 9.
             do
             {
-                tempStep++;
-                numStepsAbove = CalculateNumSteps(customMaxValue, tempStep);
-                numStepsBelow = CalculateNumSteps(customMinValue, tempStep);
+                step++;
+                numStepsAbove = CalculateNumSteps(customMaxValue, step);
+                numStepsBelow = CalculateNumSteps(customMinValue, step);
             } while (numStepsAbove + numStepsBelow > maxNumSteps - 1);
 
-            scaleStep = tempStep;
-            scaleMaxDepth = CalculateNumSteps(customMaxValue, tempStep) * tempStep;
-            scaleMinDepth = CalculateNumSteps(customMinValue, tempStep) * -tempStep;
+            scaleStep = step;
+            scaleMaxDepth = CalculateNumSteps(customMaxValue, step) * step;
+            scaleMinDepth = CalculateNumSteps(customMinValue, step) * -step;
             stepsBelowZero = numStepsBelow;
         }
         
