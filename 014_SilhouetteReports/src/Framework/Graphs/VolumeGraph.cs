@@ -71,11 +71,11 @@ namespace Silhouette.Reports.Framework.Graphs
 
             // Size 4 for ordinary points; the current point is drawn afterwards at size 6 so it
             // sits on top.
-            PlotData(surface, dates.ToArray(), values.ToArray(), Color.Maroon, Marker.MarkerType.FilledCircle, 4);
+            PlotData(surface, dates.ToArray(), values.ToArray(), Color.Maroon, Marker.MarkerType.FilledCircle, CustomGraph.MarkerSize);
             if (currentDate.Count > 0)
             {
                 PlotData(surface, currentDate.ToArray(), currentValues.ToArray(), Color.Maroon,
-                    Marker.MarkerType.FilledCircle, 6);
+                    Marker.MarkerType.FilledCircle, CustomGraph.CurrentAssessmentMarkerSize);
             }
 
             // The date range comes from the caller so that all graphs in a report share one time
@@ -96,7 +96,7 @@ namespace Silhouette.Reports.Framework.Graphs
                 1.05;
             // The converted maximum can still be below 1, so the axis height is held at least at 1
             // display unit.
-            surface.YAxis1.WorldMax = Math.Max(surface.YAxis1.WorldMax, 1);
+            surface.YAxis1.WorldMax = Math.Max(surface.YAxis1.WorldMax, CustomGraph.MinimumMaxYAxisValue);
             surface.YAxis1.NumberFormat = "{0:g6}";
             // Returns the number of plotted points, not counting the repeated current point.
             return dates.Count;
