@@ -18,8 +18,7 @@ public static class PdfTextHelper
     /// </summary>
     private static readonly Lazy<FieldInfo> FontDefinitionFieldInfo = new Lazy<FieldInfo>(() =>
     {
-        FieldInfo info = typeof(pdfAbstractFont).GetField(@"_fontDefinition", BindingFlags.NonPublic | BindingFlags.Instance);
-        return info;
+        return typeof(pdfAbstractFont).GetField(@"_fontDefinition", BindingFlags.NonPublic | BindingFlags.Instance);
     });
 
     /// <summary>
@@ -34,8 +33,7 @@ public static class PdfTextHelper
             throw new ArgumentNullException(nameof(font));
         }
 
-        pdfFontDefinition definition = (pdfFontDefinition)FontDefinitionFieldInfo.Value.GetValue(font);
-        return definition;
+        return (pdfFontDefinition)FontDefinitionFieldInfo.Value.GetValue(font);
     }
 
     /// <summary>
