@@ -369,7 +369,7 @@ namespace Silhouette.Reports.SingleAssessment {
             var nameParts = patientDemographicService.GetNameParts(patient);
             var isDobVisible = patientDemographicService.IsAttributeTypeVisible(patient, PatientAttributeTypes.DateOfBirth);
             var patientIdLabel = patientDemographicService.GetPatientIdLabel(patient);
-            var rPatient = new ReportPatient {
+            return new ReportPatient {
                 FirstName = nameParts.FirstName ?? string.Empty,
                 LastName = nameParts.LastName ?? string.Empty,
                 MiddleName = nameParts.MiddleName ?? string.Empty,
@@ -379,18 +379,16 @@ namespace Silhouette.Reports.SingleAssessment {
                 IdLabel = patientIdLabel,
                 Notes = patientNotes
             };
-            return rPatient;
         }
         
         /// <summary>
         /// unit must be non-null; its fields are copied without checks.
         /// </summary>
         private ReportUnit MapUnit(Unit unit) {
-            var result = new ReportUnit {
+            return new ReportUnit {
                 Name = unit.Name,
                 Address = unit.Address,
             };
-            return result;
         }
 
     }
