@@ -12,7 +12,7 @@ namespace Silhouette.Reports.ProgressNote
         /// </summary>
         public static ProgressNoteReportDto ToDto(ProgressNoteRevision revision, IReadOnlyList<Guid> patientNotes = null, IReadOnlyList<Guid> assessments = null)
         {
-            var dto = new ProgressNoteReportDto
+            return new ProgressNoteReportDto
             {
                 ProgressNoteId = revision.ProgressNoteId,
                 PatientId = revision.PatientId,
@@ -25,8 +25,6 @@ namespace Silhouette.Reports.ProgressNote
                 PatientNotes = patientNotes?.ToList(),
                 Assessments = assessments?.ToList()
             };
-
-            return dto;
         }
     }
 }
