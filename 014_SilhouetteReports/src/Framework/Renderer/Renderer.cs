@@ -57,8 +57,8 @@ public abstract class Renderer : IRenderer
         BindingFlags flags = BindingFlags.Instance | BindingFlags.Public;
         Type t = data.GetType();
 
-        PropertyInfo fi = t.GetProperty(@"Context", flags);
-        return (TextTemplateContext)fi.GetValue(data, null);
+        PropertyInfo contextProperty = t.GetProperty(@"Context", flags);
+        return (TextTemplateContext)contextProperty.GetValue(data, null);
     }
 
     /// <summary>
