@@ -19,7 +19,7 @@ if (customFields == null) {
 customFields = new System.Collections.Generic.Dictionary<string, string>();
 }
 base.PostBug(version, bugType, bugText, bugID, baseUrl, proxyUrl, userName, password, projectName, category, assignTo, attachedFile, customFields, ref response, exceptData);
-bool flag2, flag3;
+bool sent, bugClosed;
 string sBugID, sToken;
 SendResult sendResult;
 HttpConnectionBase connection = CreateConnection(baseUrl, proxyUrl, exceptData);
@@ -36,10 +36,10 @@ connection.AddField("fRememberPassword", "0");
 if (customFields.ContainsKey("FogBugzTrialID") && customFields["FogBugzTrialID"] != "") {
 connection.AddField("ID", customFields["FogBugzTrialID"]);
 }
-flag2 = connection.SendRequest(ref response, false);
+sent = connection.SendRequest(ref response, false);
 // The third argument is text that marks failure, so a page containing the bad-credentials message
 // counts as a failed login.
-if (flag2 && connection.IsSuccessfulSend("default.asp", "", "incorrect password or username")) {
+if (sent && connection.IsSuccessfulSend("default.asp", "", "incorrect password or username")) {
 connection.SetSendState(SendState.Searching, 0);
 connection.SetRequest("default.asp", RequestMethod.Get);
 connection.AddField("pre", "preSearch");
@@ -50,8 +50,8 @@ connection.AddField("search", "1");
 // instead of being filed again.
 connection.AddField("bAlsoSearchClosedBugs", "ON");
 connection.AddSearchText("searchFor", version, bugType, bugID);
-flag2 = connection.SendRequest(ref response, false);
-if (flag2 && connection.IsSuccessfulSend("default.asp", "searchFor=", "")) {
+sent = connection.SendRequest(ref response, false);
+if (sent && connection.IsSuccessfulSend("default.asp", "searchFor=", "")) {
 // Both edit links are absent when the result list is empty, so this branch means no matching bug
 // exists and a new one is filed.
 if (connection.IsSuccessfulSend("", "", "default.asp?pg=pgeditbug") && connection.IsSuccessfulSend("", "", "default.asp?pgx=EV&amp;ixBug=")) {
@@ -59,14 +59,14 @@ connection.SetSendState(SendState.SelectProject, 0);
 connection.SetRequest("default.asp", RequestMethod.Get);
 connection.AddField("command", "new");
 connection.AddField("pg", "pgEditBug");
-flag2 = connection.SendRequest(ref response, false);
+sent = connection.SendRequest(ref response, false);
 // The new-bug form must come back on default.asp; any other reply page means the project could not
 // be opened and counts as InvalidInsert.
-if (flag2 && response.ReplyPage == "default.asp") {
-int num0 = 0;
+if (sent && response.ReplyPage == "default.asp") {
+int tokenIndex = 0;
 // The action token is read from the form page and passed in the submit URL; when none is found the
 // form is posted without it.
-sToken = WebTools.GetTagValue(response.Html, "sActionToken=", new string[]{"\""}, ref num0);
+sToken = WebTools.GetTagValue(response.Html, "sActionToken=", new string[]{"\""}, ref tokenIndex);
 if (sToken != "") {
 connection.SetRequest("default.asp?pre=preSubmitBug&sActionToken=" + sToken, RequestMethod.BinaryPost);
 } else {
@@ -115,10 +115,10 @@ connection.Files.Add("File1", attachedFile);
 } else {
 connection.Fields.Add("nFileCount", "0");
 }
-flag2 = connection.SendRequest(ref response, true);
+sent = connection.SendRequest(ref response, true);
 // A successful submit lands on a bug page that offers a resolve command; its absence is treated as
 // a failed insert.
-if (flag2 && connection.IsSuccessfulSend("default.asp", "command=resolve", "")) {
+if (sent && connection.IsSuccessfulSend("default.asp", "command=resolve", "")) {
 sendResult = SendResult.OK;
 } else {
 sendResult = SendResult.InvalidInsert;
@@ -137,10 +137,10 @@ connection.SetRequest("default.asp", RequestMethod.Get);
 connection.AddField("pg", "pgEditBug");
 connection.AddField("command", "edit");
 connection.AddField("ixBug", sBugID);
-flag2 = connection.SendRequest(ref response, false);
-if (flag2 && connection.IsSuccessfulSend("default.asp", "name=\"OK\"", "")) {
-int num1 = 0;
-sToken = WebTools.GetTagValue(response.Html, "sActionToken=", new string[]{"\""}, ref num1);
+sent = connection.SendRequest(ref response, false);
+if (sent && connection.IsSuccessfulSend("default.asp", "name=\"OK\"", "")) {
+int tokenIndex = 0;
+sToken = WebTools.GetTagValue(response.Html, "sActionToken=", new string[]{"\""}, ref tokenIndex);
 if (sToken != "") {
 connection.SetRequest("default.asp?pre=preSubmitBug&sActionToken=" + sToken, RequestMethod.BinaryPost);
 } else {
@@ -151,8 +151,8 @@ connection.SetRequest("default.asp?pre=preSubmitBug", RequestMethod.BinaryPost);
 if (connection.GetBugCountField("sTitle")) {
 // A release-notes link appears on the edit page of a closed bug; such a bug is reported as
 // BugClosed and left unmodified.
-flag3 = (response.Html.ToLower().IndexOf("default.asp?pg=pgEditReleaseNotes".ToLower()) != -1);
-if (flag3) {
+bugClosed = (response.Html.ToLower().IndexOf("default.asp?pg=pgEditReleaseNotes".ToLower()) != -1);
+if (bugClosed) {
 sendResult = SendResult.BugClosed;
 } else {
 connection.AddFieldValue("command");
@@ -189,8 +189,8 @@ connection.AddFieldByTextArea("sEvent");
 connection.AddFieldValue("sOriginalTitle");
 connection.AddField("sVersion", version);
 connection.AddCustomFields(customFields);
-flag2 = connection.SendRequest(ref response, true);
-if (flag2 && connection.IsSuccessfulSend("default.asp", "command=resolve", "")) {
+sent = connection.SendRequest(ref response, true);
+if (sent && connection.IsSuccessfulSend("default.asp", "command=resolve", "")) {
 sendResult = SendResult.OK;
 } else {
 sendResult = SendResult.InvalidModify;
