@@ -19,7 +19,7 @@ if (customFields == null) {
 customFields = new System.Collections.Generic.Dictionary<string, string>();
 }
 base.PostBug(version, bugType, bugText, bugID, baseUrl, proxyUrl, userName, password, projectName, category, assignTo, attachedFile, customFields, ref response, exceptData);
-bool flag2, flag4;
+bool sent, bugClosed;
 string sBugID;
 string assignToID = null;
 SendResult sendResult;
@@ -31,15 +31,15 @@ connection.SetRequest("login.php", RequestMethod.Post);
 connection.AddField("return", "login_select_proj_page.php");
 connection.AddField("username", userName);
 connection.AddField("password", password);
-flag2 = connection.SendRequest(ref response, false);
+sent = connection.SendRequest(ref response, false);
 // A successful login lands on the project selection page, which must contain the project_id list
 // used next.
-if (flag2 && connection.IsSuccessfulSend("login_select_proj_page.php", "name=\"project_id\"", "")) {
+if (sent && connection.IsSuccessfulSend("login_select_proj_page.php", "name=\"project_id\"", "")) {
 connection.SetSendState(SendState.SelectProject, 0);
 connection.SetRequest("set_project.php", RequestMethod.Post);
 connection.AddFieldByListTitle("project_id", projectName);
-flag2 = connection.SendRequest(ref response, false);
-if (flag2) {
+sent = connection.SendRequest(ref response, false);
+if (sent) {
 // The project name must appear in the option list after selecting it; the two forms allow for
 // either ">" or a space before the name.
 if (connection.IsSuccessfulSend("my_view_page.php", ">" + projectName + "</option>", "") || connection.IsSuccessfulSend("my_view_page.php", " " + projectName + "</option>", "")) {
@@ -49,18 +49,18 @@ connection.AddField("type", "1");
 connection.AddField("page_number", "1");
 connection.AddField("view_type", "simple");
 connection.AddSearchText("search", version, bugType, bugID);
-flag2 = connection.SendRequest(ref response, false);
-if (flag2) {
+sent = connection.SendRequest(ref response, false);
+if (sent) {
 // Either query control marks a valid results page; without both the search is reported as
 // InvalidSearch.
 if (connection.IsSuccessfulSend("view_all_bug_page.php", "name=\"reset_query_button\"", "") || connection.IsSuccessfulSend("view_all_bug_page.php", "name=\"source_query_id\"", "")) {
 // Both update links are absent when nothing matched, so a new bug is reported.
 if (connection.IsSuccessfulSend("", "", "bug_update_page.php?bug_id=") && connection.IsSuccessfulSend("", "", "bug_update_advanced_page.php?bug_id=")) {
 connection.SetRequest("bug_report_advanced_page.php", RequestMethod.Get);
-flag2 = connection.SendRequest(ref response, false);
+sent = connection.SendRequest(ref response, false);
 // The advanced report page must offer a file input; without it the attachment could not be sent
 // and the insert is abandoned.
-if (flag2 && connection.IsSuccessfulSend("bug_report_advanced_page.php", "name=\"file\" type=\"file\"", "")) {
+if (sent && connection.IsSuccessfulSend("bug_report_advanced_page.php", "name=\"file\" type=\"file\"", "")) {
 connection.SetRequest("bug_report.php", RequestMethod.BinaryPost);
 connection.AddFieldValue("bug_report_token");
 connection.AddFieldValue("m_id");
@@ -91,8 +91,8 @@ connection.AddCustomFields(customFields);
 if (attachedFile != null) {
 connection.Files.Add("file", attachedFile);
 }
-flag2 = connection.SendRequest(ref response, true);
-if (flag2 && connection.IsSuccessfulSend("bug_report.php", "href=\"view.php?id=", "")) {
+sent = connection.SendRequest(ref response, true);
+if (sent && connection.IsSuccessfulSend("bug_report.php", "href=\"view.php?id=", "")) {
 sendResult = SendResult.OK;
 } else {
 sendResult = SendResult.InvalidInsert;
@@ -111,16 +111,16 @@ sBugID = WebTools.ParserHtml(response.Html, "bug_update_advanced_page.php?bug_id
 }
 connection.SetRequest("bug_update_page.php", RequestMethod.Get);
 connection.AddField("bug_id", sBugID);
-flag2 = connection.SendRequest(ref response, false);
-if (flag2) {
+sent = connection.SendRequest(ref response, false);
+if (sent) {
 if (connection.IsSuccessfulSend("bug_update_page.php", "name=\"severity\"", "") || connection.IsSuccessfulSend("bug_update_advanced_page.php", "name=\"severity\"", "")) {
 connection.SetRequest("bug_update.php", RequestMethod.Post);
 if (connection.GetBugCountField("summary")) {
 WebTools.GetListDefault(response.Html, "status", ref assignToID);
 // The status list's selected value is read into assignToID; values 80 and 90 are treated as a
 // closed bug and no update is sent.
-flag4 = assignToID == "80" || assignToID == "90";
-if (flag4) {
+bugClosed = assignToID == "80" || assignToID == "90";
+if (bugClosed) {
 sendResult = SendResult.BugClosed;
 } else {
 connection.AddFieldValue("bug_update_token");
@@ -139,10 +139,10 @@ connection.AddFieldByTextArea("additional_information");
 connection.AddFieldByTextArea("bugnote_text");
 connection.AddField("build", version);
 connection.AddCustomFields(customFields);
-flag2 = connection.SendRequest(ref response, true);
-// && binds tighter than ||, so a reply on view.php with a bug link counts as OK even when flag2 is
+sent = connection.SendRequest(ref response, true);
+// && binds tighter than ||, so a reply on view.php with a bug link counts as OK even when sent is
 // false.
-if (flag2 && connection.IsSuccessfulSend("bug_update.php", "href=\"view.php?id=", "") || connection.IsSuccessfulSend("view.php", "href=\"view.php?id=", "")) {
+if (sent && connection.IsSuccessfulSend("bug_update.php", "href=\"view.php?id=", "") || connection.IsSuccessfulSend("view.php", "href=\"view.php?id=", "")) {
 sendResult = SendResult.OK;
 } else {
 sendResult = SendResult.InvalidModify;
