@@ -21,7 +21,7 @@ customFields = new System.Collections.Generic.Dictionary<string, string>();
 base.PostBug(version, bugType, bugText, bugID, baseUrl, proxyUrl, userName, password, projectName, category, assignTo, attachedFile, customFields, ref response, exceptData);
 bool sent, bugClosed;
 string sBugID;
-string assignToID = null;
+string statusID = null;
 SendResult sendResult;
 HttpConnectionBase connection = CreateConnection(baseUrl, proxyUrl, exceptData);
 try {
@@ -116,10 +116,10 @@ if (sent) {
 if (connection.IsSuccessfulSend("bug_update_page.php", "name=\"severity\"", "") || connection.IsSuccessfulSend("bug_update_advanced_page.php", "name=\"severity\"", "")) {
 connection.SetRequest("bug_update.php", RequestMethod.Post);
 if (connection.GetBugCountField("summary")) {
-WebTools.GetListDefault(response.Html, "status", ref assignToID);
-// The status list's selected value is read into assignToID; values 80 and 90 are treated as a
+WebTools.GetListDefault(response.Html, "status", ref statusID);
+// The status list's selected value is read into statusID; values 80 and 90 are treated as a
 // closed bug and no update is sent.
-bugClosed = assignToID == "80" || assignToID == "90";
+bugClosed = statusID == "80" || statusID == "90";
 if (bugClosed) {
 sendResult = SendResult.BugClosed;
 } else {
