@@ -371,9 +371,9 @@ namespace PridaDex.Log
 			}
 			else
 			{
-				string item2 = item.Substring(0, index1);
-				index1 = item2.LastIndexOf(_new_line + _new_line);
-				return (index1 == -1 ? "" : item2.Substring(0, index1));
+				string beforeTable = item.Substring(0, index1);
+				index1 = beforeTable.LastIndexOf(_new_line + _new_line);
+				return (index1 == -1 ? "" : beforeTable.Substring(0, index1));
 			}
 		}
 
