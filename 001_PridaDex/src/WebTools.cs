@@ -527,7 +527,7 @@ namespace PridaDex
         internal static string GetTagValue(string data, string tagStart, string[] tagsEnd, ref int index)
         {
             string text = "";
-            bool flag1 = true;
+            bool inTag = true;
             // The start tag is matched ignoring case; index is moved past it so repeated calls
             // walk through the document.
             int index1 = data.IndexOf(tagStart, index, StringComparison.CurrentCultureIgnoreCase);
@@ -541,7 +541,7 @@ namespace PridaDex
             // not end the value; between '>' and '<' quotes are plain text.
             while (index < data.Length && !IsEnd(data, index, tagsEnd))
             {
-                if (flag1)
+                if (inTag)
                 {
                     switch (data[index])
                     {
@@ -562,12 +562,12 @@ namespace PridaDex
                             }
                             break;
                         case '>':
-                            flag1 = false;
+                            inTag = false;
                             break;
                     }
                 }
                 else if (data[index] == '<')
-                    flag1 = true;
+                    inTag = true;
                 index++;
             }
             // The value runs from just after the start tag up to, but not including, the end
