@@ -548,17 +548,17 @@ namespace PridaDex
                         case '\"':
                             if (index < data.Length)
                             {
-                                int temp = data.IndexOf('\"', index + 1);
+                                int closingQuote = data.IndexOf('\"', index + 1);
                                 // An unclosed quote moves to the last character, so the loop ends
                                 // at the end of the data.
-                                index = (temp == -1) ? data.Length - 1 : (temp);
+                                index = (closingQuote == -1) ? data.Length - 1 : (closingQuote);
                             }
                             break;
                         case '\'':
                             if (index < data.Length)
                             {
-                                int tmp = data.IndexOf('\'', index + 1);
-                                index = (tmp == -1) ? data.Length - 1 : (tmp);
+                                int closingQuote = data.IndexOf('\'', index + 1);
+                                index = (closingQuote == -1) ? data.Length - 1 : (closingQuote);
                             }
                             break;
                         case '>':
