@@ -708,21 +708,21 @@ namespace PridaDex
             int index = 0;
             while (true)
             {
-                string fieldTitle1 = GetTagValue(html, "<option ", new string[] { "/>", "</option>" }, ref index);
-                if (!(fieldTitle1 != ""))
+                string optionTag = GetTagValue(html, "<option ", new string[] { "/>", "</option>" }, ref index);
+                if (!(optionTag != ""))
                     break;
                 int index1 = 0;
-                string tag1 = PurgeQuotes(GetTagValue(fieldTitle1, "value=", htmlDelimiters, ref index1));
+                string optionValue = PurgeQuotes(GetTagValue(optionTag, "value=", htmlDelimiters, ref index1));
                 // An option read up to its closing tag does not end with '>'; its text after the
                 // first '>' is the visible title.
-                if (!fieldTitle1.EndsWith(">"))
+                if (!optionTag.EndsWith(">"))
                 {
-                    string data = fieldTitle1.Substring(fieldTitle1.IndexOf('>') + 1);
+                    string data = optionTag.Substring(optionTag.IndexOf('>') + 1);
                     // HTML entities and anything after '&' up to whitespace are removed before
                     // comparing titles.
                     data = Regex.Replace(data, @"&\S*", "").Trim();
                     if (data == fieldTitle)
-                        return tag1;
+                        return optionValue;
                 }
             }
             return "";
