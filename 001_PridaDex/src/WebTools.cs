@@ -696,8 +696,7 @@ namespace PridaDex
                 if (FindSelected(tagAll))
                 {
                     int index1 = 0;
-                    string tag = PurgeQuotes(GetTagValue(tagAll, "value=", htmlDelimiters, ref index1));
-                    return tag;
+                    return PurgeQuotes(GetTagValue(tagAll, "value=", htmlDelimiters, ref index1));
                 }
             }
             return "";
