@@ -356,12 +356,12 @@ namespace PridaDex
                 throw new ArgumentNullException("fieldName");
             }
             // Init Variable
-            string temp = "";
+            string value = "";
             // Get value
-            if (WebTools.GetFieldValue(response.Html, fieldName, ref temp))
+            if (WebTools.GetFieldValue(response.Html, fieldName, ref value))
             {
                 // Add it to fileds list
-                AddField(fieldName, temp);
+                AddField(fieldName, value);
             }
         }
 
@@ -376,12 +376,12 @@ namespace PridaDex
                 throw new ArgumentNullException("fieldName");
             }
             // Init Variable
-            string temp = "";
+            string value = "";
             // Get value
-            if (WebTools.GetTextAreaValue(response.Html, fieldName, ref temp))
+            if (WebTools.GetTextAreaValue(response.Html, fieldName, ref value))
             {
                 // Add it to fileds list
-                AddField(fieldName, temp);
+                AddField(fieldName, value);
             }
         }
 
@@ -396,12 +396,12 @@ namespace PridaDex
                 throw new ArgumentNullException("listName");
             }
             // Init Variable
-            string temp = "";
+            string value = "";
             // Get value
-            if (WebTools.GetListDefault(response.Html, listName, ref temp))
+            if (WebTools.GetListDefault(response.Html, listName, ref value))
             {
                 // Add it to fileds list
-                AddField(listName, temp);
+                AddField(listName, value);
             }
         }
 
@@ -420,24 +420,24 @@ namespace PridaDex
                 throw new ArgumentNullException("fieldTitle");
             }
             // Init Variable
-            string temp = "";
+            string value = "";
             // Falls back to the list's default entry when no entry carries the given title; if
             // neither is found the field is left out.
-            string temp2 = "";
+            string defaultValue = "";
             // Get value
-            if (!WebTools.GetListValue(response.Html, listName, fieldTitle, ref temp))
+            if (!WebTools.GetListValue(response.Html, listName, fieldTitle, ref value))
             {
                 // Get default value, if specific value is not PRESENT
-                if (WebTools.GetListDefault(response.Html, listName, ref temp2))
+                if (WebTools.GetListDefault(response.Html, listName, ref defaultValue))
                 {
                     // Add it to fileds list
-                    Fields.Add(listName, temp2);
+                    Fields.Add(listName, defaultValue);
                 }
             }
             else
             {
                 // Add it to fileds list
-                Fields.Add(listName, temp);
+                Fields.Add(listName, value);
             }
         }
 
