@@ -60,7 +60,7 @@ namespace PridaDex
         {
             // Private Declarations
             string protocol = "";
-            string protocolB = "";
+            string proxyPath = "";
 
             // Init property
             WebTools.ElaborateUrl(url, ref protocol, ref userName, ref password, ref host, ref basePath, ref port);
@@ -84,7 +84,7 @@ namespace PridaDex
                 // The proxy's path part goes into a throwaway variable; only user, password,
                 // server and port are kept.
                 WebTools.ElaborateUrl(proxy, ref protocol, ref proxySettings.UserName, ref proxySettings.Password,
-                    ref proxySettings.Server, ref protocolB, ref proxySettings.Port);
+                    ref proxySettings.Server, ref proxyPath, ref proxySettings.Port);
                 if (proxySettings.Port == 0)
                 {
                     // A proxy given without a port falls back to 8080.
