@@ -453,7 +453,7 @@ namespace PridaDex
             }
 
             // Counts the keys added so far, so no more than the maximum are added.
-            int I = 0;
+            int added = 0;
             // Max item that could be saved
             // 4 items are already used:
             // UserName
@@ -465,11 +465,11 @@ namespace PridaDex
             // Add each item
             foreach (string key in customFields.Keys)
             {
-                if (I < maximum)
+                if (added < maximum)
                 {
                     // Add field
                     AddField(key, customFields[key]);
-                    I++;
+                    added++;
                 }
                 else
                 {
