@@ -217,7 +217,7 @@ if (sendResult != SendResult.OK) {
 }
 } finally {
     if (connection != null) {{
-         (connection as System.IDisposable).Dispose();
+         connection.Dispose();
     }}
 }
 return sendResult;
