@@ -94,13 +94,13 @@ namespace PridaDex.Debugging
                     }
                     // The right and bottom caps use the working area of the screen that holds the
                     // form being processed.
-                    if (right > Screen.FromControl((Control)frm).WorkingArea.Right && right == frm.Right)
+                    if (right > Screen.FromControl(frm).WorkingArea.Right && right == frm.Right)
                     {
-                        Rectangle _r = Screen.FromControl((Control)frm).WorkingArea;
+                        Rectangle _r = Screen.FromControl(frm).WorkingArea;
                         right = _r.Right;
                     }
-                    if (bottom > Screen.FromControl((Control)frm).WorkingArea.Bottom && bottom == frm.Bottom)
-                        bottom = Screen.FromControl((Control)frm).WorkingArea.Bottom;
+                    if (bottom > Screen.FromControl(frm).WorkingArea.Bottom && bottom == frm.Bottom)
+                        bottom = Screen.FromControl(frm).WorkingArea.Bottom;
                     rectangles.Add(new Rectangle(frm.Left, frm.Top, frm.Width - newLeft, frm.Height - newTop));
                 }
             }
