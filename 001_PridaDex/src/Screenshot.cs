@@ -96,8 +96,7 @@ namespace PridaDex.Debugging
                     // form being processed.
                     if (right > Screen.FromControl(frm).WorkingArea.Right && right == frm.Right)
                     {
-                        Rectangle _r = Screen.FromControl(frm).WorkingArea;
-                        right = _r.Right;
+                        right = Screen.FromControl(frm).WorkingArea.Right;
                     }
                     if (bottom > Screen.FromControl(frm).WorkingArea.Bottom && bottom == frm.Bottom)
                         bottom = Screen.FromControl(frm).WorkingArea.Bottom;
