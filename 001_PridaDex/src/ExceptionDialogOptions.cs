@@ -2,7 +2,7 @@ namespace PridaDex
 {
     /// <summary>
     /// Options of the exception dialogs; the detailed dialog tests 0x8 (details button) and 0x10
-    /// (detailed mode) by value.
+    /// (detailed mode).
     /// </summary>
     [System.Flags]
     public enum ExceptionDialogOptions

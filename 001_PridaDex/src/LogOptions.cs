@@ -2,7 +2,7 @@ namespace PridaDex
 {
     /// <summary>
     /// Options of the error log file; the detailed dialog tests 0x2 (reproduce text) and 0x10
-    /// (modules and processes) by value.
+    /// (modules and processes).
     /// </summary>
     [System.Flags]
     public enum LogOptions
