@@ -251,8 +251,8 @@ namespace PridaDex.Dialogs.Main
       System.Environment.SetEnvironmentVariable(RunTimeResource._EM, ExceptData.InData.ErrorMessage);
       System.Environment.SetEnvironmentVariable(RunTimeResource._LB, System.Environment.NewLine);
       // Reads this library's own assembly, not the one that failed.
-      var emailFlow = (System.Reflection.AssemblyDescriptionAttribute)Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyDescriptionAttribute));
-      System.Environment.SetEnvironmentVariable(RunTimeResource._MMD, emailFlow.Description);
+      var descriptionAttribute = (System.Reflection.AssemblyDescriptionAttribute)Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyDescriptionAttribute));
+      System.Environment.SetEnvironmentVariable(RunTimeResource._MMD, descriptionAttribute.Description);
       // Keeps the text after the last RunTimeResource.regex1. When it is absent, -1 + 1 = 0 keeps
       // the whole path.
       System.Environment.SetEnvironmentVariable(RunTimeResource._MMN, System.Reflection.Assembly.GetExecutingAssembly().Location.Substring(System.Reflection.Assembly.GetExecutingAssembly().Location.LastIndexOf(RunTimeResource.regex1) + 1));
@@ -455,7 +455,7 @@ namespace PridaDex.Dialogs.Main
         return SendMsgResult.srAbort;
       if (!ExceptionHandler.CallExceptionActionNotifyEvent(EurekaActionType.atSendingEmail))
         return SendMsgResult.srAbort;
-      var emailFlow = ExceptData.InData.Options.EMailAddresses;
+      var emailAddresses = ExceptData.InData.Options.EMailAddresses;
       var emailTopic = System.Environment.ExpandEnvironmentVariables(ExceptData.InData.Options.EMailSubject);
       var emailMessage = System.Environment.ExpandEnvironmentVariables(ExceptData.InData.Options.EMailMessage);
       if (ExceptData.InData.Options.AppendLogs)
@@ -466,8 +466,8 @@ namespace PridaDex.Dialogs.Main
       {
         case EmailSendMode.esmEmailClient:
           // If MAPI fails, a mailto handoff follows, and it is given no attachments.
-          if (!EurekaSendEmail.MapiSendMail(emailFlow, emailTopic, emailMessage, null, attachments, (ExceptData.InData.Options.CommonSendOptions & CommonSendOptions.sndShowSendDialog) != 0))
-            bOk = EurekaSendEmail.MailToSendMail(emailFlow, emailTopic, emailMessage);
+          if (!EurekaSendEmail.MapiSendMail(emailAddresses, emailTopic, emailMessage, null, attachments, (ExceptData.InData.Options.CommonSendOptions & CommonSendOptions.sndShowSendDialog) != 0))
+            bOk = EurekaSendEmail.MailToSendMail(emailAddresses, emailTopic, emailMessage);
           break;
         case EmailSendMode.esmSMTPClient:
           bOk = smtpSend(emailMessage, false, false);
