@@ -96,9 +96,9 @@ namespace PridaDex.Dialogs.Main
       var SendEmailResult = SendEmailMessage();
       CheckSuccessSent(SendEmailResult);
       System.Windows.Forms.Application.DoEvents();
-      string Message0;
+      string resultMsg;
       HttpResponse resultResponse;
-      var SendWebResult = SendWebMessage(out Message0, out resultResponse);
+      var SendWebResult = SendWebMessage(out resultMsg, out resultResponse);
       CheckSuccessSent(SendWebResult);
       System.Windows.Forms.Application.DoEvents();
       if (indicator != null && indicator.IsHandleCreated)
