@@ -120,21 +120,21 @@ namespace PridaDex.Log
 				StringBuilder sb1 = new StringBuilder(s);
 				// Set the right indent for every line.
 
-				string[] str = sb1.ToString().Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
+				string[] lines = sb1.ToString().Split(new string[] { Environment.NewLine }, StringSplitOptions.None);
 
 				sb1 = new StringBuilder("");
-				for (int i = 0; i < str.Length; i++)
+				for (int i = 0; i < lines.Length; i++)
 				{
 					// Blank lines inside a value become "." because an empty line marks the end of
 					// a section.
-					if (str[i].Trim().Length == 0)
-						str[i] = ".";
+					if (lines[i].Trim().Length == 0)
+						lines[i] = ".";
 					// Together with the padding from normalizeSpaces, continuation lines start in
 					// the value column. With ": " at index 20, 21 spaces are inserted before the
 					// leading space, so the text starts at column 22 like the first value.
 					if (i > 0)
-						str[i] = " " + str[i];
-					sb1.AppendLine(str[i]);
+						lines[i] = " " + lines[i];
+					sb1.AppendLine(lines[i]);
 				}
 
 				_string = new StringBuilder(_string.ToString()).Append(_new_line + info + sb1.ToString().TrimEnd('\r', '\n'));
