@@ -242,9 +242,9 @@ namespace PridaDex {
 			if (string.IsNullOrEmpty(Password)) {
 				return "";
 			}
-			DESCryptoServiceProvider QuidDes = new DESCryptoServiceProvider();
+			DESCryptoServiceProvider des = new DESCryptoServiceProvider();
 			MemoryStream msr = new MemoryStream(Convert.FromBase64String(Password));
-			CryptoStream crStream = new CryptoStream(msr, QuidDes.CreateDecryptor(_cryptoKey, _initVector), CryptoStreamMode.Read);
+			CryptoStream crStream = new CryptoStream(msr, des.CreateDecryptor(_cryptoKey, _initVector), CryptoStreamMode.Read);
 			StreamReader strmreader = new StreamReader(crStream);
 			return strmreader.ReadToEnd();
 		}
