@@ -5,7 +5,7 @@ using PridaDex.Dialogs.Send;
 using PridaDex.Exceptions;
 using PridaDex.Log;
 using PridaDex.Net;
-using PridaDex.ZipLib.Zip;
+using ICSharpCode.SharpZipLib.Zip;
 using Screenshot = PridaDex.Debugging.Screenshot;
 namespace PridaDex.Dialogs.Main
 {
