@@ -86,11 +86,11 @@ namespace PridaDex {
 				//Split the domain name by '.' and add each part preceded by its length
 				char[] splitChar = new char[] { '.' };
 				string[] parts = domainName.Split(splitChar);
-				byte[] tmp;
+				byte[] labelBytes;
 				foreach (string s in parts) {
-					tmp = Encoding.ASCII.GetBytes(s);
-					stream.WriteByte((byte)tmp.Length);
-					stream.Write(tmp, 0, tmp.Length);
+					labelBytes = Encoding.ASCII.GetBytes(s);
+					stream.WriteByte((byte)labelBytes.Length);
+					stream.Write(labelBytes, 0, labelBytes.Length);
 				}
 
 				stream.WriteByte(0x00);             // End of name (0x00)
@@ -152,10 +152,10 @@ namespace PridaDex {
 					return result + (result == "" ? "" : ".") + this.GetDomain(response, ref idx2);
 				} else {
 					// Length of name part
-					byte[] tmp = new byte[response[idx]];
-					Array.Copy(response, idx + 1, tmp, 0, tmp.Length);
-					result += (result != "" ? "." : "") + Encoding.ASCII.GetString(tmp);
-					idx += 1 + tmp.Length;
+					byte[] labelBytes = new byte[response[idx]];
+					Array.Copy(response, idx + 1, labelBytes, 0, labelBytes.Length);
+					result += (result != "" ? "." : "") + Encoding.ASCII.GetString(labelBytes);
+					idx += 1 + labelBytes.Length;
 				}
 			}
 			// Skip trailing 0
