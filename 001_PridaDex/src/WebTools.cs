@@ -527,7 +527,7 @@ namespace PridaDex
         internal static string GetTagValue(string data, string tagStart, string[] tagsEnd, ref int index)
         {
             string text = "";
-            bool flag1 = true;
+            bool inTag = true;
             // The start tag is matched ignoring case; index is moved past it so repeated calls
             // walk through the document.
             int index1 = data.IndexOf(tagStart, index, StringComparison.CurrentCultureIgnoreCase);
@@ -541,33 +541,33 @@ namespace PridaDex
             // not end the value; between '>' and '<' quotes are plain text.
             while (index < data.Length && !IsEnd(data, index, tagsEnd))
             {
-                if (flag1)
+                if (inTag)
                 {
                     switch (data[index])
                     {
                         case '\"':
                             if (index < data.Length)
                             {
-                                int temp = data.IndexOf('\"', index + 1);
+                                int closingQuote = data.IndexOf('\"', index + 1);
                                 // An unclosed quote moves to the last character, so the loop ends
                                 // at the end of the data.
-                                index = (temp == -1) ? data.Length - 1 : (temp);
+                                index = (closingQuote == -1) ? data.Length - 1 : (closingQuote);
                             }
                             break;
                         case '\'':
                             if (index < data.Length)
                             {
-                                int tmp = data.IndexOf('\'', index + 1);
-                                index = (tmp == -1) ? data.Length - 1 : (tmp);
+                                int closingQuote = data.IndexOf('\'', index + 1);
+                                index = (closingQuote == -1) ? data.Length - 1 : (closingQuote);
                             }
                             break;
                         case '>':
-                            flag1 = false;
+                            inTag = false;
                             break;
                     }
                 }
                 else if (data[index] == '<')
-                    flag1 = true;
+                    inTag = true;
                 index++;
             }
             // The value runs from just after the start tag up to, but not including, the end
@@ -696,8 +696,7 @@ namespace PridaDex
                 if (FindSelected(tagAll))
                 {
                     int index1 = 0;
-                    string tag = PurgeQuotes(GetTagValue(tagAll, "value=", htmlDelimiters, ref index1));
-                    return tag;
+                    return PurgeQuotes(GetTagValue(tagAll, "value=", htmlDelimiters, ref index1));
                 }
             }
             return "";
@@ -708,21 +707,21 @@ namespace PridaDex
             int index = 0;
             while (true)
             {
-                string fieldTitle1 = GetTagValue(html, "<option ", new string[] { "/>", "</option>" }, ref index);
-                if (!(fieldTitle1 != ""))
+                string optionTag = GetTagValue(html, "<option ", new string[] { "/>", "</option>" }, ref index);
+                if (!(optionTag != ""))
                     break;
                 int index1 = 0;
-                string tag1 = PurgeQuotes(GetTagValue(fieldTitle1, "value=", htmlDelimiters, ref index1));
+                string optionValue = PurgeQuotes(GetTagValue(optionTag, "value=", htmlDelimiters, ref index1));
                 // An option read up to its closing tag does not end with '>'; its text after the
                 // first '>' is the visible title.
-                if (!fieldTitle1.EndsWith(">"))
+                if (!optionTag.EndsWith(">"))
                 {
-                    string data = fieldTitle1.Substring(fieldTitle1.IndexOf('>') + 1);
+                    string data = optionTag.Substring(optionTag.IndexOf('>') + 1);
                     // HTML entities and anything after '&' up to whitespace are removed before
                     // comparing titles.
                     data = Regex.Replace(data, @"&\S*", "").Trim();
                     if (data == fieldTitle)
-                        return tag1;
+                        return optionValue;
                 }
             }
             return "";
