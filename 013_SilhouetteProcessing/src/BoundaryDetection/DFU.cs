@@ -72,14 +72,14 @@ namespace Silhouette.Processing.BoundaryDetection
                     break;
                 case IntermediateImage.ConvertedColour:
                     if (normGreen != null) {
-                        im = (normGreen == null) ? null : (GeneralMatrix)normGreen.Copy();
+                        im = (normGreen == null) ? null : normGreen.Copy();
                     }
                     break;
                 case IntermediateImage.EdgeMask:
-                    im = (woundMaskImage == null) ? null : (GeneralMatrix)woundMaskImage.Copy();
+                    im = (woundMaskImage == null) ? null : woundMaskImage.Copy();
                     break;
                 case IntermediateImage.EdgeMaskCleaned:
-                    im = (woundMaskCleanedImage == null) ? null : (GeneralMatrix)woundMaskCleanedImage.Copy();
+                    im = (woundMaskCleanedImage == null) ? null : woundMaskCleanedImage.Copy();
                     break;
                 default:
                     im = null;
