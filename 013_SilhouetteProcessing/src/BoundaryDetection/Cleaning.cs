@@ -431,9 +431,7 @@ namespace Silhouette.Processing.BoundaryDetection
 
         public static CleaningResult SnapOutline(CleaningResult previousResult, OutlineConfidenceSettings confidenceSettings)
         {
-            CleaningResult result = null;
-
-            return result;
+            return null;
         }
         #endregion
     }
