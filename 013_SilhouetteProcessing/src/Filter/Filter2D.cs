@@ -322,7 +322,7 @@ namespace Silhouette.Processing.Filter
                     double d = inputMatrix.GetElement(i, j);
                     if (d > 0)
                     {
-                        bool b = false;
+                        bool hasZeroNeighbour = false;
 
                         for (int k = -1; k <= 1; k++)
                         {
@@ -337,14 +337,14 @@ namespace Silhouette.Processing.Filter
                                     // exactly zero, which leaves just the rim of each region.
                                     if (inputMatrix.GetElement(i + k, j + l) == 0)
                                     {
-                                        b = true;
+                                        hasZeroNeighbour = true;
                                     }
                                 }
 
                             }
                         }
 
-                        if (b)
+                        if (hasZeroNeighbour)
                         {
                             filtered.SetElement(i, j, d);
                         }
