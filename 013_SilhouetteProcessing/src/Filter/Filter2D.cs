@@ -64,9 +64,9 @@ namespace Silhouette.Processing.Filter
             }
 
             // An even filterSize still gives a window of 2*(filterSize/2)+1 taps. For 4 that is
-            // 5x5 = 25 taps, so the temp array is sized from that window.
+            // 5x5 = 25 taps, so the windowValues array is sized from that window.
             int maskDist = filterSize / 2;
-            double[] temp = new double[(2 * maskDist + 1) * (2 * maskDist + 1)];
+            double[] windowValues = new double[(2 * maskDist + 1) * (2 * maskDist + 1)];
 
             for (int i = 0; i < inputMatrix.RowDimension; i++)
             {
@@ -85,12 +85,12 @@ namespace Silhouette.Processing.Filter
                                 // values.
                                 if (ii >= 0 & ii < inputMatrix.RowDimension & jj >= 0 & jj < inputMatrix.ColumnDimension)
                                 {
-                                    temp[count++] = inputMatrix.GetElement(ii, jj);
+                                    windowValues[count++] = inputMatrix.GetElement(ii, jj);
                                 }
                             }
                         }
                         // only consider the appropriate elements
-                        filtered.SetElement(i, j, Filter1D.Median(temp.Take(count).ToArray()));
+                        filtered.SetElement(i, j, Filter1D.Median(windowValues.Take(count).ToArray()));
                     }
                 }
             }
