@@ -214,15 +214,15 @@ namespace Silhouette.Processing.Filter
             double[] maximumArray = new double[16];
             for (int i = 0; i < 16; i++)
             {
-                GeneralMatrix tempImage = maskedIm.ArrayMultiply(angles.Mask(i));
+                GeneralMatrix sectorImage = maskedIm.ArrayMultiply(angles.Mask(i));
                 // Each sector's maximum starts at 0.3, so a dim sector cannot inflate its pixels.
                 // With a sector peak of 0.2 and a threshold of 0.5, pixels must exceed 0.15.
                 maximumArray[i] = 0.3;
-                for (int ii = 0; ii < tempImage.RowDimension; ii++)
+                for (int ii = 0; ii < sectorImage.RowDimension; ii++)
                 {
-                    for (int jj = 0; jj < tempImage.ColumnDimension; jj++)
+                    for (int jj = 0; jj < sectorImage.ColumnDimension; jj++)
                     {
-                        maximumArray[i] = Math.Max(maximumArray[i], tempImage.GetElement(ii, jj));
+                        maximumArray[i] = Math.Max(maximumArray[i], sectorImage.GetElement(ii, jj));
                     }
                 }
             }
