@@ -101,14 +101,14 @@ namespace Silhouette.Processing.Filter
 
         public static System.Collections.Generic.List<Galtetec.Geometry.vector> Smooth(System.Collections.Generic.List<PointI> locs, int filterSize, int filterOrder, bool circular = true)
         {
-            System.Collections.Generic.List<Galtetec.Geometry.vector> locs2 = new List<Galtetec.Geometry.vector>();
+            System.Collections.Generic.List<Galtetec.Geometry.vector> vectorLocs = new List<Galtetec.Geometry.vector>();
 
             foreach (var v in locs)
             {
-                locs2.Add(new Galtetec.Geometry.vector(v.X, v.Y));
+                vectorLocs.Add(new Galtetec.Geometry.vector(v.X, v.Y));
             }
 
-            return Filter2D.Smooth(locs2, filterSize, filterOrder, circular);
+            return Filter2D.Smooth(vectorLocs, filterSize, filterOrder, circular);
         }
 
         public static System.Collections.Generic.List<Galtetec.Geometry.vector> Smooth(System.Collections.Generic.List<Galtetec.Geometry.vector> locs, int filterSize, int filterOrder, bool circular)
