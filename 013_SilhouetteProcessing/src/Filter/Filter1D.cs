@@ -133,7 +133,7 @@ namespace Silhouette.Processing.Filter
             // apply the filter
             for (int j = 0; j < len; j++)
             {
-                double tmp = 0;
+                double sum = 0;
                 for (int i = 0; i < filterSize; i++)
                 {
                     // The kernel is applied without flipping, which is the same as convolution
@@ -141,9 +141,9 @@ namespace Silhouette.Processing.Filter
                     double x = vector[j + i];
                     double f = filter[i];
                     double d = x * f;
-                    tmp += d;
+                    sum += d;
                 }
-                outputVector[j] = tmp;
+                outputVector[j] = sum;
             }
 
             return outputVector;
