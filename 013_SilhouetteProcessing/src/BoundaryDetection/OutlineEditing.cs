@@ -28,7 +28,7 @@ namespace Silhouette.Processing.BoundaryDetection
             var dist1 = IntegrateOutline(outline, segmentStartOutlineIdx, segmentEndOutlineIdx, false);
             var dist2 = IntegrateOutline(outline, segmentStartOutlineIdx, segmentEndOutlineIdx, true);
 
-            var outline2 = new List<PointI>();
+            var mergedOutline = new List<PointI>();
 
             // If walking backwards is shorter, flip the segment and swap the indexes so the splice
             // below always runs forward from start to end.
@@ -46,38 +46,38 @@ namespace Silhouette.Processing.BoundaryDetection
             // 0-1 and 6-9 are kept around the segment.
             if (segmentEndOutlineIdx >= segmentStartOutlineIdx)
             {
-                outline2.AddRange(outline.GetRange(0, segmentStartOutlineIdx));
-                outline2.AddRange(segment);
-                outline2.AddRange(outline.GetRange(segmentEndOutlineIdx + 1, outline.Count - segmentEndOutlineIdx - 1));
+                mergedOutline.AddRange(outline.GetRange(0, segmentStartOutlineIdx));
+                mergedOutline.AddRange(segment);
+                mergedOutline.AddRange(outline.GetRange(segmentEndOutlineIdx + 1, outline.Count - segmentEndOutlineIdx - 1));
             }
             else
             {
                 // Wrapped case: the replaced stretch crosses index 0, so only the points from end
                 // up to just before start survive. Example: with 10 points, start 8 and end 2,
                 // points 2-7 are kept, followed by the segment.
-                outline2.AddRange(outline.GetRange(segmentEndOutlineIdx, segmentStartOutlineIdx - segmentEndOutlineIdx));
-                outline2.AddRange(segment);
+                mergedOutline.AddRange(outline.GetRange(segmentEndOutlineIdx, segmentStartOutlineIdx - segmentEndOutlineIdx));
+                mergedOutline.AddRange(segment);
             }
 
             // remove duplicate points
-            if (outline2.Count > 1)
+            if (mergedOutline.Count > 1)
             {
                 // Walks backwards so RemoveAt does not shift indexes still to be visited; the
                 // modulo also compares the last point with the first, because the outline is
                 // closed.
-                for (var i = outline2.Count - 1; i >= 0; i--)
+                for (var i = mergedOutline.Count - 1; i >= 0; i--)
                 {
-                    var next = (i + 1) % outline2.Count;
-                    var distance = outline2[i].DistanceTo(outline2[next]);
+                    var next = (i + 1) % mergedOutline.Count;
+                    var distance = mergedOutline[i].DistanceTo(mergedOutline[next]);
 
                     if (distance == 0)
                     {
-                        outline2.RemoveAt(i);
+                        mergedOutline.RemoveAt(i);
                     }
                 }
             }
 
-            return outline2;
+            return mergedOutline;
         }
 
         /// <summary>
