@@ -116,9 +116,9 @@ namespace Silhouette.Processing.BoundaryDetection {
             thresholded = inference > settings.PredictionThreshold;
 
             // Filled with ones, this mask leaves every pixel available to cleaning.
-            var mask2 = new GeneralMatrix(resizedImage.Height, resizedImage.Width, 1);
+            var croppingMask = new GeneralMatrix(resizedImage.Height, resizedImage.Width, 1);
 
-            var cleaningResult = Cleaning.CleanMaskAndSnapOutline(thresholded, mask2, settings.EdgeCleaning, settings.BoundaryRefining, settings.OutlineConfidence);
+            var cleaningResult = Cleaning.CleanMaskAndSnapOutline(thresholded, croppingMask, settings.EdgeCleaning, settings.BoundaryRefining, settings.OutlineConfidence);
 
             // A null result means cleaning found no usable boundary.
             if (cleaningResult == null)
