@@ -64,9 +64,9 @@ namespace Silhouette.Processing.Filter
             }
 
             // An even filterSize still gives a window of 2*(filterSize/2)+1 taps. For 4 that is
-            // 5x5 = 25 taps, so the temp array is sized from that window.
+            // 5x5 = 25 taps, so the windowValues array is sized from that window.
             int maskDist = filterSize / 2;
-            double[] temp = new double[(2 * maskDist + 1) * (2 * maskDist + 1)];
+            double[] windowValues = new double[(2 * maskDist + 1) * (2 * maskDist + 1)];
 
             for (int i = 0; i < inputMatrix.RowDimension; i++)
             {
@@ -85,12 +85,12 @@ namespace Silhouette.Processing.Filter
                                 // values.
                                 if (ii >= 0 & ii < inputMatrix.RowDimension & jj >= 0 & jj < inputMatrix.ColumnDimension)
                                 {
-                                    temp[count++] = inputMatrix.GetElement(ii, jj);
+                                    windowValues[count++] = inputMatrix.GetElement(ii, jj);
                                 }
                             }
                         }
                         // only consider the appropriate elements
-                        filtered.SetElement(i, j, Filter1D.Median(temp.Take(count).ToArray()));
+                        filtered.SetElement(i, j, Filter1D.Median(windowValues.Take(count).ToArray()));
                     }
                 }
             }
@@ -101,14 +101,14 @@ namespace Silhouette.Processing.Filter
 
         public static System.Collections.Generic.List<Galtetec.Geometry.vector> Smooth(System.Collections.Generic.List<PointI> locs, int filterSize, int filterOrder, bool circular = true)
         {
-            System.Collections.Generic.List<Galtetec.Geometry.vector> locs2 = new List<Galtetec.Geometry.vector>();
+            System.Collections.Generic.List<Galtetec.Geometry.vector> vectorLocs = new List<Galtetec.Geometry.vector>();
 
             foreach (var v in locs)
             {
-                locs2.Add(new Galtetec.Geometry.vector(v.X, v.Y));
+                vectorLocs.Add(new Galtetec.Geometry.vector(v.X, v.Y));
             }
 
-            return Filter2D.Smooth(locs2, filterSize, filterOrder, circular);
+            return Filter2D.Smooth(vectorLocs, filterSize, filterOrder, circular);
         }
 
         public static System.Collections.Generic.List<Galtetec.Geometry.vector> Smooth(System.Collections.Generic.List<Galtetec.Geometry.vector> locs, int filterSize, int filterOrder, bool circular)
@@ -214,15 +214,15 @@ namespace Silhouette.Processing.Filter
             double[] maximumArray = new double[16];
             for (int i = 0; i < 16; i++)
             {
-                GeneralMatrix tempImage = maskedIm.ArrayMultiply(angles.Mask(i));
+                GeneralMatrix sectorImage = maskedIm.ArrayMultiply(angles.Mask(i));
                 // Each sector's maximum starts at 0.3, so a dim sector cannot inflate its pixels.
                 // With a sector peak of 0.2 and a threshold of 0.5, pixels must exceed 0.15.
                 maximumArray[i] = 0.3;
-                for (int ii = 0; ii < tempImage.RowDimension; ii++)
+                for (int ii = 0; ii < sectorImage.RowDimension; ii++)
                 {
-                    for (int jj = 0; jj < tempImage.ColumnDimension; jj++)
+                    for (int jj = 0; jj < sectorImage.ColumnDimension; jj++)
                     {
-                        maximumArray[i] = Math.Max(maximumArray[i], tempImage.GetElement(ii, jj));
+                        maximumArray[i] = Math.Max(maximumArray[i], sectorImage.GetElement(ii, jj));
                     }
                 }
             }
@@ -322,7 +322,7 @@ namespace Silhouette.Processing.Filter
                     double d = inputMatrix.GetElement(i, j);
                     if (d > 0)
                     {
-                        bool b = false;
+                        bool hasZeroNeighbour = false;
 
                         for (int k = -1; k <= 1; k++)
                         {
@@ -337,14 +337,14 @@ namespace Silhouette.Processing.Filter
                                     // exactly zero, which leaves just the rim of each region.
                                     if (inputMatrix.GetElement(i + k, j + l) == 0)
                                     {
-                                        b = true;
+                                        hasZeroNeighbour = true;
                                     }
                                 }
 
                             }
                         }
 
-                        if (b)
+                        if (hasZeroNeighbour)
                         {
                             filtered.SetElement(i, j, d);
                         }
