@@ -51,9 +51,9 @@ namespace Silhouette.Api
             {
                 pageSize = 1;
             }
-            else if (pageSize > 1_000)
+            else if (pageSize > Constants.MaximumPageSize)
             {
-                pageSize = 1_000;
+                pageSize = Constants.MaximumPageSize;
             }
 
             return pageSize;
@@ -86,9 +86,9 @@ namespace Silhouette.Api
             {
                 page = 0;
             }
-            else if (page > 10_000)
+            else if (page > Constants.MaximumPageNumber)
             {
-                page = 10_000;
+                page = Constants.MaximumPageNumber;
             }
 
             var fetch = PaginationHelper.EnsurePageSizeInRange( pageSize);
