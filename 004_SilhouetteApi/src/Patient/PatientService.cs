@@ -880,7 +880,7 @@ namespace Silhouette.Api.Patient
             // RecordInvalidAccessAttempt returns the running count, so the fifth wrong code both
             // fails and revokes, and CanRetry becomes false. A correct code returns before any
             // attempt is recorded, so success never adds to the count.
-            var accessRevoked = attempts >= 5;
+            var accessRevoked = attempts >= Constants.MaximumPatientAccessAttempts;
             if (accessRevoked)
             {
                 Log.Warn($"Staff user {homeUserId} has exceeded the maximum attempts at accessing patient {patientId}. The patient access has been revoked.");
