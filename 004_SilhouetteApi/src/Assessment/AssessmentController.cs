@@ -223,7 +223,7 @@ namespace Silhouette.Api.Assessment
                     return BadRequest("Invalid cursor format.");
                 }
 
-                int limit = uriFilter.Limit ?? 20;
+                int limit = uriFilter.Limit ?? Constants.AssessmentDefaultLimit;
                 cursorPagedRequest = new CursorPagedRequest<AssessmentCursor>(cursor, limit);
             }
 
