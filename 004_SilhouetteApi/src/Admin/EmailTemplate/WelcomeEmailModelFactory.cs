@@ -61,7 +61,7 @@ public class WelcomeEmailModelFactory : IWelcomeEmailModelFactory
             {
                 SilhouetteCentralUrl = silhouetteCentralUrl,
                 SilhouetteHelpUrl = helpUrl,
-                SilhouetteConnectDownloadUrl = silhouetteCentralUrl + "/install"
+                SilhouetteConnectDownloadUrl = silhouetteCentralUrl + Constants.SilhouetteConnectInstallUrl
             }
         };
 
