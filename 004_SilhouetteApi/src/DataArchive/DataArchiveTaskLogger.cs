@@ -15,7 +15,7 @@ namespace Silhouette.Api.DataArchive
         /// <summary>
         /// Log timestamps are always UTC, whatever the server's time zone.
         /// </summary>
-        private static string LogDateTime => DateTime.UtcNow.ToString($"yyyy-MM-ddTHH:mm:ssZ");
+        private static string LogDateTime => DateTime.UtcNow.ToString(Constants.UtcDateTimeFormat);
 
         private StreamWriter errorLogWriter;
         private StreamWriter progressLogWriter;

@@ -256,7 +256,7 @@ namespace Silhouette.Api.Integration
         {
             // When Id is empty the message time and the Date below are written as empty, so an
             // assessment that did not come from Silhouette round-trips these as their defaults.
-            writer.WriteElementString(nameof(MessageDateTime), Id == Guid.Empty ? string.Empty : MessageDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ"));
+            writer.WriteElementString(nameof(MessageDateTime), Id == Guid.Empty ? string.Empty : MessageDateTime.ToString(Constants.UtcDateTimeFormat));
             writer.WriteElementString(nameof(Id), Id == Guid.Empty ? string.Empty : Id.ToString());
             writer.WriteElementString(nameof(WoundId), WoundId?.ToString());
             writer.WriteElementString(nameof(PatientId), PatientId == Guid.Empty ? string.Empty : PatientId.ToString());

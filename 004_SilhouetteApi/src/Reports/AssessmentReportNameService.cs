@@ -241,7 +241,7 @@ namespace Silhouette.Api.Reports
                     var dateTime = order.ScheduledDateUtc.ToDateTimeUtc();
                     // The "Z" suffix is a literal, not a format specifier. The value is correct
                     // only because it was converted to UTC just above.
-                    return (dateTime.ToString("yyyy-MM-ddTHH:mm:ssZ"), null);
+                    return (dateTime.ToString(Constants.UtcDateTimeFormat), null);
                 case "status":
                     return (order.Status.ToString(), null);
                 case "orderid":
