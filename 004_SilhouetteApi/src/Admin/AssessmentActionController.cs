@@ -82,7 +82,7 @@ namespace Silhouette.Api.Admin
         [AuthorizeLicensedResource(LicensedFeature.M2Api, LicensedFeature.PatientEmailAction)]
         [HttpGet]
         [Route("")]
-        public IHttpActionResult Get(Guid assessmentTypeId, int page = 0, int pageSize = 50)
+        public IHttpActionResult Get(Guid assessmentTypeId, int page = 0, int pageSize = Constants.DefaultPageSize)
         {
             var result = assessmentActionService.GetByAssessmentType(
                 assessmentTypeId

@@ -27,7 +27,7 @@ public class CameraNetworkController : GaltetecApiController
     [HttpGet]
     [Route("")]
     [ResponseType(typeof(IList<CameraNetworkDto>))]
-    public IHttpActionResult Get(int page = 0, int pageSize = 50)
+    public IHttpActionResult Get(int page = 0, int pageSize = Constants.DefaultPageSize)
     {
         var result = cameraNetworkService.Get(page, pageSize);
 

@@ -66,7 +66,7 @@ public class EmailRecipientController : GaltetecApiController
         OrganizationRights.SilhouetteOnlineEmailNotifications,
         OrganizationRights.AssessmentLiveScheduler)]
     [AuthorizeLicensedResource]
-    public IHttpActionResult Get(int page = 0, int pageSize = 50)
+    public IHttpActionResult Get(int page = 0, int pageSize = Constants.DefaultPageSize)
     {
         // Paging values are passed through unchanged; page is zero-based, so page 0 with the
         // default size of 50 returns the first 50 groups.
@@ -86,7 +86,7 @@ public class EmailRecipientController : GaltetecApiController
     [ResponseType(typeof(PaginatedDatasetResponse<EmailRecipientGroupMember>))]
     [AuthorizeSilhouetteRights(OrganizationRights.SilhouetteOnlineUserWrite)]
     [AuthorizeLicensedResource]
-    public IHttpActionResult Get(Guid id, int page = 0, int pageSize = 50)
+    public IHttpActionResult Get(Guid id, int page = 0, int pageSize = Constants.DefaultPageSize)
     {
         var result = emailRecipientService.GetGroupMembers(id, page, pageSize);
         

@@ -138,7 +138,7 @@ namespace Silhouette.Api.Order
         [AuthorizeSilhouetteRights(OrderRights.Update)]
         [AuthorizeSilhouetteResource(ResourceType.Order)]
         [ResponseType(typeof(PaginatedDatasetResponse<AssessmentDto>))]
-        public IHttpActionResult GetLinkableAssessments(Guid id, int page = 0, int pageSize = 50)
+        public IHttpActionResult GetLinkableAssessments(Guid id, int page = 0, int pageSize = Constants.DefaultPageSize)
         {
             IOperationResult<PaginatedDatasetResponse<AssessmentDto>> result = orderService.GetLinkableAssessments(id, page, pageSize);
             return GenerateActionResult(result);

@@ -63,7 +63,7 @@ namespace Silhouette.Api.Admin.Role
         /// Get a page of Staff Groups.
         /// </summary>
         [Route(""), HttpGet]
-        public IHttpActionResult Get(int page = 0, int pageSize = 50)
+        public IHttpActionResult Get(int page = 0, int pageSize = Constants.DefaultPageSize)
         {
             //call the service layer method
             var operationResult = roleService.Get(page, pageSize);

@@ -26,7 +26,7 @@ public interface IUserService
         QueryParameter<Guid> emailRecipientGroupId = null,
         bool includeHomeUsers = true,
         int page = 0,
-        int pageSize = 50);
+        int pageSize = Constants.DefaultPageSize);
 
     IOperationResult<UserDto> Get(Guid id);
 

@@ -77,7 +77,7 @@ namespace Silhouette.Api.Admin.User
 		[ResponseType(typeof(PaginatedDatasetResponse<UserDto>))]
 		[Route("")]
 		[HttpGet]
-		public IHttpActionResult Get(string query = null, Guid? staffGroupId = null, Guid? accessGroupId = null, Guid? emailRecipientGroupId = null, Guid? emailRecipientGroupIdExclude = null, bool includeHomeUsers = true, int page = 0, int pageSize = 50)
+		public IHttpActionResult Get(string query = null, Guid? staffGroupId = null, Guid? accessGroupId = null, Guid? emailRecipientGroupId = null, Guid? emailRecipientGroupIdExclude = null, bool includeHomeUsers = true, int page = 0, int pageSize = Constants.DefaultPageSize)
 		{
 			if (emailRecipientGroupId.HasValue && emailRecipientGroupIdExclude.HasValue)
 			{

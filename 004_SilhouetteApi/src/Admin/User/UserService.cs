@@ -72,7 +72,7 @@ namespace Silhouette.Api.Admin.User
             QueryParameter<Guid> emailRecipientGroupId = null,
             bool includeHomeUsers = true,
             int page = 0,
-            int pageSize = 50)
+            int pageSize = Constants.DefaultPageSize)
         {
             var pagination = PaginationHelper.GetFetchOffSet(page, pageSize);
             var users = this.userRepository.Get(pagination.Fetch, pagination.Offset, query, roleId, accessGroupId, emailRecipientGroupId, includeHomeUsers, ApiSettings.IsConnect);

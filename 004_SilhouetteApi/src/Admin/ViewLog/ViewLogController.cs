@@ -25,7 +25,7 @@ namespace Silhouette.Api.Admin.ViewLog
         [AuthorizeSilhouetteRights(OrganizationRights.ViewDetails)]
         [Route("")]
         [HttpGet]
-        public IHttpActionResult Get(Guid objectId, int page = 0, int pageSize = 50)
+        public IHttpActionResult Get(Guid objectId, int page = 0, int pageSize = Constants.DefaultPageSize)
         {
             // Guid.Empty is rejected here before any query is made.
             if (objectId == Guid.Empty)
