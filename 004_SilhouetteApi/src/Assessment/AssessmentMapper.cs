@@ -240,7 +240,7 @@ public class AssessmentMapper : IAssessmentMapper
     /// </summary>
     public static AssessmentDto Map(Series assessment, AssessmentTypeVersion assessmentType)
     {
-        AssessmentDto noteDto = new AssessmentDto
+        AssessmentDto dto = new AssessmentDto
         {
             Id = assessment.Id,
             Date = assessment.Date.ToApiOffsetDateTime(),
@@ -253,7 +253,7 @@ public class AssessmentMapper : IAssessmentMapper
             LastSavedAnatomyId = assessment.LastSavedAnatomyId,
             CreatedInUnitId = assessment.CreatedInUnitId
         };
-        return noteDto;
+        return dto;
     }
 
     public static AssessmentSignatureDto Map(AssessmentSignature signature)
