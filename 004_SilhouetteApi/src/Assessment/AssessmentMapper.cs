@@ -199,8 +199,7 @@ public class AssessmentMapper : IAssessmentMapper
             return null;
         }
 
-        AssessmentSignatureDto noteDto = Map(assessmentSignature);
-        return noteDto;
+        return Map(assessmentSignature);
     }
 
     /// <summary>
