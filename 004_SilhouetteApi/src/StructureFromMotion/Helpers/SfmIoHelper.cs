@@ -52,14 +52,12 @@ namespace Silhouette.Api.StructureFromMotion.Helpers
 
         public async Task<byte[]> GetSfmImageFile(Guid imageSetId, int imageIndex)
         {
-            var file = await this.scanDataRecordRepository.ReadSfmImageFileAsync(imageSetId, imageIndex).ConfigureAwait(false);
-            return file;
+            return await this.scanDataRecordRepository.ReadSfmImageFileAsync(imageSetId, imageIndex).ConfigureAwait(false);
         }
 
         public async Task<IReadOnlyList<byte[]>> GetDbFiles(Guid imageSetId)
         {
-            var file = await this.scanDataRecordRepository.ReadSfmAuxiliaryFilesAsync(imageSetId, FileTypes.SfmFeatures).ConfigureAwait(false);
-            return file;
+            return await this.scanDataRecordRepository.ReadSfmAuxiliaryFilesAsync(imageSetId, FileTypes.SfmFeatures).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -69,8 +67,7 @@ namespace Silhouette.Api.StructureFromMotion.Helpers
         private async Task<byte[]> GetSingleAuxiliaryFile(Guid imageSetId, FileTypes fileType)
         {
             var files = await this.scanDataRecordRepository.ReadSfmAuxiliaryFilesAsync(imageSetId, fileType).ConfigureAwait(false);
-            var file = files.Count == 1 ? files[0] : null;
-            return file;
+            return files.Count == 1 ? files[0] : null;
         } 
         
         private async Task<string> GetSingleAuxiliaryFileAsJsonString(Guid imageSetId, FileTypes fileType)
@@ -83,26 +80,22 @@ namespace Silhouette.Api.StructureFromMotion.Helpers
 
         public async Task<byte[]> GetFiducialFile(Guid imageSetId)
         {
-            var file = await this.GetSingleAuxiliaryFile(imageSetId, FileTypes.FiducialJson).ConfigureAwait(false);
-            return file;
+            return await this.GetSingleAuxiliaryFile(imageSetId, FileTypes.FiducialJson).ConfigureAwait(false);
         }
 
         public async Task<string> GetFiducialFileAsJsonString(Guid imageSetId)
         {
-            var file = await this.GetSingleAuxiliaryFileAsJsonString(imageSetId, FileTypes.FiducialJson).ConfigureAwait(false);
-            return file;
+            return await this.GetSingleAuxiliaryFileAsJsonString(imageSetId, FileTypes.FiducialJson).ConfigureAwait(false);
         }
 
         public async Task<string> GetCameraFileAsJsonString(Guid imageSetId)
         {
-            var file = await this.GetSingleAuxiliaryFileAsJsonString(imageSetId, FileTypes.CameraJson).ConfigureAwait(false);
-            return file;
+            return await this.GetSingleAuxiliaryFileAsJsonString(imageSetId, FileTypes.CameraJson).ConfigureAwait(false);
         }
 
         public async Task<string> GetPointcloudFileAsJsonString(Guid imageSetId)
         {
-            var file = await this.GetSingleAuxiliaryFileAsJsonString(imageSetId, FileTypes.SfmPointcloud).ConfigureAwait(false);
-            return file;
+            return await this.GetSingleAuxiliaryFileAsJsonString(imageSetId, FileTypes.SfmPointcloud).ConfigureAwait(false);
         }
 
         /// <summary>
