@@ -76,8 +76,7 @@ namespace Silhouette.Api.StructureFromMotion.AzureSurfaceModellingAPI
             }
 
             Log.Debug($"calling feature extraction, url: {url}...");
-            var result = await CallAPI(message, filesParameters).ConfigureAwait(false);
-            return result;
+            return await CallAPI(message, filesParameters).ConfigureAwait(false);
         }
 
         #endregion
@@ -118,8 +117,7 @@ namespace Silhouette.Api.StructureFromMotion.AzureSurfaceModellingAPI
             }
 
             Log.Debug($"calling feature matching, url: {url}...");
-            var result = await CallAPI(message, filesParameters).ConfigureAwait(false);
-            return result;
+            return await CallAPI(message, filesParameters).ConfigureAwait(false);
         }
 
         #endregion
@@ -217,8 +215,7 @@ namespace Silhouette.Api.StructureFromMotion.AzureSurfaceModellingAPI
                     httpClient.Timeout = TimeSpan.FromMinutes(20);
                 }
 
-                var result = await httpClient.SendAsync(request).ConfigureAwait(false);
-                return result;
+                return await httpClient.SendAsync(request).ConfigureAwait(false);
             }
         }
 
