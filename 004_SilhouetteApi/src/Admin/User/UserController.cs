@@ -95,9 +95,7 @@ namespace Silhouette.Api.Admin.User
 		[HttpGet]
 		public async Task<HttpResponseMessage> GetHomeRolesCsv()
 		{
-			var userType = UserType.HomeUser;
-			var response = await GetCsv(userType);
-			return response;
+			return await GetCsv(UserType.HomeUser);
 		}
 
 		[AuthorizeSilhouetteRights(UserRights.ManageUser)]
@@ -105,9 +103,7 @@ namespace Silhouette.Api.Admin.User
 		[HttpGet]
 		public async Task<HttpResponseMessage> GetClinicalRolesCsv()
 		{
-			var userType = UserType.Clinical;
-			var response = await GetCsv(userType);
-			return response;
+			return await GetCsv(UserType.Clinical);
 		}
 
 		public async Task<HttpResponseMessage> GetCsv(UserType userType)
