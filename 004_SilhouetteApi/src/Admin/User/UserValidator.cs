@@ -173,8 +173,7 @@ namespace Silhouette.Api.Admin.User
                     {new OperationError(nameof(user.AccessGroups), "The home user cannot be assigned to any access group.")};
             }
             
-            var result = new List<OperationError>();
-            return result;
+            return new List<OperationError>();
         }
 
         /// <summary>
