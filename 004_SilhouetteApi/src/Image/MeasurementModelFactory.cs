@@ -141,8 +141,7 @@ namespace Silhouette.Api.Image
             var pointCloud = GetPointCloudFromResults(results);
             var parameters = GetModelParameters();
 
-            var model = new CapSurfaceModel(cameraParameters, pointCloud, parameters);
-            return model;
+            return new CapSurfaceModel(cameraParameters, pointCloud, parameters);
         }
 
         private IScanDataModel CreateScaledImageModel(Guid imageId, int imageWidth, int imageHeight)
@@ -174,8 +173,7 @@ namespace Silhouette.Api.Image
             var imageSize = new System.Drawing.Size(width: imageWidth, height: imageHeight);
             var scale = mobile2DImageData.ImageScale.Value;
 
-            var model = new ScaledImageModel(imageSize, scale);
-            return model;
+            return new ScaledImageModel(imageSize, scale);
         }
 
         private CapSurfaceModelParameters GetModelParameters()
