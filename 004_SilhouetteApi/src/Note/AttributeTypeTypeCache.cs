@@ -39,8 +39,7 @@ namespace Silhouette.Api.Note
         private static Dictionary<Guid, AttributeTypeDataType> PopulateTypeCache()
         {
             var attributeTypes = AttributeType.SelectAttributeTypes();
-            var result = attributeTypes.ToDictionary(type => type.Id, type => type.DataType);
-            return result;
+            return attributeTypes.ToDictionary(type => type.Id, type => type.DataType);
         }
 
         public AttributeTypeDataType GetDataType(Guid attributeTypeId)
