@@ -67,8 +67,7 @@ namespace Silhouette.Api.StructureFromMotion
 
         public async Task<PingResult> TestAzureServiceConnection()
         {
-            var pingResult = await apiCaller.Ping();
-            return pingResult;
+            return await apiCaller.Ping();
         }
 
         private string GetProcessingOverridesAsJson()
