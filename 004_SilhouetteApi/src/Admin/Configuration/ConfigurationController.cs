@@ -137,8 +137,8 @@ namespace Silhouette.Api.Admin.Configuration
         {
             // The PingResult is returned with 200 whatever it holds. There is no OperationResult
             // mapping, and exceptions from the call are not caught here.
-            var t = await sfmJob.TestAzureServiceConnection();
-            return Ok(t);
+            var pingResult = await sfmJob.TestAzureServiceConnection();
+            return Ok(pingResult);
         }
         
         /// <summary>
@@ -161,9 +161,9 @@ namespace Silhouette.Api.Admin.Configuration
                 return BadRequest("SilhouetteCentral 3D client id must be provided.");
             }
 
-            var t = authenticationCertificateService.GenerateCertificate(Request.RequestUri,
+            var certificateResult = authenticationCertificateService.GenerateCertificate(Request.RequestUri,
                     configResult.Result.ClientId.Value);
-            return GenerateActionResult(t);
+            return GenerateActionResult(certificateResult);
         }
         
         [HttpGet]
@@ -172,8 +172,8 @@ namespace Silhouette.Api.Admin.Configuration
         [AuthorizeLicensedResource(LicensedFeature.Imaging3D)]
         public HttpResponseMessage GetAuthenticationCertificate(Guid id)
         {
-            var t = authenticationCertificateService.GetCertificateData(id);
-            if (t.Status == OperationStatus.NotFound)
+            var certificateResult = authenticationCertificateService.GetCertificateData(id);
+            if (certificateResult.Status == OperationStatus.NotFound)
             {
                 return new HttpResponseMessage(HttpStatusCode.NotFound);
             }
@@ -181,10 +181,10 @@ namespace Silhouette.Api.Admin.Configuration
             // Exporting as X509ContentType.Cert yields only the public certificate, so no private
             // key is sent even if the stored data holds one. Export returns a new byte array, so
             // the stream stays readable after cert is disposed.
-            using var cert = new X509Certificate2(t.Result.Data);
+            using var cert = new X509Certificate2(certificateResult.Result.Data);
             // The stream is not disposed here. It passes into the attachment response along with
             // the stored filename.
-            return GetResponseWithAttachment(new MemoryStream(cert.Export(X509ContentType.Cert)), t.Result.Filename);
+            return GetResponseWithAttachment(new MemoryStream(cert.Export(X509ContentType.Cert)), certificateResult.Result.Filename);
         }
 
         /// <summary>
