@@ -35,26 +35,26 @@ namespace Silhouette.Api.AssessmentType
                 return ControllerContext.Request.CreateErrorResponse(HttpStatusCode.BadRequest, $"An assessment type id must be provided");
             }
 
-            var get = assessmentTypeService.Get(id, filter);
+            var assessmentTypeResult = assessmentTypeService.Get(id, filter);
 
             // A failed lookup is passed through as the service's own result, so its status and
             // message reach the client unchanged.
-            if (!get.Success)
+            if (!assessmentTypeResult.Success)
             {
-                return CreateHttpResponseMessage(get);
+                return CreateHttpResponseMessage(assessmentTypeResult);
             }
 
             // The export reads the version that the filter resolved, not simply the latest one, so
             // the filter decides which definition lands in the zip.
-            var stream = assessmentTypeImportExport.Export(get.Result.GetAssessmentTypeVersionId());
+            var stream = assessmentTypeImportExport.Export(assessmentTypeResult.Result.GetAssessmentTypeVersionId());
 
             // A null stream means the export found nothing to write for this version.
             if (stream == null)
             {
-                return ControllerContext.Request.CreateErrorResponse(HttpStatusCode.NotFound, $"No assessment found with {get.Result.GetAssessmentTypeVersionId()}");
+                return ControllerContext.Request.CreateErrorResponse(HttpStatusCode.NotFound, $"No assessment found with {assessmentTypeResult.Result.GetAssessmentTypeVersionId()}");
             }
 
-            var definitionVersion = get.Result.DefinitionVersion;
+            var definitionVersion = assessmentTypeResult.Result.DefinitionVersion;
 
             // The download name carries the definition version, for example "Wound_v3.zip", or
             // "Wound_draft.zip" when the draft version was requested.
@@ -63,7 +63,7 @@ namespace Silhouette.Api.AssessmentType
             if (definitionVersion == AssessmentTypeVersion.DraftVersion) version = "draft";
 
             // The assessment type name is used as given in the attachment file name.
-            return GetResponseWithAttachment(stream, $"{get.Result.Name}_{version}.zip");
+            return GetResponseWithAttachment(stream, $"{assessmentTypeResult.Result.Name}_{version}.zip");
         }
     }
 }
