@@ -144,8 +144,8 @@ namespace Silhouette.Api.Wound
 				return OperationResult<WoundDto>.Error(OperationStatus.ValidationError, new OperationError(nameof(woundCreateDto.WoundState), "A wound update must not change the wound state"));
 			}
 
-			var wound2 = woundRepository.Update(woundCreateDto.Id.Value, woundCreateDto.AnatomyId, woundCreateDto.AuxText);
-			var result = woundMapper.Map(wound2);
+			var updatedWound = woundRepository.Update(woundCreateDto.Id.Value, woundCreateDto.AnatomyId, woundCreateDto.AuxText);
+			var result = woundMapper.Map(updatedWound);
 			return OperationResult<WoundDto>.Ok(result);
 		}
 
