@@ -158,10 +158,10 @@ namespace Silhouette.Api.Admin.Role
             }
 
             //call the service layer method
-            var operationResult2 = roleService.Create(roleDto);
+            var createResult = roleService.Create(roleDto);
 
             //generate the API response depending on operation result
-            return GenerateActionResult(operationResult2);
+            return GenerateActionResult(createResult);
         }
 
         /// <summary>
@@ -189,10 +189,10 @@ namespace Silhouette.Api.Admin.Role
             }
 
             //call the service layer method
-            var operationResult2 = roleService.Update(roleDto);
+            var updateResult = roleService.Update(roleDto);
 
             //generate the API response depending on operation result
-            return GenerateActionResult(operationResult2);
+            return GenerateActionResult(updateResult);
         }
 
         /// <summary>
