@@ -63,12 +63,12 @@ namespace Silhouette.Api.Admin.PatientShortlistCriteria
             }
 
             // Units is not passed here, so the default criteria carry no unit filter.
-            var criteria2 = patientShortlistCriteriaRepository.SaveDefaultCriteria(
+            var savedCriteria = patientShortlistCriteriaRepository.SaveDefaultCriteria(
                 criteria.AssignedToUnitWithinDays,
                 criteria.ViewedWithinDays,
                 criteria.PinsExpireAfterDays);
 
-            return OperationResult<PatientShortlistCriteriaDto>.Ok(mapper.Map<PatientShortlistCriteriaDto>(criteria2));
+            return OperationResult<PatientShortlistCriteriaDto>.Ok(mapper.Map<PatientShortlistCriteriaDto>(savedCriteria));
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace Silhouette.Api.Admin.PatientShortlistCriteria
 
             // Units are re-read after saving, so the response shows the stored filters rather than
             // the input.
-            var criteria2 = patientShortlistCriteriaRepository.SaveUserCriteria(
+            var savedCriteria = patientShortlistCriteriaRepository.SaveUserCriteria(
                 userId,
                 criteria.AssignedToUnitWithinDays,
                 criteria.ViewedWithinDays,
@@ -107,7 +107,7 @@ namespace Silhouette.Api.Admin.PatientShortlistCriteria
 
             var units = patientShortlistCriteriaRepository.GetUnitFilters(userId);
 
-            var result = mapper.Map<PatientShortlistCriteriaDto>(criteria2);
+            var result = mapper.Map<PatientShortlistCriteriaDto>(savedCriteria);
             result.Units = units.Select(unit => unit.UnitId).ToArray();
 
             return OperationResult<PatientShortlistCriteriaDto>.Ok(result);
