@@ -147,10 +147,10 @@ namespace Silhouette.Api.StructureFromMotion.AzureSurfaceModellingAPI
                 var content = await response.Content.ReadAsStringAsync();
                 if (!response.IsSuccessStatusCode)
                 {
-                    var message2 = $"Error executing ping. Status Code: {response.StatusCode}. Content: {content}";
+                    var errorMessage = $"Error executing ping. Status Code: {response.StatusCode}. Content: {content}";
                     // A non-success status is turned into an exception so the general handler
                     // below reports it as a connection error.
-                    throw new Exception(message2);
+                    throw new Exception(errorMessage);
                 }
 
                 return new PingResult
