@@ -304,13 +304,13 @@ namespace Silhouette.Api.Patient
                     }
 
                     var patientNotesDto = patientNotesDtos.Where(pn => pn.AssessmentTypeId == PatientDetailsIds.DetailsAssessmentTypeId).Single();
-                    var assessmentTypeData1 = assessmentTypeDataLoader.Get(patientNotesDto.GetAssessmentTypeVersionId());
+                    var detailsAssessmentTypeData = assessmentTypeDataLoader.Get(patientNotesDto.GetAssessmentTypeVersionId());
 
-                    PatientMapper.MapNotesToPatientRecord(assessmentTypeData1, patient, patientNotesDto.Notes);
+                    PatientMapper.MapNotesToPatientRecord(detailsAssessmentTypeData, patient, patientNotesDto.Notes);
 
                     // The domain Id is generated before the first Save, so the new row is written
                     // with it already set.
-                    GenerateIdForDomainId(patient, assessmentTypeData1);
+                    GenerateIdForDomainId(patient, detailsAssessmentTypeData);
 
                     patientRepository.Save(patient, true);
                 }
