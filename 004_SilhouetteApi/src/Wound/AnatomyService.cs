@@ -82,11 +82,11 @@ namespace Silhouette.Api.Wound
                     string code = string.IsNullOrWhiteSpace(anatomyDto.Code) ? null : anatomyDto.Code.Trim();
                     if (!string.Equals(anatomy.Code, code))
                     {
-                        if (!string.IsNullOrEmpty(code) && code.Length > 128)
+                        if (!string.IsNullOrEmpty(code) && code.Length > Anatomy.MaximumCodeLength)
                         {
                             return OperationResult<IReadOnlyList<AnatomyDto>>.Error(
                                 OperationStatus.RequiredDataNotProvided,
-                                $"The code value for anatomy '{anatomyDto.Id}' has exceeded the maximum length of {128} characters.");
+                                $"The code value for anatomy '{anatomyDto.Id}' has exceeded the maximum length of {Anatomy.MaximumCodeLength} characters.");
                         }
 
                         anatomy.Code = code;
