@@ -330,12 +330,12 @@ namespace Silhouette.Api.Lookup
                 return new OperationError("name", "The source list name is required.");
             }
 
-            if (name.Length > 50)
+            if (name.Length > LookupType.NameMaxLength)
             {
                 return new OperationError("name", "The source list name is too long.");
             }
 
-            if (description?.Length > 256)
+            if (description?.Length > LookupType.DescriptionMaxLength)
             {
                 return new OperationError("description", "The source list description is too long.");
             }
