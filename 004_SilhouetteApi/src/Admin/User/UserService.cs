@@ -495,17 +495,17 @@ namespace Silhouette.Api.Admin.User
             newAccessGroupIds = newAccessGroupIds ?? Array.Empty<Guid>();
             newAccessGroupIds = this.FilterAccessGroupIdsByAssignable(newAccessGroupIds, currentAccessGroups);
 
-            var removeStaffGroupList = currentAccessGroups.Except(newAccessGroupIds).ToList();
+            var removeAccessGroupList = currentAccessGroups.Except(newAccessGroupIds).ToList();
             // Add new access group associations for user
-            var newStaffGroupList = newAccessGroupIds.Except(currentAccessGroups);
-            foreach (var sg in removeStaffGroupList)
+            var newAccessGroupList = newAccessGroupIds.Except(currentAccessGroups);
+            foreach (var accessGroupId in removeAccessGroupList)
             {
-                this.accessGroupRepository.RemoveUserFromAccessGroup(sg, staffUserId);
+                this.accessGroupRepository.RemoveUserFromAccessGroup(accessGroupId, staffUserId);
             }
 
-            foreach (Guid sgid in newStaffGroupList)
+            foreach (Guid accessGroupId in newAccessGroupList)
             {
-                this.accessGroupRepository.AddUserToAccessGroup(sgid, staffUserId);
+                this.accessGroupRepository.AddUserToAccessGroup(accessGroupId, staffUserId);
             }
         }
 
