@@ -185,8 +185,8 @@ namespace Silhouette.Api.Wound
 
 		public IOperationResult<List<WoundDto>> GetWoundsForPatient(Guid patientId)
 		{
-			var whatsGoingToRuinMyDayTodayPatient = patientRepository.Get(patientId, false);
-			if (whatsGoingToRuinMyDayTodayPatient == null)
+			var patient = patientRepository.Get(patientId, false);
+			if (patient == null)
 			{
 				return OperationResult<List<WoundDto>>.Error(OperationStatus.NotFound, new OperationError("patientId", "Patient with supplied identifier does not exist"));
 			}
