@@ -307,14 +307,14 @@ namespace Silhouette.Api.Integration
         private void WriteOrders(XmlWriter writer)
         {
             writer.WriteStartElement(XmlConvert.EncodeLocalName("LinkedOrders"));            
-            foreach (var inventory in LinkedOrders)
+            foreach (var linkedOrder in LinkedOrders)
             {
                 writer.WriteStartElement(OrderElementName);                
-                writer.WriteElementString(nameof(LinkedOrder.Id), inventory.Id == Guid.Empty ? string.Empty : inventory.Id.ToString());
+                writer.WriteElementString(nameof(LinkedOrder.Id), linkedOrder.Id == Guid.Empty ? string.Empty : linkedOrder.Id.ToString());
                 // Order id and status are written only for orders that have an Id, matching how
                 // they are read back.
-                writer.WriteElementString(nameof(LinkedOrder.OrderId), inventory.Id == Guid.Empty ? string.Empty : inventory.OrderId);
-                writer.WriteElementString(nameof(LinkedOrder.Status), inventory.Id == Guid.Empty ? string.Empty : inventory.Status.ToString());
+                writer.WriteElementString(nameof(LinkedOrder.OrderId), linkedOrder.Id == Guid.Empty ? string.Empty : linkedOrder.OrderId);
+                writer.WriteElementString(nameof(LinkedOrder.Status), linkedOrder.Id == Guid.Empty ? string.Empty : linkedOrder.Status.ToString());
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
