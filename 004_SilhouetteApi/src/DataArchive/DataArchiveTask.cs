@@ -318,13 +318,13 @@ namespace Silhouette.Api.DataArchive
 
                     //wound assessments
                     var filteredWoundAssessment = woundAssessments.Where(series => series.WoundFk == wound.Id);
-                    foreach (var wFileteredWoundAssessment in filteredWoundAssessment)
+                    foreach (var woundAssessment in filteredWoundAssessment)
                     {
                         cancellationToken.ThrowIfCancellationRequested();
 
-                        var assessmentType = assessmentRepository.GetAssessmentTypeVersion(wFileteredWoundAssessment.AssessmentTypeVersionId);
+                        var assessmentType = assessmentRepository.GetAssessmentTypeVersion(woundAssessment.AssessmentTypeVersionId);
                         var assessmentTypeName = DataArchiveTaskUtil.ReplaceInvalidCharacters(assessmentType.Name).Trim();
-                        ExportAssessment(woundDirectory, patient, wFileteredWoundAssessment, assessmentTypeName);
+                        ExportAssessment(woundDirectory, patient, woundAssessment, assessmentTypeName);
                     }
                 }
                 catch (OperationCanceledException)
