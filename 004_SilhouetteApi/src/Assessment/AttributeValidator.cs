@@ -405,7 +405,7 @@ namespace Silhouette.Api.Assessment
                 throw new ValidationException(
                     attributeType.Id.ToString(),
                     $"Image{verb} been edited or assigned by another user. Please refresh or remove it from your assessment.",
-                    (object)versionMismatch);
+                    versionMismatch);
             }
 
             // An optional attribute with no images passes even when minValue is set.
