@@ -304,13 +304,13 @@ namespace Silhouette.Api.Patient
                     }
 
                     var patientNotesDto = patientNotesDtos.Where(pn => pn.AssessmentTypeId == PatientDetailsIds.DetailsAssessmentTypeId).Single();
-                    var assessmentTypeData1 = assessmentTypeDataLoader.Get(patientNotesDto.GetAssessmentTypeVersionId());
+                    var detailsAssessmentTypeData = assessmentTypeDataLoader.Get(patientNotesDto.GetAssessmentTypeVersionId());
 
-                    PatientMapper.MapNotesToPatientRecord(assessmentTypeData1, patient, patientNotesDto.Notes);
+                    PatientMapper.MapNotesToPatientRecord(detailsAssessmentTypeData, patient, patientNotesDto.Notes);
 
                     // The domain Id is generated before the first Save, so the new row is written
                     // with it already set.
-                    GenerateIdForDomainId(patient, assessmentTypeData1);
+                    GenerateIdForDomainId(patient, detailsAssessmentTypeData);
 
                     patientRepository.Save(patient, true);
                 }
@@ -880,7 +880,7 @@ namespace Silhouette.Api.Patient
             // RecordInvalidAccessAttempt returns the running count, so the fifth wrong code both
             // fails and revokes, and CanRetry becomes false. A correct code returns before any
             // attempt is recorded, so success never adds to the count.
-            var accessRevoked = attempts >= 5;
+            var accessRevoked = attempts >= Constants.MaximumPatientAccessAttempts;
             if (accessRevoked)
             {
                 Log.Warn($"Staff user {homeUserId} has exceeded the maximum attempts at accessing patient {patientId}. The patient access has been revoked.");

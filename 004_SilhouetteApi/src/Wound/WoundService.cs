@@ -144,8 +144,8 @@ namespace Silhouette.Api.Wound
 				return OperationResult<WoundDto>.Error(OperationStatus.ValidationError, new OperationError(nameof(woundCreateDto.WoundState), "A wound update must not change the wound state"));
 			}
 
-			var wound2 = woundRepository.Update(woundCreateDto.Id.Value, woundCreateDto.AnatomyId, woundCreateDto.AuxText);
-			var result = woundMapper.Map(wound2);
+			var updatedWound = woundRepository.Update(woundCreateDto.Id.Value, woundCreateDto.AnatomyId, woundCreateDto.AuxText);
+			var result = woundMapper.Map(updatedWound);
 			return OperationResult<WoundDto>.Ok(result);
 		}
 
@@ -185,8 +185,8 @@ namespace Silhouette.Api.Wound
 
 		public IOperationResult<List<WoundDto>> GetWoundsForPatient(Guid patientId)
 		{
-			var whatsGoingToRuinMyDayTodayPatient = patientRepository.Get(patientId, false);
-			if (whatsGoingToRuinMyDayTodayPatient == null)
+			var patient = patientRepository.Get(patientId, false);
+			if (patient == null)
 			{
 				return OperationResult<List<WoundDto>>.Error(OperationStatus.NotFound, new OperationError("patientId", "Patient with supplied identifier does not exist"));
 			}

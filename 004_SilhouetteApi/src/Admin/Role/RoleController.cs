@@ -63,7 +63,7 @@ namespace Silhouette.Api.Admin.Role
         /// Get a page of Staff Groups.
         /// </summary>
         [Route(""), HttpGet]
-        public IHttpActionResult Get(int page = 0, int pageSize = 50)
+        public IHttpActionResult Get(int page = 0, int pageSize = Constants.DefaultPageSize)
         {
             //call the service layer method
             var operationResult = roleService.Get(page, pageSize);
@@ -158,10 +158,10 @@ namespace Silhouette.Api.Admin.Role
             }
 
             //call the service layer method
-            var operationResult2 = roleService.Create(roleDto);
+            var createResult = roleService.Create(roleDto);
 
             //generate the API response depending on operation result
-            return GenerateActionResult(operationResult2);
+            return GenerateActionResult(createResult);
         }
 
         /// <summary>
@@ -189,10 +189,10 @@ namespace Silhouette.Api.Admin.Role
             }
 
             //call the service layer method
-            var operationResult2 = roleService.Update(roleDto);
+            var updateResult = roleService.Update(roleDto);
 
             //generate the API response depending on operation result
-            return GenerateActionResult(operationResult2);
+            return GenerateActionResult(updateResult);
         }
 
         /// <summary>

@@ -77,7 +77,7 @@ namespace Silhouette.Api.Admin.User
 		[ResponseType(typeof(PaginatedDatasetResponse<UserDto>))]
 		[Route("")]
 		[HttpGet]
-		public IHttpActionResult Get(string query = null, Guid? staffGroupId = null, Guid? accessGroupId = null, Guid? emailRecipientGroupId = null, Guid? emailRecipientGroupIdExclude = null, bool includeHomeUsers = true, int page = 0, int pageSize = 50)
+		public IHttpActionResult Get(string query = null, Guid? staffGroupId = null, Guid? accessGroupId = null, Guid? emailRecipientGroupId = null, Guid? emailRecipientGroupIdExclude = null, bool includeHomeUsers = true, int page = 0, int pageSize = Constants.DefaultPageSize)
 		{
 			if (emailRecipientGroupId.HasValue && emailRecipientGroupIdExclude.HasValue)
 			{
@@ -95,9 +95,7 @@ namespace Silhouette.Api.Admin.User
 		[HttpGet]
 		public async Task<HttpResponseMessage> GetHomeRolesCsv()
 		{
-			var userType = UserType.HomeUser;
-			var response = await GetCsv(userType);
-			return response;
+			return await GetCsv(UserType.HomeUser);
 		}
 
 		[AuthorizeSilhouetteRights(UserRights.ManageUser)]
@@ -105,9 +103,7 @@ namespace Silhouette.Api.Admin.User
 		[HttpGet]
 		public async Task<HttpResponseMessage> GetClinicalRolesCsv()
 		{
-			var userType = UserType.Clinical;
-			var response = await GetCsv(userType);
-			return response;
+			return await GetCsv(UserType.Clinical);
 		}
 
 		public async Task<HttpResponseMessage> GetCsv(UserType userType)

@@ -76,8 +76,7 @@ namespace Silhouette.Api.StructureFromMotion.AzureSurfaceModellingAPI
             }
 
             Log.Debug($"calling feature extraction, url: {url}...");
-            var result = await CallAPI(message, filesParameters).ConfigureAwait(false);
-            return result;
+            return await CallAPI(message, filesParameters).ConfigureAwait(false);
         }
 
         #endregion
@@ -118,8 +117,7 @@ namespace Silhouette.Api.StructureFromMotion.AzureSurfaceModellingAPI
             }
 
             Log.Debug($"calling feature matching, url: {url}...");
-            var result = await CallAPI(message, filesParameters).ConfigureAwait(false);
-            return result;
+            return await CallAPI(message, filesParameters).ConfigureAwait(false);
         }
 
         #endregion
@@ -149,10 +147,10 @@ namespace Silhouette.Api.StructureFromMotion.AzureSurfaceModellingAPI
                 var content = await response.Content.ReadAsStringAsync();
                 if (!response.IsSuccessStatusCode)
                 {
-                    var message2 = $"Error executing ping. Status Code: {response.StatusCode}. Content: {content}";
+                    var errorMessage = $"Error executing ping. Status Code: {response.StatusCode}. Content: {content}";
                     // A non-success status is turned into an exception so the general handler
                     // below reports it as a connection error.
-                    throw new Exception(message2);
+                    throw new Exception(errorMessage);
                 }
 
                 return new PingResult
@@ -217,8 +215,7 @@ namespace Silhouette.Api.StructureFromMotion.AzureSurfaceModellingAPI
                     httpClient.Timeout = TimeSpan.FromMinutes(20);
                 }
 
-                var result = await httpClient.SendAsync(request).ConfigureAwait(false);
-                return result;
+                return await httpClient.SendAsync(request).ConfigureAwait(false);
             }
         }
 
