@@ -29,7 +29,7 @@ namespace Silhouette.DataAccess.Domain
         /// </summary>
         public void insert(FiducialType_rowdata row)
         {
-            // #189128: Use NodaTime, truncate to centiseconds to match SqlServer precision (3.33ms = 4dp)
+            // Use NodaTime, truncate to centiseconds to match SqlServer precision (3.33ms = 4dp)
             row.serverChangeDate = this.clock.GetCurrentInstant().TruncateToCentiseconds();
 
             // modSyncState is not in the column list, so a new row takes whatever the table
@@ -57,7 +57,7 @@ namespace Silhouette.DataAccess.Domain
         /// </summary>
         public void update(FiducialType_rowdata row)
         {
-            // #189128: Use NodaTime, truncate to centiseconds to match SqlServer precision (3.33ms = 4dp)
+            // Use NodaTime, truncate to centiseconds to match SqlServer precision (3.33ms = 4dp)
             row.serverChangeDate = this.clock.GetCurrentInstant().TruncateToCentiseconds();
 
             string sql = "update [FiducialType] set [brand] = @brand, [supplierDescription] = @supplierDescription, [diameter] = @diameter, [modSyncState] = @modSyncState, [serverChangeDate] = @serverChangeDate, [isDeleted] = @isDeleted, [shortName] = @shortName, [purchasingDetails] = @purchasingDetails, [enabled] = @enabled, [isSystemDefault] = @isSystemDefault " +

@@ -26,7 +26,7 @@ namespace Silhouette.DataAccess.Domain
         /// </summary>
         public void insert(ImageCaptureStatus_rowdata row)
         {
-            // #189128: Use NodaTime, truncate to centiseconds to match SqlServer precision (3.33ms = 4dp)
+            // Use NodaTime, truncate to centiseconds to match SqlServer precision (3.33ms = 4dp)
             row.serverChangeDate = this.clock.GetCurrentInstant().TruncateToCentiseconds();
 
             string sql = "insert [ImageCaptureStatus] (id, [imageCaptureFk], [state], [serverChangeDate]) values(@id, @imageCaptureFk, @state, @serverChangeDate)";
@@ -42,7 +42,7 @@ namespace Silhouette.DataAccess.Domain
 
         public void update(ImageCaptureStatus_rowdata row)
         {
-            // #189128: Use NodaTime, truncate to centiseconds to match SqlServer precision (3.33ms = 4dp)
+            // Use NodaTime, truncate to centiseconds to match SqlServer precision (3.33ms = 4dp)
             row.serverChangeDate = this.clock.GetCurrentInstant().TruncateToCentiseconds();
 
             string sql = "update [ImageCaptureStatus] set [imageCaptureFk] = @imageCaptureFk, [state] = @state, [modSyncState] = @modSyncState, [serverChangeDate] = @serverChangeDate " +

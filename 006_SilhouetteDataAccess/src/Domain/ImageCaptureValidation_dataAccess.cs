@@ -75,7 +75,7 @@ namespace Silhouette.DataAccess.Domain
 
         public void insert(ImageCaptureValidation_rowdata row)
         {
-            // #189128: Use NodaTime, truncate to centiseconds to match SqlServer precision (3.33ms = 4dp)
+            // Use NodaTime, truncate to centiseconds to match SqlServer precision (3.33ms = 4dp)
             row.serverChangeDate = this.clock.GetCurrentInstant().TruncateToCentiseconds();
 
             // The min and max values go in as given; nothing here checks that a minimum is not
@@ -98,7 +98,7 @@ namespace Silhouette.DataAccess.Domain
 
         public void update(ImageCaptureValidation_rowdata row)
         {
-            // #189128: Use NodaTime, truncate to centiseconds to match SqlServer precision (3.33ms = 4dp)
+            // Use NodaTime, truncate to centiseconds to match SqlServer precision (3.33ms = 4dp)
             row.serverChangeDate = this.clock.GetCurrentInstant().TruncateToCentiseconds();
 
             string sql = "update [ImageCaptureValidation] set [attributeTypeFk] = @attributeTypeFk, [imageMin] = @imageMin, [imageMax] = @imageMax, [rulerMin] = @rulerMin, [rulerMax] = @rulerMax, [modSyncState] = @modSyncState, [serverChangeDate] = @serverChangeDate, [outlineMin] = @outlineMin, [outlineMax] = @outlineMax " +

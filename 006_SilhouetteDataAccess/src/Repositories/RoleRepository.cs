@@ -208,7 +208,7 @@ namespace Silhouette.DataAccess.Repositories
 					throw new InvalidOperationException($"Unable to update Staff Group {id} because the Id is unknown.");
 				}
 
-				// Issue #3380: The InternalSupportTools ProductRight needs to be managed on the server.  Since
+				// The InternalSupportTools ProductRight needs to be managed on the server.  Since
 				// this right doesn't appear in the Studio UI, I need to copy this bit over to the client's version
 				// of the Role's ProductRights.
 				bool sysAdminRightsCurrently = role.HasProductRights(ProductRights.InternalSupportTools);

@@ -202,7 +202,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             // plain upgrade.
             if (this.ctx.IsCreatingNewDatabase)
             {
-                // bug 8383 have to do this first since there is likely to already be an attribute type with the same id with different content!
+                // Have to do this first since there is likely to already be an attribute type with the same id with different content!
                 ctx.ExecuteNonQuery(@"DELETE FROM AttributeLookup WHERE AttributeTypeFK IN ('A5365228-B1D9-45A8-A8C0-90998E1742F3', '3C54F60C-1B42-459C-A1E7-6A4B07A222DD', '601B7EE4-FC66-475C-80D8-87A706267D87')");
                 // Lookups are deleted before their types so that no AttributeLookup row is left
                 // pointing at a removed type.

@@ -591,10 +591,10 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
         /// </summary>
         private void RemoveRightsFromStaffGroups()
         {
-            // Removed upload product from patient rights - TANGO-3365
+            // Removed upload product from patient rights
             ctx.ExecuteNonQuery("UPDATE StaffGroup SET patientRights = patientRights & ~64;"); 
 
-            // Removed organize product from patient rights - TANGO-3371
+            // Removed organize product from patient rights
             ctx.ExecuteNonQuery("UPDATE StaffGroup SET patientRights = patientRights & ~128;");
 
             // Removed define census grid columns down patient rights - these are now silhouette_lite only settings
@@ -606,13 +606,13 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             // Removed refresh my list down patient rights - people don't understand what privelidges they need to see the button and doesn't really provide much benefit
             ctx.ExecuteNonQuery("UPDATE StaffGroup SET patientRights = patientRights & ~2097152"); 
 
-            // Removed import other products into other products down product rights - TANGO-3372
+            // Removed import other products into other products down product rights
             ctx.ExecuteNonQuery("UPDATE StaffGroup SET productRights = productRights & ~512;"); 
 
-            // Removed import other products into patient down product rights - TANGO-3366
+            // Removed import other products into patient down product rights
             ctx.ExecuteNonQuery("update staffgroup set productRights = (productRights & ~256)"); 
 
-            // Removed send product rights from patient to organization rights - TANGO-3370
+            // Removed send product rights from patient to organization rights
             ctx.ExecuteNonQuery("UPDATE StaffGroup SET organizationRights = organizationRights & ~256"); 
         }
 
@@ -863,7 +863,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
                     var serieswounds = ctx.ExecuteQuery(string.Format("select woundfk from serieswound where seriesFk = '{0}' order by isdeleted, serverchangedate desc;", seriesId));
                     if (serieswounds.Length == 0)
                     {
-                        // TANGO-1943 - Log warning and try to set the deleted series.woundFk to Wound.id, when possible. 
+                        // Log warning and try to set the deleted series.woundFk to Wound.id, when possible. 
                         Log.Debug($"A deleted series ({seriesId}) has no matching SeriesWound record. Trying to find a Wound to link it to.");
 
                         // SeriesWound is a dependency, if physically deleted, or should be a foreign key to the
