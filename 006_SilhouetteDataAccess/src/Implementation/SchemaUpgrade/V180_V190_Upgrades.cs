@@ -92,11 +92,11 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             foreach (var row in rows)
             {
                 var id = (Guid)row[0];
-                var hmm = (DateTime)row[1];
+                var localDate = (DateTime)row[1];
                 var unitId = (Guid)row[2];
                 var isTestUnitId = (bool)row[3];
 
-                var assessmentDate = assessmentTimeZone.Convert(hmm, unitId, isTestUnitId);
+                var assessmentDate = assessmentTimeZone.Convert(localDate, unitId, isTestUnitId);
                 var parameters = new Dictionary<string, object>
                                  {
                                      { "@assessmentId", id },
