@@ -98,9 +98,9 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Upgrades.V370
         html = emailTemplateStream.ReadToEnd();
       }
 
-      var docc = new HtmlDocument();
-      docc.LoadHtml(html);
-      return !docc.ParseErrors.Any();
+      var document = new HtmlDocument();
+      document.LoadHtml(html);
+      return !document.ParseErrors.Any();
     }
 
     private void UpdateEmailTemplatesIfRequired()
