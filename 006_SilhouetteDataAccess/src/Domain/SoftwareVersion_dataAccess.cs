@@ -76,7 +76,7 @@ namespace Silhouette.DataAccess.Domain
                 // The instant is written as a UTC DateTime. ReadRows turns it back with
                 // ToInstantFromUtc, so both directions must stay in UTC.
                 cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
-                cmd.AddParameterWithValue("@deviceType", DbType.Int32, nullForNothing((int)row.deviceType));
+                cmd.AddParameterWithValue("@deviceType", DbType.Int32, nullForNothing(row.deviceType));
                 cmd.AddParameterWithValue("@fileHash", DbType.String, nullForNothing(row.fileHash));
                 DoQuery(cmd);
             }
@@ -99,7 +99,7 @@ namespace Silhouette.DataAccess.Domain
                 // an update can never store a value other than 1 or 2.
                 cmd.AddParameterWithValue("@modSyncState", DbType.Int32, row.modSyncState == 2 ? 2 : 1);
                 cmd.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
-                cmd.AddParameterWithValue("@deviceType", DbType.Int32, nullForNothing((int)row.deviceType));
+                cmd.AddParameterWithValue("@deviceType", DbType.Int32, nullForNothing(row.deviceType));
                 cmd.AddParameterWithValue("@fileHash", DbType.String, nullForNothing(row.fileHash));
 
                 DoQuery(cmd);
@@ -124,18 +124,18 @@ namespace Silhouette.DataAccess.Domain
 
             while (reader.Read())
             {
-                Guid id = (Guid)reader.GetGuid(idOrdinal);
-                int modSyncState = (int)reader.GetInt32(modSyncStateOrdinal);
+                Guid id = reader.GetGuid(idOrdinal);
+                int modSyncState = reader.GetInt32(modSyncStateOrdinal);
                 NodaTime.Instant serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(serverChangeDateOrdinal));
 
                 // Id, sync state and change date go through the constructor. The remaining fields
                 // are set afterwards.
                 SoftwareVersion_rowdata row = new SoftwareVersion_rowdata(id, modSyncState, serverChangeDate);
 
-                row.version = (string)reader.GetString(versionOrdinal);
-                row.cabName = (string)reader.GetString(cabNameOrdinal);
+                row.version = reader.GetString(versionOrdinal);
+                row.cabName = reader.GetString(cabNameOrdinal);
                 row.dateInstalled = reader.GetDateTimeUtc(dateInstalledOrdinal);
-                row.deviceType = (int)reader.GetInt32(deviceTypeOrdinal);
+                row.deviceType = reader.GetInt32(deviceTypeOrdinal);
                 // fileHash is the only column in this class that is checked for DBNull. Calling
                 // GetString on a null column would throw.
                 if (reader.IsDBNull(fileHashOrdinal))
@@ -144,7 +144,7 @@ namespace Silhouette.DataAccess.Domain
                 }
                 else
                 {
-                    row.fileHash = (string)reader.GetString(fileHashOrdinal);
+                    row.fileHash = reader.GetString(fileHashOrdinal);
                 }
 
                 results.Add(row);
