@@ -186,17 +186,17 @@ namespace Silhouette.DataAccess.Domain
 
             while (reader.Read())
             {
-                Guid id = (Guid)reader.GetGuid(idOrdinal);
-                int modSyncState = (int)reader.GetInt32(modSyncStateOrdinal);
+                Guid id = reader.GetGuid(idOrdinal);
+                int modSyncState = reader.GetInt32(modSyncStateOrdinal);
                 NodaTime.Instant serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(serverChangeDateOrdinal));
 
                 StaffUserAccessGroup_rowdata row = new StaffUserAccessGroup_rowdata(id, modSyncState, serverChangeDate);
 
-                row.staffUserFk = (Guid)reader.GetGuid(staffUserFkOrdinal);
-                row.accessGroupFk = (Guid)reader.GetGuid(accessGroupFkOrdinal);
+                row.staffUserFk = reader.GetGuid(staffUserFkOrdinal);
+                row.accessGroupFk = reader.GetGuid(accessGroupFkOrdinal);
                 // isDeleted is read as-is, so soft-deleted rows appear in the results unless the
                 // select itself excludes them.
-                row.isDeleted = (bool)reader.GetBoolean(isDeletedOrdinal);
+                row.isDeleted = reader.GetBoolean(isDeletedOrdinal);
 
                 results.Add(row);
             }
