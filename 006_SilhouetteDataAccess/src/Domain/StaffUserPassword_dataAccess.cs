@@ -116,15 +116,15 @@ namespace Silhouette.DataAccess.Domain
 
             while (reader.Read())
             {
-                Guid id = (Guid)reader.GetGuid(idOrdinal);
-                int modSyncState = (int)reader.GetInt32(modSyncStateOrdinal);
+                Guid id = reader.GetGuid(idOrdinal);
+                int modSyncState = reader.GetInt32(modSyncStateOrdinal);
                 NodaTime.Instant serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(serverChangeDateOrdinal));
 
                 StaffUserPassword_rowdata row = new StaffUserPassword_rowdata(id, modSyncState, serverChangeDate);
 
-                row.staffUserFk = (Guid)reader.GetGuid(staffUserFkOrdinal);
+                row.staffUserFk = reader.GetGuid(staffUserFkOrdinal);
                 // The password is read without a DBNull check, unlike the salt below.
-                row.password = (byte[])getBytes(reader, passwordOrdinal);
+                row.password = getBytes(reader, passwordOrdinal);
                 // A row may have no salt. The salt is then left null rather than read, because
                 // reading bytes from a null column would fail.
                 if (reader.IsDBNull(passwordSaltOrdinal))
@@ -133,11 +133,11 @@ namespace Silhouette.DataAccess.Domain
                 }
                 else
                 {
-                    row.passwordSalt = (byte[])getBytes(reader, passwordSaltOrdinal);
+                    row.passwordSalt = getBytes(reader, passwordSaltOrdinal);
                 }
                 // passwordVersion is read as a plain int, so the column must hold a value on every
                 // row.
-                row.passwordVersion = (int)reader.GetInt32(passwordVersionOrdinal);
+                row.passwordVersion = reader.GetInt32(passwordVersionOrdinal);
                 row.lastPasswordChangeDate = reader.GetDateTimeUtc(lastPasswordChangeDateOrdinal);
 
                 results.Add(row);
