@@ -89,16 +89,16 @@ namespace Silhouette.DataAccess.Domain
 
             while (reader.Read())
             {
-                Guid id = (Guid)reader.GetGuid(idOrdinal);
-                int modSyncState = (int)reader.GetInt32(modSyncStateOrdinal);
+                Guid id = reader.GetGuid(idOrdinal);
+                int modSyncState = reader.GetInt32(modSyncStateOrdinal);
                 NodaTime.Instant serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(serverChangeDateOrdinal));
 
                 StaffUserPatientShortlistPin_rowdata row = new StaffUserPatientShortlistPin_rowdata(id, modSyncState, serverChangeDate);
 
-                row.staffUserFk = (Guid)reader.GetGuid(staffUserFkOrdinal);
-                row.patientFk = (Guid)reader.GetGuid(patientFkOrdinal);
+                row.staffUserFk = reader.GetGuid(staffUserFkOrdinal);
+                row.patientFk = reader.GetGuid(patientFkOrdinal);
                 // Soft-deleted pins are read like any other row, with isDeleted set to true.
-                row.isDeleted = (bool)reader.GetBoolean(isDeletedOrdinal);
+                row.isDeleted = reader.GetBoolean(isDeletedOrdinal);
 
                 results.Add(row);
             }
