@@ -81,7 +81,7 @@ namespace Silhouette.DataAccess.Domain
 			{
 				Guid id = reader.GetGuid(ord_id);
 
-				int modSyncState = (int)reader.GetInt32(ord_modSyncState);
+				int modSyncState = reader.GetInt32(ord_modSyncState);
 				Instant serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(ord_serverChangeDate));
 
 				StaffUserRecipientGroup_rowdata newResult = new StaffUserRecipientGroup_rowdata(id, modSyncState, serverChangeDate);
