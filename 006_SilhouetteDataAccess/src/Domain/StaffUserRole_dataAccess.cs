@@ -112,7 +112,7 @@ namespace Silhouette.DataAccess.Domain
             {
                 Guid id = reader.GetGuid(ord_id);
 
-                int modSyncState = (int)reader.GetInt32(ord_modSyncState);
+                int modSyncState = reader.GetInt32(ord_modSyncState);
                 Instant serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(ord_serverChangeDate));
 
                 StaffUserRole_rowdata newResult = new StaffUserRole_rowdata(id, modSyncState, serverChangeDate);
