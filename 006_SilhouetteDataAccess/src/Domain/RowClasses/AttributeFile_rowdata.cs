@@ -152,7 +152,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         {
             // Fields are combined with XOR, and a null string adds nothing. Hashing covers the
             // same fields Equals compares, so equal rows always get equal hashes.
-            var hash = (int)0;
+            var hash = 0;
             hash ^= this.id.GetHashCode();
             if (this.fileName != null)
                 hash ^= this.fileName.GetHashCode();

@@ -160,7 +160,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         {
             // XOR makes the field order irrelevant. Matching values in two Guid fields cancel out:
             // if id equals attributeTypeFk, they add 0 between them.
-            var hash = (int)0;
+            var hash = 0;
             hash ^= this.id.GetHashCode();
             hash ^= this.attributeTypeFk.GetHashCode();
             if (this.text != null)

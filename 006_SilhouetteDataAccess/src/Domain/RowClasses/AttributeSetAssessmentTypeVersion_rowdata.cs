@@ -130,7 +130,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         {
             // XOR of the two foreign keys is symmetric: swapping attributeSetFk and
             // assessmentTypeVersionFk gives the same hash, though Equals still tells them apart.
-            var hash = (int)0;
+            var hash = 0;
             hash ^= this.id.GetHashCode();
             hash ^= this.attributeSetFk.GetHashCode();
             hash ^= this.assessmentTypeVersionFk.GetHashCode();

@@ -151,7 +151,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         {
             // A missing displayAttributeTypeFk and a null string both add nothing, so a row with
             // all optional fields empty hashes only its required fields.
-            var hash = (int)0;
+            var hash = 0;
             hash ^= this.id.GetHashCode();
             hash ^= this.attributeSetFk.GetHashCode();
             if (this.validationExpression != null)

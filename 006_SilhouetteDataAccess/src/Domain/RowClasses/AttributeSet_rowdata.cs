@@ -194,7 +194,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
             // XOR over all compared fields, skipping nulls and missing values, keeps the hash
             // consistent with Equals. Example: if two strings are equal, such as name and
             // description, their hashes cancel.
-            var hash = (int)0;
+            var hash = 0;
             hash ^= this.id.GetHashCode();
             if (this.name != null)
                 hash ^= this.name.GetHashCode();

@@ -135,7 +135,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
 		/// </summary>
 		public override int GetHashCode()
 		{
-			int hashCode = (int)0;
+			int hashCode = 0;
 			hashCode ^= id.GetHashCode();
 			hashCode ^= progressNoteFk.GetHashCode();
 			hashCode ^= revision.GetHashCode();

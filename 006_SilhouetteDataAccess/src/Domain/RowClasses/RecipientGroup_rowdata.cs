@@ -86,7 +86,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         /// </summary>
         public override int GetHashCode()
         {
-            int hashCode = (int)0;
+            int hashCode = 0;
             hashCode ^= id.GetHashCode();
             if (name != null) hashCode ^= name.GetHashCode();
             if (description != null) hashCode ^= description.GetHashCode();

@@ -100,7 +100,7 @@ namespace Silhouette.DataAccess.Domain.RowClasses
         /// </summary>
         public override int GetHashCode()
         {
-            int hashCode = (int)0;
+            int hashCode = 0;
             hashCode ^= id.GetHashCode();
             if (points != null) hashCode ^= points.Aggregate(17, (h, b) => unchecked(h * 31 + b));
             hashCode ^= isDeleted.GetHashCode();
