@@ -61,7 +61,7 @@ namespace Silhouette.DataAccess.Domain {
 				command.AddParameterWithValue("@isDeleted", System.Data.DbType.Boolean, nullForNothing(row.isDeleted));
 				// Any sync state other than 2 is written back as 1, so an update never stores 0 or
 				// any other value; only 2 survives an update unchanged.
-				command.AddParameterWithValue("@modSyncState", System.Data.DbType.Int32, row.modSyncState == 2 ? 2 : 1);
+				command.AddParameterWithValue("@modSyncState", System.Data.DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 				command.AddParameterWithValue("@serverChangeDate", System.Data.DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				this.DoQuery(command);
 			}
@@ -187,7 +187,7 @@ namespace Silhouette.DataAccess.Domain {
 				command.AddParameterWithValue("@value", System.Data.DbType.String, nullForNothing(row.value));
 				// Same rule as the other tables: a sync state of 2 is kept, every other value
 				// becomes 1 on update.
-				command.AddParameterWithValue("@modSyncState", System.Data.DbType.Int32, row.modSyncState == 2 ? 2 : 1);
+				command.AddParameterWithValue("@modSyncState", System.Data.DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 				command.AddParameterWithValue("@serverChangeDate", System.Data.DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				command.AddParameterWithValue("@isDeleted", System.Data.DbType.Boolean, nullForNothing(row.isDeleted));
 				this.DoQuery(command);
@@ -421,7 +421,7 @@ namespace Silhouette.DataAccess.Domain {
 				command.AddParameterWithValue("@assessmentTypeVersionFk", System.Data.DbType.Guid, nullForNothing(row.assessmentTypeVersionFk));
 				// Only a sync state of 2 is preserved; anything else, including a row read with 0,
 				// is stored as 1 after this update.
-				command.AddParameterWithValue("@modSyncState", System.Data.DbType.Int32, row.modSyncState == 2 ? 2 : 1);
+				command.AddParameterWithValue("@modSyncState", System.Data.DbType.Int32, row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed);
 				command.AddParameterWithValue("@serverChangeDate", System.Data.DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
 				command.AddParameterWithValue("@isDeleted", System.Data.DbType.Boolean, nullForNothing(row.isDeleted));
 				this.DoQuery(command);
