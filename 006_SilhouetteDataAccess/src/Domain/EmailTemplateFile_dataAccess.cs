@@ -58,7 +58,7 @@ namespace Silhouette.DataAccess.Domain
                 command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 // A row already queued stays queued; any other state, including unchanged, is
                 // written as modified so the change is picked up for syncing.
-                command.AddParameterWithValue("@modSyncState",DbType.Int32, ((int)row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
+                command.AddParameterWithValue("@modSyncState",DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
                 command.AddParameterWithValue("@displayFilename", DbType.String, nullForNothing(row.displayFilename));
                 command.AddParameterWithValue("@subject", DbType.String, nullForNothing(row.subject));
                 DoQuery(command);            

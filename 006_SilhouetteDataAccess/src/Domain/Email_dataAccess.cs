@@ -66,7 +66,7 @@ namespace Silhouette.DataAccess.Domain
                 command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 // Queued stays queued; every other state becomes modified, so an edit is never
                 // lost from syncing.
-                command.AddParameterWithValue("@modSyncState",DbType.Int32, ((int)row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
+                command.AddParameterWithValue("@modSyncState",DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
                 command.AddParameterWithValue("@retryFrequency", DbType.Int32, nullForNothing(row.retryFrequency));
                 command.AddParameterWithValue("@nextRetryDate", DbType.DateTime, nullForNothing(row.nextRetryDate));
                 command.AddParameterWithValue("@lastRetryDate", DbType.DateTime, nullForNothing(row.lastRetryDate));

@@ -55,7 +55,7 @@ namespace Silhouette.DataAccess.Domain
                 command.AddParameterWithValue("@value", DbType.String, nullForNothing(row.value));
                 // Queued stays queued; any other state is written as modified, marking the row for
                 // syncing.
-                command.AddParameterWithValue("@modSyncState",DbType.Int32, ((int)row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
+                command.AddParameterWithValue("@modSyncState",DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
                 command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
                 DoQuery(command);            

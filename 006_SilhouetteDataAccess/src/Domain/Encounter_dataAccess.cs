@@ -52,7 +52,7 @@ namespace Silhouette.DataAccess.Domain
                 command.AddParameterWithValue("@patientFk", DbType.Guid, nullForNothing(row.patientFk));
                 // Queued stays queued; any other state is written as modified so the edit gets
                 // synced.
-                command.AddParameterWithValue("@modSyncState",DbType.Int32, ((int)row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
+                command.AddParameterWithValue("@modSyncState",DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
                 command.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
                 command.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
                 command.AddParameterWithValue("@assessmentTypeVersionFk", DbType.Guid, nullForNothing(row.assessmentTypeVersionFk));
