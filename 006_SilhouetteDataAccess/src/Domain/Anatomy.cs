@@ -274,7 +274,7 @@ namespace Silhouette.DataAccess.Domain
             // only when the row is null.
             Guid objId = (Row?.id != null)
                 ? (Guid)Row?.id
-                : (Guid)originalRow.id;
+                : originalRow.id;
             if (originalRow == null)
             {
                 //This is a new record
@@ -315,19 +315,19 @@ namespace Silhouette.DataAccess.Domain
             }
 
             //Row and originalRow are not null
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "id", AuditLogControlIds.Anatomy.Id, originalRow.id, Row.id, false, auditLogActionId);
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "parentId", AuditLogControlIds.Anatomy.ParentId, originalRow.parentId, Row.parentId, false, auditLogActionId);
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "text", AuditLogControlIds.Anatomy.Text, originalRow.text, Row.text, false, auditLogActionId);
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "abbreviation", AuditLogControlIds.Anatomy.Abbreviation, originalRow.abbreviation, Row.abbreviation, false, auditLogActionId);
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "level", AuditLogControlIds.Anatomy.Level, originalRow.level, Row.level, false, auditLogActionId);
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "sortOrder", AuditLogControlIds.Anatomy.SortOrder, originalRow.sortOrder, Row.sortOrder, false, auditLogActionId);
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "allowText", AuditLogControlIds.Anatomy.AllowText, originalRow.allowText, Row.allowText, false, auditLogActionId);
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "modSyncState", AuditLogControlIds.Anatomy.ModSyncState, originalRow.modSyncState, Row.modSyncState, false, auditLogActionId);
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "isDeleted", AuditLogControlIds.Anatomy.IsDeleted, originalRow.isDeleted, Row.isDeleted, false, auditLogActionId);
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "xCoordinate", AuditLogControlIds.Anatomy.XCoordinate, originalRow.xCoordinate, Row.xCoordinate, false, auditLogActionId);
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "yCoordinate", AuditLogControlIds.Anatomy.YCoordinate, originalRow.yCoordinate, Row.yCoordinate, false, auditLogActionId);
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "code", AuditLogControlIds.Anatomy.Code, originalRow.code, Row.code, false, auditLogActionId);
-            AddAuditItemIfRequired(claimIdentity, (Guid)objId, objectType, "displayText", AuditLogControlIds.Anatomy.DisplayText, originalRow.displayText, Row.displayText, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "id", AuditLogControlIds.Anatomy.Id, originalRow.id, Row.id, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "parentId", AuditLogControlIds.Anatomy.ParentId, originalRow.parentId, Row.parentId, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "text", AuditLogControlIds.Anatomy.Text, originalRow.text, Row.text, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "abbreviation", AuditLogControlIds.Anatomy.Abbreviation, originalRow.abbreviation, Row.abbreviation, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "level", AuditLogControlIds.Anatomy.Level, originalRow.level, Row.level, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "sortOrder", AuditLogControlIds.Anatomy.SortOrder, originalRow.sortOrder, Row.sortOrder, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "allowText", AuditLogControlIds.Anatomy.AllowText, originalRow.allowText, Row.allowText, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "modSyncState", AuditLogControlIds.Anatomy.ModSyncState, originalRow.modSyncState, Row.modSyncState, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "isDeleted", AuditLogControlIds.Anatomy.IsDeleted, originalRow.isDeleted, Row.isDeleted, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "xCoordinate", AuditLogControlIds.Anatomy.XCoordinate, originalRow.xCoordinate, Row.xCoordinate, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "yCoordinate", AuditLogControlIds.Anatomy.YCoordinate, originalRow.yCoordinate, Row.yCoordinate, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "code", AuditLogControlIds.Anatomy.Code, originalRow.code, Row.code, false, auditLogActionId);
+            AddAuditItemIfRequired(claimIdentity, objId, objectType, "displayText", AuditLogControlIds.Anatomy.DisplayText, originalRow.displayText, Row.displayText, false, auditLogActionId);
         }
 
         /// <summary>
