@@ -127,7 +127,7 @@ namespace Silhouette.DataAccess.Domain
                 this.row = value;
                 if (value != null && !this.IsNew)
                 {
-                    this.originalRow = value.Clone(false) as EncounterAttribute_rowdata;
+                    this.originalRow = value.Clone(false);
                 }
                 else
                 {
@@ -220,7 +220,7 @@ namespace Silhouette.DataAccess.Domain
             }
             // Re-snapshots after saving, so the next save audits only the changes made after this
             // one.
-            this.originalRow = this.row.Clone(false) as EncounterAttribute_rowdata;
+            this.originalRow = this.row.Clone(false);
         }
 
         public void Delete(bool hardDelete)

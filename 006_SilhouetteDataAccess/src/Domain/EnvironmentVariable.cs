@@ -364,7 +364,7 @@ namespace Silhouette.DataAccess.Domain
                 // taken and the first save is audited as an update.
                 if (value != null && !this.IsNew)
                 {
-                    this.originalRow = value.Clone(false) as EnvironmentVariable_rowdata;
+                    this.originalRow = value.Clone(false);
                 }
                 else
                 {
@@ -446,7 +446,7 @@ namespace Silhouette.DataAccess.Domain
             {
                 Database.Instance.EnvironmentVariable.update(this.Row);
             }
-            this.originalRow = this.row.Clone(false) as EnvironmentVariable_rowdata;
+            this.originalRow = this.row.Clone(false);
         }
 
         public void Delete()
