@@ -194,7 +194,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
                     {
                         { "@attributeTypeId", attributeTypeId },
                         { "@name", label },
-                        { "@dataType", (int)dataType },
+                        { "@dataType", dataType },
                         { "@attributeSetFk", attributeSetFk },
                         { "@required", required },
                         { "@visible", visible },
@@ -546,7 +546,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
                 var parentId = (Guid)result[0];
                 var name = result[1].ToString();
                 // The bool is converted to 0 or 1 for the bit column.
-                var isDeleted = (int)((bool)result[2] ? 1 : 0);
+                var isDeleted = (bool)result[2] ? 1 : 0;
 
                 var newId = GuidDeterministic.Create(parentId + name);
                 patientAssessmentIds.Add(newId);
