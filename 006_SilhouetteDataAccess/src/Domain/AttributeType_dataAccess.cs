@@ -417,7 +417,7 @@ namespace Silhouette.DataAccess.Domain
                 }
                 else
                 {
-                    row.minValue = (decimal?)reader.GetDecimal(minValue);
+                    row.minValue = reader.GetDecimal(minValue);
                 }
 
                 if(reader.IsDBNull(maxValue))
@@ -426,7 +426,7 @@ namespace Silhouette.DataAccess.Domain
                 }
                 else
                 {
-                    row.maxValue = (decimal?)reader.GetDecimal(maxValue);
+                    row.maxValue = reader.GetDecimal(maxValue);
                 }
 
                 // attributeSetFk is read as a non-null Guid even though the property is nullable.
@@ -440,7 +440,7 @@ namespace Silhouette.DataAccess.Domain
                 }
                 else
                 {
-                    row.step = (decimal?)reader.GetDecimal(step);
+                    row.step = reader.GetDecimal(step);
                 }
 
                 if(reader.IsDBNull(unitString))
