@@ -107,8 +107,7 @@ namespace Silhouette.DataAccess.Repositories
 
         public IList<Series> GetByWound(Guid woundId)
         {
-            var data = Series.SelectByWound(woundId);
-            return data;
+            return Series.SelectByWound(woundId);
         }
 
         public CursorPaginatedDataset<Series> GetByWound(Guid woundId, CursorPagedRequest<AssessmentCursor> cursorPagedRequest, TimelineFilter timelineFilter)
@@ -126,8 +125,7 @@ namespace Silhouette.DataAccess.Repositories
 
         public Series Get(Guid assessmentId, bool includeDeleted = false)
         {
-            var data = Series.Load(assessmentId, includeDeleted);
-            return data;
+            return Series.Load(assessmentId, includeDeleted);
         }
 
         public IList<Series> GetByOrder(Guid orderId)
