@@ -28,8 +28,7 @@ namespace Silhouette.DataAccess.Repositories
         /// <inheritdoc />
         public Mobile2DImageData Get(Guid id)
         {
-            var m2DData = Mobile2DImageData.Load(id);
-            return m2DData;
+            return Mobile2DImageData.Load(id);
         }
 
         /// <inheritdoc />
@@ -37,8 +36,7 @@ namespace Silhouette.DataAccess.Repositories
         {
             // Whether and how long the exclusive lock is held depends on the surrounding
             // transaction, so call this inside one.
-            var m2dData = Mobile2DImageData.LoadWithExclusiveLock(id);
-            return m2dData;
+            return Mobile2DImageData.LoadWithExclusiveLock(id);
         }
 
         /// <inheritdoc />
