@@ -214,8 +214,7 @@ namespace Silhouette.DataAccess.Repositories
         /// </returns>
         public IReadOnlyList<Guid> GetPatientsWithAssessmentsForAssessmentType(Guid assessmentTypeId, SilhouetteUserInfo user, bool applyShortlistFilter = false)
         {
-            var result = Patient.SelectPatientIdsWithAssessmentsForAssessmentType(assessmentTypeId, user, applyShortlistFilter);
-            return result;
+            return Patient.SelectPatientIdsWithAssessmentsForAssessmentType(assessmentTypeId, user, applyShortlistFilter);
         }
 
         /// <summary>
