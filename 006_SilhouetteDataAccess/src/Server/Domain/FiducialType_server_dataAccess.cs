@@ -28,8 +28,7 @@ namespace Silhouette.DataAccess.Server.Domain
 
             using (var cmd = GetCommand(sql))
             {
-                var results = doSelectQuery(cmd);
-                return results;
+                return doSelectQuery(cmd);
             }
         }
 
