@@ -197,8 +197,7 @@ namespace Silhouette.DataAccess.Domain
 
             // IsNew is false here, so the Row setter takes the snapshot used for dirty checks and
             // update audits.
-            var result = new Mobile2DImageData { Row = row };
-            return result;
+            return new Mobile2DImageData { Row = row };
         }
 
         /// <summary>Saves the data to the database, using the method "insert" for new rows and "update" for existing
