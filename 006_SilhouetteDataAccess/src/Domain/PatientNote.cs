@@ -167,8 +167,7 @@ namespace Silhouette.DataAccess.Domain
 
             // The object initializer runs while IsNew is false, so the setter clones the row as
             // the baseline snapshot.
-            var obj = new PatientNote { Row = row };
-            return obj;
+            return new PatientNote { Row = row };
         }
 
         /// <summary>
