@@ -168,8 +168,7 @@ namespace Silhouette.DataAccess.Domain
 
             // The object is constructed with IsNew false, so this assignment records the loaded
             // row as the baseline.
-            var obj = new PatientShortlistCriteria { Row = row };
-            return obj;
+            return new PatientShortlistCriteria { Row = row };
         }
 
         /// <summary>
