@@ -234,8 +234,7 @@ namespace Silhouette.DataAccess.Domain
 		  if (row == null) return null;
       // IsNew stays false here, so the Row setter takes a deep copy as the baseline for IsDirty
       // and for the audit diff on the next save.
-      AssessmentType obj = new AssessmentType {Row = row};
-      return obj;
+      return new AssessmentType {Row = row};
     }
 
 		#endregion Static accessors
