@@ -213,8 +213,7 @@ namespace Silhouette.DataAccess.Domain
             }
 
             // IsNew is false here, so the setter snapshots the loaded row as the baseline.
-            var obj = new LookupType { Row = row };
-            return obj;
+            return new LookupType { Row = row };
         }
 
         /// <summary>
