@@ -170,8 +170,7 @@ namespace Silhouette.DataAccess.Domain
             }
 			// IsNew is false here, so the Row setter clones the loaded row as the baseline for
 			// later change detection and audit diffs.
-			var ret = new AssessmentActionOutputEmail { Row = row };
-			return ret;
+			return new AssessmentActionOutputEmail { Row = row };
 		}
 		
 		public void Save(bool logChanges)
