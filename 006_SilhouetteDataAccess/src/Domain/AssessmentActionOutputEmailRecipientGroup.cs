@@ -143,8 +143,7 @@ namespace Silhouette.DataAccess.Domain
 			{
 				return null;
             }
-			var ret = new AssessmentActionOutputEmailRecipientGroup { Row = row };
-			return ret;
+			return new AssessmentActionOutputEmailRecipientGroup { Row = row };
 		}
 		
 		public void Save(bool logChanges)
