@@ -200,8 +200,7 @@ namespace Silhouette.DataAccess.Domain
                 deviceFk = deviceFk,
                 sourceImageCaptureFk = sourceImageId
             };
-            var newObject = new Domain.ImageCapture { IsNew = true, Row = newRow };
-            return newObject;
+            return new Domain.ImageCapture { IsNew = true, Row = newRow };
         }
 
         public static List<ImageCapture> SelectUnassignedImagesByPatientId(Guid patientId, bool isConnect)
