@@ -113,7 +113,7 @@ namespace Silhouette.DataAccess.Domain
         {
             // Data type 2 keeps its display value in PatientAttributeUserList rows linked by this
             // attribute's Id, not in value. Every other type is formatted from value.
-            if (attributeType.dataType != 2)
+            if (attributeType.dataType != (int)DataTypes.AttributeTypeDataType.UserList)
             {
                 return AttributeTypeUtils.FormatValue(value, attributeType, dateFormat, keepImageCapturesAsListOfIds);
             }
