@@ -270,7 +270,7 @@ namespace Silhouette.DataAccess
             assessmentTypeData.TryGetAttributeTypeByVariableName(imageNoteVariableName, out var variableAttributeType);
 
             if (variableAttributeType == null ||
-                variableAttributeType.Row.dataType != 1004)
+                variableAttributeType.Row.dataType != (int)DataTypes.AttributeTypeDataType.ImageCapture)
             {
                 Log.ErrorFormat("Invalid image note variable name {0}", imageNoteVariableName);
                 throw new InvalidTemplateException("Invalid image note variable name \"" + imageNoteVariableName + "\"");
