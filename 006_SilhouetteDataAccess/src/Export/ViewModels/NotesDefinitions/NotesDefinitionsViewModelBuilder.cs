@@ -74,7 +74,7 @@ namespace Silhouette.DataAccess.Export.ViewModels.NotesDefinitions
 
                     // Image rules are built only when the raw data type is 1004. For every other
                     // type ImageValidation stays null and HasImageValidation is false.
-                    if (type.Row.dataType == 1004)
+                    if (type.Row.dataType == (int)DataTypes.AttributeTypeDataType.ImageCapture)
                     {
                         List<ImageCaptureValidation> imageValidations = ImageCaptureValidation.GetByAttributeType(type.Id);
                         // Tracing is allowed when there are no rules or when at least one rule
