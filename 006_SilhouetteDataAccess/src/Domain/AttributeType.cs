@@ -332,7 +332,7 @@ namespace Silhouette.DataAccess.Domain
             AttributeType_rowdata insertRow = new AttributeType_rowdata
             {
                 name = "New Type",
-                dataType = 56,
+                dataType = (int)AttributeTypeDataType.Integer,
                 minValue = null,
                 maxValue = null,
                 attributeSetFk = attributeSetId,
