@@ -328,7 +328,7 @@ namespace Silhouette.DataAccess.Domain
         {
             // The new object is not stored until Save is called. Its key is a fresh Guid, so it
             // never matches an existing key.
-            AttributeType rowobj = new AttributeType();
+            AttributeType attributeType = new AttributeType();
             AttributeType_rowdata insertRow = new AttributeType_rowdata
             {
                 name = "New Type",
@@ -346,9 +346,9 @@ namespace Silhouette.DataAccess.Domain
             };
             // IsNew must be set before Row. The Row setter reads IsNew, and leaving no snapshot is
             // what makes Save insert the row and audit it as an insert.
-            rowobj.IsNew = true;
-            rowobj.Row = insertRow;
-            return rowobj;
+            attributeType.IsNew = true;
+            attributeType.Row = insertRow;
+            return attributeType;
         }
 
         public static AttributeType Load(Guid attributeTypeId, bool returnDeletedAttributeType)
