@@ -72,8 +72,8 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade.Server.BaseSchema
                 return n.Substring(0,3);
             }
             // Multi-word name - concatenate the first characters of the first three words
-            var foo = words.Select((s) => s.Trim()).Where((s) => !string.IsNullOrEmpty(s)).Take(3).Select((s) => s.Substring(0,1));
-            return string.Concat(foo);
+            var initials = words.Select((s) => s.Trim()).Where((s) => !string.IsNullOrEmpty(s)).Take(3).Select((s) => s.Substring(0,1));
+            return string.Concat(initials);
         }
 
         private void AddHomeWoundAssessmentType()
