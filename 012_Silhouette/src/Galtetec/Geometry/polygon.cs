@@ -492,28 +492,28 @@ namespace Galtetec.Geometry
         // Test Extent calculations with a random polygon
         public static void ExtentTest()
         {
-            Random truffle = new Random();
+            Random random = new Random();
             List<vector> vertex = new List<vector>();
             for (int i = 0; i < 10; i++)
             {
-                vertex.Add(new vector(truffle.NextDouble(), truffle.NextDouble()));
+                vertex.Add(new vector(random.NextDouble(), random.NextDouble()));
             }
-            polygon iver = new polygon(vertex);
+            polygon poly = new polygon(vertex);
 
             // STRexv1 version:
-            List<line> angus = iver.Extent(ExtentMethod.NorthSouthEastWest_EastWestIsLength);
-            double area = angus[0].ray.Norm * angus[1].ray.Norm; // measure "squareness" of bounds
-            double squish = vector.Dot(angus[0].ray, angus[1].ray); // measure the squareness of encoding box
+            List<line> extent = poly.Extent(ExtentMethod.NorthSouthEastWest_EastWestIsLength);
+            double area = extent[0].ray.Norm * extent[1].ray.Norm; // measure "squareness" of bounds
+            double squish = vector.Dot(extent[0].ray, extent[1].ray); // measure the squareness of encoding box
 
             // STRexv2 version 1 :
-            angus = iver.Extent(ExtentMethod.LongestAxis);
-            area = angus[0].ray.Norm * angus[1].ray.Norm;
-            squish = vector.Dot(angus[0].ray, angus[1].ray); // measure the squareness of encoding box
+            extent = poly.Extent(ExtentMethod.LongestAxis);
+            area = extent[0].ray.Norm * extent[1].ray.Norm;
+            squish = vector.Dot(extent[0].ray, extent[1].ray); // measure the squareness of encoding box
 
             // STRexv2 version 2 :
-            angus = iver.Extent(ExtentMethod.SmallestRectangle);
-            area = angus[0].ray.Norm * angus[1].ray.Norm;
-            squish = vector.Dot(angus[0].ray, angus[1].ray); // measure the squareness of encoding box
+            extent = poly.Extent(ExtentMethod.SmallestRectangle);
+            area = extent[0].ray.Norm * extent[1].ray.Norm;
+            squish = vector.Dot(extent[0].ray, extent[1].ray); // measure the squareness of encoding box
 
         }
         #endregion Utilized methods
