@@ -255,20 +255,20 @@ namespace Silhouette.Processing.SurfaceModelling
             // For example, a mean of 1.0, an sd of 0.2 and 3 deviations give a threshold of 1.6.
             double threshold = mean + deviations * sd;
 
-            var removedMoints = new List<(vector, double)>();
+            var removedPoints = new List<(vector, double)>();
             // The loop runs backwards so that RemoveAt does not shift the indexes still to be
             // checked. The removed points are therefore returned in reverse order.
             for (int i = Count - 1; i >= 0; --i)
             {
                 if (distances[i] > threshold)
                 {
-                    removedMoints.Add(PointsWithError[i]);
+                    removedPoints.Add(PointsWithError[i]);
                     PointsWithError.RemoveAt(i);
                 }
             }
             calcualateZLimits();
 
-            return removedMoints;
+            return removedPoints;
         }
 
         /// <summary>
