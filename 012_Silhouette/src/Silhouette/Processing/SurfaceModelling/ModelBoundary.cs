@@ -161,7 +161,7 @@ namespace Silhouette.Processing.SurfaceModelling
             // The walk starts from the last vertex so that the closing segment from the last
             // vertex back to the first is also tested.
             vector p = Vectors.Last();
-            vector exists = p;
+            vector nearest = p;
             double error = (p - point).NormSqr;
             foreach (vector v in Vectors)
             {
@@ -185,13 +185,13 @@ namespace Silhouette.Processing.SurfaceModelling
                 if (dNormSqr < error)
                 {
                     error = dNormSqr;
-                    exists = d;
+                    nearest = d;
                 }
 
                 p = v;
             }
 
-            return exists;
+            return nearest;
         }
     }
 }
