@@ -174,8 +174,8 @@ namespace Silhouette.Processing.SurfaceModelling
 
             // Ties on squared distance keep list order, so the boundary added to the model first
             // wins.
-            Tuple<ModelBoundary, double, IntersectionResult> closestBoundaryIsCutFromWoundFalse = distancesToPoint.OrderBy(result => result.Item2).First();
-            return closestBoundaryIsCutFromWoundFalse.Item1;
+            Tuple<ModelBoundary, double, IntersectionResult> closestBoundary = distancesToPoint.OrderBy(result => result.Item2).First();
+            return closestBoundary.Item1;
         }
 
         /// <summary>
