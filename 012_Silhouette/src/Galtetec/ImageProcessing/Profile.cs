@@ -88,7 +88,7 @@ namespace Galtetec.ImageProcessing
                     {
                         // Adding 0.5 moves the index to the pixel centre, then dividing by W
                         // normalises to 0..1. For example, a centroid of 99.5 on W=200 gives 0.5.
-                        double p = ((double)si / (double)sv + 0.5) / W;
+                        double p = (si / sv + 0.5) / W;
                         double t = (j + 0.5) / H;
                         al.Add(new vector(p, t));
                     }
@@ -144,8 +144,8 @@ namespace Galtetec.ImageProcessing
                     }
                     if (sv > 0)
                     {
-                        double p = (double)frame.RoiUlhHorizontalOffset + (double)si / (double)sv * upp;
-                        double t = (double)frame.RoiUlhVerticalOffset + j * vpp;
+                        double p = frame.RoiUlhHorizontalOffset + si / sv * upp;
+                        double t = frame.RoiUlhVerticalOffset + j * vpp;
                         al.Add(new vector(p, t));
                     }
                 }
@@ -252,7 +252,7 @@ namespace Galtetec.ImageProcessing
                     if (sv > 0)
                     {
                         double x = (i + 0.5) / W;
-                        double y = ((double)si / (double)sv + 0.5) / H;
+                        double y = (si / sv + 0.5) / H;
                         al.Add(new vector(x, y));
                     }
                 }
@@ -308,8 +308,8 @@ namespace Galtetec.ImageProcessing
                     }
                     if (sv > 0)
                     {
-                        double x = (double)frame.RoiUlhHorizontalOffset + i * upp;
-                        double y = (double)frame.RoiUlhVerticalOffset + (double)si / (double)sv * vpp;
+                        double x = frame.RoiUlhHorizontalOffset + i * upp;
+                        double y = frame.RoiUlhVerticalOffset + si / sv * vpp;
                         al.Add(new vector(x, y));
                     }
                 }
