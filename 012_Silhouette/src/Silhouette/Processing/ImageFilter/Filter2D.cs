@@ -132,7 +132,7 @@ namespace Silhouette.Processing.ImageFilter
 				omega = omega + histogramNorm[i];
 				beta = beta - histogramNorm[i];
 
-				avgBeta = avgBeta + (i * (double)histogramNorm[i]);
+				avgBeta = avgBeta + (i * histogramNorm[i]);
 				// While no pixels have been counted, avgBeta stays 0 instead of dividing by zero.
 				if (omega != 0)
 				{
