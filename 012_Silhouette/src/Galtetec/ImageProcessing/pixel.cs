@@ -83,11 +83,11 @@ namespace Galtetec.ImageProcessing {
         }
 
         public static pixel Min(pixel p, pixel q) {
-            return new pixel((byte) Math.Min(p.r, q.r), (byte) Math.Min(p.g, q.g), (byte) Math.Min(p.b, q.b));
+            return new pixel(Math.Min(p.r, q.r), Math.Min(p.g, q.g), Math.Min(p.b, q.b));
         }
 
         public static pixel Max(pixel p, pixel q) {
-            return new pixel((byte) Math.Max(p.r, q.r), (byte) Math.Max(p.g, q.g), (byte) Math.Max(p.b, q.b));
+            return new pixel(Math.Max(p.r, q.r), Math.Max(p.g, q.g), Math.Max(p.b, q.b));
         }
 
         /// <summary>
