@@ -977,7 +977,7 @@ namespace Galtetec.Geometry
             // Keeps only the other polygon's edges that meet this outline, then classifies each
             // one's endpoints as inside, on or outside.
             List<line> connectedLines = polygonLines.Select(line => new { line, intersections = Intersection(line) })
-                .Where(a => a.intersections != null && a.intersections.Any()).Select(a => (line)a.line).ToList();
+                .Where(a => a.intersections != null && a.intersections.Any()).Select(a => a.line).ToList();
 
             var polygonLineIntersections = new List<Tuple<line, IntersectionResult, IntersectionResult>>();
             foreach (line line in connectedLines)
