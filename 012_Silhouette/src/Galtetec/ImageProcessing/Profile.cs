@@ -162,11 +162,11 @@ namespace Galtetec.ImageProcessing
                 {
                     offset = new vector(0.25 / frame.SensorWidth, -0.25 / frame.SensorHeight);
                 }
-                else if (frame.DecimationFactor == 2 && frame.DecimationType == 2)
+                else if (frame.DecimationFactor == 2 && frame.DecimationType == Silhouette.Processing.ScanDataRecord.DecimationType.Binning)
                 {
                     offset = new vector(1.0 / frame.SensorWidth, 1.0 / frame.SensorHeight);
                 }
-                else if (frame.DecimationFactor == 4 && frame.DecimationType == 2)
+                else if (frame.DecimationFactor == 4 && frame.DecimationType == Silhouette.Processing.ScanDataRecord.DecimationType.Binning)
                 {
                     offset = new vector(2.5 / frame.SensorWidth, 2.5 / frame.SensorHeight);
                 }
@@ -325,11 +325,11 @@ namespace Galtetec.ImageProcessing
                 {
                     offset = new vector(0.25 / frame.SensorWidth, -0.25 / frame.SensorHeight);
                 }
-                else if (frame.DecimationFactor == 2 && frame.DecimationType == 2)
+                else if (frame.DecimationFactor == 2 && frame.DecimationType == Silhouette.Processing.ScanDataRecord.DecimationType.Binning)
                 {
                     offset = new vector(1.0 / frame.SensorWidth, 1.0 / frame.SensorHeight);
                 }
-                else if (frame.DecimationFactor == 4 && frame.DecimationType == 2)
+                else if (frame.DecimationFactor == 4 && frame.DecimationType == Silhouette.Processing.ScanDataRecord.DecimationType.Binning)
                 {
                     offset = new vector(2.5 / frame.SensorWidth, 2.5 / frame.SensorHeight);
                 }
