@@ -201,7 +201,7 @@ namespace Silhouette.Processing.Calibration
                 // M2 DSL958 lens calibration parameters
                 focal_length = 4.6899; // mm
                 pixel_size = 1.4e-3; // mm
-                sensor_size = new vector(2592.0, 1944.0);
+                sensor_size = new vector(ScanDataRecord.CameraSensorSize.SilhouetteStarM2.Width, ScanDataRecord.CameraSensorSize.SilhouetteStarM2.Height);
 
                 double max_tan_angle = 36.541039e-2;
                 double[] distortionCoeffsX = new double[] { -32.97242677780000e-2, 99.99636281970000e-2 };
