@@ -320,12 +320,12 @@ namespace Silhouette.Processing.ScanDataRecord
 
 			for (int y = 0; y < height; y++) {
 				byte* p = mask[y];
-				int scanrow_lasers = 0;
+				int scanrow_lasers = LaserNone;
 				for (int x = 0; x < width; x++) {
 					// Only pixels where two or more lasers overlap feed the blocking set; the low
 					// three bits hold the laser flags, and bit 8 is the blocked flag, so it is
 					// masked off here.
-					int m = p[x] & 7;
+					int m = p[x] & LaserAny;
 					if (m != LaserNone && m != Laser1Only && m != Laser2Only && m != Laser3Only) {
 						scanrow_lasers |= m;
 					}
@@ -347,7 +347,7 @@ namespace Silhouette.Processing.ScanDataRecord
 			for (int x = 0; x < width; x++) {
 				int scanrow_lasers = LaserNone;
 				for (int y = 0; y < height; y++) {
-					int m = mask [y][x] & 7;
+					int m = mask [y][x] & LaserAny;
 					if (m != LaserNone && m != Laser1Only && m != Laser2Only && m != Laser3Only) {
 						scanrow_lasers |= m;
 					}
