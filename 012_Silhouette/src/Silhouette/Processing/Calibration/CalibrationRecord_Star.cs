@@ -43,7 +43,7 @@ namespace Silhouette.Processing.Calibration
                 {
                     // For model 2010 the coefficients are required. A null here only logs a
                     // warning, and the constructor below then throws ArgumentNullException.
-                    if (DistortionModelCoefficients == null && ModelNumber == 2010)
+                    if (DistortionModelCoefficients == null && ModelNumber == (int)ScanDataRecord.CameraModel.SilhouetteStarM2)
                     {
                         Log.Warn("M2 Calibration record does not contain the distortion model coefficients");
                     }

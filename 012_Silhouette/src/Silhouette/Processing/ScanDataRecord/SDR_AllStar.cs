@@ -92,7 +92,7 @@ namespace Silhouette.Processing.ScanDataRecord
 			if (lasers) {
 				using (var array = new PixelArray( composite )) {
 					// m2 is a special case
-					var m2 = CalibrationRecord.ModelNumber == 2010;
+					var m2 = CalibrationRecord.ModelNumber == (int)CameraModel.SilhouetteStarM2;
 					using (var laser123 = m2
 						? this.CreateM2LaserArrayForComposite(composite, detects)
 						: this.CreateLaserArrayForComposite(composite)
