@@ -52,7 +52,7 @@ namespace Silhouette.Processing.Tests
         private static SDR_Star Record(CalibrationRecord_Star calibration, double bowlDepth = 0)
         {
             var texture = new PixelArray(Width, Height);
-            return new SDR_Star(calibration, new ScannerInfo(2000, 1, "SN-1"), new Frame(texture),
+            return new SDR_Star(calibration, new ScannerInfo((int)CameraModel.SilhouetteStar3MP, 1, "SN-1"), new Frame(texture),
                 LaserFrame(calibration, calibration.Laser1, bowlDepth), LaserFrame(calibration, calibration.Laser2, bowlDepth),
                 LaserFrame(calibration, calibration.Laser3, bowlDepth));
         }
@@ -99,7 +99,7 @@ namespace Silhouette.Processing.Tests
         {
             var calibration = Calibration();
             var blank = new PixelArray(Width, Height);
-            using (var sdr = new SDR_Star(calibration, new ScannerInfo(2000, 1, "SN-1"), new Frame(blank),
+            using (var sdr = new SDR_Star(calibration, new ScannerInfo((int)CameraModel.SilhouetteStar3MP, 1, "SN-1"), new Frame(blank),
                 new Frame(blank), new Frame(blank), new Frame(blank)))
             {
                 var model = new SplineSurfaceModel(sdr);
