@@ -222,8 +222,7 @@ namespace Silhouette.Processing.SurfaceModelling
 
             // Only reached when no match is Inside, so the point lies on or outside every nearby
             // outline; outlines the point is outside of are never returned.
-            ModelBoundary result2 = distancesToPoint.Where(result => result.Item3 == IntersectionResult.On).OrderBy(result => result.Item2).Select(result => result.Item1).FirstOrDefault();
-            return result2;
+            return distancesToPoint.Where(result => result.Item3 == IntersectionResult.On).OrderBy(result => result.Item2).Select(result => result.Item1).FirstOrDefault();
         }
 
         /// <summary>
