@@ -927,8 +927,7 @@ namespace Galtetec.Geometry
 
             if (intersections.Any(value => value.Item2 == IntersectionResult.Outside && value.Item3 == IntersectionResult.Outside))
             {
-                var type = GetIntersectionTypeForOutsideLines(intersections, polygon, enableRecursiveCheck);
-                return type;
+                return GetIntersectionTypeForOutsideLines(intersections, polygon, enableRecursiveCheck);
             }
 
             return GetIntersectionType(intersections);
