@@ -70,8 +70,7 @@ namespace Galtetec.Geometry
 			PointF CD_Start = new PointF(System.Convert.ToSingle(intersectFrom.x), System.Convert.ToSingle(intersectFrom.y));
 			PointF CD_End = new PointF(System.Convert.ToSingle(intersectionTo.x), System.Convert.ToSingle(intersectionTo.y));
 
-			PointF point = FindLineIntersection(AB_Start, AB_End, CD_Start, CD_End);
-			return point;
+			return FindLineIntersection(AB_Start, AB_End, CD_Start, CD_End);
 		}
 
 		public static bool IsInBetween(vector lineFrom, vector lineTo, vector intersectFrom, vector intersectionTo)
