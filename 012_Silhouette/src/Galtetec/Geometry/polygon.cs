@@ -492,28 +492,28 @@ namespace Galtetec.Geometry
         // Test Extent calculations with a random polygon
         public static void ExtentTest()
         {
-            Random truffle = new Random();
+            Random random = new Random();
             List<vector> vertex = new List<vector>();
             for (int i = 0; i < 10; i++)
             {
-                vertex.Add(new vector(truffle.NextDouble(), truffle.NextDouble()));
+                vertex.Add(new vector(random.NextDouble(), random.NextDouble()));
             }
-            polygon iver = new polygon(vertex);
+            polygon poly = new polygon(vertex);
 
             // STRexv1 version:
-            List<line> angus = iver.Extent(ExtentMethod.NorthSouthEastWest_EastWestIsLength);
-            double area = angus[0].ray.Norm * angus[1].ray.Norm; // measure "squareness" of bounds
-            double squish = vector.Dot(angus[0].ray, angus[1].ray); // measure the squareness of encoding box
+            List<line> extent = poly.Extent(ExtentMethod.NorthSouthEastWest_EastWestIsLength);
+            double area = extent[0].ray.Norm * extent[1].ray.Norm; // measure "squareness" of bounds
+            double squish = vector.Dot(extent[0].ray, extent[1].ray); // measure the squareness of encoding box
 
             // STRexv2 version 1 :
-            angus = iver.Extent(ExtentMethod.LongestAxis);
-            area = angus[0].ray.Norm * angus[1].ray.Norm;
-            squish = vector.Dot(angus[0].ray, angus[1].ray); // measure the squareness of encoding box
+            extent = poly.Extent(ExtentMethod.LongestAxis);
+            area = extent[0].ray.Norm * extent[1].ray.Norm;
+            squish = vector.Dot(extent[0].ray, extent[1].ray); // measure the squareness of encoding box
 
             // STRexv2 version 2 :
-            angus = iver.Extent(ExtentMethod.SmallestRectangle);
-            area = angus[0].ray.Norm * angus[1].ray.Norm;
-            squish = vector.Dot(angus[0].ray, angus[1].ray); // measure the squareness of encoding box
+            extent = poly.Extent(ExtentMethod.SmallestRectangle);
+            area = extent[0].ray.Norm * extent[1].ray.Norm;
+            squish = vector.Dot(extent[0].ray, extent[1].ray); // measure the squareness of encoding box
 
         }
         #endregion Utilized methods
@@ -927,8 +927,7 @@ namespace Galtetec.Geometry
 
             if (intersections.Any(value => value.Item2 == IntersectionResult.Outside && value.Item3 == IntersectionResult.Outside))
             {
-                var type = GetIntersectionTypeForOutsideLines(intersections, polygon, enableRecursiveCheck);
-                return type;
+                return GetIntersectionTypeForOutsideLines(intersections, polygon, enableRecursiveCheck);
             }
 
             return GetIntersectionType(intersections);
@@ -977,7 +976,7 @@ namespace Galtetec.Geometry
             // Keeps only the other polygon's edges that meet this outline, then classifies each
             // one's endpoints as inside, on or outside.
             List<line> connectedLines = polygonLines.Select(line => new { line, intersections = Intersection(line) })
-                .Where(a => a.intersections != null && a.intersections.Any()).Select(a => (line)a.line).ToList();
+                .Where(a => a.intersections != null && a.intersections.Any()).Select(a => a.line).ToList();
 
             var polygonLineIntersections = new List<Tuple<line, IntersectionResult, IntersectionResult>>();
             foreach (line line in connectedLines)

@@ -174,8 +174,8 @@ namespace Silhouette.Processing.SurfaceModelling
 
             // Ties on squared distance keep list order, so the boundary added to the model first
             // wins.
-            Tuple<ModelBoundary, double, IntersectionResult> closestBoundaryIsCutFromWoundFalse = distancesToPoint.OrderBy(result => result.Item2).First();
-            return closestBoundaryIsCutFromWoundFalse.Item1;
+            Tuple<ModelBoundary, double, IntersectionResult> closestBoundary = distancesToPoint.OrderBy(result => result.Item2).First();
+            return closestBoundary.Item1;
         }
 
         /// <summary>
@@ -222,8 +222,7 @@ namespace Silhouette.Processing.SurfaceModelling
 
             // Only reached when no match is Inside, so the point lies on or outside every nearby
             // outline; outlines the point is outside of are never returned.
-            ModelBoundary result2 = distancesToPoint.Where(result => result.Item3 == IntersectionResult.On).OrderBy(result => result.Item2).Select(result => result.Item1).FirstOrDefault();
-            return result2;
+            return distancesToPoint.Where(result => result.Item3 == IntersectionResult.On).OrderBy(result => result.Item2).Select(result => result.Item1).FirstOrDefault();
         }
 
         /// <summary>
