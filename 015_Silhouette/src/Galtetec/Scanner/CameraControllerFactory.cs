@@ -43,7 +43,7 @@ namespace Galtetec.Scanner
             // Time in milliseconds, so 20000 is 20 seconds, before an activated camera with no
             // capture falls back to Connected.
             var captureTimeout = new SystemThreadingTimer(20000);
-            var calibrationDelayTimer = new SystemThreadingTimer(1000);
+            var sdrReceivedTimer = new SystemThreadingTimer(1000);
 
             var cameraController = new CameraController(silhouetteCentralUri,
                 soundManager,
@@ -60,7 +60,7 @@ namespace Galtetec.Scanner
                 star1CentralNetwork,
                 cableConverter,
                 eventAggregator,
-                calibrationDelayTimer,
+                sdrReceivedTimer,
                 new SignalRConnectionFactory());
 
             return new CameraControllers(cameraController, star1CableController);
