@@ -29,8 +29,8 @@ namespace Galtetec.Scanner
             // This sets a process-wide limit and affects every HTTP endpoint, not just this hub.
             ServicePointManager.DefaultConnectionLimit = 10;
 
-            var uriString = new Uri(SilhouetteCentralUri, "signalr");
-            Log.InfoFormat("Setting Up Connection With Central At: {0}", uriString);
+            var hubUri = new Uri(SilhouetteCentralUri, "signalr");
+            Log.InfoFormat("Setting Up Connection With Central At: {0}", hubUri);
             var serialNumber = scanner.SerialNumber;
             // Model is sent as its integer value and revision in invariant culture, so the server
             // sees the same digits whatever the local culture is.
@@ -43,7 +43,7 @@ namespace Galtetec.Scanner
                 { "AllocatedIp", "::1" }
             };
 
-            wirelessStarHubConnection = new HubConnection(uriString.ToString(), queryString);
+            wirelessStarHubConnection = new HubConnection(hubUri.ToString(), queryString);
             wirelessStarHubConnection.StateChanged += WirelessStarHubConnectionStateChanged;
             wirelessStarHubConnection.ConnectionSlow += () => Log.Info("WirelessStarHubConnection: Slow connection");
             wirelessStarHubConnection.Closed += () => Log.Info("WirelessStarHubConnection: Closed");
