@@ -80,7 +80,7 @@ namespace Galtetec.Scanner
 			// Log last error from camera
 			int getErrorReturn = 0;
 			IntPtr errorMessagePointer;
-			var ret3 = driver.GetError(ref getErrorReturn, out errorMessagePointer);
+			var getErrorResult = driver.GetError(ref getErrorReturn, out errorMessagePointer);
 			
 			#region Log more detailed failure reason 
 			UEYE_CAPTURE_ERROR_INFO error;
@@ -123,7 +123,7 @@ namespace Galtetec.Scanner
 			#endregion
 
 			// The message pointer is read only when GetError succeeded.
-			if (ret3 == uEye.Error.SUCCESS)
+			if (getErrorResult == uEye.Error.SUCCESS)
 			{
 				string errorMessage = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(errorMessagePointer);
 				Log.ErrorFormat("driver.GetError() returned: '{0}'", errorMessage);
