@@ -229,9 +229,9 @@ namespace Galtetec.Scanner
 				for (var x = 0; x < list.dwCount; x++)
 				{
 					var displayId = "uEye-" + list.uci[x].SerNo;
-					int idx = list.uci[x].dwDeviceID;
+					int deviceId = list.uci[x].dwDeviceID;
 					
-					Log.InfoFormat(" {0} has deviceId = {1}", displayId, idx);
+					Log.InfoFormat(" {0} has deviceId = {1}", displayId, deviceId);
 				}
 			}
 		}
