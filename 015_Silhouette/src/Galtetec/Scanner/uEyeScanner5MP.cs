@@ -686,7 +686,7 @@ namespace Galtetec.Scanner
                 int gain;
                 const double microsecs = 1.0;
                 double frameRate;
-                int DecimationFactor;
+                int restoreGain;
                 double actualFramerate;
                 bool setParameters;
 
@@ -741,13 +741,13 @@ namespace Galtetec.Scanner
                 err = driver.SetPixelClock(currentPixelClock);
                 CheckResult(err);
                 actualFramerate = double.NaN;
-                DecimationFactor = 0;
+                restoreGain = 0;
 
                 driver.SetFrameRate(frameRate, ref actualFramerate);
                 driver.SetExposure(exposureTime);
                 driver.GetExposure(ref exposureTime2);
                 driver.SetHardwareGain(gain, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER);
-                DecimationFactor = (int)driver.SetHardwareGain((int)uEye.GetGains.IS_GET_MASTER_GAIN, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER);
+                restoreGain = (int)driver.SetHardwareGain((int)uEye.GetGains.IS_GET_MASTER_GAIN, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER);
                 driver.SetEdgeEnhancement(laser_EdgeEnhancement);
 
                 setParameters = true;
