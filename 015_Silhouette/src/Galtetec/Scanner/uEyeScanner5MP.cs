@@ -900,7 +900,7 @@ namespace Galtetec.Scanner
                 int laser_AE_NumTries = 12;
                 double laser_exposure_factor = 1.75;
 
-                byte[] laserAE_targetRedMax = { 1, 2, 4 };      // can be different for each laser
+                byte[] laserMasks = { 1, 2, 4 };      // can be different for each laser
 
                 if (Model == ScanDataRecord.CameraModel.SilhouetteStar5MP)
                 {
@@ -981,9 +981,9 @@ namespace Galtetec.Scanner
 
                 for (var laser = 0; laser < images.Length; laser++)
                 {
-                    // laserAE_targetRedMax holds the bit patterns 1, 2 and 4, so exactly one laser
+                    // laserMasks holds the bit patterns 1, 2 and 4, so exactly one laser
                     // is on for each image.
-                    Lasers = laserAE_targetRedMax[laser];
+                    Lasers = laserMasks[laser];
 
                     err = driver.SetImageMem(images[laser].Image.Buffer, imagesID[laser]);
                     CheckResult(err);
