@@ -2401,7 +2401,7 @@ namespace Galtetec.Scanner
                 {
                     uEye.Error err;
                     double actualExposure = 0.0;
-                    bool captureFinished = false;
+                    bool flashEnable = false;
                     maxFrameCaptureRetries = 2;
 
                     driver.SetSubSampling(laserSubSampling);
@@ -2426,7 +2426,7 @@ namespace Galtetec.Scanner
                     }
 
                     Lasers = Laser1;
-                    uEyeImage_laser1 = CaptureFrame("Laser 1", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser1Frame);
+                    uEyeImage_laser1 = CaptureFrame("Laser 1", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser1Frame);
 
                     // The shutter period is stored in seconds, while the driver exposure is in ms.
                     laser1Frame.ShutterPeriod = actualExposure / 1000.0;
@@ -2437,7 +2437,7 @@ namespace Galtetec.Scanner
                     laser1Frame.RoiUlhVerticalOffset = 0.5 / (laser1Frame.Image.Height);
 
                     Lasers = Laser2;
-                    uEyeImage_laser2 = CaptureFrame("Laser 2", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser2Frame);
+                    uEyeImage_laser2 = CaptureFrame("Laser 2", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser2Frame);
 
                     laser2Frame.ShutterPeriod = actualExposure / 1000.0;
                     laser2Frame.DecimationFactor = decimationFactor;
@@ -2445,7 +2445,7 @@ namespace Galtetec.Scanner
                     laser2Frame.RoiUlhVerticalOffset = 0.5 / (laser2Frame.Image.Height);
 
                     Lasers = Laser3;
-                    uEyeImage_laser3 = CaptureFrame("Laser 3", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser3Frame);
+                    uEyeImage_laser3 = CaptureFrame("Laser 3", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser3Frame);
 
                     laser3Frame.ShutterPeriod = actualExposure / 1000.0;
                     laser3Frame.DecimationFactor = decimationFactor;
@@ -2467,7 +2467,7 @@ namespace Galtetec.Scanner
                         driver.SetExposure(laserExposure);
                         driver.GetExposure(ref actualExposure);
                     }
-                    uEyeImage_laser123 = CaptureFrame("Laser 123", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser123Frame);
+                    uEyeImage_laser123 = CaptureFrame("Laser 123", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser123Frame);
 
                     laser123Frame.ShutterPeriod = actualExposure / 1000.0;
                     // The combined laser frame uses 2x subsampling, so its factor is fixed at 2
@@ -2516,7 +2516,7 @@ namespace Galtetec.Scanner
                     maxFrameCaptureRetries = 2;
 
                     Lasers = Laser1;
-                    uEyeImage_laser1Zoom = CaptureFrame("Laser 1 ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser1ZoomFrame);
+                    uEyeImage_laser1Zoom = CaptureFrame("Laser 1 ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser1ZoomFrame);
 
                     laser1ZoomFrame.ShutterPeriod = actualExposure / 1000.0;
                     laser1ZoomFrame.DecimationFactor = SubSamplingSize;
@@ -2526,7 +2526,7 @@ namespace Galtetec.Scanner
                     laser1ZoomFrame.RoiUlhVerticalOffset = (aoi.Y + 0.5) / zoomFrameHeight;
 
                     Lasers = Laser2;
-                    uEyeImage_laser2Zoom = CaptureFrame("Laser 2 ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser2ZoomFrame);
+                    uEyeImage_laser2Zoom = CaptureFrame("Laser 2 ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser2ZoomFrame);
 
                     laser2ZoomFrame.ShutterPeriod = actualExposure / 1000.0;
                     laser2ZoomFrame.DecimationFactor = SubSamplingSize;
@@ -2534,7 +2534,7 @@ namespace Galtetec.Scanner
                     laser2ZoomFrame.RoiUlhVerticalOffset = (aoi.Y + 0.5) / zoomFrameHeight;
 
                     Lasers = Laser3;
-                    uEyeImage_laser3Zoom = CaptureFrame("Laser 3 ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser3ZoomFrame);
+                    uEyeImage_laser3Zoom = CaptureFrame("Laser 3 ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser3ZoomFrame);
 
                     laser3ZoomFrame.ShutterPeriod = actualExposure / 1000.0;
                     laser3ZoomFrame.DecimationFactor = SubSamplingSize;
@@ -2557,7 +2557,7 @@ namespace Galtetec.Scanner
 
                     // From here, CaptureFrame receives true as flashEnable, so the texture frames
                     // are taken with the flash on.
-                    captureFinished = true;
+                    flashEnable = true;
 
                     if (!use_fixed_exposure)
                     {
@@ -2589,7 +2589,7 @@ namespace Galtetec.Scanner
                         driver.SetExposure(textureExposure);
                         driver.GetExposure(ref actualExposure);
 
-                        uEyeImage_textureZoom = CaptureFrame("Texture ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAETexture, deBayerLength, captureFinished, textureZoomFrame);
+                        uEyeImage_textureZoom = CaptureFrame("Texture ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAETexture, deBayerLength, flashEnable, textureZoomFrame);
 
                         textureZoomFrame.DecimationFactor = SubSamplingSize;
                         textureZoomFrame.RoiUlhHorizontalOffset = (aoi.X + 0.5) / zoomFrameWidth;
@@ -2621,7 +2621,7 @@ namespace Galtetec.Scanner
                     // two.
                     maxFrameCaptureRetries = 1;
 
-                    uEyeImage_textureTest = CaptureFrame("Texture", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAETexture, deBayerLength, captureFinished, textureFrame);
+                    uEyeImage_textureTest = CaptureFrame("Texture", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAETexture, deBayerLength, flashEnable, textureFrame);
 
 
                     textureFrame.ShutterPeriod = actualExposure / 1000.0;
