@@ -1894,14 +1894,14 @@ namespace Galtetec.Scanner
         {
             int n_it = 0, h_curr, h_next = 0, gain;
             uEye.Error err;
-            int iter_max = 6, hWB, hOffsetWB;
+            int iter_max = 6, gain_lower, hOffsetWB;
 
             Stopwatch sw = new Stopwatch();
             sw.Start();
 
             log.InfoFormat("[LAE] Begin laser AE");
 
-            hWB = (int)driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_INQUIRE_GAIN, 0);
+            gain_lower = (int)driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_INQUIRE_GAIN, 0);
             hOffsetWB = (int)driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_INQUIRE_GAIN, 100);
 
             // The AE frame is one eighth of the sensor in each direction, matching the buffer
@@ -1924,7 +1924,7 @@ namespace Galtetec.Scanner
 
             driver.SetExposure(AE_laser_exposure);
 
-            h_curr = hWB;
+            h_curr = gain_lower;
             driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_SET_MASTER_GAIN, h_curr);
 
             log.DebugFormat("  Laser parameters: gamma={0:0.00}, edge={1}, gainseed={2}", gamma, laser_EdgeEnhancement.ToString(), h_curr);
@@ -1984,7 +1984,7 @@ namespace Galtetec.Scanner
                 // stops. At any other gain the gain is cut to a quarter.
                 if (redMax == 0xFF)
                 {
-                    if (h_curr == hWB)
+                    if (h_curr == gain_lower)
                     {
                         log.DebugFormat("  Laser AE iteration #{0} redMax {1} currentGain: {2:0.00} Saturated -> break out of laser AE loop", n_it, redMax, h_curr / 100.0);
                         break;
@@ -2010,7 +2010,7 @@ namespace Galtetec.Scanner
 
                 // The gain is clamped to the sensor range queried for factors 0 and 100 before it
                 // is applied.
-                h_next = Math.Min(hOffsetWB, Math.Max(hWB, h_next));
+                h_next = Math.Min(hOffsetWB, Math.Max(gain_lower, h_next));
                 driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_SET_MASTER_GAIN, h_next);
 
                 // The gain read back is what the sensor accepted, which may differ from h_next.
@@ -2034,7 +2034,7 @@ namespace Galtetec.Scanner
 
             // A still-saturated frame at minimum gain keeps that gain. Otherwise the final gain
             // gets a 1.2 boost, so 200 becomes 240, clamped to range.
-            if ((h_curr == hWB) && (redMax == 255))
+            if ((h_curr == gain_lower) && (redMax == 255))
             {
                 h_next = h_curr;
             }
@@ -2043,7 +2043,7 @@ namespace Galtetec.Scanner
                 h_next = (int)Math.Round(uEyeScanner5MP.AE_laser_boostFactor * h_curr);
             }
 
-            h_next = Math.Min(hOffsetWB, Math.Max(hWB, h_next));
+            h_next = Math.Min(hOffsetWB, Math.Max(gain_lower, h_next));
             driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_SET_MASTER_GAIN, h_next);
 
             // The gain and exposure actually in effect are stored for the laser captures in
