@@ -1894,7 +1894,7 @@ namespace Galtetec.Scanner
         {
             int n_it = 0, h_curr, h_next = 0, gain;
             uEye.Error err;
-            int iter_max = 6, gain_lower, hOffsetWB;
+            int iter_max = 6, gain_lower, gain_upper;
 
             Stopwatch sw = new Stopwatch();
             sw.Start();
@@ -1902,7 +1902,7 @@ namespace Galtetec.Scanner
             log.InfoFormat("[LAE] Begin laser AE");
 
             gain_lower = (int)driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_INQUIRE_GAIN, 0);
-            hOffsetWB = (int)driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_INQUIRE_GAIN, 100);
+            gain_upper = (int)driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_INQUIRE_GAIN, 100);
 
             // The AE frame is one eighth of the sensor in each direction, matching the buffer
             // CaptureSDR allocates for laser AE.
@@ -1994,7 +1994,7 @@ namespace Galtetec.Scanner
                 else if (redMax < AE_laser_threshold)
                 {
                     // A dim frame already at maximum gain cannot be brightened, so the loop stops.
-                    if (h_curr == hOffsetWB)
+                    if (h_curr == gain_upper)
                     {
                         log.DebugFormat("  Laser AE iteration #{0} redMax {1} currentGain: {2:0.00}.  No more gain left -> break out of laser AE loop", n_it, redMax, h_curr / 100.0);
                         break;
@@ -2010,7 +2010,7 @@ namespace Galtetec.Scanner
 
                 // The gain is clamped to the sensor range queried for factors 0 and 100 before it
                 // is applied.
-                h_next = Math.Min(hOffsetWB, Math.Max(gain_lower, h_next));
+                h_next = Math.Min(gain_upper, Math.Max(gain_lower, h_next));
                 driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_SET_MASTER_GAIN, h_next);
 
                 // The gain read back is what the sensor accepted, which may differ from h_next.
@@ -2043,7 +2043,7 @@ namespace Galtetec.Scanner
                 h_next = (int)Math.Round(uEyeScanner5MP.AE_laser_boostFactor * h_curr);
             }
 
-            h_next = Math.Min(hOffsetWB, Math.Max(gain_lower, h_next));
+            h_next = Math.Min(gain_upper, Math.Max(gain_lower, h_next));
             driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_SET_MASTER_GAIN, h_next);
 
             // The gain and exposure actually in effect are stored for the laser captures in
