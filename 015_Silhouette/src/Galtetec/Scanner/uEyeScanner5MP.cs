@@ -1645,7 +1645,7 @@ namespace Galtetec.Scanner
         {
             // Both LED enables are saved so they can be put back after the flash; charge is left
             // on.
-            var indA
+            var left
                 = IlluminationLeftEnable;
 
             var indB
@@ -1668,7 +1668,7 @@ namespace Galtetec.Scanner
             finally
             {
                 IlluminationFlash = false;
-                IlluminationLeftEnable = indA;
+                IlluminationLeftEnable = left;
                 IlluminationRightEnable = indB;
             }
         }
