@@ -1648,7 +1648,7 @@ namespace Galtetec.Scanner
             var left
                 = IlluminationLeftEnable;
 
-            var indB
+            var right
                 = IlluminationRightEnable;
 
             try
@@ -1669,7 +1669,7 @@ namespace Galtetec.Scanner
             {
                 IlluminationFlash = false;
                 IlluminationLeftEnable = left;
-                IlluminationRightEnable = indB;
+                IlluminationRightEnable = right;
             }
         }
 
