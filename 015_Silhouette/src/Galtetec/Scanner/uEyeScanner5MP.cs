@@ -445,11 +445,11 @@ namespace Galtetec.Scanner
             err = driver.SetPixelClock(16);
             CheckResult(err);
 
-            int tmp = 0;
+            int restoreGain = 0;
             driver.SetExposure(exposure);
             driver.GetExposure(ref actualExposure);
             driver.SetHardwareGain(gain, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER);
-            tmp = (int)driver.SetHardwareGain((int)uEye.GetGains.IS_GET_MASTER_GAIN, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER);
+            restoreGain = (int)driver.SetHardwareGain((int)uEye.GetGains.IS_GET_MASTER_GAIN, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER);
 
             Lasers = (byte)(Laser1 | Laser2 | Laser3);
             IlluminationTorch = false;
