@@ -2771,19 +2771,19 @@ namespace Galtetec.Scanner
                 , ScanDataRecord.Frame textureZoomFrame
                 )
         {
-            string tmp = String.Format(@"c:\tmp\");
+            string path = String.Format(@"c:\tmp\");
 
             try
             {
-                textureFrame.Image = new PixelArray(new Bitmap(tmp + @"textureFrame.png"));
-                laser1Frame.Image = new PixelArray(new Bitmap(tmp + @"laser1Frame.png"));
-                laser2Frame.Image = new PixelArray(new Bitmap(tmp + @"laser2Frame.png"));
-                laser3Frame.Image = new PixelArray(new Bitmap(tmp + @"laser3Frame.png"));
-                laser123Frame.Image = new PixelArray(new Bitmap(tmp + @"laser123Frame.png"));
-                laser1ZoomFrame.Image = new PixelArray(new Bitmap(tmp + @"laser1ZoomFrame.png"));
-                laser2ZoomFrame.Image = new PixelArray(new Bitmap(tmp + @"laser2ZoomFrame.png"));
-                laser3ZoomFrame.Image = new PixelArray(new Bitmap(tmp + @"laser3ZoomFrame.png"));
-                textureZoomFrame.Image = new PixelArray(new Bitmap(tmp + @"textureZoomFrame.png"));
+                textureFrame.Image = new PixelArray(new Bitmap(path + @"textureFrame.png"));
+                laser1Frame.Image = new PixelArray(new Bitmap(path + @"laser1Frame.png"));
+                laser2Frame.Image = new PixelArray(new Bitmap(path + @"laser2Frame.png"));
+                laser3Frame.Image = new PixelArray(new Bitmap(path + @"laser3Frame.png"));
+                laser123Frame.Image = new PixelArray(new Bitmap(path + @"laser123Frame.png"));
+                laser1ZoomFrame.Image = new PixelArray(new Bitmap(path + @"laser1ZoomFrame.png"));
+                laser2ZoomFrame.Image = new PixelArray(new Bitmap(path + @"laser2ZoomFrame.png"));
+                laser3ZoomFrame.Image = new PixelArray(new Bitmap(path + @"laser3ZoomFrame.png"));
+                textureZoomFrame.Image = new PixelArray(new Bitmap(path + @"textureZoomFrame.png"));
             }
             catch
             {
@@ -2793,14 +2793,14 @@ namespace Galtetec.Scanner
         [System.Diagnostics.Conditional("DEBUG")]
         private void RestoreSavedCalibrationFrames(ScanDataRecord.Frame textureFrame, ScanDataRecord.Frame laser1Frame, ScanDataRecord.Frame laser2Frame, ScanDataRecord.Frame laser3Frame)
         {
-            string tmp = String.Format(@"c:\tmp\");
+            string path = String.Format(@"c:\tmp\");
 
             try
             {
-                textureFrame.Image = new PixelArray(new Bitmap(tmp + @"cal_textureFrame.png"));
-                laser1Frame.Image = new PixelArray(new Bitmap(tmp + @"cal_laser1Frame.png"));
-                laser2Frame.Image = new PixelArray(new Bitmap(tmp + @"cal_laser2Frame.png"));
-                laser3Frame.Image = new PixelArray(new Bitmap(tmp + @"cal_laser3Frame.png"));
+                textureFrame.Image = new PixelArray(new Bitmap(path + @"cal_textureFrame.png"));
+                laser1Frame.Image = new PixelArray(new Bitmap(path + @"cal_laser1Frame.png"));
+                laser2Frame.Image = new PixelArray(new Bitmap(path + @"cal_laser2Frame.png"));
+                laser3Frame.Image = new PixelArray(new Bitmap(path + @"cal_laser3Frame.png"));
             }
             catch
             {
@@ -2821,38 +2821,38 @@ namespace Galtetec.Scanner
                 , ScanDataRecord.SDR_CompositeAllStar sdr
                 )
         {
-            string tmp = String.Format(@"c:\tmp\{0}", sdr.Guid);
-            System.IO.Directory.CreateDirectory(tmp);
+            string path = String.Format(@"c:\tmp\{0}", sdr.Guid);
+            System.IO.Directory.CreateDirectory(path);
 
             var bitmap = textureFrame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\textureFrame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\textureFrame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser1Frame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser1Frame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser1Frame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser2Frame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser2Frame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser2Frame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser3Frame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser3Frame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser3Frame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser123Frame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser123Frame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser123Frame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser1ZoomFrame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser1ZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser1ZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser2ZoomFrame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser2ZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser2ZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser3ZoomFrame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser3ZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser3ZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = textureZoomFrame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\textureZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\textureZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             var temp = sdr.IsModified;
-            sdr.ToStream(String.Format(@"{0}\{1}.sdr", tmp, sdr.Guid));
+            sdr.ToStream(String.Format(@"{0}\{1}.sdr", path, sdr.Guid));
             sdr.IsModified = temp;
         }
 
