@@ -2851,9 +2851,9 @@ namespace Galtetec.Scanner
             bitmap = textureZoomFrame.Image.ToBitmap();
             bitmap.Save(path + @"\textureZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
 
-            var temp = sdr.IsModified;
+            var hold = sdr.IsModified;
             sdr.ToStream(String.Format(@"{0}\{1}.sdr", path, sdr.Guid));
-            sdr.IsModified = temp;
+            sdr.IsModified = hold;
         }
 
         private void CaptureCalibrationFrame(string frameType)
