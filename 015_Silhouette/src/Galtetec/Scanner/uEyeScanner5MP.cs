@@ -542,9 +542,9 @@ namespace Galtetec.Scanner
 
                 uEye.Error err;
                 log.Debug("UESO:   setting frame rate");
-                double f = 0;
-                err = driver.SetFrameRate(25.5, ref f);
-                log.DebugFormat("New frame rate: {0}fps", f);
+                double actualFrameRate = 0;
+                err = driver.SetFrameRate(25.5, ref actualFrameRate);
+                log.DebugFormat("New frame rate: {0}fps", actualFrameRate);
                 CheckResult(err);
 
                 log.Debug("UESO:   determining sensor size");
