@@ -3273,28 +3273,28 @@ namespace Galtetec.Scanner
                 if (driver.IsOpen())
                 {
                     int avail = 0;
-                    IntPtr lastBuf = IntPtr.Zero, currBuf = IntPtr.Zero;
+                    IntPtr activeBuf = IntPtr.Zero, lastBuf = IntPtr.Zero;
 
-                    this.driver.GetActSeqBuf(ref avail, ref lastBuf, ref currBuf);
+                    this.driver.GetActSeqBuf(ref avail, ref activeBuf, ref lastBuf);
 
-                    if (lastBuf != IntPtr.Zero)
+                    if (activeBuf != IntPtr.Zero)
                     {
-                        // The buffer is looked up by the current sequence pointer. It must be one
+                        // The buffer is looked up by the last sequence pointer. It must be one
                         // of the preview buffers that StartLivePreview added.
-                        UEYEIMAGE ueyeImage = FindPreviewImage(currBuf);
+                        UEYEIMAGE ueyeImage = FindPreviewImage(lastBuf);
                         ScanDataRecord.Frame im = null;
 
                         try
                         {
                             // The buffer is locked while it is copied so the driver cannot write
                             // the next frame into it mid-copy.
-                            this.driver.LockSeqBuf(-1, currBuf);
+                            this.driver.LockSeqBuf(-1, lastBuf);
                             im = new ScanDataRecord.Frame(sensorSize.Width / 2, sensorSize.Height / 2);
                             this.driver.CopyImageMem(ueyeImage.pMemory, ueyeImage.MemID, im.Image.Buffer);
                         }
                         finally
                         {
-                            this.driver.UnlockSeqBuf(-1, currBuf);
+                            this.driver.UnlockSeqBuf(-1, lastBuf);
                         }
 
                         try
