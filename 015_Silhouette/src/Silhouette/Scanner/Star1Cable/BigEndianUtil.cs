@@ -16,12 +16,10 @@ public static class BigEndianUtil
             throw new InvalidOperationException("Data array too short for uint");
         }
 
-        var value = ((uint) buffer[startIndex] << 24) |
+        return ((uint) buffer[startIndex] << 24) |
                       ((uint) buffer[startIndex + 1] << 16) |
                       ((uint) buffer[startIndex + 2] << 8) |
                       ((uint) buffer[startIndex + 3]);
-
-        return value;
     }
 
     public static void WriteUInt32(byte[] buffer, int index, uint value)
