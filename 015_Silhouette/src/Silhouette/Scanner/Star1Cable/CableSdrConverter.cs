@@ -134,8 +134,7 @@ namespace Silhouette.Scanner.Star1Cable
 
 			using (var metaStream = metaDataEntry.Open())
 			{
-				var root = XElement.Load(metaStream);
-				return root;
+				return XElement.Load(metaStream);
 			}
 		}
 
