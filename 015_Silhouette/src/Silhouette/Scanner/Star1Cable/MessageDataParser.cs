@@ -139,8 +139,7 @@ namespace Silhouette.Scanner.Star1Cable
             using (var sha256 = SHA256.Create())
             {
                 var computedHash = sha256.ComputeHash(data);
-                var equal = Enumerable.SequenceEqual(computedHash, messageHash);
-                return equal;
+                return Enumerable.SequenceEqual(computedHash, messageHash);
             }
         }
 
