@@ -41,8 +41,7 @@ namespace Silhouette.Scanner.Star1Cable
             serialPort.Open();
 
             var dataProcessor = dataProcessorFactory.Create(portName);
-            var cableSerialPort = new CableSerialPort(eventAggregator, dataProcessor, serialPort);
-            return cableSerialPort;
+            return new CableSerialPort(eventAggregator, dataProcessor, serialPort);
         }
     }
 }
