@@ -53,8 +53,7 @@ namespace Silhouette.Scanner.Star1Cable
                 commandData = new byte[count];
                 Array.Copy(data, startIndex + HeaderSize, commandData, 0, commandData.Length);
             }
-            var result = new Star1CableMessageFragment(command, length, commandData);
-            return result;
+            return new Star1CableMessageFragment(command, length, commandData);
         }
 
         private Star1CableMessageFragment(Star1CableCommand command, uint length, byte[] data)
