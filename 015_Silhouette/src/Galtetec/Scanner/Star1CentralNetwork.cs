@@ -38,8 +38,7 @@ namespace Galtetec.Scanner
 
             using (var httpClient = new HttpClient())
             {
-                var response = await httpClient.PostAsJsonAsync(uri, request);
-                return response;
+                return await httpClient.PostAsJsonAsync(uri, request);
             }
         }
 
