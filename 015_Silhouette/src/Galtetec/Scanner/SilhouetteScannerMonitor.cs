@@ -215,8 +215,7 @@ namespace Galtetec.Scanner
 
                 foreach (IScannerMonitor scannerMonitor in monitors.Values)
                 {
-                    ISilhouetteScanner[] cameras = scannerMonitor.Scanners;
-                    actualCameras.AddRange(cameras);
+                    actualCameras.AddRange(scannerMonitor.Scanners);
                 }
 
                 return actualCameras.ToArray();
