@@ -2601,9 +2601,7 @@ namespace Galtetec.Scanner
 
 			// The sensor's maximum width and height set every full-frame and derived buffer size
 			// in this class.
-			Size sensorSize = new Size(sensorInfo.nMaxWidth, sensorInfo.nMaxHeight);
-
-			return sensorSize;
+			return new Size(sensorInfo.nMaxWidth, sensorInfo.nMaxHeight);
 		}
 
 		private void CheckForTriggerPress()
