@@ -339,12 +339,12 @@ namespace Galtetec.Scanner
             header.HeaderLength = (short)Marshal.SizeOf(typeof(CameraCalibrationHeaderStruct));
 
             var buffer = new byte[header.HeaderLength + header.DataLength];
-            MarshalToBuffer(buffer, 0, (object)header);
+            MarshalToBuffer(buffer, 0, header);
             // The header checksum covers every header byte except the trailing checksum field
             // itself. The header is therefore marshalled once to get those bytes, hashed, and
             // marshalled again with the checksum filled in.
             header.HeaderChecksum = CalculateChecksum(buffer, 0, header.HeaderLength - header.DataChecksum.Length);
-            MarshalToBuffer(buffer, 0, (object)header);
+            MarshalToBuffer(buffer, 0, header);
             MarshalToBuffer(buffer, header.HeaderLength, data);
 
             WriteConfigurationData(buffer);
@@ -380,7 +380,7 @@ namespace Galtetec.Scanner
                         // laser 3 left and the last column for laser 3 right.
                         for (var y = (laserMaskCaptureImage.Image.Height / 4); y < (3 * laserMaskCaptureImage.Image.Height / 4); y++)
                         {
-                            laser3left = Math.Max(laser3left, (int)im[y, x].r);
+                            laser3left = Math.Max(laser3left, im[y, x].r);
                         }
                     }
 
@@ -389,7 +389,7 @@ namespace Galtetec.Scanner
 
                         for (var y = (laserMaskCaptureImage.Image.Height / 4); y < (3 * laserMaskCaptureImage.Image.Height / 4); y++)
                         {
-                            laser3right = Math.Max(laser3right, (int)im[y, x].r);
+                            laser3right = Math.Max(laser3right, im[y, x].r);
                         }
                     }
 
@@ -1272,7 +1272,7 @@ namespace Galtetec.Scanner
                 {
                     // leftBlend rises from 0 at i = 0 to 0.5 in the middle, following a sine ramp.
                     // rightBlend is its complement, so the weights always sum to 1.
-                    leftBlend[i] = 0.5 * (1.0 + Math.Sin(Math.PI * (i - blendSize / 2.0) / ((double)blendSize)));
+                    leftBlend[i] = 0.5 * (1.0 + Math.Sin(Math.PI * (i - blendSize / 2.0) / blendSize));
                     rightBlend[i] = 1.0 - leftBlend[i];
                 }
 
@@ -1918,7 +1918,7 @@ namespace Galtetec.Scanner
             xOffsetAOI = sensorSize.Width / 2 / 2 - sensorSize.Width / 4 / 2 / 2;
             yOffsetAOI = sensorSize.Height / 2 / 2 - sensorSize.Height / 4 / 2 / 2;
 
-            driver.SetGamma((int)Convert.ToInt32(gamma * 100));
+            driver.SetGamma(Convert.ToInt32(gamma * 100));
             IlluminationTorch = false;
             driver.SetEdgeEnhancement(laser_EdgeEnhancement);
 
@@ -1972,7 +1972,7 @@ namespace Galtetec.Scanner
 
                 // This picks the column maximum at about the 90th percentile. For example, 324
                 // columns give index round(291.6) = 292 in the sorted list.
-                redMax = columnMaxima[Convert.ToInt32(Math.Round((double)columnMaxima.Count * uEyeScanner5MP.AE_laser_max_percentile))];
+                redMax = columnMaxima[Convert.ToInt32(Math.Round(columnMaxima.Count * uEyeScanner5MP.AE_laser_max_percentile))];
 
                 // A zero maximum would make Log(redMax) infinite, so it is replaced by a mid-scale
                 // value before the gain formula.
@@ -2002,7 +2002,7 @@ namespace Galtetec.Scanner
 
                     // The gain is scaled by (target / measured) to the power gamma. For example,
                     // gain 100, gamma 1.0, target 250 and redMax 125 give 200.
-                    h_next = (int)Math.Round(((double)h_curr) * Math.Exp(gamma * (Math.Log(uEyeScanner5MP.AE_laser_targetRedMax) - Math.Log((double)redMax))));
+                    h_next = (int)Math.Round(h_curr * Math.Exp(gamma * (Math.Log(uEyeScanner5MP.AE_laser_targetRedMax) - Math.Log(redMax))));
                     // One step can raise the gain at most fourfold, which keeps a very dark first
                     // frame from overshooting into saturation.
                     h_next = Math.Min(h_next, h_curr * AE_laser_maxGainIncFactor);
@@ -2220,7 +2220,7 @@ namespace Galtetec.Scanner
                         actualIntensity += ((double)im1.Image[y][x].r + (double)im1.Image[y][x].g + (double)im1.Image[y][x].b) / 3;
                     }
                 }
-                actualIntensity = actualIntensity / (double)(im1.Image.Height * im1.Image.Width);
+                actualIntensity = actualIntensity / (im1.Image.Height * im1.Image.Width);
 
                 // The gain is scaled by (110 / mean intensity) to the power gamma. For example,
                 // gain 100, gamma 1.6 and mean 55 give about 303, then the result is clamped to
@@ -3099,10 +3099,10 @@ namespace Galtetec.Scanner
                 SaturationV,
                 TextureGamma, 2, 4);
 
-            driver.SetBrightness((int)Brightness);
-            driver.SetContrast((int)Contrast);
+            driver.SetBrightness(Brightness);
+            driver.SetContrast(Contrast);
 
-            driver.SetGamma((int)Convert.ToInt32(TextureGamma * 100));
+            driver.SetGamma(Convert.ToInt32(TextureGamma * 100));
 
                 driver.SetEdgeEnhancement(preview_EdgeEnhancement);
 
@@ -3121,7 +3121,7 @@ namespace Galtetec.Scanner
             log.InfoFormat("  Setting normalised RGB gains: R={0} G={1} B={2}", RedGainNorm, GreenGainNorm, BlueGainNorm);
 
             // The preview gain saved before a scan is applied with the fixed normalised RGB gains.
-            err = driver.SetHardwareGain(previewGain, (int)RedGainNorm, (int)GreenGainNorm, (int)BlueGainNorm);
+            err = driver.SetHardwareGain(previewGain, RedGainNorm, GreenGainNorm, BlueGainNorm);
 
             CheckResult(err);
 
