@@ -1415,7 +1415,7 @@ namespace Galtetec.Scanner
 					// scanned for the third laser. For a height of 384 that is rows 96 to 287.
 					for (int y = (frameBuffer.Image.Height / 4); y < (3 * frameBuffer.Image.Height / 4); y++)
 					{
-						int tmp = (int)img[y, x].r;
+						int tmp = img[y, x].r;
 
 						laser3left = Math.Max(laser3left, tmp);
 					}
@@ -1423,7 +1423,7 @@ namespace Galtetec.Scanner
 					x = frameBuffer.Image.Width - 1;
 					for (int y = (frameBuffer.Image.Height / 4); y < (3 * frameBuffer.Image.Height / 4); y++)
 					{
-						int tmp = (int)img[y, x].r;
+						int tmp = img[y, x].r;
 
 						laser3right = Math.Max(laser3right, tmp);
 					}
