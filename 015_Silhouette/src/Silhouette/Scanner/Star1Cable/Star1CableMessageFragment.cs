@@ -49,7 +49,7 @@ namespace Silhouette.Scanner.Star1Cable
             {
                 var dataAvailable = dataLength - HeaderSize;
                 var expected = length - CommandSize;
-                long count = Math.Min((long)expected, dataAvailable);
+                long count = Math.Min(expected, dataAvailable);
                 commandData = new byte[count];
                 Array.Copy(data, startIndex + HeaderSize, commandData, 0, commandData.Length);
             }
