@@ -61,7 +61,7 @@ namespace Silhouette.Scanner.Star1Cable
             this.Command = command;
             this.Length = length;
             this.Data = data;
-            if (this.Data.Length > this.Length - 4)
+            if (this.Data.Length > this.Length - CommandSize)
             {
                 throw new ArgumentException("Data exceeds expected messages size");
             }
@@ -81,7 +81,7 @@ namespace Silhouette.Scanner.Star1Cable
         /// <summary>
         /// Subtracts the 4 command bytes, so complete means payload length equals length minus 4.
         /// </summary>
-        public uint RemainingData => this.Length - (uint)this.Data.Length - 4;
+        public uint RemainingData => this.Length - (uint)this.Data.Length - CommandSize;
 
         public bool IsComplete => this.RemainingData == 0;
 
