@@ -83,7 +83,7 @@ namespace Silhouette.Scanner.Star1Cable
             else
             {
                 // Header probably received
-                if (start + 12 <= length)
+                if (start + Star1CableMessageFragment.HeaderSize <= length)
                 {
                     var remainingLength = length - start;
                     var fragment = Star1CableMessageFragment.Parse(data, (int)start, (int)remainingLength);
