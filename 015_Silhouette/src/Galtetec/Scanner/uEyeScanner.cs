@@ -2625,8 +2625,8 @@ namespace Galtetec.Scanner
 			this.livePreviewMessageWindow = new LivePreviewMessageWindow(this);
 			// Five sequence slots are created here. StartLivePreview allocates the memory behind
 			// them and StopLivePreview frees it.
-			this.livePreviewImages = new UEYEIMAGE[5]; // Memory allocation for buffer
-			for (int i = 0; i < 5; i++)
+			this.livePreviewImages = new UEYEIMAGE[LIVE_PREVIEW_IMAGE_COUNT]; // Memory allocation for buffer
+			for (int i = 0; i < LIVE_PREVIEW_IMAGE_COUNT; i++)
 			{
 				this.livePreviewImages[i] = new UEYEIMAGE();
 			}
@@ -2732,7 +2732,7 @@ namespace Galtetec.Scanner
 				// Setting image buffer to sequence mode
 				this.driver.ClearSequence();
 				// Memory Allocation for buffer
-				for (i = 0; i < 5; i++)
+				for (i = 0; i < LIVE_PREVIEW_IMAGE_COUNT; i++)
 				{
 					this.driver.AllocImageMem(width, height, 24, ref this.livePreviewImages[i].pMemory, ref this.livePreviewImages[i].MemID);
 					this.driver.AddToSequence(this.livePreviewImages[i].pMemory, this.livePreviewImages[i].MemID);
@@ -2760,7 +2760,7 @@ namespace Galtetec.Scanner
 
 			// All five preview buffers are freed, so StartLivePreview must allocate them again
 			// before the next preview.
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < LIVE_PREVIEW_IMAGE_COUNT; i++)
 				this.FreeImageMem(this.livePreviewImages[i]);
 		}
 
@@ -2802,7 +2802,7 @@ namespace Galtetec.Scanner
 
 		private UEYEIMAGE FindPreviewImage(IntPtr pBuffer)
 		{
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < LIVE_PREVIEW_IMAGE_COUNT; i++)
 			{
 				if (this.livePreviewImages[i].pMemory == pBuffer)
 					return this.livePreviewImages[i];
