@@ -819,8 +819,8 @@ namespace Galtetec.Scanner
 
 				uEye.Error ret;
 				// Disable binning and subsampling
-				this.driver.SetSubSampling(0);
-				this.driver.SetBinning(0);
+				this.driver.SetSubSampling(IS_SUBSAMPLING_DISABLE);
+				this.driver.SetBinning(IS_BINNING_DISABLE);
 
 				// Set the AOI
 				ret = this.driver.SetAOI(focusCaptureAoi);
@@ -1053,7 +1053,7 @@ namespace Galtetec.Scanner
 				// Laser capture settings
 				this.driver.SetPixelClock(laserPixelClock);
 				this.driver.SetGamma(laserGamma);
-				this.driver.SetBinning(0);
+				this.driver.SetBinning(IS_BINNING_DISABLE);
 				if (laserSubSampling == 2)
 				{
 					this.driver.SetSubSampling(IS_SUBSAMPLING_2X);
@@ -1164,7 +1164,7 @@ namespace Galtetec.Scanner
 				this.driver.SetEdgeEnhancement(1u);
 				this.driver.SetGamma(textureGamma);
 				this.driver.SetSubSampling(IS_SUBSAMPLING_DISABLE);
-				this.driver.SetBinning(0);
+				this.driver.SetBinning(IS_BINNING_DISABLE);
 				this.driver.SetExposure(textureInitialExposure);
 				this.driver.GetExposure(ref currentExposure);
 				this.driver.SetHardwareGain(textureHardwareGain, IS_IGNORE_PARAMETER, IS_IGNORE_PARAMETER, IS_IGNORE_PARAMETER);
@@ -2146,7 +2146,7 @@ namespace Galtetec.Scanner
 					this.Lasers = 0;
 					this.driver.SetEdgeEnhancement(texture_EdgeEnhancement);
 					this.driver.SetExposure(textureExposure);
-					this.driver.SetSubSampling(0);
+					this.driver.SetSubSampling(IS_SUBSAMPLING_DISABLE);
 
 					// Update gridAoiRect configurations
 					if (!fixedExp)
@@ -2195,7 +2195,7 @@ namespace Galtetec.Scanner
 					this.driver.SetAOI(gridAoiRect);
 					this.driver.SetEdgeEnhancement(texture_EdgeEnhancement);
 					this.driver.SetExposure(textureExposure);
-					this.driver.SetSubSampling(0);
+					this.driver.SetSubSampling(IS_SUBSAMPLING_DISABLE);
 					this.driver.SetHardwareGain(textureGain, IS_IGNORE_PARAMETER, IS_IGNORE_PARAMETER, IS_IGNORE_PARAMETER);
 
 					flashEnable = true;
@@ -2656,7 +2656,7 @@ namespace Galtetec.Scanner
 			log.Debug("[CLP] -      About to set binning");
 
 			// Disable binning
-			ret = this.driver.SetBinning(0);
+			ret = this.driver.SetBinning(IS_BINNING_DISABLE);
 			CheckResult(ret);
 			log.Debug("[CLP] -      Have set binning");
 			log.Debug("[CLP] -      About to set sub sampling");
