@@ -664,7 +664,7 @@ namespace Galtetec.Scanner
 				else
 				{
 					log.Warn("UESO:   disabling camera correction of hotpixels");
-					ret = this.driver.EnableHotPixel(0u);
+					ret = this.driver.EnableHotPixel(uEye.HOTPIXEL_DISABLE_CORRECTION);
 					CheckResult(ret);
 				}
 
