@@ -1626,7 +1626,7 @@ namespace Galtetec.Scanner
 			// Switch to AE settings
 			IlluminationTorch = false;
 
-			this.driver.SetEdgeEnhancement(0u);
+			this.driver.SetEdgeEnhancement(laser_EdgeEnhancement);
 			this.driver.SetPixelClock(AE_laser_clock);
 			this.driver.SetExposure(AE_laser_exposure);
 
@@ -2038,7 +2038,7 @@ namespace Galtetec.Scanner
 					// This is the trick that we're doing - because there isn't a per laser PixelClock/Exposure camera APIs,
 					// that we can call after the camera has forked off to do the capture, we set the state to the correct
 					// on completion of each laser capture. see below.
-					this.driver.SetEdgeEnhancement(0u);
+					this.driver.SetEdgeEnhancement(laser_EdgeEnhancement);
 					this.driver.SetExposure(laserExposure);
 					// Laser gain and exposure are set once here, before the laser grabs. Texture
 					// settings are applied only after the last laser capture.
