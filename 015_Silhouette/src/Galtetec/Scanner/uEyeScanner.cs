@@ -1996,7 +1996,7 @@ namespace Galtetec.Scanner
 
 				// The AE buffer is 1/8 of the sensor size in each direction, matching the frame
 				// GetLaserFrameAE copies into. For a 2048x1536 sensor that is 256x192.
-				imageMemAEUeye = this.SetImageMem(this.sensorSize.Width / 4 / 2, this.sensorSize.Height / 4 / 2);  // Laser exposure control
+				imageMemAEUeye = this.SetImageMem(this.sensorSize.Width / AE_AOIfactor / AE_decimationFactor, this.sensorSize.Height / AE_AOIfactor / AE_decimationFactor);  // Laser exposure control
 
 				var start = sw.ElapsedMilliseconds;
 				this.GetLaserFrameAE(imageMemAEUeye, 1.0); // Setup/override image pointers
