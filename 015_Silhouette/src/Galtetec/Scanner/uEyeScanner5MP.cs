@@ -718,8 +718,8 @@ namespace Galtetec.Scanner
                 }
 
 
-                driver.SetSubSampling(0);
-                driver.SetBinning(0);
+                driver.SetSubSampling(uEye.SUBSAMPLING_DISABLE);
+                driver.SetBinning(uEye.BINNING_DISABLE);
                 err = driver.SetAOI(focusCaptureAoi);
                 err = driver.GetAOI(ref focusCaptureAoi);
                 autoParameter = 0;
@@ -2939,11 +2939,11 @@ namespace Galtetec.Scanner
 
                 // Subsampling wins when both are set. Only when neither is active is the frame
                 // marked undecimated.
-                if (bin == 0 && sub == 0)
+                if (bin == uEye.BINNING_DISABLE && sub == uEye.SUBSAMPLING_DISABLE)
                 {
                     frame.DecimationType = ScanDataRecord.DecimationType.None;
                 }
-                else if (sub != 0)
+                else if (sub != uEye.SUBSAMPLING_DISABLE)
                 {
                     frame.DecimationType = ScanDataRecord.DecimationType.SubSampling;
                 }
