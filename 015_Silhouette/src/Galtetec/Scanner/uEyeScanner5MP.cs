@@ -2918,14 +2918,14 @@ namespace Galtetec.Scanner
                 frame.LensAperture = lensAperture;
                 frame.LensFocalLength = lensFocalLength;
                 frame.LensFocalDistance = lensFocalDistance;
-                frame.Brightness = 100.0;
-                frame.Contrast = 215.0;
+                frame.Brightness = Brightness;
+                frame.Contrast = Contrast;
                 frame.Saturation = 120.0;
                 frame.Gamma = gamma;
                 frame.RedGain = rGain;
                 frame.GreenGain = gGain;
                 frame.BlueGain = bGain;
-                frame.PreampGain = 1.0f;
+                frame.PreampGain = preampGain;
                 frame.EdgeEnhancement = (int)driver.SetEdgeEnhancement(uEye.IS_GET_EDGE_ENHANCEMENT);
                 frame.PixelClock = currentPixelClock;
                 frame.AutomaticExposureDuration = AEduration;
