@@ -2323,7 +2323,7 @@ namespace Galtetec.Scanner
                 int currentConversionMethod = -1, demosaicFilterMode = -1, demosaicColorMode = -1;
                 driver.GetColorConverter((int)driver.SetColorMode(uEye.IS_GET_COLOR_MODE), ref currentConversionMethod, ref demosaicFilterMode, ref demosaicColorMode);
                 // Converter method 2 records a 3-tap debayer; any other method records 5.
-                int deBayerLength = (currentConversionMethod == 2) ? 3 : 5;
+                int deBayerLength = (currentConversionMethod == (int)uEye.DemosaicFilter.IS_CONV_MODE_SOFTWARE_3X3) ? 3 : 5;
 
                 // 5MP image sizes of the images being captured
                 Size cameraFrameSize = new Size((sensorSize.Width / decimationFactor), (sensorSize.Height / decimationFactor));
