@@ -3097,7 +3097,7 @@ namespace Galtetec.Scanner
                 Contrast,
                 SaturationU,
                 SaturationV,
-                TextureGamma, 2, 4);
+                TextureGamma, preview_EdgeEnhancement, IRCorrection);
 
             driver.SetBrightness(Brightness);
             driver.SetContrast(Contrast);
