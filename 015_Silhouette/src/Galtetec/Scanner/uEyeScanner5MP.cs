@@ -900,7 +900,7 @@ namespace Galtetec.Scanner
                 int laser_AE_NumTries = 12;
                 double laser_exposure_factor = 1.75;
 
-                byte[] laserMasks = { 1, 2, 4 };      // can be different for each laser
+                byte[] laserMasks = { Laser1, Laser2, Laser3 };      // can be different for each laser
 
                 if (Model == ScanDataRecord.CameraModel.SilhouetteStar5MP)
                 {
