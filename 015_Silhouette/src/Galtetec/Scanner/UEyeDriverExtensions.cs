@@ -80,7 +80,7 @@ namespace Galtetec.Scanner
 			// Log last error from camera
 			int getErrorReturn = 0;
 			IntPtr errorMessagePointer;
-			var ret3 = driver.GetError(ref getErrorReturn, out errorMessagePointer);
+			var getErrorResult = driver.GetError(ref getErrorReturn, out errorMessagePointer);
 			
 			#region Log more detailed failure reason 
 			UEYE_CAPTURE_ERROR_INFO error;
@@ -123,7 +123,7 @@ namespace Galtetec.Scanner
 			#endregion
 
 			// The message pointer is read only when GetError succeeded.
-			if (ret3 == uEye.Error.SUCCESS)
+			if (getErrorResult == uEye.Error.SUCCESS)
 			{
 				string errorMessage = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(errorMessagePointer);
 				Log.ErrorFormat("driver.GetError() returned: '{0}'", errorMessage);
@@ -229,9 +229,9 @@ namespace Galtetec.Scanner
 				for (var x = 0; x < list.dwCount; x++)
 				{
 					var displayId = "uEye-" + list.uci[x].SerNo;
-					int idx = list.uci[x].dwDeviceID;
+					int deviceId = list.uci[x].dwDeviceID;
 					
-					Log.InfoFormat(" {0} has deviceId = {1}", displayId, idx);
+					Log.InfoFormat(" {0} has deviceId = {1}", displayId, deviceId);
 				}
 			}
 		}

@@ -664,7 +664,7 @@ namespace Galtetec.Scanner
 				else
 				{
 					log.Warn("UESO:   disabling camera correction of hotpixels");
-					ret = this.driver.EnableHotPixel(0u);
+					ret = this.driver.EnableHotPixel(uEye.HOTPIXEL_DISABLE_CORRECTION);
 					CheckResult(ret);
 				}
 
@@ -819,8 +819,8 @@ namespace Galtetec.Scanner
 
 				uEye.Error ret;
 				// Disable binning and subsampling
-				this.driver.SetSubSampling(0);
-				this.driver.SetBinning(0);
+				this.driver.SetSubSampling(IS_SUBSAMPLING_DISABLE);
+				this.driver.SetBinning(IS_BINNING_DISABLE);
 
 				// Set the AOI
 				ret = this.driver.SetAOI(focusCaptureAoi);
@@ -1053,7 +1053,7 @@ namespace Galtetec.Scanner
 				// Laser capture settings
 				this.driver.SetPixelClock(laserPixelClock);
 				this.driver.SetGamma(laserGamma);
-				this.driver.SetBinning(0);
+				this.driver.SetBinning(IS_BINNING_DISABLE);
 				if (laserSubSampling == 2)
 				{
 					this.driver.SetSubSampling(IS_SUBSAMPLING_2X);
@@ -1164,7 +1164,7 @@ namespace Galtetec.Scanner
 				this.driver.SetEdgeEnhancement(1u);
 				this.driver.SetGamma(textureGamma);
 				this.driver.SetSubSampling(IS_SUBSAMPLING_DISABLE);
-				this.driver.SetBinning(0);
+				this.driver.SetBinning(IS_BINNING_DISABLE);
 				this.driver.SetExposure(textureInitialExposure);
 				this.driver.GetExposure(ref currentExposure);
 				this.driver.SetHardwareGain(textureHardwareGain, IS_IGNORE_PARAMETER, IS_IGNORE_PARAMETER, IS_IGNORE_PARAMETER);
@@ -1415,7 +1415,7 @@ namespace Galtetec.Scanner
 					// scanned for the third laser. For a height of 384 that is rows 96 to 287.
 					for (int y = (frameBuffer.Image.Height / 4); y < (3 * frameBuffer.Image.Height / 4); y++)
 					{
-						int tmp = (int)img[y, x].r;
+						int tmp = img[y, x].r;
 
 						laser3left = Math.Max(laser3left, tmp);
 					}
@@ -1423,7 +1423,7 @@ namespace Galtetec.Scanner
 					x = frameBuffer.Image.Width - 1;
 					for (int y = (frameBuffer.Image.Height / 4); y < (3 * frameBuffer.Image.Height / 4); y++)
 					{
-						int tmp = (int)img[y, x].r;
+						int tmp = img[y, x].r;
 
 						laser3right = Math.Max(laser3right, tmp);
 					}
@@ -1626,7 +1626,7 @@ namespace Galtetec.Scanner
 			// Switch to AE settings
 			IlluminationTorch = false;
 
-			this.driver.SetEdgeEnhancement(0u);
+			this.driver.SetEdgeEnhancement(laser_EdgeEnhancement);
 			this.driver.SetPixelClock(AE_laser_clock);
 			this.driver.SetExposure(AE_laser_exposure);
 
@@ -1996,7 +1996,7 @@ namespace Galtetec.Scanner
 
 				// The AE buffer is 1/8 of the sensor size in each direction, matching the frame
 				// GetLaserFrameAE copies into. For a 2048x1536 sensor that is 256x192.
-				imageMemAEUeye = this.SetImageMem(this.sensorSize.Width / 4 / 2, this.sensorSize.Height / 4 / 2);  // Laser exposure control
+				imageMemAEUeye = this.SetImageMem(this.sensorSize.Width / AE_AOIfactor / AE_decimationFactor, this.sensorSize.Height / AE_AOIfactor / AE_decimationFactor);  // Laser exposure control
 
 				var start = sw.ElapsedMilliseconds;
 				this.GetLaserFrameAE(imageMemAEUeye, 1.0); // Setup/override image pointers
@@ -2038,7 +2038,7 @@ namespace Galtetec.Scanner
 					// This is the trick that we're doing - because there isn't a per laser PixelClock/Exposure camera APIs,
 					// that we can call after the camera has forked off to do the capture, we set the state to the correct
 					// on completion of each laser capture. see below.
-					this.driver.SetEdgeEnhancement(0u);
+					this.driver.SetEdgeEnhancement(laser_EdgeEnhancement);
 					this.driver.SetExposure(laserExposure);
 					// Laser gain and exposure are set once here, before the laser grabs. Texture
 					// settings are applied only after the last laser capture.
@@ -2146,7 +2146,7 @@ namespace Galtetec.Scanner
 					this.Lasers = 0;
 					this.driver.SetEdgeEnhancement(texture_EdgeEnhancement);
 					this.driver.SetExposure(textureExposure);
-					this.driver.SetSubSampling(0);
+					this.driver.SetSubSampling(IS_SUBSAMPLING_DISABLE);
 
 					// Update gridAoiRect configurations
 					if (!fixedExp)
@@ -2195,7 +2195,7 @@ namespace Galtetec.Scanner
 					this.driver.SetAOI(gridAoiRect);
 					this.driver.SetEdgeEnhancement(texture_EdgeEnhancement);
 					this.driver.SetExposure(textureExposure);
-					this.driver.SetSubSampling(0);
+					this.driver.SetSubSampling(IS_SUBSAMPLING_DISABLE);
 					this.driver.SetHardwareGain(textureGain, IS_IGNORE_PARAMETER, IS_IGNORE_PARAMETER, IS_IGNORE_PARAMETER);
 
 					flashEnable = true;
@@ -2601,9 +2601,7 @@ namespace Galtetec.Scanner
 
 			// The sensor's maximum width and height set every full-frame and derived buffer size
 			// in this class.
-			Size sensorSize = new Size(sensorInfo.nMaxWidth, sensorInfo.nMaxHeight);
-
-			return sensorSize;
+			return new Size(sensorInfo.nMaxWidth, sensorInfo.nMaxHeight);
 		}
 
 		private void CheckForTriggerPress()
@@ -2627,8 +2625,8 @@ namespace Galtetec.Scanner
 			this.livePreviewMessageWindow = new LivePreviewMessageWindow(this);
 			// Five sequence slots are created here. StartLivePreview allocates the memory behind
 			// them and StopLivePreview frees it.
-			this.livePreviewImages = new UEYEIMAGE[5]; // Memory allocation for buffer
-			for (int i = 0; i < 5; i++)
+			this.livePreviewImages = new UEYEIMAGE[LIVE_PREVIEW_IMAGE_COUNT]; // Memory allocation for buffer
+			for (int i = 0; i < LIVE_PREVIEW_IMAGE_COUNT; i++)
 			{
 				this.livePreviewImages[i] = new UEYEIMAGE();
 			}
@@ -2658,7 +2656,7 @@ namespace Galtetec.Scanner
 			log.Debug("[CLP] -      About to set binning");
 
 			// Disable binning
-			ret = this.driver.SetBinning(0);
+			ret = this.driver.SetBinning(IS_BINNING_DISABLE);
 			CheckResult(ret);
 			log.Debug("[CLP] -      Have set binning");
 			log.Debug("[CLP] -      About to set sub sampling");
@@ -2734,7 +2732,7 @@ namespace Galtetec.Scanner
 				// Setting image buffer to sequence mode
 				this.driver.ClearSequence();
 				// Memory Allocation for buffer
-				for (i = 0; i < 5; i++)
+				for (i = 0; i < LIVE_PREVIEW_IMAGE_COUNT; i++)
 				{
 					this.driver.AllocImageMem(width, height, 24, ref this.livePreviewImages[i].pMemory, ref this.livePreviewImages[i].MemID);
 					this.driver.AddToSequence(this.livePreviewImages[i].pMemory, this.livePreviewImages[i].MemID);
@@ -2762,7 +2760,7 @@ namespace Galtetec.Scanner
 
 			// All five preview buffers are freed, so StartLivePreview must allocate them again
 			// before the next preview.
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < LIVE_PREVIEW_IMAGE_COUNT; i++)
 				this.FreeImageMem(this.livePreviewImages[i]);
 		}
 
@@ -2804,7 +2802,7 @@ namespace Galtetec.Scanner
 
 		private UEYEIMAGE FindPreviewImage(IntPtr pBuffer)
 		{
-			for (int i = 0; i < 5; i++)
+			for (int i = 0; i < LIVE_PREVIEW_IMAGE_COUNT; i++)
 			{
 				if (this.livePreviewImages[i].pMemory == pBuffer)
 					return this.livePreviewImages[i];

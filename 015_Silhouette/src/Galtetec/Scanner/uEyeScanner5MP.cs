@@ -339,12 +339,12 @@ namespace Galtetec.Scanner
             header.HeaderLength = (short)Marshal.SizeOf(typeof(CameraCalibrationHeaderStruct));
 
             var buffer = new byte[header.HeaderLength + header.DataLength];
-            MarshalToBuffer(buffer, 0, (object)header);
+            MarshalToBuffer(buffer, 0, header);
             // The header checksum covers every header byte except the trailing checksum field
             // itself. The header is therefore marshalled once to get those bytes, hashed, and
             // marshalled again with the checksum filled in.
             header.HeaderChecksum = CalculateChecksum(buffer, 0, header.HeaderLength - header.DataChecksum.Length);
-            MarshalToBuffer(buffer, 0, (object)header);
+            MarshalToBuffer(buffer, 0, header);
             MarshalToBuffer(buffer, header.HeaderLength, data);
 
             WriteConfigurationData(buffer);
@@ -380,7 +380,7 @@ namespace Galtetec.Scanner
                         // laser 3 left and the last column for laser 3 right.
                         for (var y = (laserMaskCaptureImage.Image.Height / 4); y < (3 * laserMaskCaptureImage.Image.Height / 4); y++)
                         {
-                            laser3left = Math.Max(laser3left, (int)im[y, x].r);
+                            laser3left = Math.Max(laser3left, im[y, x].r);
                         }
                     }
 
@@ -389,7 +389,7 @@ namespace Galtetec.Scanner
 
                         for (var y = (laserMaskCaptureImage.Image.Height / 4); y < (3 * laserMaskCaptureImage.Image.Height / 4); y++)
                         {
-                            laser3right = Math.Max(laser3right, (int)im[y, x].r);
+                            laser3right = Math.Max(laser3right, im[y, x].r);
                         }
                     }
 
@@ -445,11 +445,11 @@ namespace Galtetec.Scanner
             err = driver.SetPixelClock(16);
             CheckResult(err);
 
-            int tmp = 0;
+            int restoreGain = 0;
             driver.SetExposure(exposure);
             driver.GetExposure(ref actualExposure);
             driver.SetHardwareGain(gain, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER);
-            tmp = (int)driver.SetHardwareGain((int)uEye.GetGains.IS_GET_MASTER_GAIN, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER);
+            restoreGain = (int)driver.SetHardwareGain((int)uEye.GetGains.IS_GET_MASTER_GAIN, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER);
 
             Lasers = (byte)(Laser1 | Laser2 | Laser3);
             IlluminationTorch = false;
@@ -542,9 +542,9 @@ namespace Galtetec.Scanner
 
                 uEye.Error err;
                 log.Debug("UESO:   setting frame rate");
-                double f = 0;
-                err = driver.SetFrameRate(25.5, ref f);
-                log.DebugFormat("New frame rate: {0}fps", f);
+                double actualFrameRate = 0;
+                err = driver.SetFrameRate(25.5, ref actualFrameRate);
+                log.DebugFormat("New frame rate: {0}fps", actualFrameRate);
                 CheckResult(err);
 
                 log.Debug("UESO:   determining sensor size");
@@ -686,7 +686,7 @@ namespace Galtetec.Scanner
                 int gain;
                 const double microsecs = 1.0;
                 double frameRate;
-                int DecimationFactor;
+                int restoreGain;
                 double actualFramerate;
                 bool setParameters;
 
@@ -718,8 +718,8 @@ namespace Galtetec.Scanner
                 }
 
 
-                driver.SetSubSampling(0);
-                driver.SetBinning(0);
+                driver.SetSubSampling(uEye.SUBSAMPLING_DISABLE);
+                driver.SetBinning(uEye.BINNING_DISABLE);
                 err = driver.SetAOI(focusCaptureAoi);
                 err = driver.GetAOI(ref focusCaptureAoi);
                 autoParameter = 0;
@@ -741,13 +741,13 @@ namespace Galtetec.Scanner
                 err = driver.SetPixelClock(currentPixelClock);
                 CheckResult(err);
                 actualFramerate = double.NaN;
-                DecimationFactor = 0;
+                restoreGain = 0;
 
                 driver.SetFrameRate(frameRate, ref actualFramerate);
                 driver.SetExposure(exposureTime);
                 driver.GetExposure(ref exposureTime2);
                 driver.SetHardwareGain(gain, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER);
-                DecimationFactor = (int)driver.SetHardwareGain((int)uEye.GetGains.IS_GET_MASTER_GAIN, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER);
+                restoreGain = (int)driver.SetHardwareGain((int)uEye.GetGains.IS_GET_MASTER_GAIN, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER, uEye.IGNORE_PARAMETER);
                 driver.SetEdgeEnhancement(laser_EdgeEnhancement);
 
                 setParameters = true;
@@ -900,7 +900,7 @@ namespace Galtetec.Scanner
                 int laser_AE_NumTries = 12;
                 double laser_exposure_factor = 1.75;
 
-                byte[] laserAE_targetRedMax = { 1, 2, 4 };      // can be different for each laser
+                byte[] laserMasks = { Laser1, Laser2, Laser3 };      // can be different for each laser
 
                 if (Model == ScanDataRecord.CameraModel.SilhouetteStar5MP)
                 {
@@ -981,9 +981,9 @@ namespace Galtetec.Scanner
 
                 for (var laser = 0; laser < images.Length; laser++)
                 {
-                    // laserAE_targetRedMax holds the bit patterns 1, 2 and 4, so exactly one laser
+                    // laserMasks holds the bit patterns 1, 2 and 4, so exactly one laser
                     // is on for each image.
-                    Lasers = laserAE_targetRedMax[laser];
+                    Lasers = laserMasks[laser];
 
                     err = driver.SetImageMem(images[laser].Image.Buffer, imagesID[laser]);
                     CheckResult(err);
@@ -1272,7 +1272,7 @@ namespace Galtetec.Scanner
                 {
                     // leftBlend rises from 0 at i = 0 to 0.5 in the middle, following a sine ramp.
                     // rightBlend is its complement, so the weights always sum to 1.
-                    leftBlend[i] = 0.5 * (1.0 + Math.Sin(Math.PI * (i - blendSize / 2.0) / ((double)blendSize)));
+                    leftBlend[i] = 0.5 * (1.0 + Math.Sin(Math.PI * (i - blendSize / 2.0) / blendSize));
                     rightBlend[i] = 1.0 - leftBlend[i];
                 }
 
@@ -1645,10 +1645,10 @@ namespace Galtetec.Scanner
         {
             // Both LED enables are saved so they can be put back after the flash; charge is left
             // on.
-            var indA
+            var left
                 = IlluminationLeftEnable;
 
-            var indB
+            var right
                 = IlluminationRightEnable;
 
             try
@@ -1668,8 +1668,8 @@ namespace Galtetec.Scanner
             finally
             {
                 IlluminationFlash = false;
-                IlluminationLeftEnable = indA;
-                IlluminationRightEnable = indB;
+                IlluminationLeftEnable = left;
+                IlluminationRightEnable = right;
             }
         }
 
@@ -1894,15 +1894,15 @@ namespace Galtetec.Scanner
         {
             int n_it = 0, h_curr, h_next = 0, gain;
             uEye.Error err;
-            int iter_max = 6, hWB, hOffsetWB;
+            int iter_max = 6, gain_lower, gain_upper;
 
             Stopwatch sw = new Stopwatch();
             sw.Start();
 
             log.InfoFormat("[LAE] Begin laser AE");
 
-            hWB = (int)driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_INQUIRE_GAIN, 0);
-            hOffsetWB = (int)driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_INQUIRE_GAIN, 100);
+            gain_lower = (int)driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_INQUIRE_GAIN, 0);
+            gain_upper = (int)driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_INQUIRE_GAIN, 100);
 
             // The AE frame is one eighth of the sensor in each direction, matching the buffer
             // CaptureSDR allocates for laser AE.
@@ -1918,13 +1918,13 @@ namespace Galtetec.Scanner
             xOffsetAOI = sensorSize.Width / 2 / 2 - sensorSize.Width / 4 / 2 / 2;
             yOffsetAOI = sensorSize.Height / 2 / 2 - sensorSize.Height / 4 / 2 / 2;
 
-            driver.SetGamma((int)Convert.ToInt32(gamma * 100));
+            driver.SetGamma(Convert.ToInt32(gamma * 100));
             IlluminationTorch = false;
             driver.SetEdgeEnhancement(laser_EdgeEnhancement);
 
             driver.SetExposure(AE_laser_exposure);
 
-            h_curr = hWB;
+            h_curr = gain_lower;
             driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_SET_MASTER_GAIN, h_curr);
 
             log.DebugFormat("  Laser parameters: gamma={0:0.00}, edge={1}, gainseed={2}", gamma, laser_EdgeEnhancement.ToString(), h_curr);
@@ -1972,7 +1972,7 @@ namespace Galtetec.Scanner
 
                 // This picks the column maximum at about the 90th percentile. For example, 324
                 // columns give index round(291.6) = 292 in the sorted list.
-                redMax = columnMaxima[Convert.ToInt32(Math.Round((double)columnMaxima.Count * uEyeScanner5MP.AE_laser_max_percentile))];
+                redMax = columnMaxima[Convert.ToInt32(Math.Round(columnMaxima.Count * uEyeScanner5MP.AE_laser_max_percentile))];
 
                 // A zero maximum would make Log(redMax) infinite, so it is replaced by a mid-scale
                 // value before the gain formula.
@@ -1984,7 +1984,7 @@ namespace Galtetec.Scanner
                 // stops. At any other gain the gain is cut to a quarter.
                 if (redMax == 0xFF)
                 {
-                    if (h_curr == hWB)
+                    if (h_curr == gain_lower)
                     {
                         log.DebugFormat("  Laser AE iteration #{0} redMax {1} currentGain: {2:0.00} Saturated -> break out of laser AE loop", n_it, redMax, h_curr / 100.0);
                         break;
@@ -1994,7 +1994,7 @@ namespace Galtetec.Scanner
                 else if (redMax < AE_laser_threshold)
                 {
                     // A dim frame already at maximum gain cannot be brightened, so the loop stops.
-                    if (h_curr == hOffsetWB)
+                    if (h_curr == gain_upper)
                     {
                         log.DebugFormat("  Laser AE iteration #{0} redMax {1} currentGain: {2:0.00}.  No more gain left -> break out of laser AE loop", n_it, redMax, h_curr / 100.0);
                         break;
@@ -2002,7 +2002,7 @@ namespace Galtetec.Scanner
 
                     // The gain is scaled by (target / measured) to the power gamma. For example,
                     // gain 100, gamma 1.0, target 250 and redMax 125 give 200.
-                    h_next = (int)Math.Round(((double)h_curr) * Math.Exp(gamma * (Math.Log(uEyeScanner5MP.AE_laser_targetRedMax) - Math.Log((double)redMax))));
+                    h_next = (int)Math.Round(h_curr * Math.Exp(gamma * (Math.Log(uEyeScanner5MP.AE_laser_targetRedMax) - Math.Log(redMax))));
                     // One step can raise the gain at most fourfold, which keeps a very dark first
                     // frame from overshooting into saturation.
                     h_next = Math.Min(h_next, h_curr * AE_laser_maxGainIncFactor);
@@ -2010,7 +2010,7 @@ namespace Galtetec.Scanner
 
                 // The gain is clamped to the sensor range queried for factors 0 and 100 before it
                 // is applied.
-                h_next = Math.Min(hOffsetWB, Math.Max(hWB, h_next));
+                h_next = Math.Min(gain_upper, Math.Max(gain_lower, h_next));
                 driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_SET_MASTER_GAIN, h_next);
 
                 // The gain read back is what the sensor accepted, which may differ from h_next.
@@ -2034,7 +2034,7 @@ namespace Galtetec.Scanner
 
             // A still-saturated frame at minimum gain keeps that gain. Otherwise the final gain
             // gets a 1.2 boost, so 200 becomes 240, clamped to range.
-            if ((h_curr == hWB) && (redMax == 255))
+            if ((h_curr == gain_lower) && (redMax == 255))
             {
                 h_next = h_curr;
             }
@@ -2043,7 +2043,7 @@ namespace Galtetec.Scanner
                 h_next = (int)Math.Round(uEyeScanner5MP.AE_laser_boostFactor * h_curr);
             }
 
-            h_next = Math.Min(hOffsetWB, Math.Max(hWB, h_next));
+            h_next = Math.Min(gain_upper, Math.Max(gain_lower, h_next));
             driver.SetHWGainFactor((int)uEye.SetHardwareGainFactor.SET_HW_GAIN_FACTOR_SET_MASTER_GAIN, h_next);
 
             // The gain and exposure actually in effect are stored for the laser captures in
@@ -2220,7 +2220,7 @@ namespace Galtetec.Scanner
                         actualIntensity += ((double)im1.Image[y][x].r + (double)im1.Image[y][x].g + (double)im1.Image[y][x].b) / 3;
                     }
                 }
-                actualIntensity = actualIntensity / (double)(im1.Image.Height * im1.Image.Width);
+                actualIntensity = actualIntensity / (im1.Image.Height * im1.Image.Width);
 
                 // The gain is scaled by (110 / mean intensity) to the power gamma. For example,
                 // gain 100, gamma 1.6 and mean 55 give about 303, then the result is clamped to
@@ -2323,7 +2323,7 @@ namespace Galtetec.Scanner
                 int currentConversionMethod = -1, demosaicFilterMode = -1, demosaicColorMode = -1;
                 driver.GetColorConverter((int)driver.SetColorMode(uEye.IS_GET_COLOR_MODE), ref currentConversionMethod, ref demosaicFilterMode, ref demosaicColorMode);
                 // Converter method 2 records a 3-tap debayer; any other method records 5.
-                int deBayerLength = (currentConversionMethod == 2) ? 3 : 5;
+                int deBayerLength = (currentConversionMethod == (int)uEye.DemosaicFilter.IS_CONV_MODE_SOFTWARE_3X3) ? 3 : 5;
 
                 // 5MP image sizes of the images being captured
                 Size cameraFrameSize = new Size((sensorSize.Width / decimationFactor), (sensorSize.Height / decimationFactor));
@@ -2401,7 +2401,7 @@ namespace Galtetec.Scanner
                 {
                     uEye.Error err;
                     double actualExposure = 0.0;
-                    bool captureFinished = false;
+                    bool flashEnable = false;
                     maxFrameCaptureRetries = 2;
 
                     driver.SetSubSampling(laserSubSampling);
@@ -2426,7 +2426,7 @@ namespace Galtetec.Scanner
                     }
 
                     Lasers = Laser1;
-                    uEyeImage_laser1 = CaptureFrame("Laser 1", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser1Frame);
+                    uEyeImage_laser1 = CaptureFrame("Laser 1", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser1Frame);
 
                     // The shutter period is stored in seconds, while the driver exposure is in ms.
                     laser1Frame.ShutterPeriod = actualExposure / 1000.0;
@@ -2437,7 +2437,7 @@ namespace Galtetec.Scanner
                     laser1Frame.RoiUlhVerticalOffset = 0.5 / (laser1Frame.Image.Height);
 
                     Lasers = Laser2;
-                    uEyeImage_laser2 = CaptureFrame("Laser 2", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser2Frame);
+                    uEyeImage_laser2 = CaptureFrame("Laser 2", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser2Frame);
 
                     laser2Frame.ShutterPeriod = actualExposure / 1000.0;
                     laser2Frame.DecimationFactor = decimationFactor;
@@ -2445,7 +2445,7 @@ namespace Galtetec.Scanner
                     laser2Frame.RoiUlhVerticalOffset = 0.5 / (laser2Frame.Image.Height);
 
                     Lasers = Laser3;
-                    uEyeImage_laser3 = CaptureFrame("Laser 3", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser3Frame);
+                    uEyeImage_laser3 = CaptureFrame("Laser 3", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser3Frame);
 
                     laser3Frame.ShutterPeriod = actualExposure / 1000.0;
                     laser3Frame.DecimationFactor = decimationFactor;
@@ -2467,7 +2467,7 @@ namespace Galtetec.Scanner
                         driver.SetExposure(laserExposure);
                         driver.GetExposure(ref actualExposure);
                     }
-                    uEyeImage_laser123 = CaptureFrame("Laser 123", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser123Frame);
+                    uEyeImage_laser123 = CaptureFrame("Laser 123", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser123Frame);
 
                     laser123Frame.ShutterPeriod = actualExposure / 1000.0;
                     // The combined laser frame uses 2x subsampling, so its factor is fixed at 2
@@ -2516,7 +2516,7 @@ namespace Galtetec.Scanner
                     maxFrameCaptureRetries = 2;
 
                     Lasers = Laser1;
-                    uEyeImage_laser1Zoom = CaptureFrame("Laser 1 ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser1ZoomFrame);
+                    uEyeImage_laser1Zoom = CaptureFrame("Laser 1 ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser1ZoomFrame);
 
                     laser1ZoomFrame.ShutterPeriod = actualExposure / 1000.0;
                     laser1ZoomFrame.DecimationFactor = SubSamplingSize;
@@ -2526,7 +2526,7 @@ namespace Galtetec.Scanner
                     laser1ZoomFrame.RoiUlhVerticalOffset = (aoi.Y + 0.5) / zoomFrameHeight;
 
                     Lasers = Laser2;
-                    uEyeImage_laser2Zoom = CaptureFrame("Laser 2 ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser2ZoomFrame);
+                    uEyeImage_laser2Zoom = CaptureFrame("Laser 2 ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser2ZoomFrame);
 
                     laser2ZoomFrame.ShutterPeriod = actualExposure / 1000.0;
                     laser2ZoomFrame.DecimationFactor = SubSamplingSize;
@@ -2534,7 +2534,7 @@ namespace Galtetec.Scanner
                     laser2ZoomFrame.RoiUlhVerticalOffset = (aoi.Y + 0.5) / zoomFrameHeight;
 
                     Lasers = Laser3;
-                    uEyeImage_laser3Zoom = CaptureFrame("Laser 3 ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, captureFinished, laser3ZoomFrame);
+                    uEyeImage_laser3Zoom = CaptureFrame("Laser 3 ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAELaser, deBayerLength, flashEnable, laser3ZoomFrame);
 
                     laser3ZoomFrame.ShutterPeriod = actualExposure / 1000.0;
                     laser3ZoomFrame.DecimationFactor = SubSamplingSize;
@@ -2557,7 +2557,7 @@ namespace Galtetec.Scanner
 
                     // From here, CaptureFrame receives true as flashEnable, so the texture frames
                     // are taken with the flash on.
-                    captureFinished = true;
+                    flashEnable = true;
 
                     if (!use_fixed_exposure)
                     {
@@ -2589,7 +2589,7 @@ namespace Galtetec.Scanner
                         driver.SetExposure(textureExposure);
                         driver.GetExposure(ref actualExposure);
 
-                        uEyeImage_textureZoom = CaptureFrame("Texture ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAETexture, deBayerLength, captureFinished, textureZoomFrame);
+                        uEyeImage_textureZoom = CaptureFrame("Texture ZOOM", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAETexture, deBayerLength, flashEnable, textureZoomFrame);
 
                         textureZoomFrame.DecimationFactor = SubSamplingSize;
                         textureZoomFrame.RoiUlhHorizontalOffset = (aoi.X + 0.5) / zoomFrameWidth;
@@ -2621,7 +2621,7 @@ namespace Galtetec.Scanner
                     // two.
                     maxFrameCaptureRetries = 1;
 
-                    uEyeImage_textureTest = CaptureFrame("Texture", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAETexture, deBayerLength, captureFinished, textureFrame);
+                    uEyeImage_textureTest = CaptureFrame("Texture", stopwatch, vendor_gamma, redGain, greenGain, blueGain, dtAETexture, deBayerLength, flashEnable, textureFrame);
 
 
                     textureFrame.ShutterPeriod = actualExposure / 1000.0;
@@ -2771,19 +2771,19 @@ namespace Galtetec.Scanner
                 , ScanDataRecord.Frame textureZoomFrame
                 )
         {
-            string tmp = String.Format(@"c:\tmp\");
+            string path = String.Format(@"c:\tmp\");
 
             try
             {
-                textureFrame.Image = new PixelArray(new Bitmap(tmp + @"textureFrame.png"));
-                laser1Frame.Image = new PixelArray(new Bitmap(tmp + @"laser1Frame.png"));
-                laser2Frame.Image = new PixelArray(new Bitmap(tmp + @"laser2Frame.png"));
-                laser3Frame.Image = new PixelArray(new Bitmap(tmp + @"laser3Frame.png"));
-                laser123Frame.Image = new PixelArray(new Bitmap(tmp + @"laser123Frame.png"));
-                laser1ZoomFrame.Image = new PixelArray(new Bitmap(tmp + @"laser1ZoomFrame.png"));
-                laser2ZoomFrame.Image = new PixelArray(new Bitmap(tmp + @"laser2ZoomFrame.png"));
-                laser3ZoomFrame.Image = new PixelArray(new Bitmap(tmp + @"laser3ZoomFrame.png"));
-                textureZoomFrame.Image = new PixelArray(new Bitmap(tmp + @"textureZoomFrame.png"));
+                textureFrame.Image = new PixelArray(new Bitmap(path + @"textureFrame.png"));
+                laser1Frame.Image = new PixelArray(new Bitmap(path + @"laser1Frame.png"));
+                laser2Frame.Image = new PixelArray(new Bitmap(path + @"laser2Frame.png"));
+                laser3Frame.Image = new PixelArray(new Bitmap(path + @"laser3Frame.png"));
+                laser123Frame.Image = new PixelArray(new Bitmap(path + @"laser123Frame.png"));
+                laser1ZoomFrame.Image = new PixelArray(new Bitmap(path + @"laser1ZoomFrame.png"));
+                laser2ZoomFrame.Image = new PixelArray(new Bitmap(path + @"laser2ZoomFrame.png"));
+                laser3ZoomFrame.Image = new PixelArray(new Bitmap(path + @"laser3ZoomFrame.png"));
+                textureZoomFrame.Image = new PixelArray(new Bitmap(path + @"textureZoomFrame.png"));
             }
             catch
             {
@@ -2793,14 +2793,14 @@ namespace Galtetec.Scanner
         [System.Diagnostics.Conditional("DEBUG")]
         private void RestoreSavedCalibrationFrames(ScanDataRecord.Frame textureFrame, ScanDataRecord.Frame laser1Frame, ScanDataRecord.Frame laser2Frame, ScanDataRecord.Frame laser3Frame)
         {
-            string tmp = String.Format(@"c:\tmp\");
+            string path = String.Format(@"c:\tmp\");
 
             try
             {
-                textureFrame.Image = new PixelArray(new Bitmap(tmp + @"cal_textureFrame.png"));
-                laser1Frame.Image = new PixelArray(new Bitmap(tmp + @"cal_laser1Frame.png"));
-                laser2Frame.Image = new PixelArray(new Bitmap(tmp + @"cal_laser2Frame.png"));
-                laser3Frame.Image = new PixelArray(new Bitmap(tmp + @"cal_laser3Frame.png"));
+                textureFrame.Image = new PixelArray(new Bitmap(path + @"cal_textureFrame.png"));
+                laser1Frame.Image = new PixelArray(new Bitmap(path + @"cal_laser1Frame.png"));
+                laser2Frame.Image = new PixelArray(new Bitmap(path + @"cal_laser2Frame.png"));
+                laser3Frame.Image = new PixelArray(new Bitmap(path + @"cal_laser3Frame.png"));
             }
             catch
             {
@@ -2821,39 +2821,39 @@ namespace Galtetec.Scanner
                 , ScanDataRecord.SDR_CompositeAllStar sdr
                 )
         {
-            string tmp = String.Format(@"c:\tmp\{0}", sdr.Guid);
-            System.IO.Directory.CreateDirectory(tmp);
+            string path = String.Format(@"c:\tmp\{0}", sdr.Guid);
+            System.IO.Directory.CreateDirectory(path);
 
             var bitmap = textureFrame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\textureFrame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\textureFrame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser1Frame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser1Frame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser1Frame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser2Frame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser2Frame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser2Frame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser3Frame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser3Frame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser3Frame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser123Frame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser123Frame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser123Frame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser1ZoomFrame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser1ZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser1ZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser2ZoomFrame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser2ZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser2ZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = laser3ZoomFrame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\laser3ZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\laser3ZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
 
             bitmap = textureZoomFrame.Image.ToBitmap();
-            bitmap.Save(tmp + @"\textureZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
+            bitmap.Save(path + @"\textureZoomFrame.png", System.Drawing.Imaging.ImageFormat.Png);
 
-            var temp = sdr.IsModified;
-            sdr.ToStream(String.Format(@"{0}\{1}.sdr", tmp, sdr.Guid));
-            sdr.IsModified = temp;
+            var hold = sdr.IsModified;
+            sdr.ToStream(String.Format(@"{0}\{1}.sdr", path, sdr.Guid));
+            sdr.IsModified = hold;
         }
 
         private void CaptureCalibrationFrame(string frameType)
@@ -2918,14 +2918,14 @@ namespace Galtetec.Scanner
                 frame.LensAperture = lensAperture;
                 frame.LensFocalLength = lensFocalLength;
                 frame.LensFocalDistance = lensFocalDistance;
-                frame.Brightness = 100.0;
-                frame.Contrast = 215.0;
+                frame.Brightness = Brightness;
+                frame.Contrast = Contrast;
                 frame.Saturation = 120.0;
                 frame.Gamma = gamma;
                 frame.RedGain = rGain;
                 frame.GreenGain = gGain;
                 frame.BlueGain = bGain;
-                frame.PreampGain = 1.0f;
+                frame.PreampGain = preampGain;
                 frame.EdgeEnhancement = (int)driver.SetEdgeEnhancement(uEye.IS_GET_EDGE_ENHANCEMENT);
                 frame.PixelClock = currentPixelClock;
                 frame.AutomaticExposureDuration = AEduration;
@@ -2939,11 +2939,11 @@ namespace Galtetec.Scanner
 
                 // Subsampling wins when both are set. Only when neither is active is the frame
                 // marked undecimated.
-                if (bin == 0 && sub == 0)
+                if (bin == uEye.BINNING_DISABLE && sub == uEye.SUBSAMPLING_DISABLE)
                 {
                     frame.DecimationType = ScanDataRecord.DecimationType.None;
                 }
-                else if (sub != 0)
+                else if (sub != uEye.SUBSAMPLING_DISABLE)
                 {
                     frame.DecimationType = ScanDataRecord.DecimationType.SubSampling;
                 }
@@ -3097,12 +3097,12 @@ namespace Galtetec.Scanner
                 Contrast,
                 SaturationU,
                 SaturationV,
-                TextureGamma, 2, 4);
+                TextureGamma, preview_EdgeEnhancement, IRCorrection);
 
-            driver.SetBrightness((int)Brightness);
-            driver.SetContrast((int)Contrast);
+            driver.SetBrightness(Brightness);
+            driver.SetContrast(Contrast);
 
-            driver.SetGamma((int)Convert.ToInt32(TextureGamma * 100));
+            driver.SetGamma(Convert.ToInt32(TextureGamma * 100));
 
                 driver.SetEdgeEnhancement(preview_EdgeEnhancement);
 
@@ -3121,7 +3121,7 @@ namespace Galtetec.Scanner
             log.InfoFormat("  Setting normalised RGB gains: R={0} G={1} B={2}", RedGainNorm, GreenGainNorm, BlueGainNorm);
 
             // The preview gain saved before a scan is applied with the fixed normalised RGB gains.
-            err = driver.SetHardwareGain(previewGain, (int)RedGainNorm, (int)GreenGainNorm, (int)BlueGainNorm);
+            err = driver.SetHardwareGain(previewGain, RedGainNorm, GreenGainNorm, BlueGainNorm);
 
             CheckResult(err);
 
@@ -3273,28 +3273,28 @@ namespace Galtetec.Scanner
                 if (driver.IsOpen())
                 {
                     int avail = 0;
-                    IntPtr lastBuf = IntPtr.Zero, currBuf = IntPtr.Zero;
+                    IntPtr activeBuf = IntPtr.Zero, lastBuf = IntPtr.Zero;
 
-                    this.driver.GetActSeqBuf(ref avail, ref lastBuf, ref currBuf);
+                    this.driver.GetActSeqBuf(ref avail, ref activeBuf, ref lastBuf);
 
-                    if (lastBuf != IntPtr.Zero)
+                    if (activeBuf != IntPtr.Zero)
                     {
-                        // The buffer is looked up by the current sequence pointer. It must be one
+                        // The buffer is looked up by the last sequence pointer. It must be one
                         // of the preview buffers that StartLivePreview added.
-                        UEYEIMAGE ueyeImage = FindPreviewImage(currBuf);
+                        UEYEIMAGE ueyeImage = FindPreviewImage(lastBuf);
                         ScanDataRecord.Frame im = null;
 
                         try
                         {
                             // The buffer is locked while it is copied so the driver cannot write
                             // the next frame into it mid-copy.
-                            this.driver.LockSeqBuf(-1, currBuf);
+                            this.driver.LockSeqBuf(-1, lastBuf);
                             im = new ScanDataRecord.Frame(sensorSize.Width / 2, sensorSize.Height / 2);
                             this.driver.CopyImageMem(ueyeImage.pMemory, ueyeImage.MemID, im.Image.Buffer);
                         }
                         finally
                         {
-                            this.driver.UnlockSeqBuf(-1, currBuf);
+                            this.driver.UnlockSeqBuf(-1, lastBuf);
                         }
 
                         try

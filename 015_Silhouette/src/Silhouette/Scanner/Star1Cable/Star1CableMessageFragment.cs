@@ -49,12 +49,11 @@ namespace Silhouette.Scanner.Star1Cable
             {
                 var dataAvailable = dataLength - HeaderSize;
                 var expected = length - CommandSize;
-                long count = Math.Min((long)expected, dataAvailable);
+                long count = Math.Min(expected, dataAvailable);
                 commandData = new byte[count];
                 Array.Copy(data, startIndex + HeaderSize, commandData, 0, commandData.Length);
             }
-            var result = new Star1CableMessageFragment(command, length, commandData);
-            return result;
+            return new Star1CableMessageFragment(command, length, commandData);
         }
 
         private Star1CableMessageFragment(Star1CableCommand command, uint length, byte[] data)
@@ -62,7 +61,7 @@ namespace Silhouette.Scanner.Star1Cable
             this.Command = command;
             this.Length = length;
             this.Data = data;
-            if (this.Data.Length > this.Length - 4)
+            if (this.Data.Length > this.Length - CommandSize)
             {
                 throw new ArgumentException("Data exceeds expected messages size");
             }
@@ -82,7 +81,7 @@ namespace Silhouette.Scanner.Star1Cable
         /// <summary>
         /// Subtracts the 4 command bytes, so complete means payload length equals length minus 4.
         /// </summary>
-        public uint RemainingData => this.Length - (uint)this.Data.Length - 4;
+        public uint RemainingData => this.Length - (uint)this.Data.Length - CommandSize;
 
         public bool IsComplete => this.RemainingData == 0;
 
