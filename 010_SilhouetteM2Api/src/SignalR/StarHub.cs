@@ -129,15 +129,13 @@ namespace Silhouette.M2.Api.SignalR
     {
       INameValueCollection qs = Context.Request.QueryString;
 
-      var details = new StarRequestDetails(
+      return new StarRequestDetails(
         qs [ "SessionId" ],
         qs [ "SerialNo" ],
         qs [ "ModelNo" ],
         qs [ "RevisionNo" ],
         qs [ "AllocatedIp" ]
       );
-
-      return details;
     }
   }
 
