@@ -147,17 +147,17 @@ namespace Silhouette.Email
             }
 
             // A single HTML view is built that holds every linked resource.
-            var alternateViews = AlternateView.CreateAlternateViewFromString(body, null, "text/html");
+            var alternateView = AlternateView.CreateAlternateViewFromString(body, null, "text/html");
 
             foreach (var resource in linkedResources)
             {
                 // The linked resources must be added to the alternate view.
                 // The mail message must contain the alternate view not the linked resource.
                 // See: https://social.msdn.microsoft.com/Forums/vstudio/en-US/4ec07ea5-04a1-430a-8a3e-1a91c02f99ba/embedding-images-in-html-formatted-emails-using-managed-code?forum=netfxnetcom
-                alternateViews.LinkedResources.Add(resource);
+                alternateView.LinkedResources.Add(resource);
             }
 
-            mailMessage.AlternateViews.Add(alternateViews);
+            mailMessage.AlternateViews.Add(alternateView);
         }
 
         private static void AddAttachments(
