@@ -103,14 +103,12 @@ namespace Silhouette.Email
 
             // When ShouldRetry is false, NextRetryDateTimeUtc is DateTime.MinValue and means
             // nothing.
-            var response = new EmailRetryResponse
+            return new EmailRetryResponse
             {
                 NextRetryDateTimeUtc = nextRetryDateTimeUtc,
                 NextFrequency = nextFrequency,
                 ShouldRetry = nextFrequency != EmailRetryFrequency.DoNotRetry
             };
-
-            return response;
         }
 
         private static DateTime GetNextRetryDateTimeUtc(
