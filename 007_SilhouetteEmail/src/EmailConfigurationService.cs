@@ -78,7 +78,7 @@ namespace Silhouette.Email
         {
             // The stored password is never sent back; Password is always empty and
             // PasswordHasBeenSet only reports whether a non-blank one exists.
-            var dto = new EmailConfigurationDto
+            return new EmailConfigurationDto
             {
                 CanUpdate = !config.IsHosted,
                 Enabled = config.IsEnabled,
@@ -91,8 +91,6 @@ namespace Silhouette.Email
                 PasswordHasBeenSet = !string.IsNullOrWhiteSpace(config.SmtpPassword),
                 HasHostedAdminEmailAddresses = !string.IsNullOrWhiteSpace(config.HostedAdminEmailAddresses)
             };
-
-            return dto;
         }
 
         /// <summary>
@@ -101,7 +99,7 @@ namespace Silhouette.Email
         /// </summary>
         private DataAccess.Domain.EmailConfiguration FromDto(EmailConfigurationDto dto)
         {
-            var config = new DataAccess.Domain.EmailConfiguration
+            return new DataAccess.Domain.EmailConfiguration
             {
                 SmtpPort = dto.SmtpPort,
                 SmtpUseSsl = dto.SslEnabled,
@@ -111,8 +109,6 @@ namespace Silhouette.Email
                 SmtpReplyToAddress = dto.Sender,
                 IsEnabled = dto.Enabled
             };
-
-            return config;
         }
     }
 }
