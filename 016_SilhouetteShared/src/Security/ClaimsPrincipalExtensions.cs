@@ -305,8 +305,8 @@ namespace Silhouette.Shared.Security
             if (principal == null)
                 return null;
             
-            Claim? claimValue = principal.FindFirst(claim);
-            return claimValue?.Value;
+            Claim? matchingClaim = principal.FindFirst(claim);
+            return matchingClaim?.Value;
         }
         
         /// <summary>
