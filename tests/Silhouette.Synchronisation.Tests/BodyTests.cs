@@ -16,7 +16,7 @@ namespace Silhouette.Synchronisation.Tests
 
         private static T RoundTripReply<T>(InnerReply innerReply) where T : InnerReply
         {
-            var xml = new BodyReply { messageReply = new MessageReply { innerReply = innerReply }, ErrorCode = 0 }.Serialise();
+            var xml = new BodyReply { messageReply = new MessageReply { innerReply = innerReply }, ErrorCode = (int)TransportErrors.ErrorCode.Ok }.Serialise();
             return Assert.IsType<T>(BodyReply.Deserialise(xml).messageReply.innerReply);
         }
 
