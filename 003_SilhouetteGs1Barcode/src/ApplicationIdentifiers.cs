@@ -43,8 +43,7 @@ namespace Silhouette.Gs1Barcode
             // The element string reads GTIN (01), then serial (21), then version (8012), e.g.
             // "(01)09420071400034(21)ABC123(8012)1.0.10"; Version.ToString keeps only the parts
             // that were set.
-            var allAIs = string.Format($"({"01"}){gtinString}({"21"}){parameters.SerialNumber}({"8012"}){parameters.Version}");
-            return allAIs;
+            return string.Format($"({"01"}){gtinString}({"21"}){parameters.SerialNumber}({"8012"}){parameters.Version}");
         }
 
         /// <summary>
