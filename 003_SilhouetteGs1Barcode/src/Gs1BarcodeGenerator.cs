@@ -77,9 +77,8 @@ namespace Silhouette.Gs1Barcode
             var encodedString = encoder.DataStr.Replace("^", "FNC1");
             
             // Build the final result object.
-            var result = new Gs1BarcodeResult(encoder.GetBuffer(), encodedString, 
+            return new Gs1BarcodeResult(encoder.GetBuffer(), encodedString, 
                 encoder.HRI, encoder.AIdataStr);
-            return result;
         }
     }
 }
