@@ -7,9 +7,9 @@ namespace Silhouette.TokenService.DataAccess
     {
         private readonly ICommandExecutor executor;
 
-        public TokenServiceData(ICommandExecutor creation)
+        public TokenServiceData(ICommandExecutor executor)
         {
-            this.executor = creation ?? throw new ArgumentNullException(nameof(creation));
+            this.executor = executor ?? throw new ArgumentNullException(nameof(executor));
         }
 
         public void ResetClientSecret(string clientId, string newSecret)
