@@ -25,7 +25,7 @@ namespace Silhouette.TokenService.DataAccess.Tests
                 action(Command);
             }
 
-            public T Execute<T>(Func<IDbCommand, T> command)
+            public T Execute<T>(Func<IDbCommand, T> action)
             {
                 throw new NotSupportedException();
             }

@@ -10,6 +10,6 @@ namespace Silhouette.TokenService.DataAccess
     public interface ICommandExecutor
     {
         void Execute(Action<IDbCommand> action);
-        T Execute<T>(Func<IDbCommand, T> command);
+        T Execute<T>(Func<IDbCommand, T> action);
     }
 }
