@@ -398,7 +398,7 @@ namespace PridaDex.Dialogs.Main.NorteRen
 
             // When bit 16 of the dialog options is clear, the advanced view is skipped and the
             // simple message box is opened at once.
-            if (((int)ExceptionDialogOptions.edoShowInDetailedMode & (int)ExceptData.InData.Options.ExceptionDialogOptions) == 0)
+            if ((ExceptionDialogOptions.edoShowInDetailedMode & ExceptData.InData.Options.ExceptionDialogOptions) == 0)
                 details_Click(null, null);
 
         }
@@ -423,7 +423,7 @@ namespace PridaDex.Dialogs.Main.NorteRen
             ArrangeSendControl(SendErrorReport, SendErrorReportAttachScreenshot);
             ArrangeScreenshotControl(SendErrorReportAttachScreenshot);
             // Bit 8 of the dialog options controls whether the user can switch to the simple view.
-            Details.Visible = (((int)ExceptionDialogOptions.edoShowDetailsButton & (int)ExceptData.InData.Options.ExceptionDialogOptions) != 0);
+            Details.Visible = ((ExceptionDialogOptions.edoShowDetailsButton & ExceptData.InData.Options.ExceptionDialogOptions) != 0);
 
             //Add system info
             ProcessesInfoList.Items.Clear();
@@ -432,7 +432,7 @@ namespace PridaDex.Dialogs.Main.NorteRen
 
             // The Processes and Modules tabs exist only when bit 16 of the log options is set.
             // Otherwise both pages are removed and neither list is filled.
-            if (((int)LogOptions.loSaveModulesAndProcessesSections & (int)ExceptData.InData.Options.LogOptions) != (int)LogOptions.loSaveModulesAndProcessesSections)
+            if ((LogOptions.loSaveModulesAndProcessesSections & ExceptData.InData.Options.LogOptions) != LogOptions.loSaveModulesAndProcessesSections)
             {
                 ExceptionTab.TabPages.Remove(TabProcesses);
                 ExceptionTab.TabPages.Remove(TabModules);
@@ -708,7 +708,7 @@ namespace PridaDex.Dialogs.Main.NorteRen
 
             // Bit 2 of the log options asks the user how to reproduce the error, and the answer
             // travels with the report.
-            if (((int)LogOptions.loAppendReproduceText & (int)ExceptData.InData.Options.LogOptions) != 0)
+            if ((LogOptions.loAppendReproduceText & ExceptData.InData.Options.LogOptions) != 0)
             {
                 RequestDialog ebr = new RequestDialog(ExceptData.InData.Options.GetCustomText(MessageType.mtReproduceDialog_Caption), ExceptData.InData.Options.GetCustomText(MessageType.mtReproduceDialog_Request), ExceptData.InData.Options.GetCustomText(MessageType.mtReproduceDialog_OKButtonCaption));
                 ebr.ShowDialog();
