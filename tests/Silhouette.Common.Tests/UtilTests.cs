@@ -29,6 +29,26 @@ namespace Silhouette.Common.Tests
         }
 
         [Fact]
+        public void ClearTemporaryFiles_leaves_the_system_temp_directory_alone()
+        {
+            var previous = FileUtil.TemporaryFilePath;
+            var unrelated = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            File.WriteAllText(unrelated, "other application");
+            try
+            {
+                FileUtil.TemporaryFilePath = Path.GetTempPath();
+                FileUtil.ClearTemporaryFiles();
+
+                Assert.True(File.Exists(unrelated));
+            }
+            finally
+            {
+                FileUtil.TemporaryFilePath = previous;
+                File.Delete(unrelated);
+            }
+        }
+
+        [Fact]
         public void GetFileSize_picks_the_largest_unit_that_keeps_the_value_at_least_one()
         {
             Assert.Equal("0 Bytes", FileUtil.GetFileSize(0L));

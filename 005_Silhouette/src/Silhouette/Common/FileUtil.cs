@@ -81,12 +81,18 @@ namespace Silhouette.Common
 
         /// <summary>
         /// Deletes the whole temp directory recursively and swallows every failure, so files in use
-        /// simply remain.
+        /// simply remain; while the path is still the system temp directory nothing is deleted, as
+        /// other applications' files live there.
         /// </summary>
         public static void ClearTemporaryFiles()
         {
             try
             {
+                if (string.Equals(Path.GetFullPath(TemporaryFilePath).TrimEnd(Path.DirectorySeparatorChar), Path.GetFullPath(Path.GetTempPath()).TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
+                {
+                    return;
+                }
+
                 Directory.Delete(TemporaryFilePath, true);
             }
             catch
