@@ -32,5 +32,18 @@ namespace Silhouette.Processing.Tests
             Assert.Equal(640 - (320 + 50), loc.x, 9);
             Assert.Equal(240, loc.y, 9);
         }
+
+        [Fact]
+        public void Camera_turned_half_a_turn_sees_the_image_turned_half_a_turn()
+        {
+            var camera = new CameraParameters(640, 480, 500, 500, 300, 200);
+            var turned = new CameraParameters(camera, CameraParameters.RotationDegrees.Degrees180);
+
+            vector loc = camera.XYZ2Loc(new vector(0.1, 0.05, 1.0));
+            vector turnedLoc = turned.XYZ2Loc(new vector(-0.1, -0.05, 1.0));
+
+            Assert.Equal(640 - loc.x, turnedLoc.x, 9);
+            Assert.Equal(480 - loc.y, turnedLoc.y, 9);
+        }
     }
 }

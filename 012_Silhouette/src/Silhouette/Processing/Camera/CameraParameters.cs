@@ -198,7 +198,8 @@ namespace Silhouette.Processing.Camera
         public CameraParameters(CameraParameters cam, RotationDegrees rotation)
         {
             // At 90 and 270 degrees, width, height, focal lengths and principal point swap axes.
-            // At 180 degrees they stay unchanged.
+            // The principal point is also reflected against the image size: its new x at 90
+            // degrees, its new y at 270 degrees and both at 180 degrees.
             bool swapped = rotation == RotationDegrees.Degrees90 || rotation == RotationDegrees.Degrees270;
 
             XSize = swapped ? cam.YSize : cam.XSize;
@@ -208,8 +209,8 @@ namespace Silhouette.Processing.Camera
             LensMatrix = new DotNetMatrix.GeneralMatrix(3, 3);
             LensMatrix.SetElement(0, 0, swapped ? cam.FY : cam.FX);
             LensMatrix.SetElement(1, 1, swapped ? cam.FX : cam.FY);
-            LensMatrix.SetElement(0, 2, swapped ? cam.PPY : cam.PPX);
-            LensMatrix.SetElement(1, 2, swapped ? cam.PPX : cam.PPY);
+            LensMatrix.SetElement(0, 2, swapped ? (rotation == RotationDegrees.Degrees90 ? cam.YSize - cam.PPY : cam.PPY) : (rotation == RotationDegrees.Degrees180 ? cam.XSize - cam.PPX : cam.PPX));
+            LensMatrix.SetElement(1, 2, swapped ? (rotation == RotationDegrees.Degrees270 ? cam.XSize - cam.PPX : cam.PPX) : (rotation == RotationDegrees.Degrees180 ? cam.YSize - cam.PPY : cam.PPY));
             LensMatrix.SetElement(2, 2, 1);
             LensMatrixInverse = LensMatrix.Inverse();
 
