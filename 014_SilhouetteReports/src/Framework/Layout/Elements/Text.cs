@@ -166,10 +166,9 @@ namespace Silhouette.Reports.Framework.Layout.Elements
                         }
 
                         substring = substring.Substring(0, breakingCharacter);
+                        size = context.MeasureText(substring, this.FontSize, this.FontStyle);
                     }
 
-                    // The stored size is the measurement taken before any rewind, so a rewound
-                    // line reports the width of the longer, overflowing text.
                     lineInfo.Add(new WordWrapLine(substring, size));
                     text = text.Substring(breakingCharacter);
 

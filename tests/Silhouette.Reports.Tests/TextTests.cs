@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using System.Drawing;
+using PdfSharp.Pdf;
+using Silhouette.Reports.Framework.Layout.Elements;
+using Silhouette.Reports.Framework.Renderer;
+using sharpPDF;
+using sharpPDF.Bookmarks;
+using Xunit;
+
+namespace Silhouette.Reports.Tests
+{
+    public class TextTests
+    {
+        private static IDrawingContext Context(pdfDocument doc)
+        {
+            return new PDFRenderer.PdfDrawingContext(null, doc, null, new List<pdfBookmarkNode>(), new Rectangle(0, 0, 500, 500), new List<PdfRectangle>());
+        }
+
+        [Fact]
+        public void CalculateMinimumSize_LineRewoundToEarlierBreak_IsAsWideAsTheKeptWords()
+        {
+            using (var doc = new pdfDocument("t", "a", true))
+            {
+                var context = Context(doc);
+                var twoWords = context.MeasureText("aaa bbb", 8, FontStyle.Regular).Width;
+
+                var size = new Text("aaa bbb ccc", 8, FontStyle.Regular, true).CalculateMinimumSize(context, new Size(twoWords, 100));
+
+                Assert.Equal(new Size(twoWords, 16), size);
+            }
+        }
+    }
+}
