@@ -29,5 +29,20 @@ namespace Silhouette.Reports.Tests
                 Assert.Equal(new Size(twoWords, 16), size);
             }
         }
+
+        [Fact]
+        public void CalculateMinimumSize_ClippedTextMeasuredNarrowThenWide_KeepsTheWholeText()
+        {
+            using (var doc = new pdfDocument("t", "a", true))
+            {
+                var context = Context(doc);
+                var text = new Text("aaa bbb ccc") { ClipToBounds = true };
+                var whole = context.MeasureText("aaa bbb ccc", 8, FontStyle.Regular).Width;
+
+                text.CalculateMinimumSize(context, new Size(whole / 2, 100));
+
+                Assert.Equal(whole, text.CalculateMinimumSize(context, new Size(whole, 100)).Width);
+            }
+        }
     }
 }

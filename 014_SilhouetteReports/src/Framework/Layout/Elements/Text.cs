@@ -187,12 +187,10 @@ namespace Silhouette.Reports.Framework.Layout.Elements
                     previousBreakingCharacter = breakingCharacter;
                 }
 
-                // In clipping mode only the first line is kept, and Content itself is overwritten
-                // with the truncated text.
+                // In clipping mode only the first line is kept.
                 if (!this.WordWrap && lineInfo.Count == 1)
                 {
                     var line = lineInfo[0];
-                    this.Content = line.Text;
                     this.cachedWordWrapInfo = new WordWrapInfo(line.Text, line.Size);
                     return this.cachedWordWrapInfo;
                 }
