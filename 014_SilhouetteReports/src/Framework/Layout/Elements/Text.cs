@@ -166,10 +166,9 @@ namespace Silhouette.Reports.Framework.Layout.Elements
                         }
 
                         substring = substring.Substring(0, breakingCharacter);
+                        size = context.MeasureText(substring, this.FontSize, this.FontStyle);
                     }
 
-                    // The stored size is the measurement taken before any rewind, so a rewound
-                    // line reports the width of the longer, overflowing text.
                     lineInfo.Add(new WordWrapLine(substring, size));
                     text = text.Substring(breakingCharacter);
 
@@ -188,12 +187,10 @@ namespace Silhouette.Reports.Framework.Layout.Elements
                     previousBreakingCharacter = breakingCharacter;
                 }
 
-                // In clipping mode only the first line is kept, and Content itself is overwritten
-                // with the truncated text.
+                // In clipping mode only the first line is kept.
                 if (!this.WordWrap && lineInfo.Count == 1)
                 {
                     var line = lineInfo[0];
-                    this.Content = line.Text;
                     this.cachedWordWrapInfo = new WordWrapInfo(line.Text, line.Size);
                     return this.cachedWordWrapInfo;
                 }
