@@ -210,10 +210,10 @@ using Silhouette.AuditLog;
             // A request that equals the stored flag leaves the modified marker as it was. When
             // there is no password record the comparison is with null, so any request counts as a
             // change.
+            this.forcePasswordChangeOnNextLogin = enabled;
             if (enabled != CurrentStaffUserPassword?.RequirePasswordChange)
             {
                 this.forcePasswordChangeOnNextLoginHasBeenModified = true;
-                this.forcePasswordChangeOnNextLogin = enabled;
             }
         }
 
