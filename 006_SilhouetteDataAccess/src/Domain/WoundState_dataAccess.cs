@@ -31,12 +31,14 @@ namespace Silhouette.DataAccess.Domain
 		}
 
         /// <summary>
-        /// The clock is injectable for tests and falls back to the system clock.
+        /// The clock is injectable for tests and falls back to the system clock; the time zone
+        /// provider is the Tzdb one.
         /// </summary>
         public WoundState_dataAccess(IDataAccess dataAccess, IClock clock = null)
             : base(dataAccess)
         {
             this.clock = clock ?? SystemClock.Instance;
+            this.timeZoneProvider = DateTimeZoneProviders.Tzdb;
         }
 
 		/// <summary>
@@ -141,7 +143,7 @@ namespace Silhouette.DataAccess.Domain
 
 		/// <summary>
 		/// Derives CreationDate from the stored offset date and its time zone id. It uses
-		/// timeZoneProvider, which only the three-argument constructor sets.
+		/// timeZoneProvider: the one given to the three-argument constructor, else the Tzdb one.
 		/// </summary>
 		private void ReadAdditionalProperties(IDataReader reader, Row row, List<Tuple<string, int>> ordinalList)
 		{
