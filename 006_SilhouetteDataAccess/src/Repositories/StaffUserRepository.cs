@@ -469,8 +469,8 @@ namespace Silhouette.DataAccess.Repositories
         }
 
         /// <summary>
-        /// Clears the data for the user's own type: home patient links for Home users, and
-        /// recipient and access group links for Clinical users. Any other type throws before
+        /// Clears the data that is invalid for the user's type: recipient and access group links
+        /// for Home users, and home patient links for Clinical users. Any other type throws before
         /// anything is deleted.
         /// </summary>
         public void DeleteInvalidGroupTypeData(Guid id)
@@ -487,10 +487,10 @@ namespace Silhouette.DataAccess.Repositories
                 switch (staffUser.Type)
                 {
                     case UserType.HomeUser:
-                        DeleteHomeUserData(id);
+                        DeleteClinicalUserData(id);
                         break;
                     case UserType.Clinical:
-                        DeleteClinicalUserData(id);
+                        DeleteHomeUserData(id);
                         break;
                     default:
                         throw new NotImplementedException("Invalid staff group type.");
