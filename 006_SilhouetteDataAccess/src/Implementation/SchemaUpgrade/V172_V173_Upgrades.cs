@@ -185,7 +185,7 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             var sqlSlug = rootSlug.Replace("'", "''");
 
             // Slug might already exist from a prior failed upgrade, only part was undone so exclude.  Multiple attempts could get intended -4, but can't do anything about it.
-            int? highestSuffixIndex = ctx.ExecuteScalar<int?>(@"SELECT TOP(1) -CAST(SUBSTRING(slug, len('" + sqlSlug + "') + 1, len(slug) - len('" + sqlSlug + @"')) AS INT) AS slugIndex
+            int? highestSuffixIndex = ctx.ExecuteScalar<int?>(@"SELECT TOP(1) -TRY_CAST(SUBSTRING(slug, len('" + sqlSlug + "') + 1, len(slug) - len('" + sqlSlug + @"')) AS INT) AS slugIndex
            FROM assessmenttype
            WHERE slug = '" + sqlSlug + "' or slug like '" + sqlSlug + @"-%'
            ORDER BY slugIndex DESC");
