@@ -140,8 +140,9 @@ namespace Silhouette.DataAccess.Repositories
         // Save the assessmentAction
         assessmentAction.Save(logChanges: true);
 
-        // Get all currently linked units, even the ones that have been soft deleted
-        var currentUnits = AssessmentActionUnit.SelectByAssessmentAction(id, includeDeleted: true).ToDictionary(unit => unit.UnitFk, unit => unit);
+        // Get all currently linked units, even the ones that have been soft deleted; a unit linked more than once is keyed by a live link if it has one
+        var links = AssessmentActionUnit.SelectByAssessmentAction(id, includeDeleted: true);
+        var currentUnits = links.GroupBy(unit => unit.UnitFk).ToDictionary(group => group.Key, group => group.OrderBy(unit => unit.IsDeleted).First());
 
         // Get all currently active (e.g. not deleted) linked units Ids
         var active = currentUnits.Values.Where(unit => !unit.IsDeleted).Select(link => link.UnitFk).ToArray();
@@ -178,11 +179,11 @@ namespace Silhouette.DataAccess.Repositories
         // Process the units to be removed
         foreach (var unitId in toRemove)
         {
-          if (currentUnits.TryGetValue(unitId, out var assessmentActionUnit))
+          foreach (var assessmentActionUnit in links.Where(link => link.UnitFk == unitId && !link.IsDeleted))
           {
-            // The TryGetValue check always succeeds, because toRemove comes only from active,
-            // which is built from currentUnits. For example, if active is {A,B} and unitIds is
-            // {B,C}, then A is deleted, C is added and B is left untouched.
+            // Every live link of the unit is deleted, so a unit linked twice is unlinked. For
+            // example, if active is {A,B} and unitIds is {B,C}, then A is deleted, C is added and
+            // B is left untouched.
             assessmentActionUnit.Delete(hardDelete: false, logChanges: true);
           }
         }
@@ -271,8 +272,9 @@ namespace Silhouette.DataAccess.Repositories
         assessmentActionOutputEmail.Row.isDeleted = false;
         assessmentActionOutputEmail.Save(logChanges: true);
 
-        // Get all currently linked RecipientGroups, even the ones that have been soft deleted
-        var currentRecipientGroups = AssessmentActionOutputEmailRecipientGroup.SelectByAssessmentActionOutputEmail(assessmentActionOutputEmailId, includeDeleted: true).ToDictionary(recipientGroup => recipientGroup.RecipientGroupFk, recipientGroup => recipientGroup);
+        // Get all currently linked RecipientGroups, even the ones that have been soft deleted; a RecipientGroup linked more than once is keyed by a live link if it has one
+        var links = AssessmentActionOutputEmailRecipientGroup.SelectByAssessmentActionOutputEmail(assessmentActionOutputEmailId, includeDeleted: true);
+        var currentRecipientGroups = links.GroupBy(recipientGroup => recipientGroup.RecipientGroupFk).ToDictionary(group => group.Key, group => group.OrderBy(recipientGroup => recipientGroup.IsDeleted).First());
 
         // Get all currently active (e.g. not deleted) linked RecipientGroups Ids
         var active = currentRecipientGroups.Values.Where(recipientGroup => !recipientGroup.IsDeleted).Select(recipientGroup => recipientGroup.RecipientGroupFk).ToArray();
@@ -308,7 +310,7 @@ namespace Silhouette.DataAccess.Repositories
         // Process the RecipientGroups to be removed
         foreach (var recipientGroupId in toRemove)
         {
-          if (currentRecipientGroups.TryGetValue(recipientGroupId, out var assessmentActionOutputEmailRecipientGroup))
+          foreach (var assessmentActionOutputEmailRecipientGroup in links.Where(link => link.RecipientGroupFk == recipientGroupId && !link.IsDeleted))
           {
             assessmentActionOutputEmailRecipientGroup.Delete(hardDelete: false, logChanges: true);
           }
