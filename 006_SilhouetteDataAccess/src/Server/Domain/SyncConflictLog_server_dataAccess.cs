@@ -46,9 +46,9 @@ namespace Silhouette.DataAccess.Server.Domain
     /// <returns>All records with the conflict log type specified.</returns>
     public List<SyncConflictLog_rowdata> SelectByConflictLogType(SyncConflictLog.ConflictLogType conflictLogType)
     {
-      // This where clause filters on the objectType column, using the conflict log type's integer
+      // This where clause filters on the conflictType column, using the conflict log type's integer
       // value.
-      string preparedCommand = GetStandardSelect(false, @"objectType = @conflictLogType");
+      string preparedCommand = GetStandardSelect(false, @"conflictType = @conflictLogType");
 
       using (IDbCommand command = GetCommand(preparedCommand))
       {
