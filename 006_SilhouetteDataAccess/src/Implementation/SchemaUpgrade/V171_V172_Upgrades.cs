@@ -81,8 +81,8 @@ namespace Silhouette.DataAccess.Implementation.SchemaUpgrade
             // Leave the rights updates until after all the other schema changes.
             // The StaffGroup, StaffGroupAssessmentType and StaffGroupReportPermission may be in a transient state.
             UpgradeStaffGroupRights();
-            MapAssessmentTypesToStaffGroups();
             MapStaffGroupReportPermissions();
+            MapAssessmentTypesToStaffGroups();
 
             // The touch Id setting needs to be put near the end as there is validation logic to check touch Id can be enabled.
             // This needs to be after changes to the Staff group, medic user and barcodes.
@@ -1166,8 +1166,8 @@ ADD [fieldWidth] [int] NOT NULL CONSTRAINT [DF_AttributeType_fieldWidth] DEFAULT
 
         /// <summary>
         /// Sets bit 8 on StaffGroup.assessmentRights for live groups holding a live report
-        /// permission with rights 1 or 2. This runs after MapAssessmentTypesToStaffGroups has
-        /// already copied the rights.
+        /// permission with rights 1 or 2. This runs before MapAssessmentTypesToStaffGroups copies
+        /// the rights, so the StaffGroupAssessmentType rows carry the bit as well.
         /// </summary>
         private void MapStaffGroupReportPermissions()
         {
