@@ -61,5 +61,13 @@ namespace Silhouette.Api.Tests
             Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
             Assert.Contains("A resource identifier must be provided and be a valid guid", await response.Content.ReadAsStringAsync());
         }
+
+        [Fact]
+        public async Task Measurement_data_of_a_wound_is_refused_to_a_caller_without_access_to_it()
+        {
+            var response = await api.Http.SendAsync(ApiServer.Request(HttpMethod.Get, "v4.0/measurementdata/" + System.Guid.NewGuid(), "client_id=kiosk"));
+
+            Assert.Equal(HttpStatusCode.Forbidden, response.StatusCode);
+        }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Web.Http;
 using Microsoft.Web.Http;
+using Silhouette.Api.Authorization;
+using Silhouette.Api.Security.Authorization;
 using Silhouette.Api.Wound.Dto;
 using Silhouette.Common.OperationHandling;
 
@@ -29,6 +31,7 @@ namespace Silhouette.Api.Wound
         /// </summary>
         /// <param name="id">The id of the wound to Get.</param>
         /// <returns>A collection of the graphs for this wound.</returns>
+        [AuthorizeSilhouetteResource(ResourceType.Wound)]
         [Route("{id}")]
         [HttpGet]
         public IHttpActionResult Get(Guid id)
