@@ -100,8 +100,8 @@ namespace Silhouette.Api.Image
             #endregion
 
             #region Load referenced data
-            // Patient and staff user are looked up before any write, so a bad reference returns a
-            // validation error with nothing stored.
+            // Patient, staff user and fiducial type are looked up before any write, so a bad
+            // reference returns a validation error with nothing stored.
             var patientRow = this.patientRepository.Get(data.ImageCapture.PatientId);
             if (patientRow == null)
             {
@@ -112,6 +112,12 @@ namespace Silhouette.Api.Image
             if (staffUserRow == null)
             {
                 return OperationResult.Error(OperationStatus.ValidationError, new OperationError(nameof(data.ImageCapture.CapturedById), $"No user with id: '{data.ImageCapture.CapturedById}' found."));
+            }
+
+            var fiducialTypeRow = this.fiducialTypeRepository.Get(data.Mobile2DImageData.FiducialTypeId);
+            if (fiducialTypeRow == null)
+            {
+                return OperationResult.Error(OperationStatus.ValidationError, new OperationError(nameof(data.Mobile2DImageData.FiducialTypeId), $"No fiducial type with id: '{data.Mobile2DImageData.FiducialTypeId}' found."));
             }
             #endregion
 
@@ -142,14 +148,6 @@ namespace Silhouette.Api.Image
             catch (Exception ex)
             {
                 return OperationResult.Error(OperationStatus.Error, ex.Message);
-            }
-
-            // The fiducial type is checked only after the capture row exists, so an unknown type
-            // leaves that capture behind; each step saves on its own, not in a shared transaction.
-            var fiducialTypeRow = this.fiducialTypeRepository.Get(data.Mobile2DImageData.FiducialTypeId);
-            if (fiducialTypeRow == null)
-            {
-                return OperationResult.Error(OperationStatus.ValidationError, new OperationError(nameof(data.Mobile2DImageData.FiducialTypeId), $"No fiducial type with id: '{data.Mobile2DImageData.FiducialTypeId}' found."));
             }
 
             try
