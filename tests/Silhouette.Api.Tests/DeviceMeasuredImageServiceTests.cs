@@ -35,6 +35,22 @@ namespace Silhouette.Api.Tests
             Assert.Empty(stored);
         }
 
+        [Fact]
+        public void A_3D_capture_with_an_unknown_fiducial_type_is_refused_and_nothing_is_stored()
+        {
+            var capture = new ImageCaptureDto { Id = Guid.NewGuid() };
+
+            var result = Service().Create(new Device3DImageCreationDto
+            {
+                MainImage = capture,
+                SurfaceModelImageSet = new SurfaceModelImageSetCreationDto { Id = capture.Id, FiducialTypeId = Guid.NewGuid(), SurfaceModelVersion = 1 }
+            });
+
+            Assert.Equal(OperationStatus.ValidationError, result.Status);
+            Assert.Equal(nameof(SurfaceModelImageSetCreationDto.FiducialTypeId), result.Errors.Single().Field);
+            Assert.Empty(stored);
+        }
+
         /// <summary>The patient and the user exist; no fiducial type does.</summary>
         private DeviceMeasuredImageService Service()
         {

@@ -222,6 +222,20 @@ namespace Silhouette.Api.Image
                 return OperationResult.Error(OperationStatus.ValidationError, new OperationError(nameof(data.MainImage.CapturedById), $"No user with id: '{data.MainImage.CapturedById}' found."));
             }
 
+            var fiducialTypeRow = this.fiducialTypeRepository.Get(data.SurfaceModelImageSet.FiducialTypeId);
+            if (fiducialTypeRow == null)
+            {
+                return OperationResult.Error(OperationStatus.ValidationError, new OperationError(nameof(data.SurfaceModelImageSet.FiducialTypeId), $"No fiducial type with id: '{data.SurfaceModelImageSet.FiducialTypeId}' found."));
+            }
+
+            // The device sends a version value, not a row id; it is mapped to the stored version
+            // row, whose Id is the one saved.
+            var surfaceModelVersionRow = this.surfaceModelVersionRepository.GetByVersion(data.SurfaceModelImageSet.SurfaceModelVersion);
+            if (surfaceModelVersionRow == null)
+            {
+                 return OperationResult.Error(OperationStatus.ValidationError, new OperationError(nameof(data.SurfaceModelImageSet.SurfaceModelVersion), $"No surface model version with id: '{data.SurfaceModelImageSet.SurfaceModelVersion}' found."));
+            }
+
             try
             {
                 // As in the 2D path, an ArgumentException here means an unrecognised image type
@@ -246,20 +260,6 @@ namespace Silhouette.Api.Image
             catch (Exception ex)
             {
                 return OperationResult.Error(OperationStatus.Error, ex.Message);
-            }
-
-            var fiducialTypeRow = this.fiducialTypeRepository.Get(data.SurfaceModelImageSet.FiducialTypeId);
-            if (fiducialTypeRow == null)
-            {
-                return OperationResult.Error(OperationStatus.ValidationError, new OperationError(nameof(data.SurfaceModelImageSet.FiducialTypeId), $"No fiducial type with id: '{data.SurfaceModelImageSet.FiducialTypeId}' found."));
-            }
-
-            // The device sends a version value, not a row id; it is mapped to the stored version
-            // row, whose Id is the one saved.
-            var surfaceModelVersionRow = this.surfaceModelVersionRepository.GetByVersion(data.SurfaceModelImageSet.SurfaceModelVersion);
-            if (surfaceModelVersionRow == null)
-            {
-                 return OperationResult.Error(OperationStatus.ValidationError, new OperationError(nameof(data.SurfaceModelImageSet.SurfaceModelVersion), $"No surface model version with id: '{data.SurfaceModelImageSet.SurfaceModelVersion}' found."));
             }
 
             try
