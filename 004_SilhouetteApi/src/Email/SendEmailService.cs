@@ -40,8 +40,8 @@ namespace Silhouette.Api.Email
             if (operationResults.Any())
             {
                 Log.Error("Unable to send password reset email as request contained errors.");
-                // Validation failures return Forbidden together with the individual errors.
-                return OperationResult.Error(OperationStatus.Forbidden, operationResults.ToArray());
+                // Validation failures return ValidationError together with the individual errors.
+                return OperationResult.Error(OperationStatus.ValidationError, operationResults.ToArray());
             }
 
             // The job runner stores the request with the queued job, and the job re-reads
