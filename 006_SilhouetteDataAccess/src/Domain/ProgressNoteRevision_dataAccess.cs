@@ -53,6 +53,7 @@ namespace Silhouette.DataAccess.Domain
 		public ProgressNoteRevision_dataAccess(IDataAccess dataAccess, IClock clock = null) : base(dataAccess)
 		{
 			this.clock = clock ?? NodaTime.SystemClock.Instance;
+			this.timeZoneProvider = DateTimeZoneProviders.Tzdb;
 		}
 		
 		/// <summary>

@@ -453,6 +453,7 @@ namespace Silhouette.DataAccess.Domain
         public Series_dataAccess(IDataAccess dataAccess, IClock clock = null) : base(dataAccess)
         {
             this.clock = clock ?? SystemClock.Instance;
+            this.timeZoneProvider = DateTimeZoneProviders.Tzdb;
         }
 
         public void insert(Series_rowdata row)

@@ -23,9 +23,8 @@ namespace Silhouette.DataAccess.Domain
 
         #region Constructors
         /// <summary>
-        /// Only this constructor sets the time zone provider, and ReadRows needs it to build
-        /// BaselineDate, so readers built through the other constructor have no provider for that
-        /// step.
+        /// This constructor replaces the Tzdb time zone provider, which ReadRows needs to build
+        /// BaselineDate.
         /// </summary>
         public Wound_dataAccess(IDataAccess dataAccess, IDateTimeZoneProvider timeZoneProvider, IClock clock) : this(dataAccess, clock) 
 		{
@@ -39,6 +38,7 @@ namespace Silhouette.DataAccess.Domain
         public Wound_dataAccess(IDataAccess dataAccess, IClock clock = default(IClock)) : base(dataAccess)
         {
             this.clock = clock ?? SystemClock.Instance;
+            this.timeZoneProvider = DateTimeZoneProviders.Tzdb;
         }
         #endregion Constructors
 
