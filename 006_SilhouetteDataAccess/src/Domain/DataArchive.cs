@@ -102,8 +102,8 @@ namespace Silhouette.DataAccess.Domain
         {
             var self = new DataArchive();
 
-            // No id is set here, so it stays Guid.Empty until the insert supplies one; the create
-            // audit then logs the empty Guid as the id.
+            // No id is set here: the row's constructor gives it a new Guid, which the insert and
+            // the create audit both use.
             var rowData = new DataArchive_rowdata
             {
                 name = name,

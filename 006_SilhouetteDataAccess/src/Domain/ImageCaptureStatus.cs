@@ -50,7 +50,7 @@ namespace Silhouette.DataAccess.Domain
 
 		/// <summary>
 		/// The state is checked before any row exists, so an undefined value never produces an
-		/// object; the row id is left unset and IsNew is true until Save inserts it.
+		/// object; the row gets a new id from its constructor and IsNew is true until Save inserts it.
 		/// </summary>
 		public static ImageCaptureStatus Create(Guid imageCaptureId, ImageCaptureState state)
 		{

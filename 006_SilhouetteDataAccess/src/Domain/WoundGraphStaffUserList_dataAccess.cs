@@ -85,8 +85,8 @@ namespace Silhouette.DataAccess.Domain
 				commandWoundGraphStaffUserList_1.AddParameterWithValue("@isVolumeVisible", DbType.Boolean, nullForNothing(row.isVolumeVisible));
 				commandWoundGraphStaffUserList_1.AddParameterWithValue("@isPerimeterVisible", DbType.Boolean, nullForNothing(row.isPerimeterVisible));
 				commandWoundGraphStaffUserList_1.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
-				// A row already marked Sent stays Sent. Any other state, including one not yet
-				// synced, is written as Modified, so the next sync picks up this change.
+				// A row still New stays New. Any other state, including one already synced, is
+				// written as Changed, so the next sync picks up this change.
 				commandWoundGraphStaffUserList_1.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
 				commandWoundGraphStaffUserList_1.AddParameterWithValue("@serverChangeDate", DbType.DateTime, nullForNothing(row.serverChangeDate.ToDateTimeUtc()));
 				commandWoundGraphStaffUserList_1.AddParameterWithValue("@isAreaReductionVisible", DbType.Boolean, nullForNothing(row.isAreaReductionVisible));

@@ -74,7 +74,7 @@ namespace Silhouette.DataAccess.Domain
 				commandWoundGraph_1.AddParameterWithValue("@isVolumeVisible", DbType.Boolean, nullForNothing(row.isVolumeVisible));
 				commandWoundGraph_1.AddParameterWithValue("@isPerimeterVisible", DbType.Boolean, nullForNothing(row.isPerimeterVisible));
 				commandWoundGraph_1.AddParameterWithValue("@isDeleted", DbType.Boolean, nullForNothing(row.isDeleted));
-				// Sent stays Sent. Any other state is written as Modified so that the edit is
+				// New stays New. Any other state is written as Changed so that the edit is
 				// synced.
 				commandWoundGraph_1.AddParameterWithValue("@modSyncState", DbType.Int32, (row.modSyncState == (int)ModSyncState.New ? (int)ModSyncState.New : (int)ModSyncState.Changed));
 				commandWoundGraph_1.AddParameterWithValue("@serverChangeDate", DbType.DateTime, row.serverChangeDate.ToDateTimeUtc());
