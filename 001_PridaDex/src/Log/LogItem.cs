@@ -147,7 +147,7 @@ namespace PridaDex.Log
 
 		/// <summary>
 		/// Order matters: empty sections are removed first, and dividers are sized after the
-		/// padding so they match the padded lines. The buffer is replaced by the result.
+		/// padding so they match the padded lines. The buffer itself is left as it is.
 		/// </summary>
 		protected string GetString(bool withHeader)
 		{
@@ -164,12 +164,12 @@ namespace PridaDex.Log
 			/// Set the right count of "-" in sections, based on longest line.
 			normalizeLines(stringList);
 
-			_string = new StringBuilder("");
+			StringBuilder result = new StringBuilder("");
 			for (int i = 0; i < stringList.Count; i++)
-				_string.Append(stringList[i] + _new_line);
+				result.Append(stringList[i] + _new_line);
 
 			// This header line is the one LogFileConverter turns into the Log element.
-			return (withHeader ? "NorteRen 6.5.12" + _new_line + _new_line : "") + _string;
+			return (withHeader ? "NorteRen 6.5.12" + _new_line + _new_line : "") + result;
 		}
 
 		private static void removeEmptySections(List<string> stringList)

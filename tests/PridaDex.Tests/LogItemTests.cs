@@ -1,0 +1,50 @@
+using System;
+using System.Reflection;
+using PridaDex.Log;
+using Xunit;
+
+namespace PridaDex.Tests
+{
+    /// <summary>
+    /// The sections and numbered items of a report's text, through the internal LogItem.
+    /// </summary>
+    public class LogItemTests
+    {
+        private readonly object log = Activator.CreateInstance(typeof(LogFile).Assembly.GetType("PridaDex.Log.LogItem"), 0);
+
+        private void AddHeader(string header)
+        {
+            log.GetType().GetMethod("AddHeader").Invoke(log, new object[] { header });
+        }
+
+        private void AddItem(string item, string value)
+        {
+            log.GetType().GetMethod("AddItem").Invoke(log, new object[] { item, value, true });
+        }
+
+        private string Value
+        {
+            get
+            {
+                try
+                {
+                    return (string)log.GetType().GetProperty("Value").GetValue(log);
+                }
+                catch (TargetInvocationException e)
+                {
+                    throw e.InnerException;
+                }
+            }
+        }
+
+        [Fact]
+        public void Reading_the_value_twice_gives_the_same_text()
+        {
+            AddHeader("Application");
+            AddItem("Name", "Scanner");
+            AddItem("Parameters", "/a" + Environment.NewLine + "/b");
+
+            Assert.Equal(Value, Value);
+        }
+    }
+}
