@@ -46,5 +46,20 @@ namespace PridaDex.Tests
 
             Assert.Equal(Value, Value);
         }
+
+        [Fact]
+        public void Item_ending_in_a_colon_before_the_next_section_keeps_the_dividers()
+        {
+            AddHeader("Exception");
+            AddItem("Type", "IOException");
+            AddItem("Message", "Cannot open file:");
+            AddHeader("User");
+            AddItem("Name", "ann");
+
+            string[] lines = Value.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+
+            Assert.Equal(new string('-', lines[3].Length), lines[3]);
+            Assert.Equal(new string('-', lines[8].Length), lines[8]);
+        }
     }
 }

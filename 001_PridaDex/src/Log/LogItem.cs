@@ -241,7 +241,7 @@ namespace PridaDex.Log
 			while (i < stringList.Count)
 			{
 				/// header found 
-				if (stringList[i].Length != 0 && stringList[i].EndsWith(":"))
+				if (stringList[i].Length != 0 && stringList[i].EndsWith(":") && (i == 0 || stringList[i - 1].Length == 0))
 				{
 					int j = 0;
 					for (int k = i + 2; k < stringList.Count && stringList[k].Length > 0; k++)
