@@ -61,5 +61,19 @@ namespace PridaDex.Tests
             Assert.Equal(new string('-', lines[3].Length), lines[3]);
             Assert.Equal(new string('-', lines[8].Length), lines[8]);
         }
+
+        [Fact]
+        public void Item_ending_in_a_colon_near_the_end_is_kept_with_the_items_after_it()
+        {
+            AddHeader("Exception");
+            AddItem("Type", "IOException");
+            AddItem("Message", "Cannot open file:");
+            AddItem("Count", "1");
+
+            string value = Value;
+
+            Assert.Contains("Cannot open file:", value);
+            Assert.Contains("1.3 Count", value);
+        }
     }
 }

@@ -177,7 +177,7 @@ namespace PridaDex.Log
 			int i = 0;
 			while (i < stringList.Count)
 			{
-				if (stringList[i].Length != 0 && stringList[i].EndsWith(":"))
+				if (stringList[i].Length != 0 && stringList[i].EndsWith(":") && (i == 0 || stringList[i - 1].Length == 0))
 				{
 					// A header with no item two lines below is removed together with its divider
 					// and the blank line after it.
