@@ -187,6 +187,7 @@ namespace PridaDex
                 HttpWebRequest request = WebRequest.Create(uri) as HttpWebRequest;
                 request.Method = "POST";
                 request.UserAgent = Sender;
+                request.Proxy = proxy;
                 request.ContentLength = length;
                 request.ContentType = "multipart/form-data; boundary=" + boundary;
                 // Both user and password are needed for explicit credentials; otherwise the
