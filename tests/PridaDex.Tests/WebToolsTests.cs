@@ -14,10 +14,11 @@ namespace PridaDex.Tests
         {
             var proxy = new TcpListener(IPAddress.Loopback, 0);
             proxy.Start();
+            Task upload = null;
             try
             {
                 WebTools.SetProxyServer("127.0.0.1", ((IPEndPoint)proxy.LocalEndpoint).Port);
-                Task.Run(() =>
+                upload = Task.Run(() =>
                 {
                     string message = "";
                     WebTools.HttpUploadFiles("reports.invalid", "/upload.php", null, null, 0, false, null, null, null, null, ref message);
@@ -31,6 +32,7 @@ namespace PridaDex.Tests
             finally
             {
                 proxy.Stop();
+                upload?.Wait(10000);
                 typeof(WebTools).GetField("proxy", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, WebRequest.DefaultWebProxy);
             }
         }
