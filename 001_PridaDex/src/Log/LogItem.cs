@@ -172,12 +172,21 @@ namespace PridaDex.Log
 			return (withHeader ? "NorteRen 6.5.12" + _new_line + _new_line : "") + result;
 		}
 
+		/// <summary>
+		/// A header ends with a colon and opens the text or follows a blank line; an item whose value
+		/// ends with a colon is not one.
+		/// </summary>
+		private static bool isHeader(List<string> stringList, int i)
+		{
+			return stringList[i].Length != 0 && stringList[i].EndsWith(":") && (i == 0 || stringList[i - 1].Length == 0);
+		}
+
 		private static void removeEmptySections(List<string> stringList)
 		{
 			int i = 0;
 			while (i < stringList.Count)
 			{
-				if (stringList[i].Length != 0 && stringList[i].EndsWith(":") && (i == 0 || stringList[i - 1].Length == 0))
+				if (isHeader(stringList, i))
 				{
 					// A header with no item two lines below is removed together with its divider
 					// and the blank line after it.
@@ -241,7 +250,7 @@ namespace PridaDex.Log
 			while (i < stringList.Count)
 			{
 				/// header found 
-				if (stringList[i].Length != 0 && stringList[i].EndsWith(":") && (i == 0 || stringList[i - 1].Length == 0))
+				if (isHeader(stringList, i))
 				{
 					int j = 0;
 					for (int k = i + 2; k < stringList.Count && stringList[k].Length > 0; k++)
