@@ -209,8 +209,8 @@ namespace Silhouette.Processing.Camera
             LensMatrix = new DotNetMatrix.GeneralMatrix(3, 3);
             LensMatrix.SetElement(0, 0, swapped ? cam.FY : cam.FX);
             LensMatrix.SetElement(1, 1, swapped ? cam.FX : cam.FY);
-            LensMatrix.SetElement(0, 2, swapped ? (rotation == RotationDegrees.Degrees90 ? cam.YSize - cam.PPY : cam.PPY) : (rotation == RotationDegrees.Degrees180 ? cam.XSize - cam.PPX : cam.PPX));
-            LensMatrix.SetElement(1, 2, swapped ? (rotation == RotationDegrees.Degrees270 ? cam.XSize - cam.PPX : cam.PPX) : (rotation == RotationDegrees.Degrees180 ? cam.YSize - cam.PPY : cam.PPY));
+            LensMatrix.SetElement(0, 2, rotation == RotationDegrees.Degrees90 ? cam.YSize - cam.PPY : rotation == RotationDegrees.Degrees180 ? cam.XSize - cam.PPX : swapped ? cam.PPY : cam.PPX);
+            LensMatrix.SetElement(1, 2, rotation == RotationDegrees.Degrees270 ? cam.XSize - cam.PPX : rotation == RotationDegrees.Degrees180 ? cam.YSize - cam.PPY : swapped ? cam.PPX : cam.PPY);
             LensMatrix.SetElement(2, 2, 1);
             LensMatrixInverse = LensMatrix.Inverse();
 
