@@ -60,14 +60,5 @@ namespace Silhouette.Api.Tests
 
         private static T Fake<T>(Func<IInvocation, object> answer) where T : class
             => new ProxyGenerator().CreateInterfaceProxyWithoutTarget<T>(new Answer(answer));
-
-        private sealed class Answer : IInterceptor
-        {
-            private readonly Func<IInvocation, object> answer;
-
-            public Answer(Func<IInvocation, object> answer) => this.answer = answer;
-
-            public void Intercept(IInvocation invocation) => invocation.ReturnValue = answer(invocation);
-        }
     }
 }

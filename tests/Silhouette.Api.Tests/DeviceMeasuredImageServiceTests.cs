@@ -69,14 +69,5 @@ namespace Silhouette.Api.Tests
             }
             return typeof(T) == typeof(IFiducialTypeRepository) ? null : FormatterServices.GetUninitializedObject(invocation.Method.ReturnType);
         }));
-
-        private sealed class Answer : IInterceptor
-        {
-            private readonly Func<IInvocation, object> answer;
-
-            public Answer(Func<IInvocation, object> answer) => this.answer = answer;
-
-            public void Intercept(IInvocation invocation) => invocation.ReturnValue = answer(invocation);
-        }
     }
 }

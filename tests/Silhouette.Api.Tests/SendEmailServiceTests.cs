@@ -17,7 +17,7 @@ namespace Silhouette.Api.Tests
         public void A_password_reset_without_a_login_is_a_validation_error_and_nothing_is_queued()
         {
             var jobs = new RecordingJobRunner();
-            var service = new SendEmailService(jobs, new ProxyGenerator().CreateInterfaceProxyWithoutTarget<IEmailConfigurationRepository>(new EmailEnabled()), new SendEmailValidator());
+            var service = new SendEmailService(jobs, new ProxyGenerator().CreateInterfaceProxyWithoutTarget<IEmailConfigurationRepository>(new Answer(invocation => new EmailConfiguration { IsEnabled = true })), new SendEmailValidator());
             var request = new PasswordResetDto { Email = "ann@example.com", ResetLink = "https://example.com/reset", CancelLink = "https://example.com/cancel", User = new PasswordResetUserDto() };
 
             var result = service.SendPasswordReset(request);
@@ -25,11 +25,6 @@ namespace Silhouette.Api.Tests
             Assert.Equal(OperationStatus.ValidationError, result.Status);
             Assert.Equal(nameof(PasswordResetUserDto.Login), result.Errors.Single().Field);
             Assert.Empty(jobs.Jobs);
-        }
-
-        private sealed class EmailEnabled : IInterceptor
-        {
-            public void Intercept(IInvocation invocation) => invocation.ReturnValue = new EmailConfiguration { IsEnabled = true };
         }
     }
 }
