@@ -29,6 +29,12 @@ namespace Silhouette.DataAccess.Tests
             public List<Configuration_rowdata> Read(IDataReader reader) => ReadRows(reader);
         }
 
+        private sealed class WoundStateReader : WoundState_dataAccess
+        {
+            public WoundStateReader() : base(null) { }
+            public List<WoundState_rowdata> Read(IDataReader reader) => ReadRows(reader);
+        }
+
         private static DataTable Table(params (string name, Type type)[] columns)
         {
             var table = new DataTable();
@@ -137,6 +143,20 @@ namespace Silhouette.DataAccess.Tests
             Assert.Equal(7, table.Rows[1].GetValue<int>("count"));
             Assert.Throws<InvalidCastException>(() => table.Rows[1].GetValue<long>("count"));
             Assert.Throws<IndexOutOfRangeException>(() => table.Rows[1].GetValue<string>("missing"));
+        }
+
+        [Fact]
+        public void WoundStateRowsReadThroughTheTwoArgumentConstructorGetTheirCreationDateInTheirZone()
+        {
+            var table = Table(("id", typeof(Guid)), ("attributeLookupFk", typeof(Guid)), ("woundFk", typeof(Guid)), ("seriesFk", typeof(Guid)),
+                ("timeZoneId", typeof(string)), ("date", typeof(DateTimeOffset)), ("isDeleted", typeof(bool)), ("modSyncState", typeof(int)),
+                ("serverChangeDate", typeof(DateTime)), ("lastCentralChangeDate", typeof(DateTime)), ("assessmentTypeVersionFk", typeof(Guid)));
+            table.Rows.Add(Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid(), DBNull.Value, "Europe/London", new DateTimeOffset(2024, 5, 6, 8, 8, 9, TimeSpan.FromHours(1)),
+                false, 1, new DateTime(2024, 5, 6, 7, 8, 10), new DateTime(2024, 5, 6, 7, 8, 10), Guid.NewGuid());
+
+            var row = Assert.Single(new WoundStateReader().Read(table.CreateDataReader()));
+
+            Assert.Equal(Instant.FromUtc(2024, 5, 6, 7, 8, 9).InZone(DateTimeZoneProviders.Tzdb["Europe/London"]), row.CreationDate);
         }
     }
 }
