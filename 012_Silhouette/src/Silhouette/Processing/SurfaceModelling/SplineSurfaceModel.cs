@@ -1287,8 +1287,9 @@ namespace Silhouette.Processing.SurfaceModelling
             for (; j < profile.Count; j++)
             {
                 // Written as !(dz < threshold) so that a NaN z difference also counts as a break.
-                // Only the signed z change is tested: a large drop in z between neighbours does
-                // not cut the profile, only a large rise does.
+                // Only the signed z change is tested. Object points lie at negative z, so the
+                // profile is cut where the outer vertex drops to a lower z, farther from the
+                // camera; a large step towards the camera does not cut it.
                 if (!((profile[j - 1] - profile[j]).z < threshold))
                 {
                     // Everything from the first large step outward is discarded. Vertices beyond
