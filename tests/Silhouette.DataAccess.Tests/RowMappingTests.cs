@@ -98,6 +98,22 @@ namespace Silhouette.DataAccess.Tests
         }
 
         [Fact]
+        public void WoundGraphStaffUserRowWithANullGraphIsReadWithAnEmptyGraph()
+        {
+            var table = Table(("id", typeof(Guid)), ("woundGraphFk", typeof(Guid)), ("staffUserFk", typeof(Guid)), ("orderIndex", typeof(int)),
+                ("isAreaVisible", typeof(bool)), ("isMeanDepthVisible", typeof(bool)), ("isMaxDepthVisible", typeof(bool)),
+                ("isVolumeVisible", typeof(bool)), ("isPerimeterVisible", typeof(bool)), ("isDeleted", typeof(bool)),
+                ("modSyncState", typeof(int)), ("serverChangeDate", typeof(DateTime)), ("isAreaReductionVisible", typeof(bool)),
+                ("isGestationalAgeCorrected", typeof(bool)));
+            table.Rows.Add(Guid.NewGuid(), DBNull.Value, Guid.NewGuid(), 1, true, true, true, true, true, false, 1,
+                new DateTime(2024, 5, 6, 7, 8, 9), true, false);
+
+            var row = Assert.Single(new WoundGraphStaffUserListReader().Read(table.CreateDataReader()));
+
+            Assert.Equal(Guid.Empty, row.woundGraphFk);
+        }
+
+        [Fact]
         public void ConfigurationRowWithANullValueIsReadWithANullValue()
         {
             var table = Table(("id", typeof(Guid)), ("name", typeof(string)), ("value", typeof(string)), ("modSyncState", typeof(int)),

@@ -128,14 +128,14 @@ namespace Silhouette.DataAccess.Domain
 				var serverChangeDate = DateHelper.ToInstantFromUtc(reader.GetDateTime(indexWoundGraphStaffUserList_serverChangeDate));
 				var isDeleted = reader.GetBoolean(indexWoundGraphStaffUserList_isDeleted);
 
-				// staffUserFk may be NULL and is mapped to a null Guid?. A NULL
-				// isGestationalAgeCorrected is read as false, since that column is the nullable
-				// bit added to the table.
+				// A NULL woundGraphFk is read as Guid.Empty. staffUserFk may be NULL and is mapped to
+				// a null Guid?. A NULL isGestationalAgeCorrected is read as false, since that column
+				// is the nullable bit added to the table.
 				RowClasses.WoundGraphStaffUserList_rowdata instance =
 					new RowClasses.WoundGraphStaffUserList_rowdata(
 						id
 					 ,	modSyncState
-					, serverChangeDate) { woundGraphFk = reader.GetGuid(indexWoundGraphStaffUserList_woundGraphFk), staffUserFk = reader.IsDBNull(indexWoundGraphStaffUserList_staffUserFk) ? null : new Nullable<Guid>(reader.GetGuid(indexWoundGraphStaffUserList_staffUserFk)), orderIndex = reader.GetInt32(indexWoundGraphStaffUserList_orderIndex), isAreaVisible = reader.GetBoolean(indexWoundGraphStaffUserList_isAreaVisible), isMeanDepthVisible = reader.GetBoolean(indexWoundGraphStaffUserList_isMeanDepthVisible), isMaxDepthVisible = reader.GetBoolean(indexWoundGraphStaffUserList_isMaxDepthVisible), isVolumeVisible = reader.GetBoolean(indexWoundGraphStaffUserList_isVolumeVisible), isPerimeterVisible = reader.GetBoolean(indexWoundGraphStaffUserList_isPerimeterVisible), isDeleted = reader.GetBoolean(indexWoundGraphStaffUserList_isDeleted), isAreaReductionVisible = reader.GetBoolean(indexWoundGraphStaffUserList_isAreaReductionVisible), isGestationalAgeCorrected = reader.IsDBNull(indexWoundGraphStaffUserList_isGestationalAgeCorrected) ? false : reader.GetBoolean(indexWoundGraphStaffUserList_isGestationalAgeCorrected) };
+					, serverChangeDate) { woundGraphFk = reader.IsDBNull(indexWoundGraphStaffUserList_woundGraphFk) ? Guid.Empty : reader.GetGuid(indexWoundGraphStaffUserList_woundGraphFk), staffUserFk = reader.IsDBNull(indexWoundGraphStaffUserList_staffUserFk) ? null : new Nullable<Guid>(reader.GetGuid(indexWoundGraphStaffUserList_staffUserFk)), orderIndex = reader.GetInt32(indexWoundGraphStaffUserList_orderIndex), isAreaVisible = reader.GetBoolean(indexWoundGraphStaffUserList_isAreaVisible), isMeanDepthVisible = reader.GetBoolean(indexWoundGraphStaffUserList_isMeanDepthVisible), isMaxDepthVisible = reader.GetBoolean(indexWoundGraphStaffUserList_isMaxDepthVisible), isVolumeVisible = reader.GetBoolean(indexWoundGraphStaffUserList_isVolumeVisible), isPerimeterVisible = reader.GetBoolean(indexWoundGraphStaffUserList_isPerimeterVisible), isDeleted = reader.GetBoolean(indexWoundGraphStaffUserList_isDeleted), isAreaReductionVisible = reader.GetBoolean(indexWoundGraphStaffUserList_isAreaReductionVisible), isGestationalAgeCorrected = reader.IsDBNull(indexWoundGraphStaffUserList_isGestationalAgeCorrected) ? false : reader.GetBoolean(indexWoundGraphStaffUserList_isGestationalAgeCorrected) };
 				instances.Add(instance);
 			}
 
