@@ -44,5 +44,20 @@ namespace Silhouette.Reports.Tests
                 Assert.Equal(whole, text.CalculateMinimumSize(context, new Size(whole, 100)).Width);
             }
         }
+
+        [Fact]
+        public void CalculateMinimumSize_ContentEmptiedThenMeasuredTwice_IsOneEmptyLine()
+        {
+            using (var doc = new pdfDocument("t", "a", true))
+            {
+                var context = Context(doc);
+                var text = new Text("aaa bbb");
+                text.CalculateMinimumSize(context, new Size(100, 100));
+                text.Content = string.Empty;
+                text.CalculateMinimumSize(context, new Size(100, 100));
+
+                Assert.Equal(new Size(0, 8), text.CalculateMinimumSize(context, new Size(100, 100)));
+            }
+        }
     }
 }

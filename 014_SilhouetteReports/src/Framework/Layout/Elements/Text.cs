@@ -102,9 +102,8 @@ namespace Silhouette.Reports.Framework.Layout.Elements
 
             if (string.IsNullOrEmpty(text))
             {
-                // Empty text still reports one font size of height, but this result is not stored
-                // in the cache.
-                return new WordWrapInfo(string.Empty, new Size(0, this.FontSize));
+                // Empty text still reports one font size of height.
+                return this.cachedWordWrapInfo = new WordWrapInfo(string.Empty, new Size(0, this.FontSize));
             }
 
             // Handle no wordwrapping as special case
