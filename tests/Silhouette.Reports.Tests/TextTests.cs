@@ -59,5 +59,19 @@ namespace Silhouette.Reports.Tests
                 Assert.Equal(new Size(0, 8), text.CalculateMinimumSize(context, new Size(100, 100)));
             }
         }
+
+        [Fact]
+        public void CalculateMinimumSize_BlankLineAndWrapAtSemicolon_KeepsBothInTheLayout()
+        {
+            using (var doc = new pdfDocument("t", "a", true))
+            {
+                var context = Context(doc);
+                var firstLine = context.MeasureText("aaa;", 8, FontStyle.Regular).Width;
+
+                var size = new Text("aaa;bbb\n\nccc", 8, FontStyle.Regular, true).CalculateMinimumSize(context, new Size(firstLine, 100));
+
+                Assert.Equal(new Size(firstLine, 32), size);
+            }
+        }
     }
 }

@@ -431,10 +431,10 @@ public class PDFRenderer : Renderer
         /// <returns>The size of the text.</returns>
         public Size MeasureText(string text, int size, FontStyle style)
         {
-            // Null or empty text measures as zero without touching the font.
+            // Null or empty text measures as zero wide and one line high without touching the font.
             if (String.IsNullOrEmpty(text))
             {
-                return new Size(0, 0);
+                return new Size(0, size);
             }
 
             pdfAbstractFont font = GetFont(style);

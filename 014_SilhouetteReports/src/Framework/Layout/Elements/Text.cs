@@ -128,16 +128,21 @@ namespace Silhouette.Reports.Framework.Layout.Elements
 
             // Carriage returns are dropped so that CRLF breaks on the newline alone.
             text = text.Replace("\r", string.Empty);
-            int previousBreakingCharacter = 0;
+            int previousBreakingCharacter = -1;
 
             while (text.Length > 0)
             {
                 // The search starts one past the previous break so the same break character is not
-                // found again.
+                // found again; at the start of a line it starts at the first character.
                 int breakingCharacter = text.IndexOfAny(allBreakingCharacters, previousBreakingCharacter + 1);
                 if (breakingCharacter == -1)
                 {
                     breakingCharacter = text.Length;
+                }
+                else if (text[breakingCharacter] == ';')
+                {
+                    // A semicolon stays on the end of the line it closes
+                    ++breakingCharacter;
                 }
 
                 string substring = text.Substring(0, breakingCharacter);
@@ -171,11 +176,13 @@ namespace Silhouette.Reports.Framework.Layout.Elements
                     lineInfo.Add(new WordWrapLine(substring, size));
                     text = text.Substring(breakingCharacter);
 
-                    // Remove starting space character
-                    text = text.TrimStart(allBreakingCharacters);
+                    // Remove starting spaces and the one newline that ended the line, so blank lines
+                    // are kept.
+                    text = text.TrimStart(' ');
+                    text = text.IndexOf('\n') == 0 ? text.Substring(1).TrimStart(' ') : text;
 
                     // Start a new line
-                    previousBreakingCharacter = 0;
+                    previousBreakingCharacter = -1;
 
                     totalWidth = Math.Max(totalWidth, size.Width);
                     totalHeight += size.Height;
