@@ -179,7 +179,7 @@ namespace Silhouette.Reports.Framework.Layout.Elements
                     // Remove starting spaces and the one newline that ended the line, so blank lines
                     // are kept.
                     text = text.TrimStart(' ');
-                    text = text.IndexOf('\n') == 0 ? text.Substring(1).TrimStart(' ') : text;
+                    text = text.Length > 0 && text[0] == '\n' ? text.Substring(1).TrimStart(' ') : text;
 
                     // Start a new line
                     previousBreakingCharacter = -1;
