@@ -73,14 +73,19 @@ namespace Silhouette.DataAccess.Tests
             Assert.Null(rows[1].yCoordinate);
         }
 
-        [Fact]
-        public void WoundGraphStaffUserRowsReadNullUserAsNoneAndNullGestationalFlagAsFalse()
+        private static DataTable WoundGraphStaffUserTable()
         {
-            var table = Table(("id", typeof(Guid)), ("woundGraphFk", typeof(Guid)), ("staffUserFk", typeof(Guid)), ("orderIndex", typeof(int)),
+            return Table(("id", typeof(Guid)), ("woundGraphFk", typeof(Guid)), ("staffUserFk", typeof(Guid)), ("orderIndex", typeof(int)),
                 ("isAreaVisible", typeof(bool)), ("isMeanDepthVisible", typeof(bool)), ("isMaxDepthVisible", typeof(bool)),
                 ("isVolumeVisible", typeof(bool)), ("isPerimeterVisible", typeof(bool)), ("isDeleted", typeof(bool)),
                 ("modSyncState", typeof(int)), ("serverChangeDate", typeof(DateTime)), ("isAreaReductionVisible", typeof(bool)),
                 ("isGestationalAgeCorrected", typeof(bool)));
+        }
+
+        [Fact]
+        public void WoundGraphStaffUserRowsReadNullUserAsNoneAndNullGestationalFlagAsFalse()
+        {
+            var table = WoundGraphStaffUserTable();
             var graph = Guid.NewGuid();
             table.Rows.Add(Guid.NewGuid(), graph, DBNull.Value, 3, true, false, true, false, true, false, 2,
                 new DateTime(2023, 12, 31, 23, 59, 59), true, DBNull.Value);
@@ -100,11 +105,7 @@ namespace Silhouette.DataAccess.Tests
         [Fact]
         public void WoundGraphStaffUserRowWithANullGraphIsReadWithAnEmptyGraph()
         {
-            var table = Table(("id", typeof(Guid)), ("woundGraphFk", typeof(Guid)), ("staffUserFk", typeof(Guid)), ("orderIndex", typeof(int)),
-                ("isAreaVisible", typeof(bool)), ("isMeanDepthVisible", typeof(bool)), ("isMaxDepthVisible", typeof(bool)),
-                ("isVolumeVisible", typeof(bool)), ("isPerimeterVisible", typeof(bool)), ("isDeleted", typeof(bool)),
-                ("modSyncState", typeof(int)), ("serverChangeDate", typeof(DateTime)), ("isAreaReductionVisible", typeof(bool)),
-                ("isGestationalAgeCorrected", typeof(bool)));
+            var table = WoundGraphStaffUserTable();
             table.Rows.Add(Guid.NewGuid(), DBNull.Value, Guid.NewGuid(), 1, true, true, true, true, true, false, 1,
                 new DateTime(2024, 5, 6, 7, 8, 9), true, false);
 
